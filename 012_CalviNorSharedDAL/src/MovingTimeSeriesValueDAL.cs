@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using NHibernate.Criterion;
+using CalviNor.Shared.Domain;
+using PT.FrameworkIntegration.DAL;
+
+namespace CalviNor.Shared.DAL
+{
+    /// <summary>
+    /// Queries and bulk deletes for MovingTimeSeriesValue. The deletes run as HQL statements and
+    /// bypass the session cache.
+    /// </summary>
+    public class MovingTimeSeriesValueDAL : DALBase<MovingTimeSeriesValue>, IMovingTimeSeriesValueDAL
+    {
+        public MovingTimeSeriesValueDAL(ISessionScope sc)
+            : base(sc) { }
+
+        /// <summary>
+        /// Both bounds are inclusive, so a value stamped exactly at StartDate or EndDate is
+        /// returned. Results come back in chronological order, and an empty list means no values
+        /// fall in the range.
+        /// </summary>
+        public IList<MovingTimeSeriesValue> GetByStartDateAndEndDate(MovingTimeSeries MovingTimeSeries, DateTime StartDate, DateTime EndDate)
+        {
+            string query = "from MovingTimeSeriesValue TSV where TSV.MovingTimeSeries = :MovingTimeSeries and TSV.DateTime >= :StartDate and TSV.DateTime <= :EndDate order by TSV.DateTime";
+            IList<MovingTimeSeriesValue> list = Scope.Session.CreateQuery(query)                .SetEntity("MovingTimeSeries", MovingTimeSeries)
+                .SetDateTime("StartDate", StartDate)
+                .SetDateTime("EndDate", EndDate).List<MovingTimeSeriesValue>();
+
+            return list;
+        }
+
+        /// <summary>
+        /// Finds the value nearest to Instant on one side. An exact match at Instant counts on
+        /// either side, and null is returned when no value lies on that side.
+        /// </summary>
+        public MovingTimeSeriesValue GetMovingTimeSeriesValue(MovingTimeSeries MovingTimeSeries, DateTime Instant, bool Before)
+        {
+            string query;
+
+            // The sort direction is what makes the single row kept the closest one. Descending
+            // picks the latest value at or before Instant; ascending picks the earliest value at
+            // or after it.
+            if (Before)
+                query = "from MovingTimeSeriesValue TSV where TSV.MovingTimeSeries = :MovingTimeSeries and TSV.DateTime <= :Instant order by TSV.DateTime desc";
+            else
+                query = "from MovingTimeSeriesValue TSV where TSV.MovingTimeSeries = :MovingTimeSeries and TSV.DateTime >= :Instant order by TSV.DateTime asc";
+
+            return Scope.Session.CreateQuery(query)
+             .SetEntity("MovingTimeSeries", MovingTimeSeries)
+                .SetDateTime("Instant", Instant)
+                .SetMaxResults(1).UniqueResult<MovingTimeSeriesValue>();
+        }
+
+        public IList<MovingTimeSeriesValue> GetByMovingTimeSeries(MovingTimeSeries movingTimeSeries)
+        {
+            return Scope.Session.CreateCriteria(typeof(MovingTimeSeriesValue))
+                .Add(Restrictions.Eq("MovingTimeSeries", movingTimeSeries))
+                .AddOrder(Order.Asc("DateTime")).List<MovingTimeSeriesValue>();
+        }
+
+        /// <summary>
+        /// Returns the newest value in the whole table, or null if the table is empty.
+        /// </summary>
+        public MovingTimeSeriesValue GetMaxDate(MonitoringStation ms)
+        {
+            return Scope.Session.CreateCriteria(typeof(MovingTimeSeriesValue))
+                .AddOrder(Order.Desc("DateTime"))
+                .SetMaxResults(1).UniqueResult<MovingTimeSeriesValue>();
+        }
+
+        /// <summary>
+        /// Returns the oldest value in the whole table, or null if the table is empty.
+        /// </summary>
+        public MovingTimeSeriesValue GetMinDate(MonitoringStation ms)
+        {
+            return Scope.Session.CreateCriteria(typeof(MovingTimeSeriesValue))
+                .AddOrder(Order.Asc("DateTime"))
+                .SetMaxResults(1).UniqueResult<MovingTimeSeriesValue>();
+        }
+
+        public int DeleteByMovingTimeSeries(MovingTimeSeries timeSeries)
+        {
+            string query = "delete MovingTimeSeriesValue where MovingTimeSeries = :MovingTimeSeries";
+            int count = Scope.Session.CreateQuery(query)
+                .SetEntity("MovingTimeSeries", timeSeries)
+                .ExecuteUpdate();
+            return count;
+        }
+
+        /// <summary>
+        /// The implicit join through MovingTimeSeries is turned into a subquery in the delete
+        /// statement. Run this before MovingTimeSeriesDAL.DeleteByMonitoringStation so that the
+        /// parent rows still exist.
+        /// </summary>
+        public int DeleteByMonitoringStation(MonitoringStation monitoringStation)
+        {
+            string query = "delete MovingTimeSeriesValue where MovingTimeSeries.MonitoringStation = :MonitoringStation";
+            int count = Scope.Session.CreateQuery(query)
+                .SetEntity("MonitoringStation", monitoringStation)
+                .ExecuteUpdate();
+            return count;
+        }
+
+        /// <summary>
+        /// The bound is strict, so values exactly at the instant survive.
+        /// </summary>
+        public int DeleteBeforeInstant(DateTime instant)
+        {
+            string query = "delete MovingTimeSeriesValue where Instant < :instant";
+            int count = Scope.Session.CreateQuery(query)
+                .SetDateTime("instant", instant)
+                .ExecuteUpdate();
+            return count;
+        }
+    }
+}
