@@ -24,7 +24,7 @@ namespace CalviNor.Utils.BentleyBUDDILink {
       string resultUrl = string.Empty;
       try {
         logger.Info("Starting to get BUDDI link for " + name);
-        string url = "https://buddi.bentley.com/WebService/GetUrl?url=" + name + "&region=" + region;
+        string url = (System.Configuration.ConfigurationManager.AppSettings["BUDDIServiceUrl"] ?? "https://buddi.bentley.com/WebService/") + "GetUrl?url=" + name + "&region=" + region;
         CookieContainer cookies = new CookieContainer();
         // Redirects are not followed, so a 302 is read here as the answer itself rather than
         // fetched again.
