@@ -134,13 +134,13 @@ namespace CalviNor.HydraulicStructures.Domain
             GridJ = -99;
         }
 
-        public Node(string description, GeoAPI.Geometries.IPoint geometry)
+        public Node(string description, IPoint geometry)
         {
             Name = description;
             Geometry = geometry;
         }
 
-        public Node(int elementId, string description, GeoAPI.Geometries.IPoint geometry)
+        public Node(int elementId, string description, IPoint geometry)
         {
             ElementId = elementId;
             Name = description;
@@ -521,7 +521,7 @@ namespace CalviNor.HydraulicStructures.Domain
             WorkParameters = parameters;
         }
 
-        public Pump(int id, string description, GeoAPI.Geometries.IPoint geometry)
+        public Pump(int id, string description, IPoint geometry)
             : this()
         {
             ElementId = id;
@@ -678,7 +678,7 @@ namespace CalviNor.HydraulicStructures.Domain
         [System.ComponentModel.DisplayName("")]
         [System.ComponentModel.Browsable(false)]
         [Property(TypeType = typeof(PT.FrameworkIntegration.DAL.GeometryWKTMapper))]
-        public virtual GeoAPI.Geometries.IGeometry Geometry { get; set; }
+        public virtual IGeometry Geometry { get; set; }
 
         /// <summary>
         /// Round trip in WKT: a point at x=1, y=2 reads back as 'POINT (1 2)'. A null Geometry

@@ -6,6 +6,7 @@ using CalviNor.Generic;
 using CalviNor.Generic.Interfaces.PathEditor;
 using CalviNor.Shared.Domain;
 using NHibernate.Mapping.Attributes;
+using Description = System.ComponentModel.DescriptionAttribute;
 using System.Drawing.Design;
 namespace CalviNor.HydraulicStructures.Domain.IrrigationNetwork
 {

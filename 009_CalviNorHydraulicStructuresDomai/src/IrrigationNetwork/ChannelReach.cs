@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.ComponentModel;
 using NHibernate.Mapping.Attributes;
+using Description = System.ComponentModel.DescriptionAttribute;
 using CalviNor.Generic;
 
 namespace CalviNor.HydraulicStructures.Domain.IrrigationNetwork

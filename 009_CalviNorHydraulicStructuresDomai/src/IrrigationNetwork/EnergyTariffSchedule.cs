@@ -115,13 +115,13 @@ namespace CalviNor.HydraulicStructures.Domain.IrrigationNetwork
             switch (name)
             {
                 case "Util":
-                    return DayOfWeekTypes.Weekday;
+                    return DayOfWeekTypes.DiaUtil;
 
                 case "Sabado":
-                    return DayOfWeekTypes.Saturday;
+                    return DayOfWeekTypes.Sabado;
 
                 case "Domingo":
-                    return DayOfWeekTypes.Sunday;
+                    return DayOfWeekTypes.Domingo;
 
                 default:
                     throw new NotImplementedException();
@@ -160,13 +160,13 @@ namespace CalviNor.HydraulicStructures.Domain.IrrigationNetwork
         {
             switch (type)
             {
-                case DayOfWeekTypes.Weekday:
+                case DayOfWeekTypes.DiaUtil:
                     return "Dia útil";
 
-                case DayOfWeekTypes.Saturday:
+                case DayOfWeekTypes.Sabado:
                     return "Sábado";
 
-                case DayOfWeekTypes.Sunday:
+                case DayOfWeekTypes.Domingo:
                     return "Domingo";
 
                 default:

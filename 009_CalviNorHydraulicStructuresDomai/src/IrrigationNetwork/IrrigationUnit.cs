@@ -1,4 +1,3 @@
-using CalviNor.Framework.Integration.Domain;
 
 using NHibernate.Mapping.Attributes;
 

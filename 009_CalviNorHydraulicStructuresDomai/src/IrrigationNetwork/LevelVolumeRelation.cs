@@ -1,5 +1,4 @@
 using CalviNor.Shared.Domain;
-using Generic.Interfaces.Data.Domain;
 using NHibernate.Mapping.Attributes;
 
 namespace CalviNor.HydraulicStructures.Domain.IrrigationNetwork

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using CalviNor.Shared.Domain;
-using Generic.Interfaces.Data.Domain;
 using NHibernate.Mapping.Attributes;
 
 namespace CalviNor.HydraulicStructures.Domain.IrrigationNetwork

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using CalviNor.Generic;
 using CalviNor.Shared.Domain;
-using Generic.Interfaces.Data.Domain;
 using NHibernate.Mapping.Attributes;
 
 

@@ -3,8 +3,8 @@ using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using CalviNor.Generic;
 using CalviNor.Shared.Domain;
-using Generic.Interfaces.Data.Domain;
 using NHibernate.Mapping.Attributes;
+using Description = System.ComponentModel.DescriptionAttribute;
 
 namespace CalviNor.HydraulicStructures.Domain.IrrigationNetwork
 {

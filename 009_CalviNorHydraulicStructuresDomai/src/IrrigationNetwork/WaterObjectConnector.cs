@@ -1,6 +1,5 @@
 using System;
 using CalviNor.Generic;
-using Generic.Interfaces.Data.Domain;
 using NHibernate.Mapping.Attributes;
 using System.ComponentModel;
 

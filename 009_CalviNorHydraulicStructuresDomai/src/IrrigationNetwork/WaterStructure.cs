@@ -4,6 +4,7 @@ using System.ComponentModel;
 using CalviNor.Generic;
 using CalviNor.Shared.Domain;
 using NHibernate.Mapping.Attributes;
+using Description = System.ComponentModel.DescriptionAttribute;
 
 namespace CalviNor.HydraulicStructures.Domain.IrrigationNetwork
 {

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Drawing.Design;
 using CalviNor.Generic;
-using Generic.Interfaces.Data.Domain;
 using NHibernate.Mapping.Attributes;
 
 namespace CalviNor.HydraulicStructures.Domain.IrrigationNetwork

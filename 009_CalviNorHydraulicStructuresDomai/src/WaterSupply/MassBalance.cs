@@ -2,10 +2,7 @@ namespace CalviNor.HydraulicStructures.Domain.WaterSupply
 {
 	using System;
 	using System.Runtime.Serialization;
-	using CalviNor.HydraulicStructures.Domain.Localization;
-	using CalviNor.Localization;
 	using CalviNor.Shared.Domain;
-	using CalviNor.Shared.Domain.Exception;
 
 	/// <summary>
 	/// Only the Current* scalar totals and the night values are serialized; the time series are

@@ -1,9 +1,6 @@
 namespace CalviNor.HydraulicStructures.Domain.WaterSupply
 {
-	using CalviNor.HydraulicStructures.Domain.Localization;
-	using CalviNor.Localization;
 	using CalviNor.Shared.Domain;
-	using CalviNor.Shared.Domain.Exception;
 	
 	public class MinimumNightlyFlowComponent
 	{

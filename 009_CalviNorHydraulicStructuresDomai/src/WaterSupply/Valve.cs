@@ -2,14 +2,6 @@ namespace CalviNor.HydraulicStructures.Domain.WaterSupply
 {
 	using System;
 	using CalviNor.HydraulicStructures.Domain.IrrigationNetwork;
-	using CalviNor.HydraulicStructures.Domain.Loads;
-	using CalviNor.HydraulicStructures.Domain.Localization;
-	using CalviNor.HydraulicStructures.Domain.Network.SegmentGraph;
-	using CalviNor.HydraulicStructures.Domain.Network.SpatialAnalysis.GISLabels;
-	using CalviNor.Localization;
-	using CalviNor.Shared.Core.Util;
-	using CalviNor.Shared.Domain.Exception;
-	using CalviNor.Shared.Interface;
 	using GeoAPI.Geometries;
 	using Domain;
 	using NetTopologySuite.IO;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using CalviNor.HydraulicStructures.Domain.WaterSupply.ClosedConduits;
 using CalviNor.Shared.Domain;
 using NHibernate.Mapping.Attributes;
 
