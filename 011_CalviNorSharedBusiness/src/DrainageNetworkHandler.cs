@@ -50,10 +50,10 @@ namespace CalviNor.Shared.Business
       // Only sections produced by interpolation are reset; user-entered sections keep their
       // origin, type and points.
       foreach (NetworkNode aNode in DNetwork.Nodes)
-        if (aNode.CrossSection.SectionOrigin == CrossSection.CrossSectionOrigin.NODE_CROSS_SECTION_INTERPOLATED)
+        if (aNode.CrossSection.SectionOrigin == CrossSection.CrossSectionOrigin.Interpolated)
         {
-          aNode.CrossSection.SectionOrigin = CrossSection.CrossSectionOrigin.NONE;
-          aNode.CrossSection.SectionType = CrossSection.CrossSectionTypes.ARBITRARY;
+          aNode.CrossSection.SectionOrigin = CrossSection.CrossSectionOrigin.Undefined;
+          aNode.CrossSection.SectionType = CrossSection.CrossSectionTypes.Undefined;
           // A fresh empty list, so the node no longer shares a point list with any other section.
           aNode.CrossSection.SectionValues = new List<IPoint>();
         }
@@ -104,7 +104,7 @@ namespace CalviNor.Shared.Business
         node.CrossSection.SectionType = currSection.CrossSection.SectionType;
         // Middle dimensions are copied only for this type; for other types the node keeps whatever
         // middle values it had.
-        if (currSection.CrossSection.SectionType == CrossSection.CrossSectionTypes.RECTANGULAR_MIDDLE)
+        if (currSection.CrossSection.SectionType == CrossSection.CrossSectionTypes.TrapezoidalFlood)
         {
           node.CrossSection.MiddleHeight = currSection.CrossSection.MiddleHeight;
           node.CrossSection.MiddleWidth = currSection.CrossSection.MiddleWidth;
@@ -178,7 +178,7 @@ namespace CalviNor.Shared.Business
         // The type is not interpolated; it is taken from the lower reference section.
         currNode.CrossSection.SectionType = rightSection.CrossSection.SectionType;
 
-        if (rightSection.CrossSection.SectionType == CrossSection.CrossSectionTypes.RECTANGULAR_MIDDLE)
+        if (rightSection.CrossSection.SectionType == CrossSection.CrossSectionTypes.TrapezoidalFlood)
         {
           currNode.CrossSection.MiddleHeight = InterpolateSection(rightSection.DrainageArea, leftSection.DrainageArea, rightSection.CrossSection.MiddleHeight, leftSection.CrossSection.MiddleHeight, currNode.DrainedArea);
           currNode.CrossSection.MiddleWidth = InterpolateSection(rightSection.DrainageArea, leftSection.DrainageArea, rightSection.CrossSection.MiddleWidth, leftSection.CrossSection.MiddleWidth, currNode.DrainedArea);
@@ -214,7 +214,7 @@ namespace CalviNor.Shared.Business
       {
         // Only nodes with no section yet are filled, so user sections and earlier results are
         // kept.
-        if (Node.CrossSection.SectionOrigin == CrossSection.CrossSectionOrigin.NONE)
+        if (Node.CrossSection.SectionOrigin == CrossSection.CrossSectionOrigin.Undefined)
         {
           Int32 strahlerOrder;
           //if the node has downstream reach just take it's strahler order value, else if it hasn't
@@ -225,9 +225,9 @@ namespace CalviNor.Shared.Business
             strahlerOrder = Node.UpStreamReaches.OrderByDescending(r => r.StrahlerOrder).Select(r => r.StrahlerOrder).First();
 
           Node.CrossSection.SectionValues = SectionValuesFromStrahler(strahlerOrder);
-          Node.CrossSection.SectionType = CrossSection.CrossSectionTypes.RECTANGULAR;
+          Node.CrossSection.SectionType = CrossSection.CrossSectionTypes.Generic;
           // Marking these as interpolated lets ClearInterpolatedSections remove them again.
-          Node.CrossSection.SectionOrigin = CrossSection.CrossSectionOrigin.NODE_CROSS_SECTION_INTERPOLATED;
+          Node.CrossSection.SectionOrigin = CrossSection.CrossSectionOrigin.Interpolated;
         }
       }
     }
@@ -243,7 +243,7 @@ namespace CalviNor.Shared.Business
       {
         // Each user section starts a walk downstream; nodes filled here can later serve as end
         // sections for walks from later nodes in the list.
-        if ((Node.CrossSection.SectionOrigin == CrossSection.CrossSectionOrigin.USER_CROSS_SECTION) && (Node.DownStreamReach != null))
+        if ((Node.CrossSection.SectionOrigin == CrossSection.CrossSectionOrigin.UserDefinedNormal) && (Node.DownStreamReach != null))
         {
           NetworkReach Reach = Node.DownStreamReach;
           Int32 strahlerOrder = Reach.StrahlerOrder;
@@ -257,18 +257,18 @@ namespace CalviNor.Shared.Business
             NetworkNode RNode = DNetwork.GetNodeByID(Reach.DownStreamNodeID);
             switch (RNode.CrossSection.SectionOrigin)
             {
-              case CrossSection.CrossSectionOrigin.NONE:
+              case CrossSection.CrossSectionOrigin.Undefined:
                 TotalDist += Reach.Length;
                 break;
-              case CrossSection.CrossSectionOrigin.USER_CROSS_SECTION:
+              case CrossSection.CrossSectionOrigin.UserDefinedNormal:
                 TotalDist += Reach.Length;
                 EndNode = RNode;
                 FoundSection = true;
                 break;
-              case CrossSection.CrossSectionOrigin.USER_CROSS_SECTION_NODES:
+              case CrossSection.CrossSectionOrigin.UserDefinedSingularity:
                 TotalDist += Reach.Length;
                 break;
-              case CrossSection.CrossSectionOrigin.NODE_CROSS_SECTION_INTERPOLATED:
+              case CrossSection.CrossSectionOrigin.Interpolated:
                 TotalDist += Reach.Length;
                 EndNode = RNode;
                 FoundSection = true;
@@ -297,8 +297,8 @@ namespace CalviNor.Shared.Business
               dist += Reach.Length;
               NetworkNode RNode = DNetwork.GetNodeByID(Reach.DownStreamNodeID);
               RNode.CrossSection.SectionValues = InterpolateKnowSectionsCrossSection(Node, EndNode, TotalDist, dist);
-              RNode.CrossSection.SectionType = CrossSection.CrossSectionTypes.TABULAR;
-              RNode.CrossSection.SectionOrigin = CrossSection.CrossSectionOrigin.NODE_CROSS_SECTION_INTERPOLATED;
+              RNode.CrossSection.SectionType = CrossSection.CrossSectionTypes.Generic;
+              RNode.CrossSection.SectionOrigin = CrossSection.CrossSectionOrigin.Interpolated;
               Reach = RNode.DownStreamReach;
             }
           }
@@ -311,8 +311,8 @@ namespace CalviNor.Shared.Business
               dist += Reach.Length;
               NetworkNode RNode = DNetwork.GetNodeByID(Reach.DownStreamNodeID);
               RNode.CrossSection.SectionValues = InterpolateKnowSectionsCrossSection(Node, EndNode, TotalDist, dist);
-              RNode.CrossSection.SectionType = CrossSection.CrossSectionTypes.TABULAR;
-              RNode.CrossSection.SectionOrigin = CrossSection.CrossSectionOrigin.NODE_CROSS_SECTION_INTERPOLATED;
+              RNode.CrossSection.SectionType = CrossSection.CrossSectionTypes.Generic;
+              RNode.CrossSection.SectionOrigin = CrossSection.CrossSectionOrigin.Interpolated;
               Reach = RNode.DownStreamReach;
             }
           }

@@ -1,8 +1,5 @@
 using CalviNor.Shared.Domain;
-using CalviNor.Shared.Domain.Enumerations;
-using CalviNor.Shared.Domain.Extensions;
 using CalviNor.Utils;
-using CalviNor.Utils.HDF;
 using CalviNor.Utils.Triangulator;
 using CSharpIDW;
 using SharpMap.Data;
@@ -12,16 +9,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
-using CalviNor.Shared.Domain.Soils;
 using System.Text;
 using CalviNor.Shared.Business.Views;
-using CalviNor.Shared.Business.Threading;
 using DotSpatial.Projections;
 using GeoAPI.Geometries;
 using NetTopologySuite.Geometries;
-using BoundingBox = SharpMap.Geometries.BoundingBox;
 using System.Threading.Tasks;
-using EnvelopeIntersection = CalviNor.Shared.Domain.EnvelopeIntersection;
 
 namespace CalviNor.Shared.Business
 {
@@ -148,7 +141,7 @@ namespace CalviNor.Shared.Business
                 var nonInterPolatedPoints = CreateBaseMatrix(gridData, -99, 0);
                 // Only cells above -55 feed the IWD, which drops the marked cells and also any
                 // valid value below -55. If no cell qualifies, the IWD gets an empty point list.
-                var coordinates = gridData.MappedGridDataPoints.Where(x => x.Value > -55).Select(x => new Coordinate(x.CenterPoint.X, x.CenterPoint.Y, x.Value)).ToList();
+                var coordinates = gridData.MappedGridDataPoints.Where(x => x.Value > -55).Select(x => new CoordinateZ(x.CenterPoint.X, x.CenterPoint.Y, x.Value)).ToList<Coordinate>();
                 FillGridDataByIWD(nonInterPolatedPoints, coordinates);
 
                 Parallel.For(0, gridData.Grid.IUB, i =>
@@ -210,7 +203,7 @@ namespace CalviNor.Shared.Business
                 var nonInterPolatedPoints = CreateBaseMatrix(gridData, -99, 0);
                 // Values strictly greater than undefinedPointValue become IWD sources. This
                 // assumes that valid data lies above the undefined marker.
-                var coordinates = gridData.MappedGridDataPoints.Where(x => x.Value > undefinedPointValue).Select(x => new Coordinate(x.CenterPoint.X, x.CenterPoint.Y, x.Value)).ToList();
+                var coordinates = gridData.MappedGridDataPoints.Where(x => x.Value > undefinedPointValue).Select(x => new CoordinateZ(x.CenterPoint.X, x.CenterPoint.Y, x.Value)).ToList<Coordinate>();
                 FillGridDataByIWD(nonInterPolatedPoints, coordinates);
 
                 Parallel.For(0, gridData.Grid.IUB, i =>
@@ -638,7 +631,7 @@ namespace CalviNor.Shared.Business
                 var nonInterPolatedPoints = CreateBaseMatrix(newGridData, -99, 0);
                 // Refill sources are all mapped cells with values above -55, including cells that
                 // were interpolated bilinearly just before.
-                var coordinates = newGridData.MappedGridDataPoints.Where(x => x.Value > -55).Select(x => new Coordinate(x.CenterPoint.X, x.CenterPoint.Y, x.Value)).ToList();
+                var coordinates = newGridData.MappedGridDataPoints.Where(x => x.Value > -55).Select(x => new CoordinateZ(x.CenterPoint.X, x.CenterPoint.Y, x.Value)).ToList<Coordinate>();
                 FillGridDataByIWD(nonInterPolatedPoints, coordinates);
                 Parallel.For(0, newGridData.Grid.IUB, i =>
                 {

@@ -14,9 +14,7 @@ using NetTopologySuite.Geometries;
 using NetTopologySuite.Operation.Distance;
 using Point = NetTopologySuite.Geometries.Point;
 using CalviNor.Utils;
-using CalviNor.Utils.HDF;
 using CalviNor.Utils.NetCDF;
-using CalviNor.Utils.NetCDF.DateTimes;
 using MathNet.Numerics.Interpolation;
 using MathNet.Numerics.LinearAlgebra;
 using HDF5DotNet;
@@ -286,7 +284,7 @@ namespace CalviNor.Shared.Business
                                             coordinatesWithZValues.Last(),
                                             p.Coordinate);
 
-                                coordinatesWithZValues.Add(new Coordinate(p.X, p.Y, zCurrent));
+                                coordinatesWithZValues.Add(new CoordinateZ(p.X, p.Y, zCurrent));
                             }
 
                             // The river coordinates are merged into the same list as the polygon
@@ -355,7 +353,7 @@ namespace CalviNor.Shared.Business
             // Source cells up to 10% of the width and height beyond the new grid are also used.
             // This gives the interpolation support at the edges of the new grid.
             double spacePercentage = 10; //percentage of coords outside new envelope that should be included
-            Envelope expandedEnvelope = newGridData.Grid.Envelope.Clone();
+            Envelope expandedEnvelope = newGridData.Grid.Envelope.Copy();
             expandedEnvelope.ExpandBy((spacePercentage / 100) * expandedEnvelope.Width,
                 (spacePercentage / 100) * expandedEnvelope.Height);
 
@@ -424,7 +422,7 @@ namespace CalviNor.Shared.Business
         public static void TriangulateUndefinedToNewGridData(GridData originalGridData, GridData newGridData)
         {
             double spacePercentage = 10; //percentage of coords outside new envelope that should be included
-            Envelope expandedEnvelope = newGridData.Grid.Envelope.Clone();
+            Envelope expandedEnvelope = newGridData.Grid.Envelope.Copy();
             expandedEnvelope.ExpandBy((spacePercentage / 100) * expandedEnvelope.Width,
                 (spacePercentage / 100) * expandedEnvelope.Height);
 

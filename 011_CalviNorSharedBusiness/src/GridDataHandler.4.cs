@@ -15,10 +15,8 @@ using DotSpatial.Projections;
 
 namespace CalviNor.Shared.Business
 {
-    public static class GridDataHandler
+    public static partial class GridDataHandler
     {
-        public const double RiverNodeElev = -99;
-
         public static void ApplyMappingAndValuesToNewGridData(GridData3D originalGridData, GridData3D newGridData)
         {
             int iUB = newGridData.Grid.IUB;
@@ -182,7 +180,7 @@ namespace CalviNor.Shared.Business
         {
             // The triangulation is built before any mapping is changed, so only the originally
             // mapped cells feed it. Filled cells never feed one another.
-            Triangulator inputTriang = new Triangulator(gridData.MappedGridDataPoints.Select(x => new Coordinate(x.CenterPoint.X, x.CenterPoint.Y, x.Value)).ToList(), Double.NaN);
+            Triangulator inputTriang = new Triangulator(gridData.MappedGridDataPoints.Select(x => new CoordinateZ(x.CenterPoint.X, x.CenterPoint.Y, x.Value)).ToList<Coordinate>(), Double.NaN);
 
             foreach (GridDataPoint gridPoint in gridData.UndefinedGridDataPoints)
             {
@@ -515,7 +513,7 @@ namespace CalviNor.Shared.Business
                     ILineString segment = NetTopologySuite.Geometries.GeometryFactory.Default.CreateLineString(new Coordinate[] { ((GridPoint)previousPoint).CenterPoint.Coordinate, currentGridPoint.CenterPoint.Coordinate });
                     // Neighbours crossed by the step just taken are dropped so the walk cannot
                     // turn back onto them.
-                    foreach (var neighborToDelete in neighbors.Where(x => x.Intersects(segment)))
+                    foreach (var neighborToDelete in neighbors.Where(x => x.Polygon.Intersects(segment)))
                     {
                         mustBeChecked.Remove(neighborToDelete);
                     }                    

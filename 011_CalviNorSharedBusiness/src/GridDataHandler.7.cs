@@ -10,8 +10,6 @@ using NetTopologySuite.LinearReferencing;
 using System.Globalization;
 using System.IO;
 using NetTopologySuite.Algorithm;
-using CalviNor.Utils.Cache;
-using CalviNor.FrameworkIntegration.DAL;
 using CalviNor.Shared.DAL;
 
 namespace CalviNor.Shared.Business
@@ -183,7 +181,7 @@ namespace CalviNor.Shared.Business
 
 						var newcrosssection = new CrossSection
 						{
-							SectionType = CrossSection.CrossSectionTypes.X3PointChannel,
+							SectionType = CrossSection.CrossSectionTypes.Generic,
 							SectionValues = secWithChannel,
 							RiverIntersectionPoint = riverPoint,
 							DistanceFromRiverStart = accumulatedDistance + x

@@ -177,7 +177,7 @@ namespace CalviNor.Shared.Business
                     if (bankPoint != null)
                     {
                         // A bank cell that fell inside the burnt river area is moved to the
-                        // closest still-mapped cell whose Easting and Northing are each within 1
+                        // closest still-mapped cell whose column J and row I are each within 1
                         // of the original cell; if none qualifies, this bank is dropped for the
                         // section.
                         if (modifiedDtm.Mapping[bankPoint.I,
@@ -186,10 +186,10 @@ namespace CalviNor.Shared.Business
                             // Ties in distance keep the first candidate in MappedGridDataPoints
                             // order, because OrderBy is a stable sort.
                             GridDataPoint newGridDataPoint = modifiedDtm.MappedGridDataPoints.
-                                Where(pnt => Math.Abs(pnt.Easting -
-                                bankPoint.Easting) <= 1 &&
-                                Math.Abs(pnt.Northing -
-                                bankPoint.Northing) <= 1)
+                                Where(pnt => Math.Abs(pnt.J -
+                                bankPoint.J) <= 1 &&
+                                Math.Abs(pnt.I -
+                                bankPoint.I) <= 1)
                                 .OrderBy(pnt => bankPoint.CenterPoint.Distance(
                                 pnt.CenterPoint)).FirstOrDefault();
 
@@ -226,10 +226,10 @@ namespace CalviNor.Shared.Business
                             bankPoint.J] == false)
                         {
                             GridDataPoint newGridDataPoint = modifiedDtm.MappedGridDataPoints.
-                                Where(pnt => Math.Abs(pnt.Easting -
-                                bankPoint.Easting) <= 1 &&
-                                Math.Abs(pnt.Northing -
-                                bankPoint.Northing) <= 1)
+                                Where(pnt => Math.Abs(pnt.J -
+                                bankPoint.J) <= 1 &&
+                                Math.Abs(pnt.I -
+                                bankPoint.I) <= 1)
                                 .OrderBy(pnt => bankPoint.CenterPoint.Distance(
                                 pnt.CenterPoint)).FirstOrDefault();
 

@@ -10,7 +10,6 @@ using CalviNor.Utils;
 using System.Data;
 using CalviNor.Shared.DAL;
 using System.Runtime.Remoting.Contexts;
-using CalviNor.Shared.Constant;
 using MathNet.Numerics.LinearAlgebra;
 
 namespace CalviNor.Shared.Business
@@ -478,9 +477,9 @@ namespace CalviNor.Shared.Business
         {
             string fileName = Path.Combine(Path.GetDirectoryName(mappingFile), Path.GetFileNameWithoutExtension(mappingFile));
             EnterData enterData = new EnterData(mappingFile, FileAccess.Read, true);
-            IList<GeoAPI.Geometries.IPoint> nodes = new List<GeoAPI.Geometries.IPoint>();
-            IList<GeoAPI.Geometries.IPoint> banks = new List<GeoAPI.Geometries.IPoint>();
-            IList<GeoAPI.Geometries.IPoint> margins = new List<GeoAPI.Geometries.IPoint>();
+            IList<IPoint> nodes = new List<IPoint>();
+            IList<IPoint> banks = new List<IPoint>();
+            IList<IPoint> margins = new List<IPoint>();
             
             int grid_I = 0, grid_J = 0;
             // Blocks are read in the order node, bank, margin, which is the order they are written

@@ -2,7 +2,6 @@ using CalviNor.Shared.Domain;
 using GeoAPI.CoordinateSystems.Transformations;
 using GeoAPI.Geometries;
 using MathNet.Numerics.LinearAlgebra.Double;
-using SharpMap.CoordinateSystems;
 
 
 namespace CalviNor.Shared.Business

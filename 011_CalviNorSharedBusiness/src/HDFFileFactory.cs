@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using CalviNor.Shared.Domain;
 using System.IO;
-using CalviNor.Shared.Extensions;
-using CalviNor.Shared.HydraulicEngines;
 
 namespace CalviNor.Shared.Business
 {

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Dynamic;
 using System.Runtime.Caching;
 using HDF5DotNet;
-using CalviNor.Utils.HDF;
 using CalviNor.Utils.NetCDF;
 using CalviNor.Utils;
 using CalviNor.Shared.Domain;
@@ -15,7 +14,6 @@ using DotSpatial.Projections;
 using GeoAPI.Geometries;
 using NetTopologySuite.Geometries;
 using Point = NetTopologySuite.Geometries.Point;
-using Coordinate = GeoAPI.Geometries.Coordinate;
 
 namespace CalviNor.Shared.Business
 {
@@ -85,7 +83,7 @@ namespace CalviNor.Shared.Business
                                 {
                                     IPoint particle;
 
-                                    if (config.CutDirection == VerticalCutConfiguration.VerticalCutDirectionTypes.XAxis)
+                                    if (config.CutDirection == VerticalCutConfiguration.VerticalCutDirections.AxisX)
                                     {
                                         // Only the chosen horizontal component of the reprojected
                                         // coordinate is kept; Z is multiplied by

@@ -16,7 +16,6 @@ namespace CalviNor.Shared.Business
     using System.IO;
     using CalviNor.Shared.DAL;
 
-    using Coordinate = GeoAPI.Geometries.Coordinate;
 
     /// <summary>
     /// The HDF file generator.
@@ -262,7 +261,7 @@ namespace CalviNor.Shared.Business
                 // so source points just outside the target still take part in point-based
                 // interpolation. For example, a 200 × 100 envelope grows by 20 and 10.
                 double percentage = 10;
-                Envelope expandedEnvelope = destinationGrid.Grid.Envelope.Clone();
+                Envelope expandedEnvelope = destinationGrid.Grid.Envelope.Copy();
                 expandedEnvelope.ExpandBy(
                     (percentage / 100) * expandedEnvelope.Width,
                     (percentage / 100) * expandedEnvelope.Height);
@@ -460,7 +459,7 @@ namespace CalviNor.Shared.Business
                                         /*Only interpolate points for the expanded enevelope area*/
                                         if (gridData3D.Mapping[i, j, k] && expandedEnvelope.Contains(center))
                                         {
-                                            valuesToInterpolate.Add(new Coordinate(center.X, center.Y,
+                                            valuesToInterpolate.Add(new NetTopologySuite.Geometries.CoordinateZ(center.X, center.Y,
                                                 gridData3D.Values[i, j, k]));
                                         }
                                     }
@@ -595,7 +594,7 @@ namespace CalviNor.Shared.Business
                                                     /*Only interpolate points for the expanded enevelope area*/
                                                     if (gridData3D.Mapping[z, j, currentSigmaLayer] && expandedEnvelope.Contains(center))
                                                     {
-                                                        valuesToInterpolate.Add(new Coordinate(center.X, center.Y,
+                                                        valuesToInterpolate.Add(new NetTopologySuite.Geometries.CoordinateZ(center.X, center.Y,
                                                             gridData3D.Values[z, j, k]));
                                                     }
 

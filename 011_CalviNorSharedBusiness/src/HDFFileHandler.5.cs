@@ -257,7 +257,7 @@ namespace CalviNor.Shared.Business
         /// the instant of the X dataset.
         /// </summary>
         public static CalviNor.Shared.Domain.TimeSeries GetFlowThroughSection(CalviNor.Shared.Domain.GridBasedHDFFile HDFFile, CalviNor.Shared.Domain.Parameter ParamX,
-            CalviNor.Shared.Domain.Parameter ParamY, GeoAPI.Geometries.ILineString Line)
+            CalviNor.Shared.Domain.Parameter ParamY, ILineString Line)
         {
             var FlowSerie = new CalviNor.Shared.Domain.TimeSeries(ParameterManager.Instance.GetByName("Flow"), Line.Centroid);
 
@@ -282,9 +282,9 @@ namespace CalviNor.Shared.Business
         /// the crossed length divided by the cell's smaller side, capped at 1. For example, 50 m
         /// inside a 100 by 200 cell adds half that cell's speed.
         /// </summary>
-        private static double FlowThroughSection(CalviNor.Shared.Domain.GridData FlowU, CalviNor.Shared.Domain.GridData FlowV, GeoAPI.Geometries.ILineString LineString)
+        private static double FlowThroughSection(CalviNor.Shared.Domain.GridData FlowU, CalviNor.Shared.Domain.GridData FlowV, ILineString LineString)
         {
-            IList<GeoAPI.Geometries.IPolygon> CrossedPolygons = new List<GeoAPI.Geometries.IPolygon>();
+            IList<IPolygon> CrossedPolygons = new List<IPolygon>();
             // Every cell is tested against the line, so the cost grows with grid size. Null
             // polygons are skipped.
             for (var i = 0; i < FlowU.Grid.IUB; i++)
@@ -306,9 +306,9 @@ namespace CalviNor.Shared.Business
                 var Intersection = Item.Intersection(LineString);
                 // Only single-line intersections count. A cell touched at a point, or cut into
                 // several pieces, adds nothing.
-                if (Intersection is GeoAPI.Geometries.ILineString)
+                if (Intersection is ILineString)
                 {
-                    GeoAPI.Geometries.ILineString Ls = (Intersection as NetTopologySuite.Geometries.LineString);
+                    ILineString Ls = (Intersection as NetTopologySuite.Geometries.LineString);
                     // The cell is located from the centroid of the crossed segment, not from the
                     // polygon itself.
                     var Position = FlowU.Grid.GetGridPoint(Ls.Centroid);

@@ -1,7 +1,6 @@
 using CalviNor.Shared.Business.Views;
 using CalviNor.Shared.Domain;
 using CalviNor.Utils;
-using CalviNor.Utils.HDF;
 using CalviNor.Utils.NetCDF;
 using GeoAPI.Geometries;
 using MathNet.Numerics.LinearAlgebra.Double;
@@ -12,9 +11,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using CoordinateSystem = CalviNor.Shared.Domain.CoordinateSystem;
 using GeometryFactory = NetTopologySuite.Geometries.GeometryFactory;
-using CalviNor.Shared.DAL.PortSAF;
 
 namespace CalviNor.Shared.Business
 {

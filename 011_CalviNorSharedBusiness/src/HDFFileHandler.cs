@@ -96,7 +96,7 @@ namespace CalviNor.Shared.Business
                 gridBasedHDFFile = new GridBasedHDFFile()
                 {
                     Path = fileName,
-                    Grid = new Grid { GridType = Grid.GridTypes.GridData }
+                    Grid = new Grid { GridType = Grid.GridTypes.Generic }
                 };
 
                 try
@@ -163,7 +163,7 @@ namespace CalviNor.Shared.Business
                 gridBasedHDFFile = new GridBasedHDFFile()
                 {
                     Path = fileName,
-                    Grid = new Grid { GridType = Grid.GridTypes.GridData }
+                    Grid = new Grid { GridType = Grid.GridTypes.Generic }
                 };
 
                 try

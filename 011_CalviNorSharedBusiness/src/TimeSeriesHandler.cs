@@ -721,7 +721,7 @@ namespace CalviNor.Shared.Business
         }
         public static TimeSeries CreateTimeSeriesFromPattern(DateTime start, DateTime end, double baseFactor, Pattern hourlyPattern, Pattern dailyPattern, Pattern monthlyPattern)
         {
-            TimeSeries result = new TimeSeries(ParameterManager.Instance.GetByName("Pattern"), TimeSeries.TimeSeriesTypes.Monitoring);
+            TimeSeries result = new TimeSeries(ParameterManager.Instance.GetByName("Pattern"), TimeSeries.TimeSeriesTypes.NotDefine);
 
             for (DateTime instant = start; instant <= end; instant = instant.AddHours(1))
             {
@@ -735,7 +735,7 @@ namespace CalviNor.Shared.Business
 
         public static TimeSeries CreateConstantTimeSeries(DateTime start, DateTime end, Parameter parameter, double constantValue)
         {
-            TimeSeries result = new TimeSeries(parameter, TimeSeries.TimeSeriesTypes.Monitoring);
+            TimeSeries result = new TimeSeries(parameter, TimeSeries.TimeSeriesTypes.NotDefine);
 
             for (DateTime instant = start; instant <= end; instant = instant.AddHours(1))
             {
@@ -827,11 +827,11 @@ namespace CalviNor.Shared.Business
                             subSerieOperation = subSerie.Average(x => x.Value);
                             break;
 
-                        case Pattern.PatternOperation.Max:
+                        case Pattern.PatternOperation.Maximum:
                             subSerieOperation = subSerie.Max(x => x.Value);
                             break;
 
-                        case Pattern.PatternOperation.Min:
+                        case Pattern.PatternOperation.Minimum:
                             subSerieOperation = subSerie.Min(x => x.Value);
                             break;
 
