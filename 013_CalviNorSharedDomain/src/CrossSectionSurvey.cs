@@ -85,7 +85,7 @@ namespace CalviNor.Shared.Domain
         /// Returns null when the survey is empty; on equal distances the earlier section wins
         /// because the comparison is strict.
         /// </summary>
-        public MeasuredCrossSection GetNearestSection(GeoAPI.Geometries.IPoint Point1)
+        public MeasuredCrossSection GetNearestSection(IPoint Point1)
         {
             MeasuredCrossSection ResultSection = null;
 

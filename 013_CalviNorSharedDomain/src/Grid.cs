@@ -1191,7 +1191,7 @@ namespace CalviNor.Shared.Domain
 
             // A coordinate holding NaN reports itself as empty, so any cell with an undefined
             // corner gives null instead of a polygon.
-            if (cArr.Any(x => x.IsEmpty()))
+            if (cArr.Any(x => double.IsNaN(x.X) || double.IsNaN(x.Y)))
             {
                 return null;
             }
@@ -1219,7 +1219,7 @@ namespace CalviNor.Shared.Domain
             cArr[3] = new Coordinate(this.connectionX[i1, j2], this.connectionY[i1, j2]);
             cArr[4] = new Coordinate(this.connectionX[i1, j1], this.connectionY[i1, j1]);
 
-            if (cArr.Any(x => x.IsEmpty()))
+            if (cArr.Any(x => double.IsNaN(x.X) || double.IsNaN(x.Y)))
             {
                 return null;
             }

@@ -423,7 +423,7 @@ namespace CalviNor.Shared.Domain
         /// that cell's value. An unmapped cell returns the fill value; a point off the grid returns
         /// double.MinValue.
         /// </summary>
-        public double GetInterpolatedValue(GeoAPI.Geometries.IPoint centerPoint, GridPoint gp = null)
+        public double GetInterpolatedValue(IPoint centerPoint, GridPoint gp = null)
         {
             if (gp == null)
                 gp = this.Grid.GetGridPoint(centerPoint);
@@ -467,7 +467,7 @@ namespace CalviNor.Shared.Domain
             return double.MinValue;
         }
 
-        public double GetMaxValueInPolygon(GeoAPI.Geometries.IPolygon polygon)
+        public double GetMaxValueInPolygon(IPolygon polygon)
         {
             // Returns double.MaxValue when no mapped cell center is inside the polygon.
             double value = double.MaxValue;

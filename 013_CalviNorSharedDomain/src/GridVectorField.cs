@@ -1,4 +1,3 @@
-using Generic.Interfaces;
 using System;
 using System.Threading.Tasks;
 

@@ -441,7 +441,7 @@ namespace CalviNor.Shared.Domain
         /// Writes one parameter. Times become seconds after the earliest instant, and that instant
         /// is written as SERIE_INITIAL_DATA. An empty SeriesValues throws when index 0 is read.
         /// </summary>
-        public static void WriteTimeSeries(String MonitoringStationName, GeoAPI.Geometries.IPoint Localization, Parameter Parameter,  String ModelDomain, IList<TimeSeriesValue> SeriesValues, String FileName)
+        public static void WriteTimeSeries(String MonitoringStationName, IPoint Localization, Parameter Parameter,  String ModelDomain, IList<TimeSeriesValue> SeriesValues, String FileName)
         {
             SeriesValues = SeriesValues.OrderBy(x => x.Instant).ToList();
             EnterData enterData = new EnterData(FileName, FileAccess.Write, true);
@@ -485,7 +485,7 @@ namespace CalviNor.Shared.Domain
         /// Writes a cyclic monthly series. Row i is month offset i from 1900-01-01. Every series
         /// must have at least as many values as the first one.
         /// </summary>
-        public static void WriteTimeSeriesCyclicMonth(String MonitoringStationName, GeoAPI.Geometries.IPoint Localization, String ModelDomain, IList<String> names, IList<TimeSeries> timeSeries, String FileName)
+        public static void WriteTimeSeriesCyclicMonth(String MonitoringStationName, IPoint Localization, String ModelDomain, IList<String> names, IList<TimeSeries> timeSeries, String FileName)
         {
             
             EnterData enterData = new EnterData(FileName, FileAccess.Write, true);
@@ -544,7 +544,7 @@ namespace CalviNor.Shared.Domain
         /// Columns are aligned by index, and the times are taken from the first series only. The
         /// other series must match its length and instants.
         /// </summary>
-        public static void WriteTimeSeries(String MonitoringStationName, GeoAPI.Geometries.IPoint Localization,   String ModelDomain, IList<String> names, IList<TimeSeries> timeSeries,   String FileName)
+        public static void WriteTimeSeries(String MonitoringStationName, IPoint Localization,   String ModelDomain, IList<String> names, IList<TimeSeries> timeSeries,   String FileName)
         {
             EnterData enterData = new EnterData(FileName, FileAccess.Write, true);
             enterData.WriteLine("TIME_UNITS", "SECONDS");
@@ -598,7 +598,7 @@ namespace CalviNor.Shared.Domain
         /// <summary>
         /// Dictionary entries are added in enumeration order, with no sorting.
         /// </summary>
-        public static void WriteTimeSeries(String MonitoringStationName, GeoAPI.Geometries.IPoint Localization, String ModelDomain, IList<string> names, IList<Dictionary<DateTime, double>> timeSeries, string FileName)
+        public static void WriteTimeSeries(String MonitoringStationName, IPoint Localization, String ModelDomain, IList<string> names, IList<Dictionary<DateTime, double>> timeSeries, string FileName)
         {
             IList<TimeSeries> result = new List<TimeSeries>();
             foreach (Dictionary<DateTime,double> dict in timeSeries)

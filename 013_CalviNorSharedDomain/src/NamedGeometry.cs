@@ -20,7 +20,7 @@ namespace CalviNor.Shared.Domain
         public string ExternalID { get; set; }
 
         [System.Xml.Serialization.XmlIgnore]
-        public GeoAPI.Geometries.IGeometry Geometry { get; set; }
+        public IGeometry Geometry { get; set; }
         public string GeometryWKT
         {
             get 
@@ -54,13 +54,13 @@ namespace CalviNor.Shared.Domain
         public NamedGeometry()
         { }
 
-        public NamedGeometry(string Name, GeoAPI.Geometries.IGeometry Geometry)
+        public NamedGeometry(string Name, IGeometry Geometry)
         {
             this.Name = Name;
             this.Geometry = Geometry;
         }
 
-        public NamedGeometry(string name, GeoAPI.Geometries.IGeometry geometry, string externalID)
+        public NamedGeometry(string name, IGeometry geometry, string externalID)
         {
             this.Name = name;
             this.Geometry = geometry;

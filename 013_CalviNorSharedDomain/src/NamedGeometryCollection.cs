@@ -415,7 +415,7 @@ namespace CalviNor.Shared.Domain
                     {
                         double z = Convert.ToDouble(fields[2], nfi);
 
-                        c[i] = new Coordinate(x, y, z);
+                        c[i] = new CoordinateZ(x, y, z);
                     }
                     else
                     {
@@ -479,13 +479,13 @@ namespace CalviNor.Shared.Domain
                         z = Convert.ToDouble(fields[2], nfi);
                     }
 
-                    c.Add(new Coordinate(x, y, z));
+                    c.Add(new CoordinateZ(x, y, z));
                     i++;
                 }
 
                 // Close polygon
                 if (c[0].X != c[c.Count - 1].X || c[0].Y != c[c.Count - 1].Y )
-                    c.Add(new Coordinate(c[0].X, c[0].Y, c[0].Z));
+                    c.Add(new CoordinateZ(c[0].X, c[0].Y, c[0].Z));
 
 
                 // NetTopologySuite's LinearRing needs a closed ring of at least four points, so a

@@ -1,6 +1,5 @@
 using CalviNor.Utils.HDF;
 using GeoAPI.Geometries;
-using Generic.Interfaces;
 using NetTopologySuite.Geometries;
 using System;
 using System.Collections.Generic;
@@ -278,11 +277,11 @@ namespace CalviNor.Shared.Domain
             get
             {
                 
-                return (Location as GeoAPI.Geometries.IPoint).X;
+                return (Location as IPoint).X;
             }
             set
             {
-                (this.Location as GeoAPI.Geometries.IPoint).X = value;
+                (this.Location as IPoint).X = value;
             }
         }
 
@@ -308,11 +307,11 @@ namespace CalviNor.Shared.Domain
         {
             get
             {
-                return (Location as GeoAPI.Geometries.IPoint).Y;
+                return (Location as IPoint).Y;
             }
             set
             {
-                (Location as GeoAPI.Geometries.IPoint).Y = value;
+                (Location as IPoint).Y = value;
             }
         }
 
@@ -322,7 +321,7 @@ namespace CalviNor.Shared.Domain
         {
             get
             {
-                GeoAPI.Geometries.IPoint point = this.Location as GeoAPI.Geometries.IPoint;
+                IPoint point = this.Location as IPoint;
                 // A 2D point reports Z as NaN, and Depth returns 0 in that case.
                 if (double.IsNaN(point.Z))
                     return 0;
@@ -330,7 +329,7 @@ namespace CalviNor.Shared.Domain
             }
             set
             {
-                (Location as GeoAPI.Geometries.IPoint).Z = value;
+                (Location as IPoint).Z = value;
             }
         }
 

@@ -23,7 +23,7 @@ namespace CalviNor.Shared.Domain
         [DisplayName("TimeSeries File")]
         [Description("A timeSeries file defining the values for this proerty")]
         [Generic.Interfaces.PathEditor.OfdParams("SRM Files (*.sr*)|*.sr*", "Select the TimeSeries file")]
-        [Editor(typeof(Generic.Interfaces.PathEditor), typeof(UITypeEditor))]
+        [Editor(typeof(Generic.Interfaces.PathEditor.PathEditor), typeof(UITypeEditor))]
         public virtual string TimeSeriesFilePath { get; set; }
 
         /// <summary>

@@ -5,8 +5,6 @@ using NetTopologySuite.Geometries;
 using System.Runtime.Serialization;
 using System.Drawing.Design;
 using GeoAPI.CoordinateSystems.Transformations;
-using SharpMap.CoordinateSystems.Transformations;
-using SharpMap.Converters.WellKnownText;
 using GeoAPI.CoordinateSystems;
 using DotSpatial.Projections;
 
