@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using CalviNor.OpenMI.Wrapper.Swmm;
+using Xunit;
+
+namespace CalviNor.OpenMI.Tests
+{
+    public class SwmmEngineTests
+    {
+        [Fact]
+        public void Engine_RunsStepByStep_WithNodeQueriesAndSetters()
+        {
+            string dir = SwmmInput.NewFolder();
+            string inp = Path.Combine(dir, "swmm.inp");
+            File.WriteAllText(inp, SwmmInput.Network);
+            SWMMEngineDotNetAccess engine = new SWMMEngineDotNetAccess();
+
+            engine.Initialize(dir, inp, Path.Combine(dir, "swmm.rpt"), Path.Combine(dir, "swmm.swm"));
+
+            Assert.Equal(new DateTime(2020, 1, 1, 0, 0, 0), engine.GetStartInstant());
+            Assert.Equal(new DateTime(2020, 1, 1, 1, 0, 0), engine.GetStopInstant());
+            Assert.Equal(30, engine.GetTimeStep());
+            Assert.Equal(3, engine.GetNumberOfNodes());
+            Assert.Equal(1, engine.GetNumberOfOutfalls());
+            Assert.Equal("J2", engine.GetNodeNameByID(1).Trim());
+            Assert.Equal(1, engine.GetNodeTypeByID(2));
+            Assert.Equal(15, engine.GetNodeXCoordinate(1));
+
+            engine.SetStormWaterPotentialInflow(0, 0.01);
+            engine.PerformTimeStep();
+            engine.PerformTimeStep();
+            Assert.Equal(new DateTime(2020, 1, 1, 0, 1, 0), engine.GetCurrentTime());
+            Assert.Equal(0.01, engine.GetPondedInflowByID(0), 6);
+            Assert.True(engine.GetOutflowByID(2) > 0);
+            Assert.Equal(8, engine.GetLevelByID(2));
+
+            // The flow taken in at J1 leaves the system at the outfall.
+            while (engine.GetCurrentTime() < engine.GetStopInstant()) engine.PerformTimeStep();
+            engine.Finish();
+
+            Assert.Contains("J1", File.ReadAllText(Path.Combine(dir, "swmm.rpt")));
+            Assert.True(new FileInfo(Path.Combine(dir, "swmm.swm")).Length > 0);
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void Engine_RunSimulation_WritesOutputs_AndBadInputThrows()
+        {
+            string dir = SwmmInput.NewFolder();
+            string inp = Path.Combine(dir, "swmm.inp");
+            File.WriteAllText(inp, SwmmInput.Network);
+            SWMMEngineDotNetAccess engine = new SWMMEngineDotNetAccess();
+
+            engine.RunSimulation(inp, Path.Combine(dir, "a.rpt"), Path.Combine(dir, "a.out"));
+            Assert.True(File.Exists(Path.Combine(dir, "a.out")));
+
+            // A failed open leaves the working directory switched (the wrapper skips its restore).
+            string cwd = Environment.CurrentDirectory;
+            Assert.Throws<Exception>(() => engine.Initialize(dir, Path.Combine(dir, "missing.inp"), Path.Combine(dir, "b.rpt"), Path.Combine(dir, "b.out")));
+            Assert.Equal(new DirectoryInfo(dir).FullName, new DirectoryInfo(Environment.CurrentDirectory).FullName);
+            Environment.CurrentDirectory = cwd;
+            Directory.Delete(dir, true);
+        }
+    }
+}
