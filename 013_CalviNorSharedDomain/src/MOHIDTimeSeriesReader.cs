@@ -359,6 +359,7 @@ namespace CalviNor.Shared.Domain
         {
             List<Parameter> toReturn = new List<Parameter>();
 
+            myEnterData.RewindBuffer();
             int Start = -99;
             int End = -99;
             if (myEnterData.ExtractBlock("<BeginTimeSerie>", "<EndTimeSerie>"))
