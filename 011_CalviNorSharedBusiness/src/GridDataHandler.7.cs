@@ -213,7 +213,7 @@ namespace CalviNor.Shared.Business
 			allCoordinates.Add(allCoordinates.First());
 			IPolygon riverAreaPolygon =
 				GeometryFactory.Default.CreatePolygon(allCoordinates.ToArray());
-			var all = GeometryFactory.Default.CreateMultiPoint(allCoordinates.ToArray());
+			var all = GeometryFactory.Default.CreateMultiPointFromCoords(allCoordinates.ToArray());
 			var areaPoly = new NamedGeometryCollection();
 			areaPoly.AddNamedGeometry(new NamedGeometry("RiverPolygon", riverAreaPolygon));
 			areaPoly.Proj4String = dtm.Grid.ProjProjectionString;
@@ -251,7 +251,7 @@ namespace CalviNor.Shared.Business
 					{
 						var closestGridPoint =
 							newDtm.MappedGridDataPoints.Where(g => g.Value > 0)
-								.OrderBy(g => g.CenterPoint.Distance(cs.SectionValues.First().Coordinate))
+								.OrderBy(g => g.CenterPoint.Coordinate.Distance(cs.SectionValues.First().Coordinate))
 								.FirstOrDefault();
 
 						gp = closestGridPoint != null
@@ -271,7 +271,7 @@ namespace CalviNor.Shared.Business
 					{
 						var closestGridPoint =
 							newDtm.MappedGridDataPoints.Where(g => g.Value > 0)
-								.OrderBy(g => g.CenterPoint.Distance(cs.SectionValues.Last().Coordinate))
+								.OrderBy(g => g.CenterPoint.Coordinate.Distance(cs.SectionValues.Last().Coordinate))
 								.FirstOrDefault();
 
 						gp = closestGridPoint != null

@@ -50,7 +50,7 @@ namespace CalviNor.Shared.Business
                             latValues = reader.GetVariableVector("lat");
                         longValues = longValues.OrderBy(x => x).ToList();
                         latValues = latValues.OrderBy(x => x).ToList();
-                        Grid tempGrid = Grid.BuildFromCenterCoordinates(longValues, latValues, 4);
+                        Grid tempGrid = Grid.BuildFromCenterCoordinates(longValues, latValues, 4, null);
                         //get the time values
                         IList<double> tempValuesTime = reader.GetVariableVector("time_counter");
                         if (tempValuesTime.Count == 0)
@@ -326,7 +326,7 @@ namespace CalviNor.Shared.Business
                     longValues = longValues.OrderBy(x => x).ToList();
                     latValues = latValues.OrderBy(x => x).ToList();
                     //create grid
-                    Grid grid = Grid.BuildFromCenterCoordinates(longValues, latValues, 4);
+                    Grid grid = Grid.BuildFromCenterCoordinates(longValues, latValues, 4, null);
 
                     // This fills dateTimeValues, which sets the number and order of instants
                     // written for every variable.

@@ -55,7 +55,7 @@ namespace CalviNor.Shared.Business
 
                     // Every grid-filling loop below reads values in i-outer, j-inner order, so the
                     // file's storage order has to match that nesting.
-                    var landGrid = Grid.BuildFromCenterCoordinates(longitudes, latitudes, 4);
+                    var landGrid = Grid.BuildFromCenterCoordinates(longitudes, latitudes, 4, null);
 
                     // Instants must be loaded before the 3D writer is started, because their count
                     // is passed as fixedKGridDim.
@@ -490,7 +490,7 @@ namespace CalviNor.Shared.Business
                         longitudes = longitudes.OrderBy(x => x).ToList();
                         latitudes = latitudes.OrderBy(x => x).ToList();
 
-                        grid = Grid.BuildFromCenterCoordinates(longitudes, latitudes, 4);
+                        grid = Grid.BuildFromCenterCoordinates(longitudes, latitudes, 4, null);
                     }
                     else if (puertosShape.Length == 2)
                     {
@@ -843,7 +843,7 @@ namespace CalviNor.Shared.Business
                 var sortedLongitudes = longitudes.OrderBy(x => x).ToList();
                 latitudes = latitudes.OrderBy(x => x).ToList();
 
-                grid = Grid.BuildFromCenterCoordinates(sortedLongitudes, latitudes, 4);
+                grid = Grid.BuildFromCenterCoordinates(sortedLongitudes, latitudes, 4, null);
 
                 GetTimesFromNetcdfFile(netCdfReader, instants);
 

@@ -333,6 +333,11 @@ namespace CalviNor.Shared.Business
 
         #region Iterate
 
+        private static void GetHDFDataSetsFromFile(HDFFile hdfFile, HDFReader HR, string RootGroupName)
+        {
+            GetHDFDataSetsFromFile(hdfFile, HR, RootGroupName, true, true, true);
+        }
+
         private static void GetHDFDataSetsFromFile(HDFFile hdfFile, HDFReader HR, string RootGroupName, bool include1D, bool include2D, bool include3D)
         {
             lock (HDFReader.HdfLocker)

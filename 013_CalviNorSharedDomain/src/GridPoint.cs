@@ -65,6 +65,14 @@ namespace CalviNor.Shared.Domain
             K = 1;
         }
 
+        /// <summary>
+        /// True for any of the 8 cells around this one (same layer ignored).
+        /// </summary>
+        public bool IsNearNeighbor(GridPoint other)
+        {
+            return other != null && System.Math.Abs(other.I - I) <= 1 && System.Math.Abs(other.J - J) <= 1 && !(other.I == I && other.J == J);
+        }
+
         public override bool Equals(object obj)
         {
             if (obj == null)
