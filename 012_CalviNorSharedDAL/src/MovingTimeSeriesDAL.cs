@@ -91,11 +91,11 @@ namespace CalviNor.Shared.DAL
         }
 
         /// <summary>
-        /// The comparison is strict. A series whose DataSetInstant equals the instant is kept.
+        /// The comparison is strict. A series whose Date equals the instant is kept.
         /// </summary>
         public int DeleteBeforeInstant(DateTime instant)
         {
-            string query = "delete MovingTimeSeries where DataSetInstant < :instant";
+            string query = "delete MovingTimeSeries where Date < :instant";
             int count = Scope.Session.CreateQuery(query)
                 .SetDateTime("instant", instant)
                 .ExecuteUpdate();

@@ -89,13 +89,12 @@ namespace CalviNor.Shared.DAL
         }
 
         /// <summary>
-        /// The implicit join through MovingTimeSeries is turned into a subquery in the delete
-        /// statement. Run this before MovingTimeSeriesDAL.DeleteByMonitoringStation so that the
+        /// The series of the station are selected by a subquery in the delete statement. Run this before MovingTimeSeriesDAL.DeleteByMonitoringStation so that the
         /// parent rows still exist.
         /// </summary>
         public int DeleteByMonitoringStation(MonitoringStation monitoringStation)
         {
-            string query = "delete MovingTimeSeriesValue where MovingTimeSeries.MonitoringStation = :MonitoringStation";
+            string query = "delete MovingTimeSeriesValue where MovingTimeSeries.id in (select MTS.id from MovingTimeSeries MTS where MTS.MonitoringStation = :MonitoringStation)";
             int count = Scope.Session.CreateQuery(query)
                 .SetEntity("MonitoringStation", monitoringStation)
                 .ExecuteUpdate();
@@ -107,7 +106,7 @@ namespace CalviNor.Shared.DAL
         /// </summary>
         public int DeleteBeforeInstant(DateTime instant)
         {
-            string query = "delete MovingTimeSeriesValue where Instant < :instant";
+            string query = "delete MovingTimeSeriesValue where DateTime < :instant";
             int count = Scope.Session.CreateQuery(query)
                 .SetDateTime("instant", instant)
                 .ExecuteUpdate();

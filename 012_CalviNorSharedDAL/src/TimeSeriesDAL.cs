@@ -7,7 +7,6 @@ using System.Linq;
 using NHibernate;
 using NHibernate.Criterion;
 using NHibernate.Transform;
-using NHibernate.SqlCommand;
 using NHibernate.Type;
 
 using PT.FrameworkIntegration.DAL;
@@ -208,7 +207,7 @@ namespace CalviNor.Shared.DAL
         /// <returns>IList<TimeSeries></returns>
         public IList<TimeSeries> GetAllWithStationName()
         {
-            string queryString = "from TimeSeries TS join fetch TS.MonitoringStation.Name";
+            string queryString = "from TimeSeries TS join fetch TS.MonitoringStation";
 
             return Scope.Session.CreateQuery(queryString)
                                 .List<TimeSeries>();

@@ -179,7 +179,7 @@ namespace CalviNor.Shared.DAL
         /// </summary>
         public int DeleteByMonitoringStation(MonitoringStation monitoringStation)
         {
-            string queryString = "delete TimeSeriesValue where TimeSeries.MonitoringStation = :MonitoringStation";
+            string queryString = "delete TimeSeriesValue where TimeSeries.id in (select TS.id from TimeSeries TS where TS.MonitoringStation = :MonitoringStation)";
             return Scope.Session.CreateQuery(queryString)
                                 .SetEntity("MonitoringStation", monitoringStation)
                                 .ExecuteUpdate();

@@ -59,14 +59,18 @@ namespace CalviNor.BDManager
             }
         }
 
-        /// <summary>The domain assemblies present in this assembly's folder.</summary>
+        /// <summary>
+        /// The domain assemblies present in the folder BDManagerBaseClass loads this assembly from,
+        /// loaded by name so that they are the same assemblies the program uses.
+        /// </summary>
         private static List<Assembly> DomainAssemblies()
         {
-            string directory = Path.GetDirectoryName(typeof(BDManagerBaseClassNH).Assembly.Location);
+            string directory = AppDomain.CurrentDomain.RelativeSearchPath;
+            if (string.IsNullOrEmpty(directory))
+                directory = AppDomain.CurrentDomain.BaseDirectory;
             return DomainAssemblyNames
-                .Select(name => Path.Combine(directory, name + ".dll"))
-                .Where(File.Exists)
-                .Select(Assembly.LoadFrom)
+                .Where(name => File.Exists(Path.Combine(directory, name + ".dll")))
+                .Select(name => Assembly.Load(name))
                 .ToList();
         }
 

@@ -1,0 +1,9 @@
+// The program's own interface, missing from the first commit: the contract of the action servers DAL,
+// which adds nothing to the DALBase operations.
+using PT.FrameworkIntegration.DAL;
+using CalviNor.Shared.Domain;
+
+namespace CalviNor.Shared.DAL
+{
+    public interface IActionServerDAL : IDALBase<ActionServer> { }
+}
