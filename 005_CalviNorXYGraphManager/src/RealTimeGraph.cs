@@ -32,7 +32,7 @@ namespace CalviNor.XYGraph.Manager
                 using (ISessionScope scope = BDManagerBaseClass.Instance.NewISessionScope(false))
                 {
                     var sdal = new CalviNor.Shared.DAL.SharedDAL(scope);
-                    MeasuredSeries = sdal.TimeSeries.GetByID(value);
+                    MeasuredSeries = sdal.TimeSeries.GetByID(value, "Values", "MonitoringStation");
                 }
             }
         }
@@ -54,7 +54,7 @@ namespace CalviNor.XYGraph.Manager
                 using (ISessionScope scope = BDManagerBaseClass.Instance.NewISessionScope(false))
                 {
                     var sdal = new CalviNor.Shared.DAL.SharedDAL(scope);
-                    ModelledSeries = sdal.TimeSeries.GetByID(value);
+                    ModelledSeries = sdal.TimeSeries.GetByID(value, "Values", "MonitoringStation");
                 }
             }
         }
