@@ -93,6 +93,9 @@ namespace SharpMap.Data.Providers
             while (reader.Read(out bool deleted))
             {
                 var g = reader.Geometry;
+                // As SharpMap reads them: a one-part polyline or polygon is a LineString or Polygon.
+                if ((g is IMultiLineString || g is IMultiPolygon) && g.NumGeometries == 1)
+                    g = g.GetGeometryN(0);
                 if (deleted || g == null || g.IsEmpty || !box.Intersects(g.EnvelopeInternal))
                     continue;
                 if (geom != null && !geom.Intersects(g))
