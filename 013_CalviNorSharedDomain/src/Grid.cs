@@ -2090,9 +2090,9 @@ namespace CalviNor.Shared.Domain
                         deltaY /= Math.Cos(gridAngRad);
                     }
 
-                    // The child bounds are the parent bound counts times the split. Example:
-                    // parent upper bounds jlb 0 and jub 10 with dxSplit 2 give 22.
-                    g = BuildConstantGrid(originalGrid.ConnectionX[ilb, jlb], originalGrid.ConnectionY[ilb, jlb], originalGrid.GridAngle, deltaX, deltaY, (jub - jlb + 1) * dxSplit, (iub - ilb + 1) * dySplit, originalGrid.Coord_tip, originalGrid.ProjProjectionString, originalGrid.UtmZone);
+                    // The child bounds are the parent cell counts times the split. Example:
+                    // parent bounds jlb 0 and jub 10 (10 cells) with dxSplit 2 give 20.
+                    g = BuildConstantGrid(originalGrid.ConnectionX[ilb, jlb], originalGrid.ConnectionY[ilb, jlb], originalGrid.GridAngle, deltaX, deltaY, (jub - jlb) * dxSplit, (iub - ilb) * dySplit, originalGrid.Coord_tip, originalGrid.ProjProjectionString, originalGrid.UtmZone);
 
                     break;
                 case GridTypes.FromVector:
@@ -2106,7 +2106,7 @@ namespace CalviNor.Shared.Domain
                     // of 30 with a split of 3 adds offsets 10, 20 and 30 past the running total.
                     // For rotated grids the true edge length is used, because the vectors are
                     // rotated again when the grid is built.
-                    for (int j = jlb; j <= jub; j++)
+                    for (int j = jlb; j < jub; j++)
                     {
                         double tempDeltaX = (originalGrid.ConnectionX[ilb, j + 1] - originalGrid.ConnectionX[ilb, j]) / Convert.ToDouble(dxSplit);
 
@@ -2125,7 +2125,7 @@ namespace CalviNor.Shared.Domain
 
                     vectorY.Add(0);
                     accum = 0;
-                    for (int i = ilb; i <= iub; i++)
+                    for (int i = ilb; i < iub; i++)
                     {
                         double tempDeltaY = (originalGrid.ConnectionY[i + 1, jlb] - originalGrid.ConnectionY[i, jlb]) / Convert.ToDouble(dySplit);
 
