@@ -1235,7 +1235,7 @@ namespace CalviNor.Shared.Domain
         /// <returns>The correspondent Point for the grid index i,j</returns>
         public IPoint CenterPoint(int i, int j)
         {
-            return new NetTopologySuite.Geometries.Point(GetCenter(i, j));
+            return new NetTopologySuite.Geometries.Point(new NetTopologySuite.Geometries.CoordinateZ(GetCenter(i, j)));
         }
 
         /// <summary>
