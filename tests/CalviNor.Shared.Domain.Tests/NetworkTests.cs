@@ -1,0 +1,62 @@
+using System.Linq;
+using System.Text;
+using CalviNor.Shared.Domain;
+using NetTopologySuite.Geometries;
+using Xunit;
+
+namespace CalviNor.Shared.Domain.Tests
+{
+    public class NetworkTests
+    {
+        // Headwaters 1, 2 and 4 (base order 2); 1 and 2 join at 3, which joins 4 at 5; 6 is the outlet.
+        private static string NetworkFile()
+        {
+            var sb = new StringBuilder("COORDINATE_TYPE : 1\n");
+            double[][] xy = { new[] { -8.0, 41.0 }, new[] { -8.0, 41.02 }, new[] { -7.99, 41.01 }, new[] { -7.99, 40.99 }, new[] { -7.98, 41.0 }, new[] { -7.97, 41.0 } };
+            for (int n = 0; n < xy.Length; n++)
+                sb.Append("<BeginNode>\nID : " + (n + 1) + "\nCOORDINATES : " + xy[n][0] + " " + xy[n][1] +
+                          "\nTERRAIN_LEVEL : " + (10 - n) + "\n<EndNode>\n");
+            int[][] reaches = { new[] { 1, 3 }, new[] { 2, 3 }, new[] { 3, 5 }, new[] { 4, 5 }, new[] { 5, 6 } };
+            for (int r = 0; r < reaches.Length; r++)
+                sb.Append("<BeginReach>\nID : " + (r + 1) + "\nUPSTREAM_NODE : " + reaches[r][0] + "\nDOWNSTREAM_NODE : " + reaches[r][1] +
+                          (r == 3 ? "\nBASE_STRAHLER : 2" : "") + "\n<EndReach>\n");
+            return sb.ToString();
+        }
+
+        [Fact]
+        public void DrainageNetwork_ReadConnectedQueriedAndSaved()
+        {
+            using (var dir = new TestFolder())
+            {
+                var network = new Network(dir.File("net.dnt", NetworkFile()));
+
+                Assert.Equal(6, network.Nodes.Count);
+                Assert.Equal(new[] { 1, 1, 2, 2, 3 }, network.Reaches.Select(r => r.StrahlerOrder));
+                Assert.Equal(3, network.MaxStrahlerOrder);
+                Assert.Equal(new[] { 1, 2 }, network.GetNodeByID(3).UpStreamReaches.Select(r => r.ID));
+                Assert.Equal(5, network.GetNodeByID(5).DownStreamReach.ID);
+                Assert.Equal(4, network.GetNearestNode(new Point(-7.991, 40.992)).ID);
+                Assert.Equal(5, network.GetNearestReach(new Point(-7.975, 41.001)).ID);
+                // Great-circle length of 0.01 degrees of longitude at 41 N.
+                Assert.Equal(839.2, network.GetReachByID(5).Length, 0);
+                Assert.Equal(1.0 / 839.2, network.GetReachByID(5).TerrainSlope, 4);
+
+                network.SaveAs(dir.File("copy.dnt"));
+                var copy = new Network(dir.File("copy.dnt"));
+                Assert.Equal(network.Nodes.Select(n => n.Coordinate), copy.Nodes.Select(n => n.Coordinate));
+                Assert.Equal(new[] { 1, 1, 2, 2, 3 }, copy.Reaches.Select(r => r.StrahlerOrder));
+                Assert.True(copy.Reaches.All(r => r.Active));
+            }
+        }
+
+        [Fact]
+        public void BrokenNetworkFile_IsNotANetwork()
+        {
+            using (var dir = new TestFolder())
+            {
+                var file = dir.File("bad.dnt", "<BeginNode>\nID : 1\n<EndNode>\n");
+                Assert.False(Network.IsNetworkFile(file));
+            }
+        }
+    }
+}
