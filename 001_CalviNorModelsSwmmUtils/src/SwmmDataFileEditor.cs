@@ -149,11 +149,11 @@ namespace CalviNor.Models.Swmm.Utils
                 {
                     type = "FORCE_MAIN";
                 }
-                else if (pipe.SectionType == Pipe.SectionTypes.Special)
+                else if (pipe.SectionType == Pipe.SectionTypes.Irregular)
                 {
                     type = "IRREGULAR";
                 }
-                else if (pipe.SectionType == Pipe.SectionTypes.Rect_Open)
+                else if (pipe.SectionType == Pipe.SectionTypes.RectangularOpen)
                 {
                     type = "RECT_OPEN";
                 }
@@ -176,7 +176,7 @@ namespace CalviNor.Models.Swmm.Utils
                             g2 = (1 / pipe.Rugosity).ToString("F2"); 
                         }
                         break;
-                    case Pipe.SectionTypes.Retangular:
+                    case Pipe.SectionTypes.Rectangular:
                         g1 = pipe.Height.ToString("F2");
                         g2 = pipe.Width.ToString("F2");
                         if (pipe.FlowType == Pipe.FlowTypes.Pressurized)
@@ -184,11 +184,11 @@ namespace CalviNor.Models.Swmm.Utils
                            g3 = (1 / pipe.Rugosity).ToString("F2"); 
                         }
                         break;
-                    case Pipe.SectionTypes.Rect_Open:
+                    case Pipe.SectionTypes.RectangularOpen:
                         g1 = pipe.Height.ToString("F2");
                         g2 = pipe.Width.ToString("F2");
                         break;
-                    case Pipe.SectionTypes.Special:
+                    case Pipe.SectionTypes.Irregular:
                         g1 = pipe.TransectName;
                         break;
                 }
@@ -620,7 +620,7 @@ namespace CalviNor.Models.Swmm.Utils
                         {
                             data = "";
                         }
-                        else if (outfall.Type == OutFall.OutFallTypes.Timeseries)
+                        else if (outfall.Type == OutFall.OutFallTypes.TimeSeries)
                         {
                             data = outfall.StageData;
                         }
@@ -689,7 +689,7 @@ namespace CalviNor.Models.Swmm.Utils
                         string qTableQCoef = "";
                         string qExpon = "";
 
-                        if (outlet.OutletType == Outlet.OutletTypes.Functional || outlet.OutletType == Outlet.OutletTypes.TabularDepth)
+                        if (outlet.OutletType == Outlet.OutletTypes.FunctionalDepth || outlet.OutletType == Outlet.OutletTypes.TabularDepth)
                         {
                             qTableQCoef = Math.Round(Convert.ToDouble(outlet.QTableQCoef) * metricConversionFactor, 3).ToString(CultureInfo.InvariantCulture);
                             qExpon = outlet.QExpon.ToString();
@@ -795,43 +795,27 @@ namespace CalviNor.Models.Swmm.Utils
                         double multDepthByThis;
                         switch (dataCurve.CurveType)
                         {
-                            case StromWaterDataCurve.CurveTypes.Pump:
+                            case StromWaterDataCurve.CurveTypes.PumpCurve1: case StromWaterDataCurve.CurveTypes.PumpCurve2: case StromWaterDataCurve.CurveTypes.PumpCurve3: case StromWaterDataCurve.CurveTypes.PumpCurve4:
                                 multFlowByThis = 1;
                                 multDepthByThis = 1;
                                 break;
-                            case StromWaterDataCurve.CurveTypes.Treatment:
+                            case StromWaterDataCurve.CurveTypes.DiversionCurve:
                                 multFlowByThis = flowConversionFactor;
                                 multDepthByThis = flowConversionFactor;
                                 break;
-                            case StromWaterDataCurve.CurveTypes.Rainfall:
-                                multFlowByThis = loadingConversionFactor;
-                                multDepthByThis = flowConversionFactor;
-                                break;
-                            case StromWaterDataCurve.CurveTypes.Shape:
+                            case StromWaterDataCurve.CurveTypes.ShapeCurve:
                                 multFlowByThis = metricConversionFactor;
                                 multDepthByThis = flowConversionFactor;
                                 break;
-                            case StromWaterDataCurve.CurveTypes.Weir:
-                                multFlowByThis = metricConversionFactor;
-                                multDepthByThis = flowConversionFactor;
-                                break;
-                            case StromWaterDataCurve.CurveTypes.Outlet:
-                                multFlowByThis = metricConversionFactor;
-                                multDepthByThis = flowConversionFactor;
-                                break;
-                            case StromWaterDataCurve.CurveTypes.Orifice:
-                                multFlowByThis = metricConversionFactor;
-                                multDepthByThis = flowConversionFactor;
-                                break;
-                            case StromWaterDataCurve.CurveTypes.Rating:
+                            case StromWaterDataCurve.CurveTypes.RatingCurve:
                                 multFlowByThis = 1;
                                 multDepthByThis = 1;
                                 break;
-                            case StromWaterDataCurve.CurveTypes.Storage_Functional:
+                            case StromWaterDataCurve.CurveTypes.StorageCurve:
                                 multFlowByThis = metricConversionFactor;
                                 multDepthByThis = areaConversionFactor;
                                 break;
-                            case StromWaterDataCurve.CurveTypes.Control:
+                            case StromWaterDataCurve.CurveTypes.ControlCurve:
                                 multFlowByThis = 1;
                                 multDepthByThis = metricConversionFactor;
                                 break;
@@ -862,7 +846,7 @@ namespace CalviNor.Models.Swmm.Utils
 
                         string name = parts[0];
                         double factorMultiply;
-                        if (reader.OutFalls.Any(x => x.Type == OutFall.OutFallTypes.Timeseries && x.StageData.Trim() == name))
+                        if (reader.OutFalls.Any(x => x.Type == OutFall.OutFallTypes.TimeSeries && x.StageData.Trim() == name))
                         {
                             factorMultiply = metricConversionFactor;
                         }
@@ -1819,7 +1803,7 @@ namespace CalviNor.Models.Swmm.Utils
                             g2 = 1 / pipe.Rugosity;
                         }
                         break;
-                    case Pipe.SectionTypes.Retangular:
+                    case Pipe.SectionTypes.Rectangular:
                         g2 = pipe.Width;
                         g1 = pipe.Height;
                         if (pipe.FlowType == Pipe.FlowTypes.Pressurized)
@@ -2262,7 +2246,7 @@ namespace CalviNor.Models.Swmm.Utils
             return layerGroup;
         }
 
-        private static GeoAPI.Geometries.Coordinate MidPoint(ILineString line)
+        private static Coordinate MidPoint(ILineString line)
         {
 
             double aDistance = line.Length / 2;

@@ -14,6 +14,7 @@ using DotSpatial.Projections;
 using GeoAPI.Geometries;
 using NetTopologySuite.Geometries;
 
+using CrossSection = CalviNor.HydraulicStructures.Domain.StormWater.CrossSection;
 namespace CalviNor.Models.Swmm.Utils
 {
     public class SwmmDataFileReader

@@ -47,7 +47,7 @@ namespace CalviNor.Models.Swmm.Utils
 					}
 
 					CoordinateTransformation transform = null;
-					GeoAPI.GeometryServiceProvider.Instance = new NetTopologySuite.NtsGeometryServices(); //use netTopology - faster
+					NetTopologySuite.NtsGeometryServices.Instance = new NetTopologySuite.NtsGeometryServices(); //use netTopology - faster
 
 					if (hasProjection)
 					{

@@ -1,11 +1,12 @@
 // Stand-in for the MOHID Land engine's OpenMI component (MOHID.OpenMI.MohidLand.Wrapper): a plain
 // surface model that lets the coupled run go. From the FilePath argument (nomfich.dat) it reads
 //   IN_MODEL         : START and END (yyyy MM dd HH mm ss), DT (s, default 60) and
-//                      INITIAL_WATER_COLUMN (m, default 0) of the stand-in;
+//                      INITIAL_WATER_COLUMN (m, default 0) and PRECIPITATION (mm/h, default 0) of
+//                      the stand-in;
 //   IN_BATIM         : the grid (ILB_IUB, JLB_JUB, ORIGIN, DX, DY; constant spacing) = "Model Grid";
 //   DRAINAGE_NETWORK : optional, the COORDINATES of its <BeginNode> blocks = "Model Grid River" and
 //                      "Storm Water Outlets" (with BOTTOM_LEVEL as the node level).
-// Each cell keeps a water column; it offers all of it as Inlet Flow each step and adds the
+// Each cell keeps a water column, raised by the precipitation; it offers all of it as Inlet Flow each step and adds the
 // Discharges it receives. River flows are not computed (XSection Outflow is 0).
 using System;
 using System.Collections.Generic;
@@ -20,7 +21,7 @@ namespace MOHID.OpenMI.MohidLand.Wrapper
     public class MohidLandLinkableComponent : TimeSteppingComponent
     {
         private ITimeSpan timeHorizon;
-        private double currentTime, dt, cellArea;
+        private double currentTime, dt, cellArea, precipitation;
         private double[] waterColumn, discharges, nodeLevels, stormWaterInFlow;
 
         /// <summary>Volume received from the storm water model at the outlets (m3).</summary>
@@ -37,6 +38,7 @@ namespace MOHID.OpenMI.MohidLand.Wrapper
             Dictionary<string, string> model = ReadKeywords(Path.Combine(dir, files["IN_MODEL"]));
             DateTime start = ReadDate(model["START"]), end = ReadDate(model["END"]);
             dt = model.ContainsKey("DT") ? ToDouble(model["DT"]) : 60.0;
+            precipitation = model.ContainsKey("PRECIPITATION") ? ToDouble(model["PRECIPITATION"]) / 1000.0 / 3600.0 : 0.0;
             double initial = model.ContainsKey("INITIAL_WATER_COLUMN") ? ToDouble(model["INITIAL_WATER_COLUMN"]) : 0.0;
             currentTime = ToModifiedJulianDay(start);
             timeHorizon = new Oatc.OpenMI.Sdk.Backbone.TimeSpan(new TimeStamp(currentTime), new TimeStamp(ToModifiedJulianDay(end)));
@@ -103,7 +105,7 @@ namespace MOHID.OpenMI.MohidLand.Wrapper
         {
             double step = Math.Min(dt, (timeHorizon.End.ModifiedJulianDay - currentTime) * 86400.0);
             for (int k = 0; k < waterColumn.Length; k++)
-                waterColumn[k] = Math.Max(0.0, waterColumn[k] + discharges[k] * step / cellArea);
+                waterColumn[k] = Math.Max(0.0, waterColumn[k] + (precipitation + discharges[k] / cellArea) * step);
             foreach (double flow in stormWaterInFlow)
                 StormWaterVolume += flow * step;
             currentTime += step / 86400.0;
