@@ -166,17 +166,15 @@ namespace CalviNor.Shared.Domain
             for (int i = 0; i < SectionValues.Count - 1; i++)
             {
                 LineSegment segment = new LineSegment(SectionValues[i].Coordinate, SectionValues[i + 1].Coordinate);
-                // The check runs before the current segment's length is added, so currentDistance
-                // is the cumulative length up to point i.
-                if (currentDistance >= distance)
-                    return ((currentDistance - distance) * sectionValues[i + 1].Z + 
-                            ((segment.Length - (currentDistance - distance)) * sectionValues[i].Z))/segment.Length;
-
+                // The length is added before the check, so currentDistance is the cumulative
+                // length up to point i + 1.
                 currentDistance += segment.Length;
+                if (currentDistance >= distance)
+                    return ((currentDistance - distance) * sectionValues[i].Z + 
+                            ((segment.Length - (currentDistance - distance)) * sectionValues[i + 1].Z))/segment.Length;
             }
 
-            // Reached when no segment start reaches the requested distance, and always when there
-            // are fewer than two points.
+            // Reached when there are fewer than two points.
             return double.NaN;
         }
 
