@@ -84,7 +84,7 @@ namespace CalviNor.Shared.Business
                     }
                 }
 
-                if (openPointsGridDatas != null && gridDataDic3D.Count == 0)
+                if (openPointsGridDatas != null && openPointsGridDatas.Count > 0 && gridDataDic3D.Count == 0)
                 {
                     // With no 3D results, the first open-points array serves as the 3D water mask.
                     writer.WriteDataSet("Grid", "WaterPoints3D", openPointsGridDatas.First());
@@ -218,7 +218,7 @@ namespace CalviNor.Shared.Business
                     }
                 }
 
-                if (verticalZGridDatas != null)
+                if (verticalZGridDatas != null && verticalZGridDatas.Count > 0)
                 {
                     writer.CreateGroup("/Grid", "VerticalZ");                    
                     int i = 1;
@@ -230,7 +230,7 @@ namespace CalviNor.Shared.Business
                     }
                 }
 
-                if (openPointsGridDatas != null)
+                if (openPointsGridDatas != null && openPointsGridDatas.Count > 0)
                 {
                     
                     writer.CreateGroup("/Grid", "OpenPoints");

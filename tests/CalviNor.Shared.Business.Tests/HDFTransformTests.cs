@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using CalviNor.Shared.Domain;
+using Xunit;
+
+namespace CalviNor.Shared.Business.Tests
+{
+    public class HDFTransformTests
+    {
+        private static readonly DateTime T0 = new DateTime(2020, 1, 1);
+        private static readonly IProgress<Tuple<int, string>> NoProgress = new Progress<Tuple<int, string>>();
+
+        private static string Write(TestFiles files, string name, Grid grid, params (int hour, double value)[] steps)
+        {
+            string path = files[name];
+            var p = ParameterManager.Instance.GetByName("salinity");
+            HDFFileHandler.WriteGridBasedHDFFile(path, p,
+                steps.Select(s => TestFiles.MakeGridData(grid, (i, j) => s.value + i * 10 + j, T0.AddHours(s.hour))).ToList(),
+                TestFiles.MakeGridData(grid, (i, j) => 5));
+            return path;
+        }
+
+        [Fact]
+        public void MergeDropsRepeatedBoundaryInstant()
+        {
+            using (var files = new TestFiles())
+            {
+                var grid = TestFiles.MakeGrid(2, 2);
+                string a = Write(files, "a.hdf5", grid, (0, 0), (1, 100));
+                string b = Write(files, "b.hdf5", grid, (1, 100), (2, 200));
+                string merged = files["m.hdf5"];
+
+                HDFFileHandler.MergeHDFFiles(new[] { a, b }, merged, true);
+
+                var file = HDFFileHandler.LoadGridBasedHDFFile(merged, "/Results");
+                Assert.Equal(new[] { T0, T0.AddHours(1), T0.AddHours(2) }, file.HDFDataSets.Select(d => d.DataSetInstant).OrderBy(x => x));
+                var last = HDFFileHandler.GetGridDataFromHDFFile(merged, ParameterManager.Instance.GetByName("salinity"), T0.AddHours(2));
+                Assert.Equal(211, last.Values[1, 1], 6);
+            }
+        }
+
+        [Fact]
+        public void InterpolateToCoarserGridAverages()
+        {
+            using (var files = new TestFiles())
+            {
+                string src = Write(files, "src.hdf5", TestFiles.MakeGrid(4, 4), (0, 0));
+                var destination = TestFiles.MakeGridData(TestFiles.MakeGrid(2, 2, 20), (i, j) => 1);
+                string dst = files["dst.hdf5"];
+
+                HDFFileHandler.InterpolateHDFFileToNewGrid(src, destination, dst, GridDataFactory.GridInterpolationMethods.Average, NoProgress, CancellationToken.None);
+
+                var gd = HDFFileHandler.GetGridDataFromHDFFile(dst, ParameterManager.Instance.GetByName("salinity"), T0);
+                // Coarse cell (0,0) covers fine cells (0..1, 0..1): values 0, 1, 10, 11.
+                Assert.Equal(5.5, gd.Values[0, 0], 6);
+                Assert.Equal(27.5, gd.Values[1, 1], 6);
+            }
+        }
+
+        [Fact]
+        public void RefineCopiesFatherValueToEachSonCell()
+        {
+            using (var files = new TestFiles())
+            {
+                var father = TestFiles.MakeGrid(2, 2);
+                string src = Write(files, "father.hdf5", father, (0, 0));
+                var son = Grid.CreateNestedGrid(father, 2, 2);
+                string dst = files["son.hdf5"];
+
+                HDFFileHandler.RefineHDFFileInNewNestedGrid(src, son, 1, 1, 1, dst, NoProgress, CancellationToken.None);
+
+                var gd = HDFFileHandler.GetGridDataFromHDFFile(dst, ParameterManager.Instance.GetByName("salinity"), T0);
+                Assert.Equal(4, gd.Grid.IUB);
+                Assert.Equal(0, gd.Values[0, 1], 6);
+                Assert.Equal(11, gd.Values[3, 2], 6);
+                Assert.Equal(10, gd.Values[2, 0], 6);
+            }
+        }
+
+        [Fact]
+        public void CompareWritesDifferenceAndPercentage()
+        {
+            using (var files = new TestFiles())
+            {
+                var grid = TestFiles.MakeGrid(2, 2);
+                string a = Write(files, "a.hdf5", grid, (0, 10));
+                string b = Write(files, "b.hdf5", grid, (0, 0));
+                string diff = files["diff.hdf5"];
+                string pct = files["pct.hdf5"];
+
+                HDFFileHandler.CompareHDFFiles(a, b, diff, HDFFileHandler.DifferenceTypes.OneMinus2, NoProgress, CancellationToken.None);
+                HDFFileHandler.CompareHDFFiles(a, b, pct, HDFFileHandler.DifferenceTypes.PercentageChange, NoProgress, CancellationToken.None);
+
+                var p = ParameterManager.Instance.GetByName("salinity");
+                Assert.Equal(10, HDFFileHandler.GetGridDataFromHDFFile(diff, p, T0).Values[1, 1], 6);
+                // A fraction of the first file's value: cell (0,1) holds 11 and 1.
+                Assert.Equal(10.0 / 11, HDFFileHandler.GetGridDataFromHDFFile(pct, p, T0).Values[0, 1], 6);
+            }
+        }
+    }
+}
