@@ -1241,7 +1241,7 @@ namespace CalviNor.Models.Swmm.Utils
                 string[] keyword = splitValues(lines[i].Trim());
                 if (keyword[0].StartsWith("START_DATE"))
                 {
-                    start=DateTime.ParseExact(keyword[1], "MM-dd-yyyy", CultureInfo.InvariantCulture);
+                    start=DateTime.ParseExact(keyword[1], "MM/dd/yyyy", CultureInfo.InvariantCulture);
                 }
                 else if (keyword[0].StartsWith("START_TIME"))
                 {
@@ -1250,7 +1250,7 @@ namespace CalviNor.Models.Swmm.Utils
                 }
                 else if (keyword[0].StartsWith("END_DATE"))
                 {
-                    end = DateTime.ParseExact(keyword[1], "MM-dd-yyyy", CultureInfo.InvariantCulture);
+                    end = DateTime.ParseExact(keyword[1], "MM/dd/yyyy", CultureInfo.InvariantCulture);
                 }
                 else if (keyword[0].StartsWith("END_TIME"))
                 {
