@@ -603,6 +603,7 @@ namespace CalviNor.Shared.Domain
         /// <summary>
         /// NetTopologySuite Geometry Collection. Just for information purpose to all the collection.
         /// </summary>
+        [XmlIgnore]
         public IGeometryCollection Geometry
         {
             get
