@@ -18,19 +18,29 @@ namespace CalviNor.Utils
 
     /// <summary>
     /// MOHID keyword file. GetData looks in the current block when one is extracted, else in the whole
-    /// buffer. ExtractBlock looks for the next block after the begin marker of the last one found, so
-    /// repeated calls walk through the blocks and a call inside a block finds the blocks nested in it;
-    /// RewindBuffer starts over from the top.
+    /// buffer. ExtractBlock with the markers of the current block (or of a block it is nested in) leaves
+    /// that block and finds the next one after it, so repeated calls walk through the blocks; with other
+    /// markers it finds the next block nested in the current block, or, when no block is current, the
+    /// next one in the buffer. ReleaseBlock leaves the current block; RewindBuffer starts over from the top.
     /// </summary>
     public class EnterData
     {
         private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
+        private class Frame
+        {
+            public string Begin;
+            public string End;
+            public int BeginLine;
+            public int EndLine;
+            public int Position;
+        }
+
         private readonly List<string> lines = new List<string>();
         private readonly string fileName;
         private readonly FileAccess access;
+        private readonly Stack<Frame> blocks = new Stack<Frame>();
         private int position;
-        private EnterDataBlock block;
 
         public EnterData(string fileName, FileAccess access, bool checkFile)
         {
@@ -55,43 +65,54 @@ namespace CalviNor.Utils
         public void RewindBuffer()
         {
             position = 0;
-            block = null;
+            blocks.Clear();
         }
 
         public void ReleaseBlock()
         {
-            block = null;
+            if (blocks.Count > 0) blocks.Pop();
         }
 
         /// <summary>
-        /// Finds the next block; returns false (and leaves no block current) when no begin marker
-        /// with a following end marker is found.
+        /// Finds the next block; returns false when no begin marker with a following end marker is
+        /// found (a block left by the search stays left).
         /// </summary>
         public bool ExtractBlock(string beginBlock, string endBlock)
         {
-            for (int b = position; b < lines.Count; b++)
+            if (blocks.Any(f => f.Begin == beginBlock && f.End == endBlock))
+            {
+                Frame left;
+                do
+                {
+                    left = blocks.Pop();
+                } while (left.Begin != beginBlock || left.End != endBlock);
+            }
+
+            int from = blocks.Count > 0 ? blocks.Peek().Position : position;
+            int to = blocks.Count > 0 ? blocks.Peek().EndLine - 1 : lines.Count - 1;
+            for (int b = from; b <= to; b++)
             {
                 if (lines[b].Trim() != beginBlock) continue;
-                for (int e = b + 1; e < lines.Count; e++)
+                for (int e = b + 1; e <= to; e++)
                 {
-                    if (lines[e].Trim() == endBlock)
-                    {
-                        block = new EnterDataBlock { StartLine = b + 1, EndLine = e - 1 };
-                        position = b + 1;
-                        return true;
-                    }
+                    if (lines[e].Trim() != endBlock) continue;
+                    if (blocks.Count > 0)
+                        blocks.Peek().Position = e + 1;
+                    else
+                        position = e + 1;
+                    blocks.Push(new Frame { Begin = beginBlock, End = endBlock, BeginLine = b, EndLine = e, Position = b + 1 });
+                    return true;
                 }
                 break;
             }
-            block = null;
             return false;
         }
 
         /// <summary>The current block's limits, or the whole buffer's when no block is current.</summary>
         public EnterDataBlock GetReadingLimits()
         {
-            if (block != null)
-                return new EnterDataBlock { StartLine = block.StartLine, EndLine = block.EndLine };
+            if (blocks.Count > 0)
+                return new EnterDataBlock { StartLine = blocks.Peek().BeginLine + 1, EndLine = blocks.Peek().EndLine - 1 };
             return new EnterDataBlock { StartLine = 0, EndLine = lines.Count - 1 };
         }
 
