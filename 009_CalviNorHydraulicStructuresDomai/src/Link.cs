@@ -442,9 +442,11 @@ namespace CalviNor.HydraulicStructures.Domain
         /// </summary>
         public virtual double PumpStartDepth { get; set; }
 
+        [ManyToOne(Column = "STARTOPERATIONCONDITION_ID")]
         [System.ComponentModel.Browsable(false)]
         public virtual CalviNor.LogicalTests.Domain.LogicalTest StartOperationCondition { get; set; }
 
+        [ManyToOne(Column = "STOPOPERATIONCONDITION_ID")]
         public virtual CalviNor.LogicalTests.Domain.LogicalTest StopOperationCondition { get; set; }
 
         [System.ComponentModel.Browsable(false)]

@@ -54,7 +54,7 @@ namespace CalviNor.HydraulicStructures.Domain.IrrigationNetwork
 		/// structure.
 		/// </summary>
 		[Bag(0, Name = "WaterConsumers", Inverse = true, Cascade = "all-delete-orphan")]
-		[Key(1, Column = "WATER_CONSUMER_ID")]
+		[Key(1, Column = "WATERCOINTAINER_SOURCE_ID")]
 		[OneToMany(2, ClassType = typeof(WaterConsumer))]
 		[Browsable(false)]
 		public virtual IList<WaterConsumer> WaterConsumers { get; set; }
