@@ -97,6 +97,15 @@ namespace CalviNor.Shared.Domain.Tests
         }
 
         [Fact]
+        public void CyvolorStation_KeepsItsAltitude()
+        {
+            var station = new CalviNor.EnvironmentalMonitoring.Domain.CyvolorMonitoringStation("S", "C1", 7, 41.1, -8.6, 120.0, true, true);
+
+            Assert.Equal(new CoordinateZ(-8.6, 41.1, 120.0), station.Location.Coordinate);
+            Assert.Equal(120.0, station.Location.Coordinate.Z);
+        }
+
+        [Fact]
         public void ValueFilter_ParsesLimitTexts()
         {
             var value = new TimeSeriesValue(T0, "< 0.5 (LD)");

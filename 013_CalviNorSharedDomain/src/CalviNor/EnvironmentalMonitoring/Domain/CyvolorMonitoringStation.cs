@@ -63,13 +63,13 @@ namespace CalviNor.EnvironmentalMonitoring.Domain
         }
 
         /// <summary>
-        /// The Z value is set only after the chained constructor has created the Point; it assumes
-        /// Location is still an IPoint at that time.
+        /// The chained constructor's 2D Point is replaced by a 3D one carrying the altitude (a Z set on
+        /// a 2D Point is ignored); it assumes Location is still an IPoint at that time.
         /// </summary>
         public CyvolorMonitoringStation(string name, string code, long cyvolorID, double latitude, double longitude, double altitude, bool telemetric, bool state) 
             : this(name, code, cyvolorID,latitude, longitude, telemetric, state)
         {
-            ((IPoint)this.Location).Z = altitude;
+            this.Location = new Point(((IPoint)this.Location).X, ((IPoint)this.Location).Y, altitude);
         }
 
         public override string ToString()
