@@ -94,6 +94,10 @@ namespace CalviNor.Shared.Domain.Tests
             Assert.Equal("Surface", ts.TimeSeriesTypeName);
             Assert.Equal("Water Quality", station.StationTypeName);
             Assert.Same(ts, station.GetTimeSeriesByParameter(ts.Parameter));
+
+            station.Location = new Point(-8.61, 41.15);
+            var copy = new MonitoringStation { LocationGeoJSON = station.LocationGeoJSON };
+            Assert.Equal(station.Location, copy.Location);
         }
 
         [Fact]
