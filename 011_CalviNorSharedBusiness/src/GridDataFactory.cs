@@ -653,11 +653,13 @@ namespace CalviNor.Shared.Business
             // Corners are chosen by quadrant. A point right of or at the centre uses column j+1,
             // and a point left of it uses column j-1. A point above uses row i+1, and a point
             // below uses row i-1.
+            int jNext = p.X >= Center.X ? j + 1 : j - 1, iNext = p.Y >= Center.Y ? i + 1 : i - 1;
+            if (jNext < 0 || jNext >= gridData.Grid.JUB || iNext < 0 || iNext >= gridData.Grid.IUB)
+                return null;
             if (p.X >= Center.X)
             {
-                // If any of the needed neighbours is unmapped, the method returns null and the
-                // caller falls back to the refill. Index bounds at the grid edge are not checked
-                // here.
+                // If any of the needed neighbours is unmapped or off the grid, the method returns
+                // null and the caller falls back to the refill.
                 if (!gridData.Mapping[i, j + 1])
                     return null;
 

@@ -178,9 +178,9 @@ namespace CalviNor.Shared.Business
 
         public static void ReInterpolateUndefinedGridPoints(GridData gridData, string outputFileName)
         {
-            // The triangulation is built before any mapping is changed, so only the originally
-            // mapped cells feed it. Filled cells never feed one another.
-            Triangulator inputTriang = new Triangulator(gridData.MappedGridDataPoints.Select(x => new CoordinateZ(x.CenterPoint.X, x.CenterPoint.Y, x.Value)).ToList<Coordinate>(), Double.NaN);
+            // The triangulation is built from the defined cells before any value is changed, so
+            // filled cells never feed one another.
+            Triangulator inputTriang = new Triangulator(gridData.DefinedGridDataPoints.Select(x => new CoordinateZ(x.CenterPoint.X, x.CenterPoint.Y, x.Value)).ToList<Coordinate>(), Double.NaN);
 
             foreach (GridDataPoint gridPoint in gridData.UndefinedGridDataPoints)
             {
