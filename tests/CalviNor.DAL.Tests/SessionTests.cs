@@ -1,6 +1,7 @@
 using System.Linq;
 using CalviNor.Shared.DAL;
 using CalviNor.Shared.Domain;
+using NHibernate;
 using PT.FrameworkIntegration.DAL;
 using Xunit;
 
@@ -70,6 +71,35 @@ namespace CalviNor.DAL.Tests
             }
             using (ISessionScope again = manager.NewNamedISessionScope("Main", false))
                 Assert.Single(new SharedDAL(again).Parameter.GetAll());
+        }
+
+        [Fact]
+        public void ScopeInitializesProxiesAndRefreshDropsChanges()
+        {
+            IBDManagerBaseClass manager = Database.Reset();
+            TimeSeries saved = new TimeSeries(new Parameter { Name = "A", DisplayName = "A" }, TimeSeries.TimeSeriesTypes.Surface);
+            using (ISessionScope scope = manager.NewISessionScope(true))
+            {
+                MonitoringStation station = new MonitoringStation("Alpha");
+                station.AddTimeSeries(saved);
+                saved.AddSeriesValue(new TimeSeriesValue { Instant = new System.DateTime(2020, 1, 1), Value = 1 });
+                scope.Save(saved.Parameter);
+                scope.Save(station);
+                scope.CommitAndClose();
+            }
+            using (ISessionScope scope = manager.NewISessionScope(false))
+            {
+                TimeSeries series = scope.Session.Get<TimeSeries>(saved.ID);
+                Assert.False(NHibernateUtil.IsInitialized(series.MonitoringStation));
+                Assert.IsType<MonitoringStation>(scope.IntializeProxyObject(series.MonitoringStation));
+                scope.InitializeLazyProperties(series);
+                Assert.True(NHibernateUtil.IsInitialized(series.Values));
+                series.ModelDomainName = "changed";
+                Assert.True(scope.IsDirty());
+                Assert.Null(((TimeSeries)scope.Refresh(series)).ModelDomainName);
+                scope.Evict(series);
+                Assert.False(scope.Contains(series));
+            }
         }
 
         [Fact]
