@@ -124,6 +124,10 @@ namespace CalviNor.Shared.Domain.Tests
                 Assert.Equal(8.548059, read.GetInterpolatedValue(new Point(110, 230)), 6);
                 Assert.Equal(-90.0, read.GetInterpolatedValue(new Point(125, 230)));
                 Assert.Equal(double.MinValue, read.GetInterpolatedValue(new Point(0, 0)));
+
+                var clone = new GridData { GridDataASCII = read.GridDataASCII };
+                Assert.Equal(read.Values, clone.Values);
+                Assert.Equal(read.Grid.ConnectionX, clone.Grid.ConnectionX);
             }
         }
     }
