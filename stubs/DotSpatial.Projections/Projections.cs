@@ -310,10 +310,12 @@ namespace DotSpatial.Projections
         public static Coordinate TransformCoordinate(Coordinate coordinate, ProjectionInfo source, ProjectionInfo target)
         {
             var mt = GetTransform(source, target);
-            var xy = mt.Transform(coordinate.X, coordinate.Y);
+            // The double[] overload: the (x, y) tuple one fails under the .NET Framework test host,
+            // whose own System.ValueTuple differs from mscorlib's.
+            var xy = mt.Transform(new[] { coordinate.X, coordinate.Y });
             var result = coordinate.Copy();
-            result.X = xy.x;
-            result.Y = xy.y;
+            result.X = xy[0];
+            result.Y = xy[1];
             return result;
         }
 
@@ -359,9 +361,9 @@ namespace DotSpatial.Projections
 
             public void Filter(CoordinateSequence seq, int i)
             {
-                var xy = mt.Transform(seq.GetX(i), seq.GetY(i));
-                seq.SetX(i, xy.x);
-                seq.SetY(i, xy.y);
+                var xy = mt.Transform(new[] { seq.GetX(i), seq.GetY(i) });
+                seq.SetX(i, xy[0]);
+                seq.SetY(i, xy[1]);
             }
 
             public bool Done { get { return false; } }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using CalviNor.OpenMI.Wrapper.Swmm;
 
 namespace CalviNor.OpenMI.Tests
 {
@@ -49,6 +50,21 @@ J1      5      5
 J2      15     5
 O1      25     5
 ";
+
+        /// <summary>
+        /// Runs the engine on the input with a constant inflow offered at the first node; returns
+        /// the binary output file.
+        /// </summary>
+        public static string Run(string dir, string inp, double inflow)
+        {
+            string output = Path.ChangeExtension(inp, ".swm");
+            SWMMEngineDotNetAccess engine = new SWMMEngineDotNetAccess();
+            engine.Initialize(dir, inp, Path.ChangeExtension(inp, ".rpt"), output);
+            engine.SetStormWaterPotentialInflow(0, inflow);
+            while (engine.GetCurrentTime() < engine.GetStopInstant()) engine.PerformTimeStep();
+            engine.Finish();
+            return output;
+        }
 
         public static string NewFolder()
         {
