@@ -74,6 +74,25 @@ namespace CalviNor.Shared.Domain.Tests
         }
 
         [Fact]
+        public void CyclicMonthFile_ReadsBackAsACyclicSeries()
+        {
+            var monthly = new TimeSeries();
+            for (int m = 1; m <= 12; m++)
+                monthly.AddSeriesValue(new TimeSeriesValue(new DateTime(2019, m, 1), m * 1.5));
+            using (var dir = new TestFolder())
+            {
+                var file = dir.File("monthly.srm");
+                MOHIDTimeSeriesReader.WriteTimeSeriesCyclicMonth("Dam", null, null, new[] { "inflow" }, new[] { monthly }, file);
+
+                var series = new MOHIDTimeSeriesReader(file, FileAccess.Read).GetTimeSeries().Single();
+
+                Assert.True(series.IsCyclic);
+                Assert.Equal(new DateTime(1900, 12, 1), series.EndInstant);
+                Assert.Equal(18.0, new MonthlyCiclicTimeSeriesHelper(series, "inflow").GetMonthValue(12));
+            }
+        }
+
+        [Fact]
         public void TimeSeriesInMemory_ValuesLimitsAndNames()
         {
             var station = new MonitoringStation("Ponte", MonitoringStation.MonitoringStationTypes.WaterQuality);
