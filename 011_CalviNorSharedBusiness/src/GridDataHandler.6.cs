@@ -90,7 +90,7 @@ namespace CalviNor.Shared.Business
                         double leftWeight = (major.DistanceFromRiverStart - accumulatedDistance - t) / (major.DistanceFromRiverStart - minor.DistanceFromRiverStart);
                         double rightWeight = (accumulatedDistance + t - minor.DistanceFromRiverStart) / (major.DistanceFromRiverStart - minor.DistanceFromRiverStart);
 
-                        IPoint po = new Point(line.PointAlong(t / line.Length));
+                        IPoint po = new Point(new CoordinateZ(line.PointAlong(t / line.Length)));
                         double valorMajor = minor.GetValueAtLocation(minor.RiverIntersectionPoint);
                         double valorMinor = major.GetValueAtLocation(major.RiverIntersectionPoint);
                         po.Z = valorMajor * leftWeight + valorMinor * rightWeight;

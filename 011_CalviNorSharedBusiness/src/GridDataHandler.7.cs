@@ -95,7 +95,7 @@ namespace CalviNor.Shared.Business
 						// for after.
 						var distanceToBeforeSection = (afterSection.DistanceFromRiverStart - accumulatedDistance - x) / (afterSection.DistanceFromRiverStart - beforeSection.DistanceFromRiverStart);
 						var distanceToAfterSection = (accumulatedDistance + x - beforeSection.DistanceFromRiverStart) / (afterSection.DistanceFromRiverStart - beforeSection.DistanceFromRiverStart);
-						IPoint riverPoint = new Point(lineSegment.PointAlong(x / lineSegment.Length));
+						IPoint riverPoint = new Point(new CoordinateZ(lineSegment.PointAlong(x / lineSegment.Length)));
 						double beforeSectionRiverValue = beforeSection.GetValueAtLocation(beforeSection.RiverIntersectionPoint);
 						double afterSectionRiverValue = afterSection.GetValueAtLocation(afterSection.RiverIntersectionPoint);
 						riverPoint.Z = (beforeSectionRiverValue * distanceToBeforeSection) + (afterSectionRiverValue * distanceToAfterSection);
@@ -217,12 +217,12 @@ namespace CalviNor.Shared.Business
 			var areaPoly = new NamedGeometryCollection();
 			areaPoly.AddNamedGeometry(new NamedGeometry("RiverPolygon", riverAreaPolygon));
 			areaPoly.Proj4String = dtm.Grid.ProjProjectionString;
-			areaPoly.SaveAs(Path.GetDirectoryName(newDtmFile) + "\\" + Path.GetFileNameWithoutExtension(sectionFile) +
+			areaPoly.SaveAs(Path.GetDirectoryName(newDtmFile) + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(sectionFile) +
 							"_polygon.xml");
 			var ngc = new NamedGeometryCollection();
 			ngc.AddNamedGeometry(new NamedGeometry("1DConnections", all));
 			ngc.Proj4String = dtm.Grid.ProjProjectionString;
-			ngc.SaveAs(Path.GetDirectoryName(newDtmFile) + "\\" + Path.GetFileNameWithoutExtension(sectionFile) +
+			ngc.SaveAs(Path.GetDirectoryName(newDtmFile) + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(sectionFile) +
 								 "_1D2D_Connections.xml");
 
 			var newDtm = GridDataFactory.CopyGridData(dtm);
@@ -354,7 +354,7 @@ namespace CalviNor.Shared.Business
 			File.WriteAllText(draingeNetworkFile, sb.ToString());
 
 			#region Write 1D2DMapping
-			var mapFilepath = Path.GetDirectoryName(draingeNetworkFile) + "\\" +
+			var mapFilepath = Path.GetDirectoryName(draingeNetworkFile) + Path.DirectorySeparatorChar +
 							  Path.GetFileNameWithoutExtension(draingeNetworkFile) + "_1D2DMapping.txt";
 			var sbMapping = new StringBuilder();
 			int lastMapId = 1;

@@ -1,0 +1,108 @@
+using System;
+using System.IO;
+using System.Linq;
+using CalviNor.Shared.Domain;
+using NetTopologySuite.Geometries;
+using Xunit;
+
+namespace CalviNor.Shared.Business.Tests
+{
+    public class RiverTests
+    {
+        private static readonly IProgress<Tuple<int, string>> NoProgress = new Progress<Tuple<int, string>>();
+
+        // Two V-shaped sections across a river running east along y = 55: bed 5 at x = 25, bed 3 at x = 75.
+        private static string WriteSections(TestFiles files)
+        {
+            string path = files["sections.dat"];
+            File.WriteAllLines(path, new[]
+            {
+                "<BeginCrossSection>", "NAME   : up", "<<BeginSectionValues>>",
+                "25 35 10", "25 55 5", "25 75 10",
+                "<<EndSectionValues>>", "<EndCrossSection>",
+                "<BeginCrossSection>", "NAME   : down", "<<BeginSectionValues>>",
+                "75 35 8", "75 55 3", "75 75 8",
+                "<<EndSectionValues>>", "<EndCrossSection>",
+            });
+            return path;
+        }
+
+        private static LineString CenterLine() => new LineString(new[] { new Coordinate(0, 55), new Coordinate(100, 55) });
+
+        [Fact]
+        public void BurnInLowersTheRiverCellsLinearly()
+        {
+            using (var files = new TestFiles())
+            {
+                var dtm = TestFiles.MakeGridData(TestFiles.MakeGrid(5, 5), (i, j) => 100 - j);
+                var river = new GeometryCollection(new Geometry[] { new LineString(new[] { new Coordinate(5, 25), new Coordinate(45, 25) }) });
+
+                string error = GridDataHandler.RiverBurnIn_v4(river, null, dtm, files["burnt.dat"], 10, 0, 2,
+                    GridDataFactory.GridInterpolationMethods.Triangulation, 0, -99, null, false, 0, NoProgress);
+
+                Assert.Equal("", error);
+                var burnt = new GridData(files["burnt.dat"]);
+                Assert.Equal(new[] { 98.0, 97, 96, 95, 94 }, Enumerable.Range(0, 5).Select(j => Math.Round(burnt.Values[2, j], 6)));
+                Assert.Equal(99, burnt.Values[1, 1]);
+            }
+        }
+
+        [Fact]
+        public void BurnInReportsMissingEdgeValues()
+        {
+            using (var files = new TestFiles())
+            {
+                var dtm = TestFiles.MakeGridData(TestFiles.MakeGrid(5, 5), (i, j) => 100 - j);
+                dtm.Mapping[2, 0] = false;
+                var river = new GeometryCollection(new Geometry[] { new LineString(new[] { new Coordinate(5, 25), new Coordinate(45, 25) }) });
+
+                string error = GridDataHandler.RiverBurnIn_v4(river, null, dtm, files["burnt.dat"], 5, 0, 2,
+                    GridDataFactory.GridInterpolationMethods.Triangulation, 0, -99, null, false, 0, NoProgress);
+
+                Assert.StartsWith("Could not find topography values", error);
+                Assert.False(File.Exists(files["burnt.dat"]));
+            }
+        }
+
+        [Fact]
+        public void SectionsAreInterpolatedAlongTheCenterLine()
+        {
+            using (var files = new TestFiles())
+            {
+                string error = GridDataHandler.RiverCrossSectionInterpolator(CenterLine(), WriteSections(files), files["points.xyz"], 25, 10);
+
+                Assert.Equal("", error);
+                var points = XYZPoints.CreateFromFile(files["points.xyz"]);
+                var middle = points.Geometries.Cast<Point>().Single(p => Math.Abs(p.X - 50) < 1e-6 && Math.Abs(p.Y - 55) < 1e-6);
+                Assert.Equal(4, middle.Z, 6);
+                var bank = points.Geometries.Cast<Point>().Single(p => Math.Abs(p.X - 50) < 1e-6 && Math.Abs(p.Y - 35) < 1e-6);
+                Assert.Equal(9, bank.Z, 6);
+            }
+        }
+
+        [Fact]
+        public void DrainageNetworkIsGeneratedFromSections()
+        {
+            using (var files = new TestFiles())
+            {
+                var dtm = TestFiles.MakeGridData(TestFiles.MakeGrid(10, 10), (i, j) => 20);
+
+                string error = GridDataHandler.DrainageNetworkGenerator(CenterLine(), dtm, WriteSections(files),
+                    files["network.dnt"], files["newdtm.dat"], 25, 10);
+
+                Assert.Equal("", error);
+                string network = File.ReadAllText(files["network.dnt"]);
+                // Stations at 25 and 50 m lie between the two sections; the one at 50 m blends them half and half.
+                Assert.Equal(2, network.Split(new[] { "<BeginNode>" }, StringSplitOptions.None).Length - 1);
+                Assert.Contains("ELEVATION : 9.00 6.50 4.00 6.50 9.00 ", network);
+                string mapping = File.ReadAllText(files["network_1D2DMapping.txt"]);
+                Assert.Contains("GRID_I : 6\r\nGRID_J : 5".Replace("\r\n", Environment.NewLine), mapping);
+                Assert.True(File.Exists(files["sections_polygon.xml"]));
+                // The bank cells take the section's end elevation.
+                var newDtm = new GridData(files["newdtm.dat"]);
+                Assert.Equal(9, newDtm.Values[3, 4], 6);
+                Assert.Equal(20, newDtm.Values[5, 5], 6);
+            }
+        }
+    }
+}
