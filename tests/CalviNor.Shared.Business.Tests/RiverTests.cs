@@ -104,5 +104,31 @@ namespace CalviNor.Shared.Business.Tests
                 Assert.Equal(20, newDtm.Values[5, 5], 6);
             }
         }
+        [Fact]
+        public void MarginCellsAreTiedToTheBanksOfTheNearestSegment()
+        {
+            using (var files = new TestFiles())
+            {
+                var dtm = TestFiles.MakeGridData(TestFiles.MakeGrid(10, 10), (i, j) => 20);
+                CrossSection Section(double x) => new CrossSection
+                {
+                    RiverIntersectionPoint = new Point(x, 55),
+                    StartBankIntersectionPoint = new Point(x, 35),
+                    EndBankIntersectionPoint = new Point(x, 75),
+                };
+                var riverCells = dtm.GridDataPoints.Where(p => p.I >= 4 && p.I <= 6).ToList();
+                var polygon = new Polygon(new LinearRing(new[] { new Coordinate(0, 40), new Coordinate(100, 40), new Coordinate(100, 70), new Coordinate(0, 70), new Coordinate(0, 40) }));
+
+                GridDataHandler.Generate1D2DMap_v2(new[] { Section(25), Section(75) }, dtm, riverCells, polygon, files["map.txt"]);
+
+                var lines = File.ReadAllLines(files["map.txt"]);
+                Assert.Equal(2, lines.Count(l => l == "<BeginNodeGridPoint>"));
+                Assert.Equal(4, lines.Count(l => l == "<BeginBankGridPoint>"));
+                // Cell (3,4), centre (45,35), lies 20 m along the 50 m segment between start banks 1 and 3.
+                int at = Enumerable.Range(0, lines.Length).First(n => lines[n] == "GRID_I : 4" && lines[n + 1] == "GRID_J : 5" && lines[n - 2] == "<BeginMarginGridPoint>");
+                Assert.Equal(new[] { "BGP_INTERPOLATION_1_ID : 1", "BGP_INTERPOLATION_2_ID : 3", "INTERPOLATION_FRACTION : 0.4" }, lines.Skip(at + 2).Take(3));
+                Assert.True(File.Exists(files["map_Margin.xyz"]));
+            }
+        }
     }
 }
