@@ -156,7 +156,7 @@ namespace CalviNor.Models.Swmm.Utils
         public double MinSurfArea { get; set; }
 
         private readonly CultureInfo _swmmCulture = new CultureInfo("en-US");
-        private Encoding encoding = Encoding.UTF7;
+        private Encoding encoding = Encoding.GetEncoding("ISO-8859-1");
         public SwmmDataFileReader(string fileName)
         {
             try
@@ -1096,10 +1096,9 @@ namespace CalviNor.Models.Swmm.Utils
         
         private void clearComentLines(ref string lines)
         {
-            // Deletes every line whose first non-blank character is ';'. A comment on the very
-            // last line with no trailing newline is not matched and survives, so callers still
-            // strip trailing ';' text in splitValues.
-            lines = Regex.Replace(lines, @"^\s*;(.*)(\r?\n)", "", RegexOptions.Multiline);
+            // Deletes every line whose first non-blank character is ';', the last line too, and
+            // trims the block again, so a section holding only comments reads as empty.
+            lines = Regex.Replace(lines, @"^\s*;(.*)(\r?\n)?", "", RegexOptions.Multiline).Trim();
         }
 
         private string[] splitValues(string input)
