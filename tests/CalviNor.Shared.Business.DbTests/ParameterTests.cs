@@ -1,0 +1,40 @@
+using System;
+using CalviNor.Shared.DAL;
+using CalviNor.Shared.Domain;
+using PT.FrameworkIntegration.DAL;
+using Xunit;
+
+namespace CalviNor.Shared.Business.DbTests
+{
+    public class ParameterTests
+    {
+        [Fact]
+        public void MissingParameterIsSavedOnceAndFoundAfterwards()
+        {
+            IBDManagerBaseClass db = Database.Reset();
+            long id;
+            using (ISessionScope scope = db.NewISessionScope(true))
+            {
+                Parameter flow = ParameterManager.Instance.CheckParameterExistenceInDb(scope, new Parameter("flow", "Caudal", "m3/s"));
+                Assert.Equal("m3/s", flow.Units);
+                Assert.Equal("flow", flow.DisplayName);
+                id = flow.ID;
+                Assert.Equal(id, ParameterManager.Instance.CheckParameterExistenceInDb(scope, "flow").ID);
+                ParameterManager.Instance.CheckParameterExistenceInDb(scope, "level");
+                ParameterManager.Instance.AddParameterToDatabase(scope, new Parameter("rain", "Chuva", "mm"));
+                scope.CommitAndClose();
+            }
+            ParameterManager.Instance.Init();
+            ParameterManager.Instance.InitDefault();
+            using (ISessionScope scope = db.NewISessionScope(false))
+            {
+                IParameterDAL dal = new SharedDAL(scope).Parameter;
+                Assert.Equal(3, dal.GetAll().Count);
+                Assert.Equal(id, dal.GetByName("flow").ID);
+                Assert.Equal("Chuva", dal.GetByName("rain").DisplayName);
+                Assert.Equal(id, ParameterManager.Instance.CheckParameterExistenceInDb(scope, "flow").ID);
+                Assert.Throws<InvalidOperationException>(() => ParameterManager.Instance.AddParameterToDatabase(scope, dal.GetByName("rain")));
+            }
+        }
+    }
+}
