@@ -4,6 +4,7 @@ using System.Linq;
 using CalviNor.HydraulicStructures.Domain;
 using CalviNor.HydraulicStructures.Domain.StormWater;
 using CalviNor.Models.Swmm.Utils;
+using CalviNor.Shared.Domain;
 using Xunit;
 
 namespace CalviNor.OpenMI.Tests
@@ -54,6 +55,106 @@ namespace CalviNor.OpenMI.Tests
             Assert.Equal(0.5, back.CrossSections[0].Geometry1);
             Assert.Equal("03/04/2021", back.StartDate);
             Assert.Equal("+proj=utm +zone=29 +datum=WGS84 +units=m +no_defs", SwmmDataFileReader.GetSWMMProj4String(written));
+            Directory.Delete(dir, true);
+        }
+    
+        private const string GeoNetwork = @"[TITLE]
+Network in longitude/latitude
+
+[OPTIONS]
+FLOW_UNITS           CMS
+START_DATE           01/01/2020
+START_TIME           00:00:00
+REPORT_START_DATE    01/01/2020
+REPORT_START_TIME    00:00:00
+END_DATE             01/01/2020
+END_TIME             01:00:00
+
+[JUNCTIONS]
+;;Name  Invert  MaxDepth  InitDepth  SurDepth  Aponded
+J1      10      2         0          0         0
+J2      9       2         0          0         0
+
+[OUTFALLS]
+;;Name  Invert  Type  Gated
+O1      5       FREE      NO
+
+[STORAGE]
+;;Name  Invert  MaxDepth  InitDepth  Shape  Params
+S1      7       3         0          FUNCTIONAL  1000 0 0 0 0
+
+[CONDUITS]
+;;Name  From  To  Length  Roughness  InOffset  OutOffset  InitFlow  MaxFlow
+C1      J1    J2  100     0.013      0         0          0         0
+C2      J2    S1  100     0.013      0         0          0         0
+
+[PUMPS]
+;;Name  From  To  Curve  Status  Startup  Shutoff
+P1      S1    O1  *       ON         1.5       0.5
+
+[XSECTIONS]
+;;Link  Shape  Geom1  Geom2  Geom3  Geom4  Barrels
+C1      CIRCULAR  0.5  0  0  0  1
+C2      CIRCULAR  0.5  0  0  0  1
+
+[PATTERNS]
+;;Name  Type  Multipliers
+Pat1    HOURLY    1 1 1 1 1 1
+
+[COORDINATES]
+;;Node  X  Y
+J1      -9.0095   38.7005
+J2      -9.0085   38.7005
+S1      -9.0075   38.7005
+O1      -9.0065   38.7005
+";
+
+        [Fact]
+        public void Editor_EditsDatesPatternsPumpStatusAndElementsInPlace()
+        {
+            string dir = SwmmInput.NewFolder();
+            string inp = Path.Combine(dir, "swmm.inp");
+            // Sections start with a comment line, as SWMM writes them: the editor keeps it.
+            File.WriteAllText(inp, GeoNetwork);
+            string dtmFile = Path.Combine(dir, "dtm.dat");
+            File.WriteAllText(dtmFile, "ILB_IUB : 1 3\nJLB_JUB : 1 5\nORIGIN : -9.010 38.700\nGRID_ANGLE : 0\nCONSTANT_SPACING_X : 1\nCONSTANT_SPACING_Y : 1\n" +
+                "DX : 0.001\nDY : 0.001\nCONSTANT_IN_SPACE : 1\nDEFAULT_VALUE : 10\n");
+            SwmmDataFileEditor editor = new SwmmDataFileEditor();
+
+            SwmmDataFileEditor.SetDates(inp, new DateTime(2022, 5, 6, 7, 0, 0), new DateTime(2022, 5, 6, 9, 30, 0));
+            Assert.Equal(string.Empty, SwmmDataFileEditor.EditPumpStatus(inp, "P1", "OFF"));
+            Pattern pattern = new Pattern { Oid = "Pat1" };
+            for (int i = 0; i < 24; i++) pattern.AddPatternData(new PatternData { Sequence = i + 1, Factor = 0.5 });
+            editor.SetPatterns(inp, new[] { pattern });
+
+            SwmmDataFileReader reader = new SwmmDataFileReader(inp);
+            foreach (Node node in reader.Nodes) node.ExternalId = node.Name;
+            foreach (Junction junction in reader.Junctions) junction.ExternalId = junction.Name;
+            foreach (StorageUnit storage in reader.StorageUnits) { storage.ExternalId = storage.Name; storage.MaxDepth = 4; }
+            foreach (OutFall outfall in reader.OutFalls) outfall.ExternalId = outfall.Name;
+            foreach (Pipe pipe in reader.Pipes) { pipe.ExternalId = pipe.Name; pipe.Rugosity = 0.02; pipe.SectionType = Pipe.SectionTypes.Circular; pipe.Diameter = 400; }
+            foreach (Pump pump in reader.Pumps) pump.ExternalId = pump.Name;
+            reader.Junctions[0].Elevation = 12;
+            editor.SetJunctions(inp, reader.Junctions, new GridData(dtmFile));
+            editor.SetStorageUnits(inp, reader.StorageUnits);
+            editor.SetOutfalls(inp, reader.OutFalls);
+            editor.SetPipes(inp, reader.Pipes);
+            editor.SetPumps(inp, reader.Pumps);
+
+            DateTime start = DateTime.MinValue, end = DateTime.MinValue;
+            SwmmDataFileEditor.GetDates(inp, ref start, ref end);
+            Assert.Equal(new DateTime(2022, 5, 6, 7, 0, 0), start);
+            Assert.Equal(new DateTime(2022, 5, 6, 9, 30, 0), end);
+            SwmmDataFileReader back = new SwmmDataFileReader(inp);
+            Assert.Contains("Pat1  HOURLY    0.500000", File.ReadAllText(inp));
+            Assert.False(back.Pumps[0].PumpStatus);
+            Assert.Equal(new[] { 12.0, 9.0 }, back.Junctions.Select(j => j.Elevation));
+            // Each junction takes the whole area of its DTM cell (0.001 degrees square at 38.7 N).
+            Assert.Equal(9649, back.Junctions[0].PondedArea, 0);
+            Assert.Equal(4, back.StorageUnits[0].MaxDepth);
+            Assert.Equal(new[] { "J1", "J2", "S1", "O1" }, back.Nodes.Select(n => n.Name).OrderBy(n => n[0] == 'J' ? 0 : n[0] == 'S' ? 1 : 2));
+            Assert.Equal(0.02, back.Pipes[0].Rugosity);
+            Assert.Equal(86.8, back.Pipes[0].Length, 0);
             Directory.Delete(dir, true);
         }
     }
