@@ -79,5 +79,43 @@ namespace CalviNor.Shared.Business.Tests
                 Assert.False(HDFFileHandler.IsValidMohidHDFFile(files["missing.hdf5"]));
             }
         }
+        [Fact]
+        public void ParticleAndPolygonFilesListTheirDataSets()
+        {
+            using (var files = new TestFiles())
+            {
+                var grid = TestFiles.MakeGrid(2, 2);
+                string particles = files["p.hdf5"];
+                var writer = HDFFileHandler.StartGridBasedHDFFile(particles, TestFiles.MakeGridData(grid, (i, j) => 0));
+                HDFFileHandler.AddParticleStructureToFile(writer);
+                for (int k = 1; k <= 2; k++)
+                {
+                    HDFFileHandler.AddParticleDataToGridBaseHDFFile(writer, new[] { 1.0 * k, 2, 3 }, T0.AddHours(k), ParameterManager.Instance.GetByName("X Pos"), k);
+                    HDFFileHandler.AddParticleDataToGridBaseHDFFile(writer, new[] { 4.0 * k, 5, 6 }, T0.AddHours(k), ParameterManager.Instance.GetByName("Y Pos"), k);
+                }
+                HDFFileHandler.CloseWriter(writer);
+
+                var particleFile = HDFFileHandler.LoadParticleBasedHDFFile(particles, "/Results");
+                Assert.Equal(4, particleFile.HDFDataSets.Count);
+                Assert.All(particleFile.HDFDataSets, d => Assert.Contains("Data_1D", d.FullDataSetPath));
+                Assert.Equal(T0.AddHours(2), particleFile.HDFDataSets.Max(d => d.DataSetInstant));
+
+                string polygons = files["poly.hdf5"];
+                using (var w = new CalviNor.Utils.HDFWriter(polygons))
+                {
+                    w.CreateGroup("/", "Time");
+                    w.CreateGroup("/", "Results");
+                    w.CreateGroup("/", "Polygons");
+                    w.CreateGroup("/Results", "volume");
+                    w.WriteDataSet("Time", "Time_00001", CalviNor.Utils.TimeFunctions.FloatFromTime(T0));
+                    w.WriteDataSet("/Results/volume", "volume_00001", new[] { 1.0, 2.0 });
+                    w.Close();
+                }
+                var polygonFile = HDFFileHandler.LoadPolygonBasedHDFFile(polygons, "/Results");
+                Assert.True(HDFFileHandler.IsValidMohidHDFFile(polygons));
+                Assert.Equal("volume", polygonFile.HDFDataSets.Single().Parameter.Name);
+                Assert.Equal(T0, polygonFile.HDFDataSets.Single().DataSetInstant);
+            }
+        }
     }
 }
