@@ -525,7 +525,7 @@ namespace CalviNor.Shared.Business
                                 {
                                     int column = 0;
                                     if (j < idx180)
-                                        column = idx180 + j - 2;
+                                        column = lons.Count - idx180 + j;
                                     else
                                         column = j - idx180;
 
@@ -710,7 +710,7 @@ namespace CalviNor.Shared.Business
                                     {
                                         int column = 0;
                                         if (j < idx180)
-                                            column = idx180 + j - 2;
+                                            column = lons.Count - idx180 + j;
                                         else
                                             column = j - idx180;
 

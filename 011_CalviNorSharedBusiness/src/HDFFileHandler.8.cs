@@ -552,11 +552,9 @@ namespace CalviNor.Shared.Business
                         {
                             for (int l = -1; l <= 0; l++)
                             {
-                                // Neighbours must have an index strictly above zero, so row 0 and
-                                // column 0 of the centre table never feed any corner. Indices
-                                // equal to imax or jmax are skipped because they fall outside the
-                                // centre table.
-                                if (i + k > 0 && j + l > 0 && i + k < imax && j + l < jmax)
+                                // Neighbours outside the centre table (index -1, imax or jmax)
+                                // are skipped.
+                                if (i + k >= 0 && j + l >= 0 && i + k < imax && j + l < jmax)
                                 {
                                     // The sentinel that replaced NaN is -9e15. Comparing against
                                     // half of it leaves a margin, so only the sentinel is rejected
