@@ -952,7 +952,7 @@ namespace CalviNor.Models.Swmm.Utils
         /// <param name="target">Target Coordinate system</param>
         public static void ConvertSWMMProjectCoordinates(string swmmProjectInput, string swmmProjectOutput, ProjectionInfo source, ProjectionInfo target)
         {
-            Encoding fileEncoding = Encoding.UTF7;
+            Encoding fileEncoding = Encoding.GetEncoding("ISO-8859-1");
 
             CoordinateTransformation ct = new CoordinateTransformation();
             ct.Target = target;
@@ -1607,7 +1607,7 @@ namespace CalviNor.Models.Swmm.Utils
         {
             string result = "";
 
-            string fileText = File.ReadAllText(swmmFile, Encoding.UTF7);
+            string fileText = File.ReadAllText(swmmFile, Encoding.GetEncoding("ISO-8859-1"));
             int startLine = 0;
             int endLine = 0;
             GetSwmmBlockLines(fileText, "JUNCTIONS", ref startLine, ref endLine);

@@ -60,6 +60,7 @@ namespace CalviNor.OpenMI.Tests
     
         private const string GeoNetwork = @"[TITLE]
 Network in longitude/latitude
+PROJ4_STRING : +proj=longlat +datum=WGS84 +no_defs
 
 [OPTIONS]
 FLOW_UNITS           CMS
@@ -147,6 +148,7 @@ O1      -9.0065   38.7005
             Assert.Equal(new DateTime(2022, 5, 6, 9, 30, 0), end);
             SwmmDataFileReader back = new SwmmDataFileReader(inp);
             Assert.Contains("Pat1  HOURLY    0.500000", File.ReadAllText(inp));
+            Assert.Equal("+proj=longlat +datum=WGS84 +no_defs", SwmmDataFileReader.GetSWMMProj4String(inp));
             Assert.False(back.Pumps[0].PumpStatus);
             Assert.Equal(new[] { 12.0, 9.0 }, back.Junctions.Select(j => j.Elevation));
             // Each junction takes the whole area of its DTM cell (0.001 degrees square at 38.7 N).
