@@ -216,7 +216,7 @@ namespace CalviNor.Shared.Business
                 {
                     log.InfoFormat("Creating a new TimeSeries for this values.");
 
-                    dbSeries = new TimeSeries(newSeries.Parameter, station.Location, newSeries.ModelDomainName);
+                    dbSeries = new TimeSeries(newSeries.Parameter, station.Location, newSeries.ModelDomainName) { TimeSeriesType = newSeries.TimeSeriesType };
                     station.AddTimeSeries(dbSeries);
                     // The station is saved first so that the new series is attached before values
                     // are added.
@@ -292,7 +292,7 @@ namespace CalviNor.Shared.Business
                 {
                     log.InfoFormat("Creating a new TimeSeries for this values.");
 
-                    dbSeries = new TimeSeries(newSeries.Parameter, station.Location, newSeries.TimeSeriesType);
+                    dbSeries = new TimeSeries(newSeries.Parameter, station.Location, newSeries.TimeSeriesType) { ModelDomainName = newSeries.ModelDomainName };
                     station.AddTimeSeries(dbSeries);
                     sc.SaveOrUpdate(station);
                 }

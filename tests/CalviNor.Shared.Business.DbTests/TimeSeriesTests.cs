@@ -96,6 +96,21 @@ namespace CalviNor.Shared.Business.DbTests
         }
 
         [Fact]
+        public void RepeatedBestInsertUpdatesTheSeriesItStoredFirst()
+        {
+            for (int run = 1; run <= 2; run++)
+            {
+                using (ISessionScope scope = db.NewISessionScope(true))
+                {
+                    TimeSeriesHandler.BestTimeSeriesToDataBase(scope, alpha, Series(null, "Douro", TimeSeries.TimeSeriesTypes.Bottom, Day1, run, run), TimeSpan.Zero);
+                    TimeSeriesHandler.BestTimeSeriesToDataBase(scope, alpha, Series(null, "Mondego", TimeSeries.TimeSeriesTypes.Bottom, Day1, run));
+                }
+            }
+            Assert.Equal(new[] { 2.0, 2 }, StoredValues(ts => ts.ModelDomainName == "Douro" && ts.TimeSeriesType == TimeSeries.TimeSeriesTypes.Bottom));
+            Assert.Equal(new[] { 2.0 }, StoredValues(ts => ts.ModelDomainName == "Mondego" && ts.TimeSeriesType == TimeSeries.TimeSeriesTypes.Bottom));
+        }
+
+        [Fact]
         public void SeriesWithoutParameterIsNotStored()
         {
             TimeSeries update = Series(null, null, TimeSeries.TimeSeriesTypes.Surface, Day1, 99);
