@@ -159,5 +159,25 @@ O1      -9.0065   38.7005
             Assert.Equal(86.8, back.Pipes[0].Length, 0);
             Directory.Delete(dir, true);
         }
+    
+        [Fact]
+        public void Editor_MakesReachesInactiveDownstreamOfTheGivenNodes()
+        {
+            string dir = SwmmInput.NewFolder();
+            string network = Path.Combine(dir, "network.dnt");
+            string text = "COORDINATE_TYPE : 1\n";
+            for (int n = 1; n <= 4; n++)
+                text += "<BeginNode>\nID : " + n + "\nCOORDINATES : " + (-9.0 + n * 0.001) + " 38.7\nTERRAIN_LEVEL : " + (10 - n) + "\n<EndNode>\n";
+            for (int r = 1; r <= 3; r++)
+                text += "<BeginReach>\nID : " + r + "\nUPSTREAM_NODE : " + r + "\nDOWNSTREAM_NODE : " + (r + 1) + "\nACTIVE : 1\n<EndReach>\n";
+            File.WriteAllText(network, text);
+            string inactive = Path.Combine(dir, "inactive.dnt");
+
+            new SwmmDataFileEditor().MakeReachesInactive(network, inactive, new[] { 2 });
+
+            Assert.Equal(new[] { true, false, false }, new Network(inactive).Reaches.OrderBy(r => r.ID).Select(r => r.Active));
+            Assert.True(new Network(network).Reaches.All(r => r.Active));
+            Directory.Delete(dir, true);
+        }
     }
 }
