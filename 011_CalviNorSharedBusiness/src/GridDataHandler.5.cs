@@ -26,8 +26,10 @@ namespace CalviNor.Shared.Business
         public static GridData GetCellAreaMOHID(GridData bathymetry)
         {
             GridData cellMiddleArea = GridDataFactory.CreateBaseMatrix(bathymetry, 0, RiverNodeElev);
-            GridData distanceX = GridDataFactory.CreateBaseMatrix(bathymetry, 0, RiverNodeElev);
-            GridData distanceY = GridDataFactory.CreateBaseMatrix(bathymetry, 0, RiverNodeElev);
+            // Side lengths are kept per corner row and column (one more than the cells); 0 means
+            // not computed yet.
+            GridData distanceX = new GridData { Values = new double[bathymetry.Grid.IUB + 1, bathymetry.Grid.JUB + 1] };
+            GridData distanceY = new GridData { Values = new double[bathymetry.Grid.IUB + 1, bathymetry.Grid.JUB + 1] };
             for (int i = 0; i < bathymetry.Grid.IUB; i++)
             {
                 for (int j = 0; j < bathymetry.Grid.JUB; j++)
@@ -39,24 +41,24 @@ namespace CalviNor.Shared.Business
                     }
 
                     // calculates distances
-                    if (distanceX.Values[i, j] < 0)
+                    if (distanceX.Values[i, j] <= 0)
                     {
                         // Sides are measured between corner nodes, so Connection arrays are
                         // indexed at i+1 and j+1 and hold one more row and column than the cells.
                         distanceX.Values[i, j] = Math.Sqrt(Math.Pow(bathymetry.Grid.ConnectionX[i, j + 1] - bathymetry.Grid.ConnectionX[i, j], 2) + Math.Pow(bathymetry.Grid.ConnectionY[i, j + 1] - bathymetry.Grid.ConnectionY[i, j], 2));
                     }
 
-                    if (distanceX.Values[i + 1, j] < 0)
+                    if (distanceX.Values[i + 1, j] <= 0)
                     {
                         distanceX.Values[i + 1, j] = Math.Sqrt(Math.Pow(bathymetry.Grid.ConnectionX[i + 1, j + 1] - bathymetry.Grid.ConnectionX[i + 1, j], 2) + Math.Pow(bathymetry.Grid.ConnectionY[i + 1, j + 1] - bathymetry.Grid.ConnectionY[i + 1, j], 2));
                     }
 
-                    if (distanceY.Values[i, j] < 0)
+                    if (distanceY.Values[i, j] <= 0)
                     {
                         distanceY.Values[i, j] = Math.Sqrt(Math.Pow(bathymetry.Grid.ConnectionX[i + 1, j] - bathymetry.Grid.ConnectionX[i, j], 2) + Math.Pow(bathymetry.Grid.ConnectionY[i + 1, j] - bathymetry.Grid.ConnectionY[i, j], 2));
                     }
 
-                    if (distanceY.Values[i, j + 1] < 0)
+                    if (distanceY.Values[i, j + 1] <= 0)
                     {
                         distanceY.Values[i, j + 1] = Math.Sqrt(Math.Pow(bathymetry.Grid.ConnectionX[i + 1, j + 1] - bathymetry.Grid.ConnectionX[i, j + 1], 2) + Math.Pow(bathymetry.Grid.ConnectionY[i + 1, j + 1] - bathymetry.Grid.ConnectionY[i, j + 1], 2));
                     }

@@ -82,5 +82,22 @@ namespace CalviNor.Shared.Business.Tests
             Assert.Equal(dtm.Values[2, 2] - depth.Values[2, 2], bottom.Values[2, 2], 9);
             Assert.Equal(GridDataHandler.RiverNodeElev, depth.Values[0, 0]);
         }
+        [Fact]
+        public void CellAreas()
+        {
+            var dtm = Valley();
+            dtm.Mapping[1, 1] = false;
+
+            var planar = GridDataHandler.GetCellArea(dtm);
+            var mohid = GridDataHandler.GetCellAreaMOHID(dtm);
+
+            Assert.Equal(100, planar.Values[4, 4], 9);
+            Assert.Equal(100, mohid.Values[4, 4], 9);
+            Assert.Equal(0, mohid.Values[1, 1]);
+
+            // 0.01 degree cells at the equator are about 1.1 km on each side.
+            var geographic = TestFiles.MakeGridData(Grid.BuildConstantGrid(0.5, 0, 0, 0.01, 0.01, 2, 2, 4, null), (i, j) => 1);
+            Assert.InRange(GridDataHandler.GetCellArea(geographic).Values[0, 0], 1.2e6, 1.25e6);
+        }
     }
 }
