@@ -113,6 +113,10 @@ namespace CalviNor.Shared.Business.Tests
                 Assert.Equal(21, cut.Values[1, 2], 6);
                 // The bottom face at -4 m, exaggerated 10 times by default.
                 Assert.Equal(-40, cut.Grid.ConnectionY[0, 0], 6);
+
+                HDFFileHandler.GetDomainTopAndBottomValue(files["3d.hdf5"], false, out double top, out double bottom);
+                Assert.Equal(0, top, 6);
+                Assert.Equal(-4, bottom, 6);
             }
         }
 
