@@ -96,6 +96,21 @@ namespace CalviNor.Shared.Business.DbTests
         }
 
         [Fact]
+        public void ReportOfAParameterWithoutUnitsShowsItsNameOnly()
+        {
+            var wind = new Parameter("wind");
+            using (ISessionScope scope = BDManagerBaseClass.Instance.NewISessionScope(true))
+            {
+                scope.Save(wind);
+                scope.CommitAndClose();
+            }
+            var minMax = new MinMaxValuesParameterView { ParameterID = wind.ID, MonitoringStationsID = new[] { alpha.ID } };
+            minMax.CalculateModel(Day1, Day1.AddDays(2));
+            Assert.Equal("wind", minMax.ParameterAndUnits);
+            Assert.Empty(minMax.MinMaxValues);
+        }
+
+        [Fact]
         public void WebViewsListAndSave()
         {
             var stations = new MSViewForWeb();

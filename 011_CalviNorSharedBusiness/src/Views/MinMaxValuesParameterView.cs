@@ -23,7 +23,7 @@ namespace CalviNor.Shared.Business.Views
         public string ParameterUnits { get { return parameter.Units; } }
         public string ParameterAndUnits { get
         {
-            return parameter.Units.Length > 0 ? parameter.DisplayName + " (" + parameter.Units + ")"
+            return !string.IsNullOrEmpty(parameter.Units) ? parameter.DisplayName + " (" + parameter.Units + ")"
                     : parameter.DisplayName;
         } }
 
