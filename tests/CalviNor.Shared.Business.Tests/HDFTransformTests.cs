@@ -99,5 +99,32 @@ namespace CalviNor.Shared.Business.Tests
                 Assert.Equal(10.0 / 11, HDFFileHandler.GetGridDataFromHDFFile(pct, p, T0).Values[0, 1], 6);
             }
         }
+        [Fact]
+        public void ThreeDimensionalFilesAreComparedLayerByLayer()
+        {
+            using (var files = new TestFiles())
+            {
+                var bathymetry = TestFiles.MakeGridData(TestFiles.MakeGrid(2, 2), (i, j) => 4);
+                var p = ParameterManager.Instance.GetByName("nitrate");
+                string Write3D(string name, double offset)
+                {
+                    var values = GridDataFactory.CreateBaseMatrix3D(bathymetry, -99, 0, 2);
+                    for (int k = 0; k < 2; k++)
+                        values.Values[1, 0, k] = offset + k;
+                    values.Instant = T0;
+                    var writer = HDFFileHandler.StartGridBasedHDFFile(files[name], GridDataFactory.CreateBaseMatrix3D(bathymetry, -99, 0, 2), bathymetry);
+                    HDFFileHandler.AddGridData3DToGridBaseHDFFile(writer, values, p, 1);
+                    HDFFileHandler.CloseWriter(writer);
+                    return files[name];
+                }
+
+                HDFFileHandler.CompareHDFFiles(Write3D("a.hdf5", 10), Write3D("b.hdf5", 4), files["d.hdf5"], HDFFileHandler.DifferenceTypes.OneMinus2, NoProgress, CancellationToken.None);
+
+                var result = HDFFileHandler.LoadGridBasedHDFFile(files["d.hdf5"], "/Results");
+                var difference = result.GetGridData3D(result.HDFDataSets.Single().FullDataSetPath, result.MappingElements3D[0]);
+                Assert.Equal(new[] { 6.0, 6.0 }, new[] { difference.Values[1, 0, 0], difference.Values[1, 0, 1] });
+                Assert.Equal(0, difference.Values[0, 0, 1]);
+            }
+        }
     }
 }
