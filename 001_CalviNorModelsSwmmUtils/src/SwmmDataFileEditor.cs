@@ -410,7 +410,7 @@ namespace CalviNor.Models.Swmm.Utils
                 }
                 else if (reader.FlowUnits.Trim() == "GPM")
                 {
-                    flowConversionFactor = 15850.32;
+                    flowConversionFactor = 1 / 15850.32;
                     metricConversionFactor = 0.3048;
                     areaConversionFactor = 0.092903040;
                     loadingConversionFactor = 0.028316846592000004;

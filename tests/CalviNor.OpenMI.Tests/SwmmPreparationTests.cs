@@ -71,5 +71,24 @@ namespace CalviNor.OpenMI.Tests
             Assert.Equal(3, ((LayerGroup)layers.Layer).Layers.Count);
             Directory.Delete(dir, true);
         }
+    
+        [Fact]
+        public void Preparation_ConvertsUsUnitsToMetric()
+        {
+            string dir = SwmmInput.NewFolder();
+            string inp = Path.Combine(dir, "gpm.inp");
+            // 15850.32 GPM is 1 m3/s; lengths in feet.
+            File.WriteAllText(inp, SwmmInput.Network.Replace("FLOW_UNITS           CMS", "FLOW_UNITS           GPM")
+                .Replace("C1      J1    J2  100     0.013      0         0          0         0", "C1      J1    J2  100     0.013      0         0          0         15850.32"));
+            string connected = Path.Combine(dir, "connected.inp");
+
+            SwmmDataFileEditor.ProcessAndConnectSWMMProject(inp, connected, Path.Combine(dir, "connections.dat"), new GridData(Dtm(dir)), null, new string[0], null);
+
+            SwmmDataFileReader reader = new SwmmDataFileReader(connected);
+            Assert.Equal("CMS", reader.FlowUnits);
+            Assert.Equal(30.48, reader.Pipes[0].Length);
+            Assert.Equal(1.0, reader.Pipes[0].MaxFlow, 4);
+            Directory.Delete(dir, true);
+        }
     }
 }
