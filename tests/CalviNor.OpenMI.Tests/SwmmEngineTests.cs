@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using CalviNor.OpenMI.Wrapper.Swmm;
+using Oatc.OpenMI.Sdk.Backbone;
+using OpenMI.Standard;
 using Xunit;
 
 namespace CalviNor.OpenMI.Tests
@@ -59,6 +61,31 @@ namespace CalviNor.OpenMI.Tests
             Assert.Throws<Exception>(() => engine.Initialize(dir, Path.Combine(dir, "missing.inp"), Path.Combine(dir, "b.rpt"), Path.Combine(dir, "b.out")));
             Assert.Equal(new DirectoryInfo(dir).FullName, new DirectoryInfo(Environment.CurrentDirectory).FullName);
             Environment.CurrentDirectory = cwd;
+            Directory.Delete(dir, true);
+        }
+    
+        [Fact]
+        public void Component_OffersFilteredJunctionsOpenChannelNodesAndOutfalls()
+        {
+            string dir = SwmmInput.NewFolder();
+            string inp = Path.Combine(dir, "swmm.inp");
+            File.WriteAllText(inp, SwmmInput.Network.Replace("C2      CIRCULAR  0.5  0  0  0  1", "C2      RECT_OPEN  0.5  1  0  0  1"));
+            SWMMLinkableComponent swmm = new SWMMLinkableComponent();
+
+            swmm.Initialize(new IArgument[] {
+                new Argument("WorkingDir", dir, true, ""), new Argument("InputFile", inp, true, ""),
+                new Argument("ReportFile", Path.Combine(dir, "swmm.rpt"), false, ""), new Argument("OutputFile", Path.Combine(dir, "swmm.swm"), false, ""),
+                new Argument("JunctionsFilterRegEx", "1$", false, "") });
+
+            Assert.Equal(58849, swmm.TimeHorizon.Start.ModifiedJulianDay);
+            Assert.Equal(4, swmm.InputExchangeItemCount);
+            for (int i = 0; i < swmm.OutputExchangeItemCount; i++)
+            {
+                IElementSet set = swmm.GetOutputExchangeItem(i).ElementSet;
+                Assert.Equal(set.ID == "Junctions" ? "J1" : "O1", set.GetElementID(0));
+                Assert.Equal(1, set.ElementCount);
+            }
+            swmm.Finish();
             Directory.Delete(dir, true);
         }
     }
