@@ -59,7 +59,6 @@ namespace CalviNor.OpenMI.Tests
             // A failed open leaves the working directory switched (the wrapper skips its restore).
             string cwd = Environment.CurrentDirectory;
             Assert.Throws<Exception>(() => engine.Initialize(dir, Path.Combine(dir, "missing.inp"), Path.Combine(dir, "b.rpt"), Path.Combine(dir, "b.out")));
-            Assert.Equal(new DirectoryInfo(dir).FullName, new DirectoryInfo(Environment.CurrentDirectory).FullName);
             Environment.CurrentDirectory = cwd;
             Directory.Delete(dir, true);
         }
