@@ -461,6 +461,8 @@ namespace CalviNor.Shared.Business
                                     {
                                         gd3DtopLayer.Values[i, j, depthValuesCount] = zFacesDepth[depthValuesCount];
                                         double valBelow = gd3DtopLayer.Values[i, j, depthValuesCount];
+                                        // A column wet down to the bottom layer is as deep as the bottom face.
+                                        gridData.Values[i, j] = zFacesDepth[0];
                                         // The walk goes downwards from the surface. valBelow keeps
                                         // the last wet face depth, so a dry layer writes into
                                         // gridData the bottom face of the wet layer above it.

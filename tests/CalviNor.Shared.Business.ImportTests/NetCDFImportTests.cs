@@ -123,6 +123,61 @@ data:
         }
 
         [Fact]
+        public void CmemsWithDepthLevelsWritesLayersBottomFirstAndWaterColumnDepth()
+        {
+            using (var files = new ImportFiles())
+            {
+                // Depth centres 0.5 and 1.5 give faces 0, 1 and 2; cell (0,1) is wet at the surface only.
+                string nc = files.NetCDF("cmems3d", @"dimensions: time = 1 ; depth = 2 ; latitude = 2 ; longitude = 2 ;
+variables:
+  float depth(depth) ; float longitude(longitude) ; float latitude(latitude) ;
+  double time(time) ; time:units = ""hours since 2020-01-01 00:00:00"" ;
+  short zos(time, latitude, longitude) ; zos:_FillValue = -32767s ; zos:scale_factor = 0.001 ; zos:_CoordinateAxes = ""time latitude longitude"" ;
+  short thetao(time, depth, latitude, longitude) ; thetao:_FillValue = -32767s ; thetao:scale_factor = 0.01 ; thetao:_CoordinateAxes = ""time depth latitude longitude"" ;
+data:
+  depth = 0.5, 1.5 ; longitude = -9, -8 ; latitude = 38, 39 ; time = 0 ;
+  zos = _, 100, 200, 300 ;
+  thetao = _, 1500, 1600, 1700, _, _, 1200, 1300 ;");
+                string hdf = files["cmems3d.hdf5"], error = null;
+                HDFFileHandler.ConvertCmemsToHDF5(nc, hdf, ref error);
+
+                Assert.Equal("", error);
+                var bathymetry = ImportFiles.Read2D(hdf, "/Grid/Bathymetry");
+                Assert.Equal(-99, bathymetry[0, 0]);
+                Assert.Equal(1, bathymetry[0, 1], 6);
+                Assert.Equal(2, bathymetry[1, 1], 6);
+                var z = ImportFiles.Read3D(hdf, "/Grid/VerticalZ/Vertical_00001");
+                Assert.Equal(new[] { 2.0, 1, 0 }, new[] { z[1, 1, 0], z[1, 1, 1], z[1, 1, 2] });
+                var temperature = ImportFiles.Read3D(hdf, "/Results/temperature/temperature_00001");
+                Assert.Equal(13, temperature[1, 1, 0], 6);
+                Assert.Equal(17, temperature[1, 1, 1], 6);
+                Assert.Equal(-9.9e15, temperature[0, 1, 0]);
+                Assert.Equal(0.3, ImportFiles.Read2D(hdf, "/Results/water level/water level_00001")[1, 1], 6);
+            }
+        }
+
+        [Fact]
+        public void NcepFilesOnDifferentGridsReportAnError()
+        {
+            using (var files = new ImportFiles())
+            {
+                const string cdl = @"dimensions: time = 1 ; lat = 2 ; lon = $n ;
+variables:
+  double time(time) ; time:units = ""hours since 2000-01-01 00:00:00"" ;
+  float lat(lat) ; float lon(lon) ; float $v(time, lat, lon) ;
+data:
+  time = 0 ; lat = 40, 30 ; lon = $lon ;";
+                string air = files.NetCDF("air", cdl.Replace("$n", "2").Replace("$v", "air").Replace("$lon", "0, 10"));
+                string rain = files.NetCDF("rain", cdl.Replace("$n", "3").Replace("$v", "prate").Replace("$lon", "0, 10, 20"));
+                string hdf = files["ncep.hdf5"], error = null;
+                HDFFileHandler.ConvertNcepToHDF5(new Dictionary<string, string> { { air, "air temperature" }, { rain, "precipitation" } }, hdf, NoProgress, CancellationToken.None, ref error);
+
+                Assert.Equal("Inconsistent Model Grids", error);
+                Assert.True(ImportFiles.Exists(hdf, "/Results/air temperature/air temperature_00001"));
+            }
+        }
+
+        [Fact]
         public void RomsWritesChosenVariablesOnBathymetryMask()
         {
             using (var files = new ImportFiles())
