@@ -1,39 +1,20 @@
 using System;
 using System.Linq;
-using CalviNor.BDManager;
 using CalviNor.HydraulicStructures.Domain;
 using CalviNor.HydraulicStructures.Domain.IrrigationNetwork;
 using CalviNor.LogicalTests.Domain;
-using Npgsql;
 using PT.FrameworkIntegration.DAL;
+using CalviNor.Tests;
 using Xunit;
 
 namespace CalviNor.HydraulicStructures.Tests
 {
     public class PersistenceTests
     {
-        /// <summary>
-        /// The tables go to a schema of their own, so other test assemblies resetting the
-        /// database at the same time do not touch them.
-        /// </summary>
-        private static IBDManagerBaseClass OpenDatabase()
-        {
-            string connection = BDManagerBaseClassNH.ConnectionString;
-            using (var npgsql = new NpgsqlConnection(connection))
-            {
-                npgsql.Open();
-                new NpgsqlCommand("create schema if not exists hydraulicstructures", npgsql).ExecuteNonQuery();
-            }
-            Environment.SetEnvironmentVariable(BDManagerBaseClassNH.ConnectionStringSetting, connection + ";Search Path=hydraulicstructures");
-            BDManagerBaseClass.CompanyType = BDManagerBaseClass.CompanyTypes.ActionModulers;
-            BDManagerBaseClass.Instance.ResetDatabase();
-            return BDManagerBaseClass.Instance;
-        }
-
         [Fact]
         public void WaterSystemSavesAndLoadsBackWhole()
         {
-            IBDManagerBaseClass db = OpenDatabase();
+            IBDManagerBaseClass db = TestDatabase.Reset("hydraulicstructures");
             var system = new WaterSystem("Vale", "rega");
             var sub = new SubSystem("Norte", "bloco norte");
             system.AddSubSystem(sub);

@@ -3,6 +3,7 @@ using System.Linq;
 using CalviNor.Shared.DAL;
 using CalviNor.Shared.Domain;
 using PT.FrameworkIntegration.DAL;
+using CalviNor.Tests;
 using Xunit;
 
 namespace CalviNor.Shared.Business.DbTests
@@ -17,7 +18,7 @@ namespace CalviNor.Shared.Business.DbTests
 
         public MovingTimeSeriesTests()
         {
-            db = Database.Reset();
+            db = TestDatabase.Reset("sharedbusiness");
             flow = new Parameter("flow", "Caudal", "m3/s");
             alpha = new MonitoringStation("Alpha", MonitoringStation.MonitoringStationTypes.Hydrological);
             alpha.AddMovingTimeSeries(Moving(flow, Day1, 1, 2, 3));

@@ -2,6 +2,7 @@ using System;
 using CalviNor.Shared.DAL;
 using CalviNor.Shared.Domain;
 using PT.FrameworkIntegration.DAL;
+using CalviNor.Tests;
 using Xunit;
 
 namespace CalviNor.Shared.Business.DbTests
@@ -11,7 +12,7 @@ namespace CalviNor.Shared.Business.DbTests
         [Fact]
         public void MissingParameterIsSavedOnceAndFoundAfterwards()
         {
-            IBDManagerBaseClass db = Database.Reset();
+            IBDManagerBaseClass db = TestDatabase.Reset("sharedbusiness");
             long id;
             using (ISessionScope scope = db.NewISessionScope(true))
             {

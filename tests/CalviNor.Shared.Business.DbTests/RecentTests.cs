@@ -3,6 +3,7 @@ using System.Linq;
 using CalviNor.Shared.DAL;
 using CalviNor.Shared.Domain;
 using PT.FrameworkIntegration.DAL;
+using CalviNor.Tests;
 using Xunit;
 
 namespace CalviNor.Shared.Business.DbTests
@@ -12,7 +13,7 @@ namespace CalviNor.Shared.Business.DbTests
         [Fact]
         public void LoggedEventIsStoredAndAnnounced()
         {
-            IBDManagerBaseClass db = Database.Reset();
+            IBDManagerBaseClass db = TestDatabase.Reset("sharedbusiness");
             int raised = 0;
             EventHandler count = (s, e) => raised++;
             RecentEventsManager.NewEventAdded += count;
@@ -37,7 +38,7 @@ namespace CalviNor.Shared.Business.DbTests
         [Fact]
         public void RecentFilesAreListedByTypeNewestFirstAndRemoved()
         {
-            IBDManagerBaseClass db = Database.Reset();
+            IBDManagerBaseClass db = TestDatabase.Reset("sharedbusiness");
             RecentFileManager files = RecentFileManager.Instance;
             int changes = 0;
             EventHandler<EventArgs> count = (s, e) => changes++;

@@ -1,6 +1,7 @@
 using System;
 using CalviNor.Shared.Domain;
 using PT.FrameworkIntegration.DAL;
+using CalviNor.Tests;
 using Xunit;
 
 namespace CalviNor.Shared.Business.DbTests
@@ -10,7 +11,7 @@ namespace CalviNor.Shared.Business.DbTests
         [Fact]
         public void StationsAreAskedForBeforeParameters()
         {
-            IBDManagerBaseClass db = Database.Reset();
+            IBDManagerBaseClass db = TestDatabase.Reset("sharedbusiness");
             using (ISessionScope scope = db.NewISessionScope(true))
             {
                 Assert.StartsWith("No Monitoring Stations found.", SharedHandler.CheckForMonitoringStationsAndParameters(scope));
@@ -26,7 +27,7 @@ namespace CalviNor.Shared.Business.DbTests
         [Fact]
         public void ParameterUsedByASeriesCannotBeRemoved()
         {
-            IBDManagerBaseClass db = Database.Reset();
+            IBDManagerBaseClass db = TestDatabase.Reset("sharedbusiness");
             var flow = new Parameter("flow");
             var level = new Parameter("level");
             var rain = new Parameter("rain");

@@ -4,6 +4,7 @@ using CalviNor.Shared.DAL;
 using CalviNor.Shared.Domain;
 using NetTopologySuite.Geometries;
 using PT.FrameworkIntegration.DAL;
+using CalviNor.Tests;
 using Xunit;
 
 namespace CalviNor.Shared.Business.DbTests
@@ -22,7 +23,7 @@ namespace CalviNor.Shared.Business.DbTests
 
         public TimeSeriesTests()
         {
-            db = Database.Reset();
+            db = TestDatabase.Reset("sharedbusiness");
             flow = new Parameter("flow", "Caudal", "m3/s");
             alpha = new MonitoringStation("Alpha", MonitoringStation.MonitoringStationTypes.Hydrological, new Point(0, 0));
             beta = new MonitoringStation("Beta", MonitoringStation.MonitoringStationTypes.Hydrological, new Point(500, 500));

@@ -7,6 +7,7 @@ using CalviNor.Shared.DAL;
 using CalviNor.Shared.Domain;
 using NetTopologySuite.Geometries;
 using PT.FrameworkIntegration.DAL;
+using CalviNor.Tests;
 using Xunit;
 
 namespace CalviNor.Shared.Business.DbTests
@@ -25,7 +26,7 @@ namespace CalviNor.Shared.Business.DbTests
 
         public ViewTests()
         {
-            IBDManagerBaseClass db = Database.Reset();
+            IBDManagerBaseClass db = TestDatabase.Reset("sharedbusiness");
             Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
             flow = new Parameter("flow", "Caudal", "m3/s", true, "0.0");
             level = new Parameter("level", "Altura", "m");

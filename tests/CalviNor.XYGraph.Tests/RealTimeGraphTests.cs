@@ -2,39 +2,20 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
-using CalviNor.BDManager;
 using CalviNor.Shared.Domain;
 using CalviNor.XYGraph.Manager;
-using Npgsql;
 using PT.FrameworkIntegration.DAL;
+using CalviNor.Tests;
 using Xunit;
 
 namespace CalviNor.XYGraph.Tests
 {
     public class RealTimeGraphTests
     {
-        /// <summary>
-        /// The tables go to a schema of their own, so other test assemblies resetting the
-        /// database at the same time do not touch them.
-        /// </summary>
-        private static IBDManagerBaseClass OpenDatabase()
-        {
-            string connection = BDManagerBaseClassNH.ConnectionString;
-            using (var npgsql = new NpgsqlConnection(connection))
-            {
-                npgsql.Open();
-                new NpgsqlCommand("create schema if not exists xygraph", npgsql).ExecuteNonQuery();
-            }
-            Environment.SetEnvironmentVariable(BDManagerBaseClassNH.ConnectionStringSetting, connection + ";Search Path=xygraph");
-            BDManagerBaseClass.CompanyType = BDManagerBaseClass.CompanyTypes.ActionModulers;
-            BDManagerBaseClass.Instance.ResetDatabase();
-            return BDManagerBaseClass.Instance;
-        }
-
         [Fact]
         public void ReadBack_ReloadsMeasuredAndModelledSeriesById()
         {
-            IBDManagerBaseClass db = OpenDatabase();
+            IBDManagerBaseClass db = TestDatabase.Reset("xygraph");
             var station = new MonitoringStation("Bridge");
             var flow = new Parameter("Q", "Flow", "m3/s");
             var measured = new TimeSeries(station) { Parameter = flow };
