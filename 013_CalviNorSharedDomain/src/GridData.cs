@@ -87,6 +87,7 @@ namespace CalviNor.Shared.Domain
         /// after values change.
         /// </summary>
         private double minValue = double.NaN;
+        private readonly object minMaxLock = new object();
 
         public double Mininum
         {
@@ -100,14 +101,21 @@ namespace CalviNor.Shared.Domain
                     maxValue = double.MinValue;
                     Parallel.For(0, grid.IUB, (i) =>
                     {
+                        double rowMin = double.MaxValue;
+                        double rowMax = double.MinValue;
                         for (int j = 0; j < grid.JUB; j++)
                         {
                             if (mapping[i, j])
                             {
-                                // The parallel rows update these shared fields with no lock.
-                                minValue = Math.Min(minValue, values[i, j]);
-                                maxValue = Math.Max(maxValue, values[i, j]);
+                                rowMin = Math.Min(rowMin, values[i, j]);
+                                rowMax = Math.Max(rowMax, values[i, j]);
                             }
+                        }
+                        // Each row keeps its own result and merges it under the lock.
+                        lock (minMaxLock)
+                        {
+                            minValue = Math.Min(minValue, rowMin);
+                            maxValue = Math.Max(maxValue, rowMax);
                         }
                     });
                 }
@@ -127,13 +135,20 @@ namespace CalviNor.Shared.Domain
                     maxValue = double.MinValue;
                     Parallel.For(0, grid.IUB, (i) =>
                     {
+                        double rowMin = double.MaxValue;
+                        double rowMax = double.MinValue;
                         for (int j = 0; j < grid.JUB; j++)
                         {
                             if (mapping[i, j])
                             {
-                                minValue = Math.Min(minValue, values[i, j]);
-                                maxValue = Math.Max(maxValue, values[i, j]);
+                                rowMin = Math.Min(rowMin, values[i, j]);
+                                rowMax = Math.Max(rowMax, values[i, j]);
                             }
+                        }
+                        lock (minMaxLock)
+                        {
+                            minValue = Math.Min(minValue, rowMin);
+                            maxValue = Math.Max(maxValue, rowMax);
                         }
                     });
                 }

@@ -130,5 +130,23 @@ namespace CalviNor.Shared.Domain.Tests
                 Assert.Equal(read.Grid.ConnectionX, clone.Grid.ConnectionX);
             }
         }
+
+        [Fact]
+        public void GridData_MinimumAndMaximum_OfALargeGrid()
+        {
+            // Both extremes lie in the last row; the rows are scanned in parallel.
+            var grid = Grid.BuildConstantGrid(0, 0, 0, 1, 1, 50, 4000, 5, null);
+            var data = new GridData(grid);
+            for (int i = 0; i < grid.IUB; i++)
+                for (int j = 0; j < grid.JUB; j++)
+                    data.Values[i, j] = (j % 2 == 0 ? 1 : -1) * (50 * i + j);
+            for (int n = 0; n < 50; n++)
+            {
+                data.ResetDerivateProperties();
+                Assert.Equal(-199999.0, data.Mininum);
+                data.ResetDerivateProperties();
+                Assert.Equal(199998.0, data.Maximum);
+            }
+        }
     }
 }
