@@ -394,10 +394,12 @@ namespace CalviNor.Shared.Domain
         public string SerializeToString()
         {
 
-            // The temp file is not deleted, and SaveAs sets fileName to it, so a later Save writes
-            // to the temp file.
+            // The temp file is not deleted; fileName is set back after SaveAs, so a later Save
+            // still writes to the loaded file.
             string tempFileName = Path.GetTempFileName();
+            string keptFileName = fileName;
             SaveAs(tempFileName);
+            fileName = keptFileName;
             var src = File.ReadAllBytes(tempFileName);
             MemoryStream gzipStream = new MemoryStream(src.Length);
             using (System.IO.Compression.GZipStream gs = new System.IO.Compression.GZipStream(gzipStream, System.IO.Compression.CompressionMode.Compress))

@@ -132,6 +132,19 @@ namespace CalviNor.Shared.Domain.Tests
         }
 
         [Fact]
+        public void GridData_SerialisedThenSaved_KeepsItsFile()
+        {
+            using (var dir = new TestFolder())
+            {
+                var data = new GridData(new Grid(dir.File("a.grd", ConstantGrid)));
+                data.SaveAs(dir.File("a.dat"));
+                Assert.NotEmpty(data.GridDataASCII);
+
+                Assert.Equal(dir.File("a.dat"), data.FileName);
+            }
+        }
+
+        [Fact]
         public void GridData_MinimumAndMaximum_OfALargeGrid()
         {
             // Both extremes lie in the last row; the rows are scanned in parallel.
