@@ -259,6 +259,7 @@ namespace CalviNor.Shared.Domain
 
             // parse network to set up streahler order values
             
+            maxStrahlerOrder = 0;
             foreach (NetworkReach R in reaches)
             {
                 R.StrahlerOrder = 0;
@@ -269,7 +270,10 @@ namespace CalviNor.Shared.Domain
                 // Headwater reaches, whose upstream node has no incoming reaches, take their base
                 // order as seeds.
                 if (nodes[R.UpStreamNodeID - 1].UpStreamReaches.Count == 0)
+                {
                     R.StrahlerOrder = R.BaseStrahlerOrderOrder;
+                    maxStrahlerOrder = Math.Max(maxStrahlerOrder, R.StrahlerOrder);
+                }
             }
 
             bool ok = true;
@@ -308,8 +312,6 @@ namespace CalviNor.Shared.Domain
                             if (Min_UpStream == Max_UpStream)
                             {
                                 R.StrahlerOrder = Max_UpStream + 1;
-                                // maxStrahlerOrder only grows at these confluences and is never
-                                // reset, so seed orders and earlier runs can leave it out of step.
                                 maxStrahlerOrder = Math.Max(maxStrahlerOrder, R.StrahlerOrder);
                             }
                             else

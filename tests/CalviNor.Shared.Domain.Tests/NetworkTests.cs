@@ -50,6 +50,23 @@ namespace CalviNor.Shared.Domain.Tests
         }
 
         [Fact]
+        public void StrahlerMaximum_OfAChainAndOfASecondConnection()
+        {
+            using (var dir = new TestFolder())
+            {
+                var chain = new Network(dir.File("chain.dnt", "<BeginNode>\nID : 1\nCOORDINATES : 0 0\n<EndNode>\n<BeginNode>\nID : 2\nCOORDINATES : 0 1\n<EndNode>\n" +
+                    "<BeginNode>\nID : 3\nCOORDINATES : 0 2\n<EndNode>\n<BeginReach>\nID : 1\nUPSTREAM_NODE : 1\nDOWNSTREAM_NODE : 2\n<EndReach>\n" +
+                    "<BeginReach>\nID : 2\nUPSTREAM_NODE : 2\nDOWNSTREAM_NODE : 3\n<EndReach>\n"));
+                Assert.Equal(1, chain.MaxStrahlerOrder);
+
+                var network = new Network(dir.File("net.dnt", NetworkFile()));
+                network.GetReachByID(4).BaseStrahlerOrderOrder = 1;
+                network.ConnectNetwork();
+                Assert.Equal(2, network.MaxStrahlerOrder);
+            }
+        }
+
+        [Fact]
         public void BrokenNetworkFile_IsNotANetwork()
         {
             using (var dir = new TestFolder())
