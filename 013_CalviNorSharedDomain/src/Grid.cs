@@ -1494,10 +1494,12 @@ namespace CalviNor.Shared.Domain
                     break;
             }
 
-            // Cached geometry and envelope are cleared so they are rebuilt from the scaled
-            // connections.
+            // Cached geometry, envelope, boundary and spacings are cleared so they are rebuilt
+            // from the scaled connections.
             geometry = null;
             this.envelope = null;
+            this.boundaryPolygon = null;
+            this.minSpacing = this.minSpacingX = this.minSpacingY = this.maxSpacing = this.maxSpacingX = this.maxSpacingY = this.averageSpacingX = this.averageSpacingY = null;
         }
 
         public void Save()

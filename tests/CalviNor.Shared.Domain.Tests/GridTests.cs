@@ -74,6 +74,19 @@ namespace CalviNor.Shared.Domain.Tests
         }
 
         [Fact]
+        public void DistortedGrid_RecomputesItsSpacingAndBoundary()
+        {
+            var grid = Grid.BuildConstantGrid(0, 0, 0, 10, 10, 20, 10, 5, null);
+            Assert.Equal(10.0, grid.MinGridSpacing);
+            Assert.Equal(200.0, grid.BoundaryPolygon.EnvelopeInternal.Width);
+
+            grid.DistortGrid(0.5, 1);
+
+            Assert.Equal(5.0, grid.MinGridSpacing);
+            Assert.Equal(100.0, grid.BoundaryPolygon.EnvelopeInternal.Width);
+        }
+
+        [Fact]
         public void NotAGridFile_IsReported()
         {
             using (var dir = new TestFolder())
