@@ -2088,7 +2088,7 @@ namespace CalviNor.Shared.Domain
                     {
                         double gridAngRad = originalGrid.GridAngle * Math.PI / 180;
 
-                        deltaX /= Math.Sin(gridAngRad);
+                        deltaX /= Math.Cos(gridAngRad);
                         deltaY /= Math.Cos(gridAngRad);
                     }
 

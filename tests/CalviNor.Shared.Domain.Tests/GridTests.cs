@@ -74,6 +74,14 @@ namespace CalviNor.Shared.Domain.Tests
         }
 
         [Fact]
+        public void RotatedNestedGrid_SplitsTheSpacing()
+        {
+            var grid = Grid.BuildConstantGrid(0, 0, 30, 10, 10, 2, 3, 5, null);
+
+            Assert.Equal(5.0, Grid.CreateNestedGrid(grid, 2, 2).Dx, 9);
+        }
+
+        [Fact]
         public void DistortedGrid_RecomputesItsSpacingAndBoundary()
         {
             var grid = Grid.BuildConstantGrid(0, 0, 0, 10, 10, 20, 10, 5, null);
