@@ -245,6 +245,7 @@ namespace CalviNor.Shared.Domain
             double _TerrainValue = default(double);
             DNet.GetData("TERRAIN_LEVEL", ref _TerrainValue);
             this.terrainValue = _TerrainValue;
+            this.CrossSection.TerrainLevel = _TerrainValue;
 
             int _SectionType = default(int);
             DNet.GetData("CROSS_SECTION_TYPE", ref _SectionType);

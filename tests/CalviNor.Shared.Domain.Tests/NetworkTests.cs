@@ -67,6 +67,17 @@ namespace CalviNor.Shared.Domain.Tests
         }
 
         [Fact]
+        public void TrapezoidalNode_BottomIsBelowItsTerrain()
+        {
+            using (var dir = new TestFolder())
+            {
+                var network = new Network(dir.File("net.dnt", "<BeginNode>\nID : 1\nCOORDINATES : 0 0\nTERRAIN_LEVEL : 100\nCROSS_SECTION_TYPE : 1\nHEIGHT : 2\n<EndNode>\n"));
+
+                Assert.Equal(98.0, network.GetNodeByID(1).MinLevel);
+            }
+        }
+
+        [Fact]
         public void BrokenNetworkFile_IsNotANetwork()
         {
             using (var dir = new TestFolder())
