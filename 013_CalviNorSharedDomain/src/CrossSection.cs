@@ -342,7 +342,7 @@ namespace CalviNor.Shared.Domain
 
         /// <summary>
         /// Writes sections in the block format read by ReadSectionSurvey; each point is one line "X
-        /// Y Z" in the current culture.
+        /// Y Z" in the invariant culture.
         /// </summary>
         public static void WriteSectionSurvey(string fileName, IList<CrossSection> crossSections)
         {
@@ -354,7 +354,7 @@ namespace CalviNor.Shared.Domain
                 sb.AppendLine("NAME   : " + cs.Name);
                 sb.AppendLine("<<BeginSectionValues>>");
                 foreach (var point in cs.SectionValues)
-                    sb.AppendLine(point.X + " " + point.Y + " " + point.Z);
+                    sb.AppendLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} {1} {2}", point.X, point.Y, point.Z));
                 sb.AppendLine("<<EndSectionValues>>");
                 sb.AppendLine("<EndCrossSection>");
             }

@@ -1567,9 +1567,7 @@ namespace CalviNor.Shared.Domain
             // index. Reading sizes arrays as upper + 1, so the dimensions survive a round trip.
             NewFile.WriteLine("ILB_IUB", 1.ToString() + " " + this.connectionX.GetUpperBound(0));
             NewFile.WriteLine("JLB_JUB", 1.ToString() + " " + this.connectionX.GetUpperBound(1));
-            // Origin and vector values use the current culture's ToString, so the decimal
-            // separator follows the machine's settings.
-            NewFile.WriteLine("ORIGIN", this.originX.ToString() + " " + this.originY.ToString());
+            NewFile.WriteLine("ORIGIN", this.originX.ToString(CultureInfo.InvariantCulture) + " " + this.originY.ToString(CultureInfo.InvariantCulture));
             //Grid angle
             NewFile.WriteLine("GRID_ANGLE", this.gridAngle);
 
@@ -1585,13 +1583,13 @@ namespace CalviNor.Shared.Domain
                     NewFile.WriteLine("<BeginXX>");
                     for (int j = 0; j < this.JUB + 1; j++)
                     {
-                        NewFile.WriteLine(VectorX[j].ToString());
+                        NewFile.WriteLine(VectorX[j].ToString(CultureInfo.InvariantCulture));
                     }
                     NewFile.WriteLine("<EndXX>");
                     NewFile.WriteLine("<BeginYY>");
                     for (int i = 0; i < this.IUB + 1; i++)
                     {
-                        NewFile.WriteLine(VectorY[i].ToString());
+                        NewFile.WriteLine(VectorY[i].ToString(CultureInfo.InvariantCulture));
                     }
                     NewFile.WriteLine("<EndYY>");
 
@@ -1608,7 +1606,7 @@ namespace CalviNor.Shared.Domain
                             if (double.IsNaN(connectionX[i, j]))
                                 NewFile.WriteLine("-9.9e15 -9.9e15");
                             else
-                                NewFile.WriteLine(connectionX[i, j].ToString() + " " + connectionY[i, j].ToString());
+                                NewFile.WriteLine(connectionX[i, j].ToString(CultureInfo.InvariantCulture) + " " + connectionY[i, j].ToString(CultureInfo.InvariantCulture));
                         }
                     }
                     // The closing tag contains a literal backslash. It must match the tag

@@ -422,7 +422,7 @@ namespace CalviNor.Shared.Domain
             for (int i = 0; i < grid.IUB; i++)
                 for (int j = 0; j < grid.JUB; j++)
                 {
-                    eData.WriteLine(values[i, j].ToString());
+                    eData.WriteLine(values[i, j].ToString(System.Globalization.CultureInfo.InvariantCulture));
                 }
             eData.WriteLine("<EndGridData2D>");
             eData.Save(true);

@@ -159,10 +159,8 @@ namespace CalviNor.Shared.Domain
             System.Text.StringBuilder YValues = new System.Text.StringBuilder();
             for (int j = 0; j < this.sectionValues.Count; j++)
             {
-                // Formatted with the current culture, not invariant, so on a comma-decimal machine
-                // the values are written with commas.
-                XValues.Append(string.Format("{0} ", this.sectionValues[j].X));
-                YValues.Append(string.Format("{0} ", this.sectionValues[j].Y));
+                XValues.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} ", this.sectionValues[j].X));
+                YValues.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} ", this.sectionValues[j].Y));
             }
             NewFile.WriteLine("X_VALUES", XValues.ToString());
             NewFile.WriteLine("Y_VALUES", YValues.ToString());

@@ -355,9 +355,7 @@ namespace CalviNor.Shared.Domain
 
             DNet.WriteLine("ID", id);
 
-            // ToString uses the current culture, so the decimal separator in the file follows the
-            // machine's settings.
-            DNet.WriteLine("COORDINATES", coordinate.X.ToString() + " " + coordinate.Y.ToString());
+            DNet.WriteLine("COORDINATES", coordinate.X.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + coordinate.Y.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
             DNet.WriteLine("GRID_I", gridI);
             DNet.WriteLine("GRID_J", gridJ);
@@ -408,8 +406,8 @@ namespace CalviNor.Shared.Domain
                 for (int i = 0; i < CrossSection.SectionValues.Count; i++)
                 {
                     // Each list ends with a trailing space, with one value per section point.
-                    _Coord = _Coord + CrossSection.SectionValues[i].X.ToString() + " ";
-                    _DarCoord = _DarCoord + CrossSection.SectionValues[i].Y.ToString() + " ";
+                    _Coord = _Coord + CrossSection.SectionValues[i].X.ToString(System.Globalization.CultureInfo.InvariantCulture) + " ";
+                    _DarCoord = _DarCoord + CrossSection.SectionValues[i].Y.ToString(System.Globalization.CultureInfo.InvariantCulture) + " ";
                 }
 
                 if (this.associatedCrossSection != string.Empty)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using CalviNor.Shared.Domain;
 using NetTopologySuite.Geometries;
@@ -40,6 +41,32 @@ namespace CalviNor.Shared.Domain.Tests
             };
             Assert.Equal(7.0, flood.BottomLevel);
             Assert.Equal(6.0 + 7.0, flood.VerticalArea);
+        }
+
+        [Fact]
+        public void SurveysSavedUnderPortugueseCulture_ReadBack()
+        {
+            var section = new CrossSection { Name = "XS", SectionValues = new List<IPoint> { new Point(0.5, 1.5, 2.5) } };
+            var culture = CultureInfo.CurrentCulture;
+            using (var dir = new TestFolder())
+            {
+                var measured = new CrossSectionSurvey(dir.File("measured.txt",
+                    "<BeginSection>\nNAME : up\nCOORD_X : 0\nCOORD_Y : 0\nX_VALUES : 0.5 1\nY_VALUES : 3 1.5\n<EndSection>\n"));
+                CultureInfo.CurrentCulture = new CultureInfo("pt-PT");
+                try
+                {
+                    CrossSection.WriteSectionSurvey(dir.File("survey.txt"), new[] { section });
+                    measured.Save();
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = culture;
+                }
+
+                var point = CrossSection.ReadSectionSurvey(dir.File("survey.txt"))[0].SectionValues[0];
+                Assert.Equal(new[] { 0.5, 1.5, 2.5 }, new[] { point.X, point.Y, point.Z });
+                Assert.Equal(new[] { 3.0, 1.5 }, new CrossSectionSurvey(dir.File("measured.txt")).GetNodeByName("up").SectionValues.Select(p => p.Y));
+            }
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using CalviNor.Shared.Domain;
 using NetTopologySuite.Geometries;
@@ -92,6 +93,33 @@ namespace CalviNor.Shared.Domain.Tests
 
             Assert.Equal(5.0, grid.MinGridSpacing);
             Assert.Equal(100.0, grid.BoundaryPolygon.EnvelopeInternal.Width);
+        }
+
+        [Fact]
+        public void GridFiles_SavedUnderPortugueseCulture_ReadBack()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("pt-PT");
+            try
+            {
+                using (var dir = new TestFolder())
+                {
+                    var data = new GridData(Grid.BuildVariableGrid(0.5, 0, 0, new[] { 0.0, 1.5 }, new[] { 0.0, 2.5 }, 5, null), 0.5);
+                    data.SaveAs(dir.File("v.dat"));
+                    var generic = Grid.BuildVariableGridFromConnections(new[,] { { 0, 1.5 }, { 0, 1.5 } }, new[,] { { 0, 0 }, { 2.5, 2.5 } }, 5);
+                    generic.FileName = dir.File("g.grd");
+                    generic.Save();
+
+                    var read = new GridData(data.FileName);
+                    Assert.Equal(data.Grid.ConnectionX, read.Grid.ConnectionX);
+                    Assert.Equal(data.Values, read.Values);
+                    Assert.Equal(generic.ConnectionX, new Grid(generic.FileName).ConnectionX);
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using CalviNor.Shared.Domain;
@@ -74,6 +76,32 @@ namespace CalviNor.Shared.Domain.Tests
                 var network = new Network(dir.File("net.dnt", "<BeginNode>\nID : 1\nCOORDINATES : 0 0\nTERRAIN_LEVEL : 100\nCROSS_SECTION_TYPE : 1\nHEIGHT : 2\n<EndNode>\n"));
 
                 Assert.Equal(98.0, network.GetNodeByID(1).MinLevel);
+            }
+        }
+
+        [Fact]
+        public void NetworkSavedUnderPortugueseCulture_ReadsBack()
+        {
+            using (var dir = new TestFolder())
+            {
+                var network = new Network(dir.File("net.dnt", NetworkFile()));
+                var section = network.GetNodeByID(1).CrossSection;
+                section.SectionType = CrossSection.CrossSectionTypes.Generic;
+                section.SectionValues = new List<IPoint> { new Point(0.5, 1.5), new Point(2.5, 0.5) };
+                var culture = CultureInfo.CurrentCulture;
+                CultureInfo.CurrentCulture = new CultureInfo("pt-PT");
+                try
+                {
+                    network.SaveAs(dir.File("copy.dnt"));
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = culture;
+                }
+
+                var copy = new Network(dir.File("copy.dnt"));
+                Assert.Equal(network.Nodes.Select(n => n.Coordinate), copy.Nodes.Select(n => n.Coordinate));
+                Assert.Equal(section.SectionValues.Select(p => p.Coordinate), copy.GetNodeByID(1).CrossSection.SectionValues.Select(p => p.Coordinate));
             }
         }
 
