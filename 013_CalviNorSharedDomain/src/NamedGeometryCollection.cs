@@ -472,9 +472,7 @@ namespace CalviNor.Shared.Domain
                     double x = Convert.ToDouble(fields[0], nfi);
                     double y = Convert.ToDouble(fields[1], nfi);
                     double z = 0;
-                    // GetUpperBound is the last index, so Z is only read when there are four or
-                    // more fields. With exactly "x y z", Z stays 0.
-                    if (fields.GetUpperBound(0) > 2)
+                    if (fields.GetUpperBound(0) > 1)
                     {
                         z = Convert.ToDouble(fields[2], nfi);
                     }
@@ -538,14 +536,12 @@ namespace CalviNor.Shared.Domain
                 string name = "";
                 for (int i = 3; i < fields.Count(); i++)
                 {
-                    // Each name part is followed by a space, so names that are read back end with
-                    // a trailing space, e.g. "Well A ".
                     name += fields[i] + " ";
                 }
 
                 // A row with no name gives an empty string and not null, so it saves back without
                 // a name.
-                NamedGeometry ng = new NamedGeometry(name, new Point(x, y, z));
+                NamedGeometry ng = new NamedGeometry(name.TrimEnd(), new Point(x, y, z));
 
                 ngc.AddNamedGeometry(ng);
             }

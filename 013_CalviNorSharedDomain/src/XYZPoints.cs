@@ -134,13 +134,13 @@ namespace CalviNor.Shared.Domain
                             double Y = Convert.ToDouble(words[1], nf);
                             double Z = Convert.ToDouble(words[2], nf);
                             string userData = "";
-                            // Fields after X Y Z are joined with single spaces, including a
-                            // trailing space, and kept as the point's UserData.
+                            // Fields after X Y Z are joined with single spaces and kept as the
+                            // point's UserData.
                             for (int kk = 3; kk < words.Count(); kk++)
                                 userData += words[kk] + " ";
                             IPoint p = new Point(X, Y, Z);
                             if (!String.IsNullOrEmpty(userData))
-                                ((IGeometry) p).UserData = userData;
+                                ((IGeometry) p).UserData = userData.TrimEnd();
                             points[i] = p;
                             i++;
                         }

@@ -23,11 +23,11 @@ namespace CalviNor.Shared.Domain.Tests
                 Assert.Equal("+proj=longlat +datum=WGS84", points.ProjProjectionString);
                 Assert.Equal(new CoordinateZ(1.5, 2, -3), points.GetPoint(0).Coordinate);
 
-                Assert.Equal("well A ", ((Geometry)points.GetPoint(0)).UserData);
+                Assert.Equal("well A", ((Geometry)points.GetPoint(0)).UserData);
                 points.SaveAs(dir.File("copy.xyz"));
                 var copy = XYZPoints.CreateFromFile(dir.File("copy.xyz"));
                 Assert.Equal(points.Coordinates, copy.Coordinates);
-                Assert.Equal("well A ", ((Geometry)copy.GetPoint(0)).UserData);
+                Assert.Equal("well A", ((Geometry)copy.GetPoint(0)).UserData);
             }
         }
 
@@ -46,7 +46,7 @@ namespace CalviNor.Shared.Domain.Tests
                     source.SaveAs(dir.File("g" + ext));
 
                 var points = NamedGeometryCollection.Load(dir.File("g.xyz"));
-                Assert.Equal("Well ", points.NamedGeometries.Single().Name);
+                Assert.Equal("Well", points.NamedGeometries.Single().Name);
                 Assert.Equal(new CoordinateZ(1, 2, 3), points.NamedGeometries.Single().Geometry.Coordinate);
                 Assert.Equal(source.Proj4String, points.Proj4String);
 
@@ -63,6 +63,16 @@ namespace CalviNor.Shared.Domain.Tests
 
                 Assert.Null(NamedGeometryCollection.Load(dir.File("g.txt", "x")));
                 Assert.Throws<InvalidDataException>(() => NamedGeometryCollection.Load(dir.File("bad.xy", "<beginpolygon>\n0 0\n1 1\n<endpolygon>\n")));
+            }
+        }
+
+        [Fact]
+        public void NamedGeometries_PolygonXyzRowsKeepZ()
+        {
+            using (var dir = new TestFolder())
+            {
+                var polygons = NamedGeometryCollection.Load(dir.File("z.xy", "<beginpolygon>\n0 0 1\n4 0 2\n4 4 3\n<endpolygon>\n"));
+                Assert.Equal(new[] { 1.0, 2.0, 3.0, 1.0 }, polygons.NamedGeometries.Single().Geometry.Coordinates.Select(c => c.Z));
             }
         }
     }
