@@ -219,10 +219,9 @@ namespace CalviNor.Shared.Domain
                         {
                             TimeSpan ts = new TimeSpan( 0, 0, 0 );
                             // The sequence is read as minutes and split into hours and minutes.
-                            // For example, 90 becomes "01:30". TimeSpan.Hours wraps at 24, so 1500
-                            // minutes is written as "01:00".
+                            // For example, 90 becomes "01:30" and 1500 becomes "25:00".
                             ts = ts.Add( TimeSpan.FromMinutes( pd.Sequence ) );
-                            ed.WriteLine( ts.Hours.ToString( "00" ) + ":" + ts.Minutes.ToString( "00" ) + " " + pd.Factor + " " + pd.NumRecords );
+                            ed.WriteLine( ( (int)ts.TotalHours ).ToString( "00" ) + ":" + ts.Minutes.ToString( "00" ) + " " + pd.Factor + " " + pd.NumRecords );
                         }
                     }
                 }

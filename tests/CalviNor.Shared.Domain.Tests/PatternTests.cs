@@ -15,6 +15,7 @@ namespace CalviNor.Shared.Domain.Tests
             hourly.AddPatternData(new PatternData { Sequence = 2, Factor = 1.5 });
             var byMinute = new Pattern { Oid = "industry", TimeUnits = Pattern.PatternTimeUnits.Minutes, BaseValue = 1 };
             byMinute.AddPatternData(new PatternData { Sequence = 90, Factor = 2 });
+            byMinute.AddPatternData(new PatternData { Sequence = 1500, Factor = 3 });
 
             using (var dir = new TestFolder())
             {
@@ -29,8 +30,9 @@ namespace CalviNor.Shared.Domain.Tests
                 Assert.Equal("L/s", read[0].BaseValueUnits);
                 Assert.Equal(new[] { 0.5, 1.5 }, read[0].DataValues.Select(d => d.Factor));
                 Assert.Equal(new[] { 0, 1 }, read[0].DataValues.Select(d => d.Sequence));
-                Assert.Equal(new[] { 2.0 }, read[1].DataValues.Select(d => d.Factor));
+                Assert.Equal(new[] { 2.0, 3.0 }, read[1].DataValues.Select(d => d.Factor));
                 Assert.Contains("01:30 2 0", System.IO.File.ReadAllText(file));
+                Assert.Contains("25:00 3 0", System.IO.File.ReadAllText(file));
             }
         }
     }
