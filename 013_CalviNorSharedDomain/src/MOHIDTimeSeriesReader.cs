@@ -169,7 +169,7 @@ namespace CalviNor.Shared.Domain
         /// <summary>
         /// Linear interpolation in ticks between the first sample later than time and the sample
         /// before it. With (t0, 10) and (t0+100 ticks, 20), time t0+25 ticks gives 12.5. It returns
-        /// null when no later sample exists, so times at or after the last sample give nothing.
+        /// null when no sample at or after time exists, so times after the last sample give nothing.
         /// Times before the first sample are extrapolated from the first pair.
         /// </summary>
         public TimeSeriesValue GetTimeSeriesValue(DateTime time, Parameter Property)
@@ -184,7 +184,7 @@ namespace CalviNor.Shared.Domain
                         
                         TimeSeriesValue previousValue = timeserie.Values[serieI-1];
 
-                        if (value.Instant > time)
+                        if (value.Instant >= time)
                         {
                             TimeSeriesValue toReturn = new TimeSeriesValue();
                             toReturn.Instant = new DateTime(time.Ticks);

@@ -505,8 +505,7 @@ namespace CalviNor.Shared.Domain
         }
 
         /// <summary>
-        /// Compares raw stored values, so limit-encoded entries, which are hugely negative, are
-        /// never the maximum but will always win as the minimum.
+        /// Compares decoded values (GetLimitValue), so "> 100" counts as 100.
         /// </summary>
         public virtual TimeSeriesValue MaxValue
         {
@@ -516,7 +515,7 @@ namespace CalviNor.Shared.Domain
                 {
                     TimeSeriesValue max = Values[0];
                     foreach (TimeSeriesValue val in Values)
-                        if (val.Value > max.Value)
+                        if (TimeSeriesValue.GetLimitValue(val.Value) > TimeSeriesValue.GetLimitValue(max.Value))
                             max = val;
                     return max;
                 }
@@ -533,7 +532,7 @@ namespace CalviNor.Shared.Domain
                 {
                     TimeSeriesValue min = Values[0];
                     foreach (TimeSeriesValue val in Values)
-                        if (val.Value < min.Value)
+                        if (TimeSeriesValue.GetLimitValue(val.Value) < TimeSeriesValue.GetLimitValue(min.Value))
                             min = val;
                     return min;
                 }
@@ -770,10 +769,8 @@ namespace CalviNor.Shared.Domain
                 value2.Value = value / factor;
                 return;
             }
-            // The year 1900 is only a placeholder here, since only the month is read. Adding to
-            // Values directly leaves the new value's TimeSeries unset, and does not reset
-            // ValuesAsArray.
-            this.BaseTimeSeries.Values.Add(new TimeSeriesValue(new DateTime(1900, month, 1), value / factor));
+            // The year 1900 is only a placeholder here, since only the month is read.
+            this.BaseTimeSeries.AddSeriesValue(new TimeSeriesValue(new DateTime(1900, month, 1), value / factor));
         }
     }
 

@@ -41,6 +41,7 @@ namespace CalviNor.Shared.Domain.Tests
 
                 var half = reader.GetTimeSeriesValue(T0.AddMinutes(30), new Parameter("water level"));
                 Assert.Equal(15.0, half.Value, 9);
+                Assert.Equal(5.5, reader.GetTimeSeriesValue(T0.AddHours(2), new Parameter("water level")).Value, 6);
                 Assert.Null(reader.GetTimeSeriesValue(T0.AddHours(3), new Parameter("water level")));
             }
         }
@@ -105,9 +106,11 @@ namespace CalviNor.Shared.Domain.Tests
             Assert.Equal(5 * TimeSeriesValue.LimitOfQuantification, ts.Values[1].Value);
             Assert.Equal(5.0, TimeSeriesValue.GetLimitValue(ts.Values[1].Value));
             Assert.Equal(7.0, ts.MaxValue.Value);
-            Assert.Same(ts.Values[1], ts.MinValue);
+            Assert.Same(ts.Values[0], ts.MinValue);
             Assert.Equal(T0, ts.StartInstant);
             Assert.Equal(T0.AddDays(2), ts.EndInstant);
+            ts.AddSeriesValue(new TimeSeriesValue(T0.AddDays(3), "> 100"));
+            Assert.Same(ts.Values[3], ts.MaxValue);
             Assert.Equal("Ponte [Nitrate] [Surface]", ts.Name);
             Assert.Equal("Ponte _Nitrate_ _Surface.srm", ts.DefaultFileName);
             Assert.Equal("Surface", ts.TimeSeriesTypeName);
@@ -145,10 +148,12 @@ namespace CalviNor.Shared.Domain.Tests
         {
             var ts = new TimeSeries { IsCyclic = true };
             var helper = new MonthlyCiclicTimeSeriesHelper(ts, "flow", 1000);
+            Assert.Empty(ts.ValuesAsArray);
 
             helper.SetMonthValue(2, 5.0);
             helper.SetMonthValue(2, 6.0);
 
+            Assert.Same(ts, ts.ValuesAsArray.Single().TimeSeries);
             Assert.Equal(0.006, ts.Values.Single().Value, 12);
             Assert.Equal(6.0, helper.GetMonthValue(2), 9);
             Assert.Equal(0.0, helper.GetMonthValue(3));
