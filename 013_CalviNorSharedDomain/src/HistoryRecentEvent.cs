@@ -19,8 +19,7 @@ namespace CalviNor.Shared.Domain
        string description;
 
        /// <summary>
-       /// The setter clips input to 4000 characters while the column length is 3999, so a
-       /// 4000-character value passes the clip but exceeds the mapped length.
+       /// The setter clips input to the column length, 3999 characters.
        /// </summary>
        [Property(Length=3999)]
        public virtual string Description
@@ -29,7 +28,7 @@ namespace CalviNor.Shared.Domain
            set {
                if (value != null)
                {
-                   description = value.Substring(0, Math.Min(value.Length, 4000));
+                   description = value.Substring(0, Math.Min(value.Length, 3999));
                }
                else
                {

@@ -95,7 +95,7 @@ namespace CalviNor.Shared.Domain
             set
             {
                 if (value != null)
-                    description = value.Substring(0, Math.Min(value.Length, 4000));
+                    description = value.Substring(0, Math.Min(value.Length, 3999));
                 else
                     description = value;
             }

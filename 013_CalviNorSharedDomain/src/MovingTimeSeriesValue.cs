@@ -144,7 +144,7 @@ namespace CalviNor.Shared.Domain
         }
 
         /// <summary>
-        /// Input is cut to 4000 characters while the mapped column length is 3999.
+        /// Input is cut to the mapped column length, 3999 characters.
         /// </summary>
         [Property(Length = 3999)]
         [IgnoreDataMember]
@@ -154,7 +154,7 @@ namespace CalviNor.Shared.Domain
             set
             {
                 if (value != null)
-                    description = value.Substring(0, Math.Min(value.Length, 4000));
+                    description = value.Substring(0, Math.Min(value.Length, 3999));
                 else
                     description = value;
             }

@@ -16,10 +16,11 @@ namespace CalviNor.Shared.Business.DbTests
             IBDManagerBaseClass db = TestDatabase.Reset("sharedbusiness");
             int raised = 0;
             EventHandler count = (s, e) => raised++;
+            string first = new string('x', 5000);
             RecentEventsManager.NewEventAdded += count;
             try
             {
-                RecentEventsManager.LogEvent("first");
+                RecentEventsManager.LogEvent(first);
                 using (ISessionScope scope = db.NewISessionScope(true))
                 {
                     RecentEventsManager.LogEvent(scope, "second");
@@ -32,7 +33,7 @@ namespace CalviNor.Shared.Business.DbTests
             }
             Assert.Equal(2, raised);
             using (ISessionScope scope = db.NewISessionScope(false))
-                Assert.Equal(new[] { "first", "second" }, new SharedDAL(scope).HistoryRecentEvent.GetAll().OrderBy(e => e.ID).Select(e => e.Description));
+                Assert.Equal(new[] { first.Substring(0, 3999), "second" }, new SharedDAL(scope).HistoryRecentEvent.GetAll().OrderBy(e => e.ID).Select(e => e.Description));
         }
 
         [Fact]
