@@ -64,7 +64,28 @@ namespace CalviNor.HydraulicStructures.Tests
             Assert.Equal(2, pipe.GetDepthFromVolume(100 * Math.PI), 6);
             Assert.Equal(0, pipe.GetDepthFromVolume(0));
             Assert.Equal(0, pipe.GetSurfaceAreaFromVolume(50));
-            Assert.Throws<NotImplementedException>(() => pipe.GetVolumeFromLevel(1));
+            Assert.Equal(100 * Math.PI / 2, pipe.GetVolumeFromLevel(1), 6);
+        }
+
+        [Fact]
+        public void ChannelLengthAndMaxFlowRateFollowItsReaches()
+        {
+            var channel = new Channel();
+            var first = Reach("A", CrossSection.CrossSectionTypes.Rectangular, 3, 2, 0);
+            first.MaximumFlow = 8;
+            channel.AddChannelReach(first);
+            Assert.Equal(8, channel.MaxFlowRate);
+            Assert.Equal(100, channel.Length);
+
+            var second = Reach("B", CrossSection.CrossSectionTypes.Rectangular, 3, 2, 0);
+            second.MaximumFlow = 5;
+            channel.AddChannelReach(second);
+            Assert.Equal(5, channel.MaxFlowRate);
+            Assert.Equal(200, channel.Length);
+
+            channel.RemoveChannelReach(second);
+            Assert.Equal(8, channel.MaxFlowRate);
+            Assert.Equal(100, channel.Length);
         }
 
         [Fact]

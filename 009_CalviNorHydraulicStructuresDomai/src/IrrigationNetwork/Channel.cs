@@ -137,9 +137,8 @@ namespace CalviNor.HydraulicStructures.Domain.IrrigationNetwork
             {
                 if (Double.IsNaN(_maxFlowRate))
                 {
-                    // Takes the smallest MaximumFlow of all reaches, cached on first read and not
-                    // reset when reaches change. With no reaches, First throws
-                    // InvalidOperationException.
+                    // Takes the smallest MaximumFlow of all reaches, cached until reaches are added
+                    // or removed. With no reaches, First throws InvalidOperationException.
                     _maxFlowRate = Reaches.OrderBy(chr => chr.MaximumFlow).Select(chr => chr.MaximumFlow).First();
                 }
                 return _maxFlowRate;
@@ -219,11 +218,13 @@ namespace CalviNor.HydraulicStructures.Domain.IrrigationNetwork
         {
             Reaches.Add(newReach);
             newReach.Channel = this;
+            length = _maxFlowRate = double.NaN;
         }
         public virtual void RemoveChannelReach(ChannelReach newReach) 
         {
             // Reaches taken out of the bag are deleted as orphans on flush.
             Reaches.Remove(newReach);
+            length = _maxFlowRate = double.NaN;
         }
 
         #endregion

@@ -155,7 +155,12 @@ namespace CalviNor.HydraulicStructures.Domain.IrrigationNetwork
                     // GetDepthFromVolume.
                     return ((CrossSection.Geometry2 + 2 * m * h + CrossSection.Geometry2)/2) * Length * h;
                 case CrossSection.CrossSectionTypes.ClosedConduit:
-                    throw new NotImplementedException();
+                    // The inverse of GetDepthFromVolume by the same table: bisects between empty
+                    // and full for the filled-area fraction whose depth ratio is h/Geometry1.
+                    double low = 0, high = Math.PI * CrossSection.Geometry1 * CrossSection.Geometry1 / 4 * Length;
+                    for (var k = 0; k < 60; k++)
+                        if (GetDepthFromVolume((low + high) / 2) < h) low = (low + high) / 2; else high = (low + high) / 2;
+                    return (low + high) / 2;
                 default:
                     throw new ArgumentOutOfRangeException();
             }
