@@ -117,9 +117,7 @@ namespace CalviNor.LogicalTests.Domain
                 else
                     rel = " < ";
 
-                // Only the time-of-day part is used, so anything from 24 hours up wraps: RefDate
-                // plus 1500 minutes shows as 60 minutes, while DurationInMinutes gives 1500.
-                TimeSpan d = new TimeSpan(duration.Hour, duration.Minute, duration.Second);
+                TimeSpan d = duration - RefDate;
                 // Output looks like "Series > 5 during 30 minutes"; numbers use the current
                 // culture.
                 dur = d.TotalMinutes.ToString();

@@ -16,7 +16,7 @@ namespace CalviNor.Tests
             Assert.Equal("Flow > 5 during 30 minutes", above.FullTestString);
             above.RelationType = LogicalTimeSeriesTest.RelationTypes.Less_Than;
             above.DurationInMinutes = 25 * 60;
-            Assert.Equal("Flow < 5 during 60 minutes", above.FullTestString);
+            Assert.Equal("Flow < 5 during 1500 minutes", above.FullTestString);
 
             var level = new WaterLevelInWaterContainer { WaterLevel = 2.5, WaterContainerName = "Tank", RelationType = WaterLevelInWaterContainer.RelationTypes.Greater_Than };
             Assert.Equal("Nível  > " + 2.5 + " in Tank", level.FullTestString);
