@@ -1103,20 +1103,13 @@ namespace CalviNor.Models.Swmm.Utils
 
         private string[] splitValues(string input)
         {
-            // Newlines, tabs and runs of whitespace all collapse to single spaces so a block can
-            // be tokenised as one flat stream, e.g. "N1\t10.5  20\r\nN2 3 4" becomes "N1 10.5 20
-            // N2 3 4".
+            // Each line's inline comment (from its ';') is dropped first. Then newlines, tabs and
+            // runs of whitespace all collapse to single spaces so a block can be tokenised as one
+            // flat stream, e.g. "N1\t10.5  20\r\nN2 3 4" becomes "N1 10.5 20 N2 3 4".
+            input = Regex.Replace(input, @";[^\r\n]*", "");
             input = Regex.Replace(input, @"(\r?\n)", " ");
             input = Regex.Replace(input, @"\t", " ");
             input = Regex.Replace(input, @"\s+", " ");
-            // Everything after the last ';' on the flattened text is dropped as an inline comment.
-            // Because the whole block is flattened to one line first, a ';' anywhere in a
-            // multi-line block cuts off all text after it, not only the rest of that line.
-            var comentStart = input.LastIndexOf(";", System.StringComparison.Ordinal);
-            if (comentStart >= 0)
-            {
-                input = input.Substring(0, comentStart).Trim();
-            }
             return input.Split(new[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries);
         }
 

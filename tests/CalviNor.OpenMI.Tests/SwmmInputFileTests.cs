@@ -57,6 +57,20 @@ namespace CalviNor.OpenMI.Tests
             Assert.Equal("+proj=utm +zone=29 +datum=WGS84 +units=m +no_defs", SwmmDataFileReader.GetSWMMProj4String(written));
             Directory.Delete(dir, true);
         }
+
+        [Fact]
+        public void Reader_CutsAnInlineCommentOnlyFromItsOwnLine()
+        {
+            string dir = SwmmInput.NewFolder();
+            string inp = Path.Combine(dir, "swmm.inp");
+            File.WriteAllText(inp, SwmmInput.Network.Replace("J1      5      5", "J1      5      5 ;upstream manhole"));
+
+            SwmmDataFileReader reader = new SwmmDataFileReader(inp);
+
+            Assert.Equal(new[] { "J1", "J2", "O1" }, reader.Nodes.Select(n => n.Name));
+            Assert.Equal(25, reader.GetEnvelope().MaxX);
+            Directory.Delete(dir, true);
+        }
     
         private const string GeoNetwork = @"[TITLE]
 Network in longitude/latitude
