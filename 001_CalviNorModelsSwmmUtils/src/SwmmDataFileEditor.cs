@@ -81,7 +81,7 @@ namespace CalviNor.Models.Swmm.Utils
             foreach (OutFall outfall in waterDrainageSystem.Outfalls)
             {
                 string gated = outfall.TidalGate ? "YES" : "NO";
-                sb.AppendLine(outfall.ExternalId + "    " + outfall.Elevation.ToString("F2") + "    " + outfall.Type + "    " + outfall.StageData + "    " + gated);
+                sb.AppendLine(outfall.ExternalId + "    " + outfall.InvertLevel.ToString("F2") + "    " + outfall.Type + "    " + outfall.StageData + "    " + gated);
             }
             sb.AppendLine("");
             sb.AppendLine("[STORAGE]");
@@ -125,7 +125,7 @@ namespace CalviNor.Models.Swmm.Utils
                     flowString = "0.000000000001";
                 }
 
-                sb.AppendLine(pipe.ExternalId + "   " + pipe.StartNode.ExternalId + "   " + pipe.EndNode.ExternalId + "   " + pipe.Geometry.Length.ToString("F2") + "   " + pipe.Rugosity.ToString("F2") + "   " + invertOff + " " + exitInv + " 0 "+ flowString + ";" + pipe.Material + " " + pipe.InstallationYear + " " + flow);
+                sb.AppendLine(pipe.ExternalId + "   " + pipe.StartNode.ExternalId + "   " + pipe.EndNode.ExternalId + "   " + pipe.Geometry.Length.ToString("F2") + "   " + pipe.Rugosity.ToString() + "   " + invertOff + " " + exitInv + " 0 "+ flowString + ";" + pipe.Material + " " + pipe.InstallationYear + " " + flow);
             }
             sb.AppendLine("");
             if (waterDrainageSystem.Pumps.Count > 0)
@@ -170,7 +170,7 @@ namespace CalviNor.Models.Swmm.Utils
                 switch (pipe.SectionType)
                 {
                     case Pipe.SectionTypes.Circular:
-                        g1 = (pipe.Diameter / 1000d).ToString("F2");
+                        g1 = (pipe.Diameter / 1000d).ToString();
                         if (pipe.FlowType == Pipe.FlowTypes.Pressurized)
                         {
                             g2 = (1 / pipe.Rugosity).ToString("F2"); 
@@ -1881,12 +1881,7 @@ namespace CalviNor.Models.Swmm.Utils
 
             foreach (StorageUnit storageUnit in storages)
             {
-                string shapeParam = storageUnit.Coefficient.ToString() + " " + storageUnit.Exponent.ToString()
-                                    + " " + storageUnit.Constant.ToString() + " 0 0";
-                if (storageUnit.CurveType == StorageUnit.StorageUnitCurveTypes.Tabular)
-                {
-                    shapeParam = storageUnit.CurveNameParams + " 0 0";
-                }
+                string shapeParam = storageUnit.CurveNameParams + " 0 0";
                 inputListLines.Insert(currentIndex + 1,
                   storageUnit.ExternalId + "    " + storageUnit.Elevation.ToString("F2") + "    " + storageUnit.MaxDepth.ToString("F6") + "    " +
                   storageUnit.InitialDepth.ToString("F6") + "    " + storageUnit.CurveType.ToString() + "    " + shapeParam);
@@ -1931,7 +1926,7 @@ namespace CalviNor.Models.Swmm.Utils
             foreach (OutFall outfall in outfalls)
             {
                 string gated = outfall.TidalGate ? "YES" : "NO";
-                inputListLines.Insert(currentIndex + 1, outfall.ExternalId + "    " + outfall.Elevation.ToString("F2") + "    " + outfall.Type + "    " + outfall.StageData + "    " + gated);
+                inputListLines.Insert(currentIndex + 1, outfall.ExternalId + "    " + outfall.InvertLevel.ToString("F2") + "    " + outfall.Type + "    " + outfall.StageData + "    " + gated);
                 currentIndex++;
             }
 

@@ -40,7 +40,7 @@ namespace CalviNor.OpenMI.Tests
             {
                 pipe.ExternalId = pipe.Name;
                 pipe.SectionType = Pipe.SectionTypes.Circular;
-                pipe.Diameter = 500;
+                pipe.Diameter = 315;
                 system.Pipes.Add(pipe);
             }
             string written = Path.Combine(dir, "written.inp");
@@ -52,7 +52,10 @@ namespace CalviNor.OpenMI.Tests
             Assert.Equal(new[] { 10.0, 9.0 }, back.Junctions.Select(j => j.Elevation));
             Assert.Equal(new[] { "C1", "C2" }, back.Pipes.Select(p => p.Name));
             Assert.Equal("O1", back.Pipes[1].EndNode.Name);
-            Assert.Equal(0.5, back.CrossSections[0].Geometry1);
+            // Manning's n, the diameter and the outfall invert come back with all their digits.
+            Assert.Equal(0.315, back.CrossSections[0].Geometry1);
+            Assert.Equal(0.013, back.Pipes[0].Rugosity);
+            Assert.Equal(8, back.OutFalls[0].InvertLevel);
             Assert.Equal("03/04/2021", back.StartDate);
             Assert.Equal("+proj=utm +zone=29 +datum=WGS84 +units=m +no_defs", SwmmDataFileReader.GetSWMMProj4String(written));
             Directory.Delete(dir, true);
@@ -168,6 +171,8 @@ O1      -9.0065   38.7005
             // Each junction takes the whole area of its DTM cell (0.001 degrees square at 38.7 N).
             Assert.Equal(9649, back.Junctions[0].PondedArea, 0);
             Assert.Equal(4, back.StorageUnits[0].MaxDepth);
+            Assert.Equal("1000 0 0", back.StorageUnits[0].CurveNameParams);
+            Assert.Equal(5, back.OutFalls[0].InvertLevel);
             Assert.Equal(new[] { "J1", "J2", "S1", "O1" }, back.Nodes.Select(n => n.Name).OrderBy(n => n[0] == 'J' ? 0 : n[0] == 'S' ? 1 : 2));
             Assert.Equal(0.02, back.Pipes[0].Rugosity);
             Assert.Equal(86.8, back.Pipes[0].Length, 0);
