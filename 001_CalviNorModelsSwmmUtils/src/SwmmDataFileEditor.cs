@@ -495,8 +495,8 @@ namespace CalviNor.Models.Swmm.Utils
                             double cellArea = 0;
                             if (dtm.Grid.GeographicCoordinates)
                             {
-                                cellArea = GPSUtility.CalculateDistanceBetweenGPSCoordinates(dtm.Grid.CenterPoint(i, j), dtm.Grid.CenterPoint(i, j + 1)) *
-                                        GPSUtility.CalculateDistanceBetweenGPSCoordinates(dtm.Grid.CenterPoint(i, j), dtm.Grid.CenterPoint(i + 1, j));
+                                cellArea = GPSUtility.CalculateDistanceBetweenGPSCoordinates(gridPolygon.Coordinates[0], gridPolygon.Coordinates[3]) *
+                                        GPSUtility.CalculateDistanceBetweenGPSCoordinates(gridPolygon.Coordinates[0], gridPolygon.Coordinates[1]);
                             }
                             else
                             {
@@ -524,7 +524,7 @@ namespace CalviNor.Models.Swmm.Utils
                 StringBuilder sb = new StringBuilder();
                 sb.AppendLine("[TITLE]");
                 sb.AppendLine(";;Project Title/Notes");
-                foreach (string line in reader.TitleLines)
+                foreach (string line in reader.TitleLines.Where(l => dtmProjectionInfo == null || !l.Trim().StartsWith("PROJ4_STRING")))
                 {
                     sb.AppendLine(line);
                 }
@@ -1638,8 +1638,8 @@ namespace CalviNor.Models.Swmm.Utils
                                 junctions.Where(n => gridPolygon.Intersects(n.Geometry)).ToList();
 
 
-                            double cellArea = GPSUtility.CalculateDistanceBetweenGPSCoordinates(dtm.Grid.CenterPoint(i, j), dtm.Grid.CenterPoint(i, j + 1)) *
-                                              GPSUtility.CalculateDistanceBetweenGPSCoordinates(dtm.Grid.CenterPoint(i, j), dtm.Grid.CenterPoint(i + 1, j));
+                            double cellArea = GPSUtility.CalculateDistanceBetweenGPSCoordinates(gridPolygon.Coordinates[0], gridPolygon.Coordinates[3]) *
+                                              GPSUtility.CalculateDistanceBetweenGPSCoordinates(gridPolygon.Coordinates[0], gridPolygon.Coordinates[1]);
 
 
                             if (juridicalGridFile.Values[i, j] != nodesInside.Count)

@@ -135,7 +135,7 @@ O1      -9.0065   38.7005
             // Sections start with a comment line, as SWMM writes them: the editor keeps it.
             File.WriteAllText(inp, GeoNetwork);
             string dtmFile = Path.Combine(dir, "dtm.dat");
-            File.WriteAllText(dtmFile, "ILB_IUB : 1 3\nJLB_JUB : 1 5\nORIGIN : -9.010 38.700\nGRID_ANGLE : 0\nCONSTANT_SPACING_X : 1\nCONSTANT_SPACING_Y : 1\n" +
+            File.WriteAllText(dtmFile, "ILB_IUB : 1 3\nJLB_JUB : 1 2\nORIGIN : -9.010 38.700\nGRID_ANGLE : 0\nCONSTANT_SPACING_X : 1\nCONSTANT_SPACING_Y : 1\n" +
                 "DX : 0.001\nDY : 0.001\nCONSTANT_IN_SPACE : 1\nDEFAULT_VALUE : 10\n");
             SwmmDataFileEditor editor = new SwmmDataFileEditor();
 

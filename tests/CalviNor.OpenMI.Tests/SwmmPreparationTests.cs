@@ -30,9 +30,9 @@ namespace CalviNor.OpenMI.Tests
 
         private static string Dtm(string dir)
         {
-            // Geographic grid of 0.001 degree cells around the nodes (-9.0, 38.85).
+            // Geographic grid of 0.001 degree cells around the nodes (-9.0, 38.85); J2 sits in its last column.
             string dtm = Path.Combine(dir, "dtm.dat");
-            File.WriteAllText(dtm, "ILB_IUB : 1 3\nJLB_JUB : 1 6\nORIGIN : -9.0015 38.8475\nGRID_ANGLE : 0\nCOORD_TIP : 4\nCONSTANT_SPACING_X : 1\n" +
+            File.WriteAllText(dtm, "ILB_IUB : 1 3\nJLB_JUB : 1 3\nORIGIN : -9.0015 38.8475\nGRID_ANGLE : 0\nCOORD_TIP : 4\nCONSTANT_SPACING_X : 1\n" +
                 "CONSTANT_SPACING_Y : 1\nDX : 0.001\nDY : 0.001\nCONSTANT_IN_SPACE : 1\nDEFAULT_VALUE : 10\n");
             return dtm;
         }
@@ -57,6 +57,7 @@ namespace CalviNor.OpenMI.Tests
             Assert.Equal(38.849, ((IPoint)reader.Junctions[1].Geometry).Y, 3);
             Assert.True(reader.Junctions[0].PondedArea > 8000);
             Assert.Equal("02/01/2020", reader.StartDate);
+            Assert.Equal(Wgs84, SwmmDataFileReader.GetSWMMProj4String(connected).Trim());
             Assert.Equal(2, new GridData(connections).Values.Cast<double>().Sum());
 
             string interaction = Path.Combine(dir, "interaction.dat");
