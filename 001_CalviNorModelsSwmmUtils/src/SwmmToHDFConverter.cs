@@ -113,11 +113,11 @@ namespace CalviNor.Models.Swmm.Utils
 						Pipe pipe = new Pipe(pump.Name, nodes1.First(), nodes2.First())
 						{
 							Geometry = pump.Geometry,
+							ElementId = pump.ElementId,
 						};
 
-						// The Pipe built here is a new key, not one from sdfr.Pipes. Only its
-						// Name, Geometry and nodes come from the pump, so the ElementId in a
-						// pump's export file name comes from this new object.
+						// The Pipe built here is a new key, not one from sdfr.Pipes. Its Name,
+						// Geometry, nodes and ElementId come from the pump.
 						pipeSeries.Add(pipe, bsr.GetAllTimeSeries(pump.ElementId - 1, SwmmBinaryResults.StructureTypes.Link));
 					}
 
@@ -226,7 +226,7 @@ namespace CalviNor.Models.Swmm.Utils
 						lDown = lDown.Concat(sdfr.Pumps.Select(r => r.EndNode.ElementId)).ToArray();
 						var lActive = sdfr.Pipes.Select(r => true).ToArray();
 						lActive = lActive.Concat(sdfr.Pumps.Select(r => true)).ToArray();
-						var lSizes = sdfr.Pipes.Select(r => r.Diameter).ToArray();
+						var lSizes = sdfr.Pipes.Select(r => sdfr.CrossSections.Where(c => c.Link == r).Select(c => c.Geometry1).FirstOrDefault()).ToArray();
 						lSizes = lSizes.Concat(sdfr.Pumps.Select(r => r.Diameter)).ToArray();
 						// Every reach gets the value 1.
 						int[] lType = new int[lActive.Count()];

@@ -73,11 +73,30 @@ namespace CalviNor.OpenMI.Tests
                 Assert.Equal(-9.0, reader.ReadDataSet1D_D("/Nodes/X")[0], 3);
                 Assert.Equal(38.85, reader.ReadDataSet1D_D("/Nodes/Y")[0], 2);
                 Assert.Equal(new[] { 1, 2 }, reader.ReadDataSet1D_I("/Reaches/Up"));
+                Assert.Equal(new[] { 0.5, 0.5 }, reader.ReadDataSet1D_D("/Reaches/Size"));
                 Assert.True(reader.CheckIfDataSetExists("/Reaches/Geometry/1/X"));
                 Assert.True(reader.CheckIfDataSetExists("/Time/Time_00012"));
                 Assert.Equal(0.01, reader.ReadDataSet1D_D("/Results/Reaches/Storm/flow/flow_00012")[1], 6);
                 Assert.Equal(0.01, reader.ReadDataSet1D_D("/Results/Reaches/Sewer/flow/flow_00012")[0], 6);
             }
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void Converter_NamesAPumpSeriesFileByItsReachId()
+        {
+            string dir = SwmmInput.NewFolder();
+            string inp = Path.Combine(dir, "swmm.inp");
+            File.WriteAllText(inp, SwmmInput.Network.Replace("[XSECTIONS]", "[PUMPS]\nP1      J2    O1  *  ON  0  0\n\n[XSECTIONS]"));
+            string output = SwmmInput.Run(dir, inp, 0.01);
+            string request = Path.Combine(dir, "ts.dat");
+            File.WriteAllText(request, "<BeginLinkTimeSerie>\nNAME : P1\n<EndLinkTimeSerie>\n");
+
+            string error = SwmmToHDFConverter.ConvertSwmmToDrainageNetwork(inp, output, Path.Combine(dir, "network.hdf5"), dir, request);
+
+            // Conduits take reach IDs 1 and 2, the pump 3.
+            Assert.True(error == string.Empty, error);
+            Assert.True(File.Exists(Path.Combine(dir, "Pipe_P1_ID3.srm")));
             Directory.Delete(dir, true);
         }
     }
