@@ -14,6 +14,7 @@
 #include <string.h>
 #include <math.h>
 #include <ctype.h>
+#include <unistd.h>
 
 #define MAXNAME 25
 #define MAXTOK 40
@@ -504,8 +505,11 @@ static int writeReport(void)
 int swmm_open(const char *inp, const char *rpt, const char *out)
 {
     resetAll();
-    strncpy(rptFile, rpt, sizeof rptFile - 1);
-    strncpy(outFile, out, sizeof outFile - 1);
+    /* relative names are resolved here, in the folder the input is opened from */
+    char cwd[1024];
+    if (!getcwd(cwd, sizeof cwd)) cwd[0] = 0;
+    snprintf(rptFile, sizeof rptFile, "%s%s%s", rpt[0] == '/' ? "" : cwd, rpt[0] == '/' ? "" : "/", rpt);
+    snprintf(outFile, sizeof outFile, "%s%s%s", out[0] == '/' ? "" : cwd, out[0] == '/' ? "" : "/", out);
     int err = readInput(inp);
     if (err) return err;
     FILE *f = fopen(rptFile, "w");

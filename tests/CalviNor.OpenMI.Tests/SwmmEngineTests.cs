@@ -17,7 +17,8 @@ namespace CalviNor.OpenMI.Tests
             File.WriteAllText(inp, SwmmInput.Network);
             SWMMEngineDotNetAccess engine = new SWMMEngineDotNetAccess();
 
-            engine.Initialize(dir, inp, Path.Combine(dir, "swmm.rpt"), Path.Combine(dir, "swmm.swm"));
+            // Relative report and output names are taken in the working folder.
+            engine.Initialize(dir, inp, "swmm.rpt", "swmm.swm");
 
             Assert.Equal(new DateTime(2020, 1, 1, 0, 0, 0), engine.GetStartInstant());
             Assert.Equal(new DateTime(2020, 1, 1, 1, 0, 0), engine.GetStopInstant());
