@@ -60,21 +60,25 @@ namespace CalviNor.Shared.DAL
         }
 
         /// <summary>
-        /// Returns the newest value in the whole table, or null if the table is empty.
+        /// Returns the newest value of the station's moving series, or null if it has none.
         /// </summary>
         public MovingTimeSeriesValue GetMaxDate(MonitoringStation ms)
         {
             return Scope.Session.CreateCriteria(typeof(MovingTimeSeriesValue))
+                .CreateAlias("MovingTimeSeries", "MTS")
+                .Add(Restrictions.Eq("MTS.MonitoringStation", ms))
                 .AddOrder(Order.Desc("DateTime"))
                 .SetMaxResults(1).UniqueResult<MovingTimeSeriesValue>();
         }
 
         /// <summary>
-        /// Returns the oldest value in the whole table, or null if the table is empty.
+        /// Returns the oldest value of the station's moving series, or null if it has none.
         /// </summary>
         public MovingTimeSeriesValue GetMinDate(MonitoringStation ms)
         {
             return Scope.Session.CreateCriteria(typeof(MovingTimeSeriesValue))
+                .CreateAlias("MovingTimeSeries", "MTS")
+                .Add(Restrictions.Eq("MTS.MonitoringStation", ms))
                 .AddOrder(Order.Asc("DateTime"))
                 .SetMaxResults(1).UniqueResult<MovingTimeSeriesValue>();
         }

@@ -46,14 +46,13 @@ namespace CalviNor.Shared.DAL
         /// </summary>
         public IList<TimeSeries> GetByParameterMonitoringStationAndDate(Parameter parameter, MonitoringStation ms, TimeSeries.TimeSeriesTypes type, DateTime startDate, DateTime endDate)
         {
-            // The station match runs in memory by name after the database query, so every series
-            // of the parameter and type with a value in range is loaded first.
             return Scope.Session.CreateCriteria(typeof(TimeSeries)).CreateAlias("Values", "tsv")
                 .Add(Restrictions.Eq("Parameter", parameter))               
+                .Add(Restrictions.Eq("MonitoringStation", ms))
                 .Add(Restrictions.Eq("TimeSeriesType", type))
                 .Add(Restrictions.Between("tsv.Instant", startDate, endDate))
                 .SetResultTransformer(new DistinctRootEntityResultTransformer())
-                .List<TimeSeries>().Where(t => t.MonitoringStationName == ms.Name).ToList();
+                .List<TimeSeries>();
         }
 
         /// <summary>
@@ -64,9 +63,10 @@ namespace CalviNor.Shared.DAL
         {
             return Scope.Session.CreateCriteria(typeof(TimeSeries)).CreateAlias("Values", "tsv")
                 .Add(Restrictions.Eq("Parameter", parameter))
+                .Add(Restrictions.Eq("MonitoringStation", ms))
                 .Add(Restrictions.Between("tsv.Instant", startDate, endDate))
                 .SetResultTransformer(new DistinctRootEntityResultTransformer())
-                .List<TimeSeries>().Where(t => t.MonitoringStationName == ms.Name).ToList();
+                .List<TimeSeries>();
         }
 
 

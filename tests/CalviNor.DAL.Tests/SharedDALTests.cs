@@ -121,6 +121,29 @@ namespace CalviNor.DAL.Tests
         }
 
         [Fact]
+        public void StationQueries_KeepToTheStationItself()
+        {
+            using (ISessionScope scope = manager.NewISessionScope(true))
+            {
+                // Names are unique only with the type: a meteorological Alpha is another station,
+                // with a Flow series on day 2 and moving values before and after Alpha's.
+                MonitoringStation namesake = new MonitoringStation("Alpha", MonitoringStation.MonitoringStationTypes.Meteorological);
+                Series(namesake, flow, null, 2).TimeSeriesType = TimeSeries.TimeSeriesTypes.Surface;
+                MovingTimeSeries other = new MovingTimeSeries(namesake, flow, Day1);
+                namesake.AddMovingTimeSeries(other);
+                other.AddSeriesValue(new MovingTimeSeriesValue(Day1.AddDays(-1), 1));
+                other.AddSeriesValue(new MovingTimeSeriesValue(Day1.AddDays(1), 2));
+                scope.Save(namesake);
+                SharedDAL dal = new SharedDAL(scope);
+
+                Assert.Equal(measured.ID, dal.TimeSeries.GetByParameterMonitoringStationAndDate(flow, alpha, TimeSeries.TimeSeriesTypes.Surface, Day1, Day1.AddDays(5)).Single().ID);
+                Assert.Equal(Ids(new[] { measured, modelled }), Ids(dal.TimeSeries.GetByParameterMonitoringStationAndDate(flow, alpha, Day1.AddDays(1), Day1.AddDays(1))));
+                Assert.Equal(11.0, dal.MovingTimeSeriesValue.GetMaxDate(alpha).Value);
+                Assert.Equal(10.0, dal.MovingTimeSeriesValue.GetMinDate(alpha).Value);
+            }
+        }
+
+        [Fact]
         public void TimeSeriesDeletes()
         {
             using (ISessionScope scope = manager.NewISessionScope(true))
