@@ -347,9 +347,9 @@ namespace CalviNor.Shared.Business
             {
                 for (var j = 0; j < propertyResult.Grid.JUB; j++)
                 {
-                    // Only columns open at index KUB are searched. The layer loop stops below KUB
-                    // and reads verticalZ at k + 1, so verticalZ needs KUB + 1 interfaces.
-                    if (propertyResult.Mapping[i, j, propertyResult.KUB])
+                    // Only columns open in the top layer (KUB - 1) are searched. The layer loop
+                    // reads verticalZ at k + 1, so verticalZ needs KUB + 1 interfaces.
+                    if (propertyResult.Mapping[i, j, propertyResult.KUB - 1])
                     {
                         //find all particles inside the cell in 2D
                         var gp = new GridPoint(propertyResult.Grid, i, j);
@@ -410,8 +410,7 @@ namespace CalviNor.Shared.Business
             {
                 for (var j = 0; j < propertyResult.Grid.JUB; j++)
                 {
-                    // Columns are chosen by the open flag of layer KUB - 1, while
-                    // computeOilAndHNSProperty checks index KUB.
+                    // Columns are chosen by the open flag of the top layer, KUB - 1.
                     if (propertyResult.Mapping[i, j, propertyResult.KUB - 1])
                     {
                         //find all particles inside the cell in 2D

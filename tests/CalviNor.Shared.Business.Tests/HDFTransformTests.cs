@@ -126,5 +126,46 @@ namespace CalviNor.Shared.Business.Tests
                 Assert.Equal(0, difference.Values[0, 0, 1]);
             }
         }
+
+        [Fact]
+        public void LagrangianOilAmountIsSpreadOverCellVolume()
+        {
+            using (var files = new TestFiles())
+            {
+                var bathymetry = TestFiles.MakeGridData(TestFiles.MakeGrid(1, 1), (i, j) => 2);
+                var verticalZ = GridDataFactory.CreateBaseMatrix3D(bathymetry, 0, 0, 2);
+                verticalZ.Values[0, 0, 1] = -2;
+                var layer = GridDataFactory.CreateBaseMatrix3D(bathymetry, 0, 0, 1);
+                layer.Instant = T0;
+                var writer = HDFFileHandler.StartGridBasedHDFFile(files["water.hdf5"], layer, bathymetry, new[] { verticalZ });
+                writer.CreateGroup("/Grid", "OpenPoints");
+                writer.WriteDataSet("/Grid/OpenPoints", "OpenPoints_00001", layer.Mapping);
+                HDFFileHandler.AddGridData3DToGridBaseHDFFile(writer, layer, ParameterManager.Instance.GetByName("temperature"), 1);
+                HDFFileHandler.CloseWriter(writer);
+                using (var w = new CalviNor.Utils.HDFWriter(files["particles.hdf5"]))
+                {
+                    w.CreateGroup("/", "Time");
+                    w.WriteDataSet("Time", "Time_00001", CalviNor.Utils.TimeFunctions.FloatFromTime(T0));
+                    w.CreateGroup("/", "Results");
+                    w.CreateGroup("/Results", "Group_1");
+                    w.CreateGroup("/Results/Group_1", "Data_1D");
+                    foreach (var (group, name, value) in new[] { ("X Pos", "X Position", 5.0), ("Y Pos", "Y Position", 5), ("Z Position", "Z Position", -1), ("Volume", "Volume", 1), ("amount_oil", "amount_oil", 4) })
+                    {
+                        w.CreateGroup("/Results/Group_1/Data_1D", group);
+                        w.WriteDataSet("/Results/Group_1/Data_1D/" + group, name + "_00001", new[] { value });
+                    }
+                    w.Close();
+                }
+
+                string amount = HDFFileHandler.LoadParticleBasedHDFFile(files["particles.hdf5"], "/Results").HDFDataSets.Single(d => d.DataSetName.StartsWith("amount")).FullDataSetPath;
+                string error = HDFFileHandler.InterpolateLagrangianToNewGrid(files["particles.hdf5"], files["water.hdf5"], files["out.hdf5"],
+                    new Dictionary<string, string> { { amount, null } }, bathymetry.Grid, 1, 1, 1, false, "Maximum", false, NoProgress, CancellationToken.None);
+
+                Assert.Equal("", error);
+                using (var reader = new CalviNor.Utils.HDFReader(files["out.hdf5"]))
+                    // An amount of 4 in a 10 m x 10 m x 2 m cell.
+                    Assert.Equal(0.02, reader.ReadDataSet3D_D("/Results/amount_oil/amount_oil_00001")[0, 0, 0], 6);
+            }
+        }
     }
 }
