@@ -146,11 +146,11 @@ namespace CalviNor.Shared.Business
 
                                 // One vertical-layout dataset is read per instant, numbered from 1
                                 // with five digits. For example, instant index 0 reads
-                                // Vertical_00001 and index 11 reads Vertical_00012. The whole
-                                // group is read for every file, regardless of the date, parameter
-                                // and boundary filters.
+                                // Vertical_00001 and index 11 reads Vertical_00012. Only the
+                                // instants kept by the filters above are read.
                                 for (int i = 0; i < hdfFile.NumberOfInstants; i++)
                                 {
+                                    if (!hdfDataSetsToProcess.Any(x => x.DataSetInstant == hdfFile.Instants[i])) continue;
                                     string path = "/Grid/VerticalZ/Vertical_" + (i + 1).ToString("00000");
                                     var gridData3D = hdfFile.GetGridData3D(path, hdfFile.MappingElements3D[0]);
                                     verticalZ.Add(gridData3D);
@@ -536,6 +536,7 @@ namespace CalviNor.Shared.Business
                                 /*Interpolate vertical z*/
                                 for (int instant = 0; instant < hdfFile.NumberOfInstants; instant++)
                                 {
+                                    if (!hdfDataSetsToProcess.Any(x => x.DataSetInstant == hdfFile.Instants[instant])) continue;
                                     string path = "/Grid/VerticalZ/Vertical_" + (instant + 1).ToString("00000");
                                     var gridData3D = hdfFile.GetGridData3D(path, hdfFile.MappingElements3D[0]);
 
@@ -649,7 +650,7 @@ namespace CalviNor.Shared.Business
                                     }
                                     pPos++;
                                     progress.Report(new Tuple<int, string>(Convert.ToInt32((pPos / totalOperations) * 100), "Interpolating: \n" + path));
-                                    // One interpolated vertical layout is added per source
+                                    // One interpolated vertical layout is added per kept
                                     // instant, in instant order.
                                     verticalZ.Add(gridData3DDestino);
                                 }

@@ -60,6 +60,43 @@ namespace CalviNor.Shared.Business.Tests
         }
 
         [Fact]
+        public void VerticalLayoutsFollowTheKeptInstants()
+        {
+            using (var files = new TestFiles())
+            {
+                var bathymetry = TestFiles.MakeGridData(TestFiles.MakeGrid(2, 2), (i, j) => 4);
+                string Write3D(string name, params int[] hours)
+                {
+                    // Each instant's layout holds its hour at every face.
+                    var layer = GridDataFactory.CreateBaseMatrix3D(bathymetry, -99, 0, 1);
+                    var writer = HDFFileHandler.StartGridBasedHDFFile(files[name], layer, bathymetry, hours.Select(h => GridDataFactory.CreateBaseMatrix3D(bathymetry, h, h, 2)).ToList());
+                    for (int n = 0; n < hours.Length; n++)
+                    {
+                        layer.Instant = T0.AddHours(hours[n]);
+                        HDFFileHandler.AddGridData3DToGridBaseHDFFile(writer, layer, ParameterManager.Instance.GetByName("nitrate"), n + 1);
+                    }
+                    HDFFileHandler.CloseWriter(writer);
+                    return files[name];
+                }
+
+                HDFFileHandler.MergeHDFFiles(new[] { Write3D("a.hdf5", 0, 1, 2), Write3D("b.hdf5", 2, 3, 4) }, files["m.hdf5"], true);
+                HDFFileHandler.InterpolateHDFFileToNewGrid(files["m.hdf5"], TestFiles.MakeGridData(TestFiles.MakeGrid(1, 1, 20), (i, j) => 1), files["i.hdf5"],
+                    GridDataFactory.GridInterpolationMethods.Average, NoProgress, CancellationToken.None, startDate: T0.AddHours(3), endDate: T0.AddHours(4));
+
+                using (var merged = new CalviNor.Utils.HDFReader(files["m.hdf5"]))
+                {
+                    Assert.False(merged.CheckIfDataSetExists("/Grid/VerticalZ/Vertical_00006"));
+                    Assert.Equal(3, merged.ReadDataSet3D_D("/Grid/VerticalZ/Vertical_00004")[1, 1, 0]);
+                }
+                using (var interpolated = new CalviNor.Utils.HDFReader(files["i.hdf5"]))
+                {
+                    Assert.False(interpolated.CheckIfDataSetExists("/Grid/VerticalZ/Vertical_00003"));
+                    Assert.Equal(3, interpolated.ReadDataSet3D_D("/Grid/VerticalZ/Vertical_00001")[0, 0, 0]);
+                }
+            }
+        }
+
+        [Fact]
         public void RefineCopiesFatherValueToEachSonCell()
         {
             using (var files = new TestFiles())
