@@ -353,19 +353,12 @@ namespace CalviNor.Shared.Business
                             }
 
                             // Triangulation needs at least three points, so fewer fall back to
-                            // inverse weighted distance. The variable is reassigned, so all
-                            // datasets processed after this one also use inverse weighted
-                            // distance.
-                            if (valuesToInterpolate.Count < 3 && interpolationMethod == GridDataFactory.GridInterpolationMethods.Triangulation)
-                            {
-                                interpolationMethod = GridDataFactory.GridInterpolationMethods.InverseWeightedDistance;
-                            }
-
+                            // inverse weighted distance, for this dataset only.
                             // With no points in range, the destination keeps its base values of 0
                             // and -99.
                             if (valuesToInterpolate.Count > 0)
                             {
-                                switch (interpolationMethod)
+                                switch (valuesToInterpolate.Count < 3 && interpolationMethod == GridDataFactory.GridInterpolationMethods.Triangulation ? GridDataFactory.GridInterpolationMethods.InverseWeightedDistance : interpolationMethod)
                                 {
                                     case GridDataFactory.GridInterpolationMethods.Average:
                                         GridDataFactory.FillGridDataByAverage(gridDataDestination, valuesToInterpolate, -99d);
@@ -465,14 +458,9 @@ namespace CalviNor.Shared.Business
                                     }
                                 }
 
-                                if (valuesToInterpolate.Count < 3 && interpolationMethod == GridDataFactory.GridInterpolationMethods.Triangulation)
-                                {
-                                    interpolationMethod = GridDataFactory.GridInterpolationMethods.InverseWeightedDistance;
-                                }
-
                                 if (valuesToInterpolate.Count > 0)
                                 {
-                                    switch (interpolationMethod)
+                                    switch (valuesToInterpolate.Count < 3 && interpolationMethod == GridDataFactory.GridInterpolationMethods.Triangulation ? GridDataFactory.GridInterpolationMethods.InverseWeightedDistance : interpolationMethod)
                                     {
                                         case GridDataFactory.GridInterpolationMethods.Average:
                                             GridDataFactory.FillGridDataByAverage(gridDataDestination, valuesToInterpolate, -99d);
@@ -603,14 +591,9 @@ namespace CalviNor.Shared.Business
                                                 }
                                             }
 
-                                            if (valuesToInterpolate.Count < 3 && interpolationMethod == GridDataFactory.GridInterpolationMethods.Triangulation)
-                                            {
-                                                interpolationMethod = GridDataFactory.GridInterpolationMethods.InverseWeightedDistance;
-                                            }
-
                                             if (valuesToInterpolate.Count > 0)
                                             {
-                                                switch (interpolationMethod)
+                                                switch (valuesToInterpolate.Count < 3 && interpolationMethod == GridDataFactory.GridInterpolationMethods.Triangulation ? GridDataFactory.GridInterpolationMethods.InverseWeightedDistance : interpolationMethod)
                                                 {
                                                     case GridDataFactory.GridInterpolationMethods.Average:
                                                         GridDataFactory.FillGridDataByAverage(gridDataDestination, valuesToInterpolate, -99d);

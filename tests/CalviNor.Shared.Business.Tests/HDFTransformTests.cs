@@ -60,6 +60,34 @@ namespace CalviNor.Shared.Business.Tests
         }
 
         [Fact]
+        public void TriangulationFallsBackToDistanceOnlyForASparseLayer()
+        {
+            using (var files = new TestFiles())
+            {
+                var bathymetry = TestFiles.MakeGridData(TestFiles.MakeGrid(3, 3), (i, j) => 4);
+                var values = GridDataFactory.CreateBaseMatrix3D(bathymetry, -99, 0, 2);
+                for (int i = 0; i < 3; i++)
+                    for (int j = 0; j < 3; j++)
+                    {
+                        // The bottom layer is wet in one cell only; the top one holds a plane.
+                        values.Mapping[i, j, 0] = i + j == 0;
+                        values.Values[i, j, 1] = i * 10 + j;
+                    }
+                values.Instant = T0;
+                var writer = HDFFileHandler.StartGridBasedHDFFile(files["src.hdf5"], values, bathymetry);
+                HDFFileHandler.AddGridData3DToGridBaseHDFFile(writer, values, ParameterManager.Instance.GetByName("nitrate"), 1);
+                HDFFileHandler.CloseWriter(writer);
+
+                HDFFileHandler.InterpolateHDFFileToNewGrid(files["src.hdf5"], TestFiles.MakeGridData(TestFiles.MakeGrid(1, 1, 24), (i, j) => 1), files["dst.hdf5"],
+                    GridDataFactory.GridInterpolationMethods.Triangulation, NoProgress, CancellationToken.None);
+
+                using (var reader = new CalviNor.Utils.HDFReader(files["dst.hdf5"]))
+                    // The plane at the centre (12, 12), 0.7 cells from the first centre each way.
+                    Assert.Equal(7.7, reader.ReadDataSet3D_D("/Results/nitrate/nitrate_00001")[0, 0, 1], 6);
+            }
+        }
+
+        [Fact]
         public void VerticalLayoutsFollowTheKeptInstants()
         {
             using (var files = new TestFiles())
