@@ -501,9 +501,7 @@ namespace CalviNor.Shared.Business
                         {
                             for (int j = 0; j < puertosShape[1]; j++)
                             {
-                                lons[i, j] = longitudes[k];
-                                // Only the latitudes are stored with flipped rows. Longitudes keep
-                                // their file order.
+                                lons[puertosShape[0] - i - 1, j] = longitudes[k];
                                 lats[puertosShape[0] - i - 1, j] = latitudes[k];
                                 k++;
                             }
