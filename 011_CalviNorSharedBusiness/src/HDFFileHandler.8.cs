@@ -608,9 +608,13 @@ namespace CalviNor.Shared.Business
                 char[] charSeparator3 = new char[] { ':' };
                 string[] splitTimeString = splitValue[3].Split(charSeparator3, StringSplitOptions.RemoveEmptyEntries);
 
-                // The start instant is fixed here, so the parsed units string above does not
-                // affect the times. Time values are counted in hours from this fixed instant.
-                DateTime startTime = new DateTime(2013, 1, 1, 0, 0, 0);
+                // Time values are counted in hours from the start instant of the units string.
+                DateTime startTime = new DateTime(Convert.ToInt32(splitDateString[0]),
+                    Convert.ToInt32(splitDateString[1]),
+                    Convert.ToInt32(splitDateString[2]),
+                    Convert.ToInt32(splitTimeString[0]),
+                    Convert.ToInt32(splitTimeString[1]),
+                    Convert.ToInt32(splitTimeString[2]));
 
                 foreach (double index in timeInterval)
                 {

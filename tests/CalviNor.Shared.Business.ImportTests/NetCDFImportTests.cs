@@ -245,6 +245,30 @@ data:
         }
 
         [Fact]
+        public void PuertosDelEstadoCurvilinearKeepsLongitudesWithTheirLatitudes()
+        {
+            using (var files = new ImportFiles())
+            {
+                // North row first in the file; its longitudes differ from the south row's.
+                string nc = files.NetCDF("pdec", @"dimensions: time = 1 ; y = 2 ; x = 3 ;
+variables:
+  double time(time) ; time:units = ""hours since 2021-03-01 00:00:00"" ;
+  short VHM0(time, y, x) ; VHM0:_FillValue = -32767s ; VHM0:scale_factor = 0.01 ;
+    VHM0:standard_name = ""sea_surface_primary_swell_significant_wave_height"" ;
+  float longitude(y, x) ; float latitude(y, x) ;
+data:
+  time = 0 ; VHM0 = 100, 200, 300, 400, 500, 600 ;
+  longitude = -9, -8.5, -8, -10, -9.5, -9 ; latitude = 44, 44, 44, 43, 43, 43 ;");
+                string hdf = files["pdec.hdf5"], error;
+                HDFFileHandler.ConvertPuertosDelEstadoToHDF5(new[] { nc }, hdf, out error);
+
+                Assert.Equal("", error);
+                // Row 0 is the south row: its first corner lies half a cell west of -10.
+                Assert.Equal(-10.25, ImportFiles.Read2D(hdf, "/Grid/ConnectionX")[0, 0], 6);
+            }
+        }
+
+        [Fact]
         public void MeteoGaliciaWrfConvertsKelvinAndDropsNegativeRain()
         {
             using (var files = new ImportFiles())
@@ -368,7 +392,7 @@ data:
                 // The importer reads a fixed table of 243 x 197 centres.
                 var cdl = new System.Text.StringBuilder(@"dimensions: time = 1 ; y = 243 ; x = 197 ;
 variables:
-  double time(time) ; time:units = ""hours since 2013-01-01 00:00:00"" ;
+  double time(time) ; time:units = ""hours since 2014-06-01 00:00:00"" ;
   double lon(y, x) ; double lat(y, x) ; double temp(time, y, x) ;
 data:
   time = 5 ;");
@@ -381,7 +405,7 @@ data:
                 string hdf = files["falmouth.hdf5"];
                 HDFFileHandler.ConvertFalmouthDataToHDF5(nc, hdf, variables, NoProgress, CancellationToken.None);
 
-                Assert.Equal(new[] { new DateTime(2013, 1, 1, 5, 0, 0) }, ImportFiles.Instants(hdf));
+                Assert.Equal(new[] { new DateTime(2014, 6, 1, 5, 0, 0) }, ImportFiles.Instants(hdf));
                 var x = ImportFiles.Read2D(hdf, "/Grid/ConnectionX");
                 Assert.Equal(244, x.GetLength(0));
                 Assert.Equal(-4.995, x[1, 1], 6);
