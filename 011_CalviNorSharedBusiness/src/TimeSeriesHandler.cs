@@ -760,18 +760,17 @@ namespace CalviNor.Shared.Business
                 return null;
             }
 
-            // The overall slope from first to last value is the reference for the filter; each
-            // step's rate is kept only while below this slope times filterVariationPerc. With a
-            // negative overall slope the threshold is negative too.
+            // The mean absolute rate over the series is the reference for the filter; each
+            // step's rate is kept while its size is at most this rate times filterVariationPerc.
             double numberOfSeconds = (originalTimeSerie.Values.Last().Instant - originalTimeSerie.Values.First().Instant).TotalSeconds;
-            double approximateTimeVariation = ((originalTimeSerie.Values.Last().Value - originalTimeSerie.Values.First().Value) / numberOfSeconds) * conversionFactor;
+            double approximateTimeVariation = (originalTimeSerie.Values.Skip(1).Select((v, i) => Math.Abs(v.Value - originalTimeSerie.Values[i].Value)).Sum() / numberOfSeconds) * conversionFactor;
 
             for (int i = 1; i < originalTimeSerie.Values.Count; i++)
             {
                 double timeDiff = (originalTimeSerie.Values[i].Instant - originalTimeSerie.Values[i - 1].Instant).TotalSeconds;
                 double variation = ((originalTimeSerie.Values[i].Value - originalTimeSerie.Values[i - 1].Value) / timeDiff) * conversionFactor;
 
-                if (variation < approximateTimeVariation * filterVariationPerc)
+                if (Math.Abs(variation) <= approximateTimeVariation * filterVariationPerc)
                 {
                     // Each rate is stamped at the start of its interval, so the output has at most
                     // one value fewer than the input.
@@ -794,15 +793,15 @@ namespace CalviNor.Shared.Business
 
             int timeStep = 1;
             Pattern.PatternTimeUnits patternUnits = Pattern.PatternTimeUnits.Hours;
-            if (intervalMinutes < 60)
+            if (intervalMinutes % 60 != 0)
             {
                 timeStep = intervalMinutes;
                 patternUnits = Pattern.PatternTimeUnits.Minutes;
             }
             else
             {
-                // For intervals of an hour or more the sequence is counted in hours, so 90 minutes
-                // gives a step of 1 and the remaining half hour is lost from Sequence.
+                // Whole hours are counted in hours; any other interval, such as 90 minutes, is
+                // counted in minutes above.
                 timeStep = intervalMinutes / 60;
                 patternUnits = Pattern.PatternTimeUnits.Hours;
             }

@@ -128,6 +128,27 @@ namespace CalviNor.Shared.Business.Tests
         }
 
         [Fact]
+        public void NinetyMinutePatternIsCountedInMinutes()
+        {
+            var ts = Series("q", Enumerable.Range(0, 24).Select(h => ((double)h, 1.0)).ToArray());
+
+            var pattern = TimeSeriesHandler.GetPatternFromTimeSeries(ts, 90, "p", new[] { DayOfWeek.Tuesday });
+
+            Assert.Equal(Pattern.PatternTimeUnits.Minutes, pattern.TimeUnits);
+            Assert.Equal(new[] { 0, 90, 1350 }, new[] { pattern.DataValues[0], pattern.DataValues[1], pattern.DataValues.Last() }.Select(d => d.Sequence));
+        }
+
+        [Fact]
+        public void FluxOfFallingAndFlatSeriesKeepsEveryStep()
+        {
+            var falling = TimeSeriesHandler.ComputeTimeSerieFlux(Series("level", (0, 10), (1, 12), (2, 11), (3, 9)), "flux", "m/h", 3600);
+            var flat = TimeSeriesHandler.ComputeTimeSerieFlux(Series("level", (0, 10), (1, 12), (2, 10)), "flux", "m/h", 3600);
+
+            Assert.Equal(new[] { 2.0, -1, -2 }, falling.Values.Select(v => v.Value));
+            Assert.Equal(new[] { 2.0, -2 }, flat.Values.Select(v => v.Value));
+        }
+
+        [Fact]
         public void OutliersOutsideBoundsAreRemoved()
         {
             var ts = Series("q", (0, -50), (1, 1), (2, 2), (3, 3), (4, 500));
