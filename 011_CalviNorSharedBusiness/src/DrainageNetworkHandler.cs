@@ -158,12 +158,11 @@ namespace CalviNor.Shared.Business
 
       foreach (NetworkNode currNode in drainageNetwork.Nodes)
       {
-        // Find matching matching cross sections for interpolation.
-        DrainageAreaCrossSection rightSection = sections.Where(s => s.DrainageArea <= currNode.DrainedArea).OrderBy(s => s.DrainageArea).Select(s => s).LastOrDefault();
-        DrainageAreaCrossSection leftSection = sections.Where(s => s.DrainageArea > currNode.DrainedArea).OrderBy(s => s.DrainageArea).Select(s => s).FirstOrDefault();
+        // Find matching matching cross sections for interpolation. A node whose area equals the
+        // largest reference area is interpolated between the two largest reference sections.
+        DrainageAreaCrossSection rightSection = sections.Where(s => s.DrainageArea <= currNode.DrainedArea && s.DrainageArea < maxSectionArea).OrderBy(s => s.DrainageArea).Select(s => s).LastOrDefault();
+        DrainageAreaCrossSection leftSection = sections.Where(s => s.DrainageArea > currNode.DrainedArea || s.DrainageArea == maxSectionArea).OrderBy(s => s.DrainageArea).Select(s => s).FirstOrDefault();
 
-        // A node whose area equals the largest reference area has no section strictly above it and
-        // stops the loop here, even though the range checks above passed.
         if (rightSection == null || leftSection == null)
         {
           result = "No Cross Section defined for Drainage Area " + currNode.DrainedArea;

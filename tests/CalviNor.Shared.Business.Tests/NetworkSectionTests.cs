@@ -63,6 +63,22 @@ namespace CalviNor.Shared.Business.Tests
         }
 
         [Fact]
+        public void NodeAtTheLargestReferenceAreaTakesThatSection()
+        {
+            var network = Chain(3, (1, 2, 1), (2, 3, 1));
+            for (int n = 0; n < 3; n++)
+                network.Nodes[n].DrainedArea = (n + 1) * 10e6;
+            var sections = new[]
+            {
+                new DrainageAreaCrossSection { DrainageArea = 10e6, CrossSection = Section(2) },
+                new DrainageAreaCrossSection { DrainageArea = 30e6, CrossSection = Section(6) },
+            };
+
+            Assert.Equal("", DrainageNetworkHandler.FillSectionsWithGivenValues(network, sections));
+            Assert.Equal(new[] { 2.0, 4, 6 }, network.Nodes.Select(n => n.CrossSection.BottomWidth));
+        }
+
+        [Fact]
         public void DefaultSectionsFollowStrahlerAndCanBeCleared()
         {
             var network = Confluence();
