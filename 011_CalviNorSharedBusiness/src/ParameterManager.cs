@@ -117,7 +117,7 @@ namespace CalviNor.Shared.Business
 
 		/// <summary>
 		/// Matches names case-insensitively and never returns null; an unknown name creates an
-		/// unsaved Parameter. Only parametersInMem is searched, never parametersInDb.
+		/// unsaved Parameter. parametersInDb is searched before parametersInMem.
 		/// </summary>
 		public Parameter GetByName(string name)
 		{
@@ -125,9 +125,9 @@ namespace CalviNor.Shared.Business
 			Parameter result;
 			lock (lockObject)
 			{
-				Parameter parameter = (from obj in ParameterManager.parametersInMem
+				Parameter parameter = (from obj in ParameterManager.parametersInDb.Concat(ParameterManager.parametersInMem)
 				where obj.Name.ToLower() == name.ToLower()
-				select obj).SingleOrDefault<Parameter>();
+				select obj).FirstOrDefault<Parameter>();
 				if (parameter == null)
 				{
 					parameter = new Parameter(name, name);

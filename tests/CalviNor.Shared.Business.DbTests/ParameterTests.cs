@@ -37,5 +37,21 @@ namespace CalviNor.Shared.Business.DbTests
                 Assert.Throws<InvalidOperationException>(() => ParameterManager.Instance.AddParameterToDatabase(scope, dal.GetByName("rain")));
             }
         }
+
+        [Fact]
+        public void GetByNameReturnsTheStoredParameterAfterInit()
+        {
+            IBDManagerBaseClass db = TestDatabase.Reset("sharedbusiness");
+            using (ISessionScope scope = db.NewISessionScope(true))
+            {
+                scope.Save(new Parameter("Water Level", "Nivel", "m"));
+                scope.CommitAndClose();
+            }
+            ParameterManager.Instance.Init();
+
+            Parameter level = ParameterManager.Instance.GetByName("Water Level");
+            Assert.NotEqual(0L, level.ID);
+            Assert.Equal("m", level.Units);
+        }
     }
 }
