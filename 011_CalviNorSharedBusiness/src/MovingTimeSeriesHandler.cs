@@ -53,8 +53,9 @@ namespace CalviNor.Shared.Business
 				});
 				SharedDAL sharedDAL = new SharedDAL(sc);
 				// Reloads the station through sc, so the edits below apply to the instance this
-				// session returns and not to the caller's object.
-				station = sharedDAL.MonitoringStation.GetByID(station.ID);
+				// session returns and not to the caller's object. A station not stored gives an
+				// unsaved stand-in, which the check below refuses.
+				station = sharedDAL.MonitoringStation.GetByID(station.ID) ?? new MonitoringStation(station.Name);
 				// Both instants are nullable. If either is unset, .Value throws, and that ends in
 				// the rollback below.
 				DateTime startInsert = newSeries.StartInstant.Value;

@@ -185,7 +185,7 @@ namespace CalviNor.Shared.Business
             {
                 var stopwatch = Stopwatch.StartNew();
                 SharedDAL dal = new SharedDAL(sc);
-                station = dal.MonitoringStation.GetByID(station.ID);
+                station = dal.MonitoringStation.GetByID(station.ID) ?? new MonitoringStation(station.Name);
                 // Values inside the spin-up period after the series start are skipped, and every
                 // stored value from that point on is replaced. Stored values later than the end of
                 // the new series are also removed.
@@ -258,7 +258,7 @@ namespace CalviNor.Shared.Business
             try
             {
                 SharedDAL dal = new SharedDAL(sc);
-                station = dal.MonitoringStation.GetByID(station.ID);
+                station = dal.MonitoringStation.GetByID(station.ID) ?? new MonitoringStation(station.Name);
                 // Unlike the spin-up overload, only stored values between the first and last new
                 // instant, inclusive, are replaced, and all new values are inserted.
                 var startInsert = newSeries.StartInstant.Value;

@@ -77,5 +77,13 @@ namespace CalviNor.Shared.Business.DbTests
             Assert.Equal(new[] { 1.0, 20, 30, 40 }, StoredValues("flow", Day1));
             Assert.Equal(new[] { 15.0 }, StoredValues("temperature", Day1.AddDays(1)));
         }
+
+        [Fact]
+        public void UnsavedStationIsRefusedByItsCheck()
+        {
+            using (ISessionScope scope = db.NewISessionScope(true))
+                MovingTimeSeriesHandler.BestMovingTimeSeriesToDataBase(scope, new MonitoringStation("Gamma"), Moving(flow, Day1, 5));
+            Assert.Equal(new[] { 1.0, 2, 3 }, StoredValues("flow", Day1));
+        }
     }
 }

@@ -122,6 +122,19 @@ namespace CalviNor.Shared.Business.DbTests
         }
 
         [Fact]
+        public void UnsavedStationIsRefusedByItsCheck()
+        {
+            var gamma = new MonitoringStation("Gamma");
+            using (ISessionScope scope = db.NewISessionScope(true))
+            {
+                // The "must exist" check refuses it; the handler logs and rolls back, nothing is thrown.
+                TimeSeriesHandler.BestTimeSeriesToDataBase(scope, gamma, Series(null, null, TimeSeries.TimeSeriesTypes.Surface, Day1, 1));
+                TimeSeriesHandler.BestTimeSeriesToDataBase(scope, gamma, Series(null, null, TimeSeries.TimeSeriesTypes.Surface, Day1, 1), TimeSpan.Zero);
+            }
+            Assert.Equal(new[] { 10.0, 20, 30 }, StoredValues(ts => ts.ModelDomainName == null));
+        }
+
+        [Fact]
         public void MeasuredSeriesNearAPointOverlappingTheDates()
         {
             var found = TimeSeriesHandler.GetMeasuredTimeSeriesForAreaAndDates(3, 4, 5, Day1.AddHours(36), Day1.AddDays(10));
