@@ -85,7 +85,7 @@ namespace CalviNor.Shared.Business
 				if (movingTimeSeries == null)
 				{
 					logger.InfoFormat("Creating a new moving TimeSeries for this values.", new object[0]);
-					movingTimeSeries = new MovingTimeSeries(station, newSeries.Parameter, startInsert);
+					movingTimeSeries = new MovingTimeSeries(station, newSeries.Parameter, newSeries.Date);
 					station.AddMovingTimeSeries(movingTimeSeries);
 					// Saves the station first so the new series is attached to it before values
 					// are added.

@@ -79,6 +79,22 @@ namespace CalviNor.Shared.Business.DbTests
         }
 
         [Fact]
+        public void CampaignImportedTwiceKeepsOneSeriesOfItsDate()
+        {
+            DateTime campaign = Day1.AddDays(3);
+            for (int run = 1; run <= 2; run++)
+                using (ISessionScope scope = db.NewISessionScope(true))
+                {
+                    // Dated at midnight, measured from 06:00.
+                    var series = new MovingTimeSeries(null, new Parameter("temperature"), campaign);
+                    series.AddSeriesValue(new MovingTimeSeriesValue(campaign.AddHours(6), 14));
+                    series.AddSeriesValue(new MovingTimeSeriesValue(campaign.AddHours(7), 15));
+                    MovingTimeSeriesHandler.BestMovingTimeSeriesToDataBase(scope, alpha, series);
+                }
+            Assert.Equal(new[] { 14.0, 15 }, StoredValues("temperature", campaign));
+        }
+
+        [Fact]
         public void UnsavedStationIsRefusedByItsCheck()
         {
             using (ISessionScope scope = db.NewISessionScope(true))
