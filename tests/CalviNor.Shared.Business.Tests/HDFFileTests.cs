@@ -106,14 +106,14 @@ namespace CalviNor.Shared.Business.Tests
                     w.CreateGroup("/", "Time");
                     w.CreateGroup("/", "Results");
                     w.CreateGroup("/", "Polygons");
-                    w.CreateGroup("/Results", "volume");
+                    w.CreateGroup("/Results", "mass");
                     w.WriteDataSet("Time", "Time_00001", CalviNor.Utils.TimeFunctions.FloatFromTime(T0));
-                    w.WriteDataSet("/Results/volume", "volume_00001", new[] { 1.0, 2.0 });
+                    w.WriteDataSet("/Results/mass", "mass_00001", new[] { 1.0, 2.0 });
                     w.Close();
                 }
                 var polygonFile = HDFFileHandler.LoadPolygonBasedHDFFile(polygons, "/Results");
                 Assert.True(HDFFileHandler.IsValidMohidHDFFile(polygons));
-                Assert.Equal("volume", polygonFile.HDFDataSets.Single().Parameter.Name);
+                Assert.Equal("mass", polygonFile.HDFDataSets.Single().Parameter.Name);
                 Assert.Equal(T0, polygonFile.HDFDataSets.Single().DataSetInstant);
             }
         }
