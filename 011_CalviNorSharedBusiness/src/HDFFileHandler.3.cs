@@ -146,11 +146,11 @@ namespace CalviNor.Shared.Business
 
                                 // One vertical-layout dataset is read per instant, numbered from 1
                                 // with five digits. For example, instant index 0 reads
-                                // Vertical_00001 and index 11 reads Vertical_00012. The whole
-                                // group is read for every file, regardless of the date, parameter
-                                // and boundary filters.
+                                // Vertical_00001 and index 11 reads Vertical_00012. Only the
+                                // instants kept by the filters above are read.
                                 for (int i = 0; i < hdfFile.NumberOfInstants; i++)
                                 {
+                                    if (!hdfDataSetsToProcess.Any(x => x.DataSetInstant == hdfFile.Instants[i])) continue;
                                     string path = "/Grid/VerticalZ/Vertical_" + (i + 1).ToString("00000");
                                     var gridData3D = hdfFile.GetGridData3D(path, hdfFile.MappingElements3D[0]);
                                     verticalZ.Add(gridData3D);
@@ -353,19 +353,12 @@ namespace CalviNor.Shared.Business
                             }
 
                             // Triangulation needs at least three points, so fewer fall back to
-                            // inverse weighted distance. The variable is reassigned, so all
-                            // datasets processed after this one also use inverse weighted
-                            // distance.
-                            if (valuesToInterpolate.Count < 3 && interpolationMethod == GridDataFactory.GridInterpolationMethods.Triangulation)
-                            {
-                                interpolationMethod = GridDataFactory.GridInterpolationMethods.InverseWeightedDistance;
-                            }
-
+                            // inverse weighted distance, for this dataset only.
                             // With no points in range, the destination keeps its base values of 0
                             // and -99.
                             if (valuesToInterpolate.Count > 0)
                             {
-                                switch (interpolationMethod)
+                                switch (valuesToInterpolate.Count < 3 && interpolationMethod == GridDataFactory.GridInterpolationMethods.Triangulation ? GridDataFactory.GridInterpolationMethods.InverseWeightedDistance : interpolationMethod)
                                 {
                                     case GridDataFactory.GridInterpolationMethods.Average:
                                         GridDataFactory.FillGridDataByAverage(gridDataDestination, valuesToInterpolate, -99d);
@@ -465,14 +458,9 @@ namespace CalviNor.Shared.Business
                                     }
                                 }
 
-                                if (valuesToInterpolate.Count < 3 && interpolationMethod == GridDataFactory.GridInterpolationMethods.Triangulation)
-                                {
-                                    interpolationMethod = GridDataFactory.GridInterpolationMethods.InverseWeightedDistance;
-                                }
-
                                 if (valuesToInterpolate.Count > 0)
                                 {
-                                    switch (interpolationMethod)
+                                    switch (valuesToInterpolate.Count < 3 && interpolationMethod == GridDataFactory.GridInterpolationMethods.Triangulation ? GridDataFactory.GridInterpolationMethods.InverseWeightedDistance : interpolationMethod)
                                     {
                                         case GridDataFactory.GridInterpolationMethods.Average:
                                             GridDataFactory.FillGridDataByAverage(gridDataDestination, valuesToInterpolate, -99d);
@@ -536,6 +524,7 @@ namespace CalviNor.Shared.Business
                                 /*Interpolate vertical z*/
                                 for (int instant = 0; instant < hdfFile.NumberOfInstants; instant++)
                                 {
+                                    if (!hdfDataSetsToProcess.Any(x => x.DataSetInstant == hdfFile.Instants[instant])) continue;
                                     string path = "/Grid/VerticalZ/Vertical_" + (instant + 1).ToString("00000");
                                     var gridData3D = hdfFile.GetGridData3D(path, hdfFile.MappingElements3D[0]);
 
@@ -602,14 +591,9 @@ namespace CalviNor.Shared.Business
                                                 }
                                             }
 
-                                            if (valuesToInterpolate.Count < 3 && interpolationMethod == GridDataFactory.GridInterpolationMethods.Triangulation)
-                                            {
-                                                interpolationMethod = GridDataFactory.GridInterpolationMethods.InverseWeightedDistance;
-                                            }
-
                                             if (valuesToInterpolate.Count > 0)
                                             {
-                                                switch (interpolationMethod)
+                                                switch (valuesToInterpolate.Count < 3 && interpolationMethod == GridDataFactory.GridInterpolationMethods.Triangulation ? GridDataFactory.GridInterpolationMethods.InverseWeightedDistance : interpolationMethod)
                                                 {
                                                     case GridDataFactory.GridInterpolationMethods.Average:
                                                         GridDataFactory.FillGridDataByAverage(gridDataDestination, valuesToInterpolate, -99d);
@@ -649,7 +633,7 @@ namespace CalviNor.Shared.Business
                                     }
                                     pPos++;
                                     progress.Report(new Tuple<int, string>(Convert.ToInt32((pPos / totalOperations) * 100), "Interpolating: \n" + path));
-                                    // One interpolated vertical layout is added per source
+                                    // One interpolated vertical layout is added per kept
                                     // instant, in instant order.
                                     verticalZ.Add(gridData3DDestino);
                                 }
