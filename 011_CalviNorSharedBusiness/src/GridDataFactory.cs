@@ -724,8 +724,8 @@ namespace CalviNor.Shared.Business
         /// <param name="fatherGrid">Grelha de destino, com baixa resolução</param>
         public static void FillFatherGridDataBySonAverage(GridData sonGrid, GridData fatherGrid)
         {
-            var columnsAreaFraction = Math.Floor(Convert.ToDouble(sonGrid.Grid.IUB / fatherGrid.Grid.IUB));
-            var rowsAreaFraction = Math.Floor(Convert.ToDouble(sonGrid.Grid.JUB / fatherGrid.Grid.JUB));
+            var columnsAreaFraction = Math.Floor(Convert.ToDouble(sonGrid.Grid.JUB / fatherGrid.Grid.JUB));
+            var rowsAreaFraction = Math.Floor(Convert.ToDouble(sonGrid.Grid.IUB / fatherGrid.Grid.IUB));
 
             double sum;
             int count;
@@ -743,8 +743,7 @@ namespace CalviNor.Shared.Business
                         sum = 0;
                         count = 0;
                         // Each father cell averages a block of rowsAreaFraction by
-                        // columnsAreaFraction son cells, starting at sonX and sonY. The block is
-                        // only aligned correctly when both ratios are the same.
+                        // columnsAreaFraction son cells, starting at sonX and sonY.
                         for (int sonI = sonX; sonI < sonX + rowsAreaFraction; sonI++)
                         {
                             for (int sonJ = sonY; sonJ < sonY + columnsAreaFraction; sonJ++)
@@ -779,8 +778,8 @@ namespace CalviNor.Shared.Business
         /// <param name="fatherGrid">Grelha de destino, com baixa resolução</param>
         public static void FillFatherGridDataValuesAndMappingBySonAverage(GridData sonGrid, GridData fatherGrid)
         {
-            var columnsAreaFraction = Math.Floor(Convert.ToDouble(sonGrid.Grid.IUB / fatherGrid.Grid.IUB));
-            var rowsAreaFraction = Math.Floor(Convert.ToDouble(sonGrid.Grid.JUB / fatherGrid.Grid.JUB));
+            var columnsAreaFraction = Math.Floor(Convert.ToDouble(sonGrid.Grid.JUB / fatherGrid.Grid.JUB));
+            var rowsAreaFraction = Math.Floor(Convert.ToDouble(sonGrid.Grid.IUB / fatherGrid.Grid.IUB));
 
             double sum;
             int count;

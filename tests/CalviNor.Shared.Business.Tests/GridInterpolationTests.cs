@@ -84,6 +84,21 @@ namespace CalviNor.Shared.Business.Tests
         }
 
         [Fact]
+        public void FatherAveragesItsBlockOfSons()
+        {
+            // 4 x 6 sons over 2 x 2 fathers: blocks of 2 rows by 3 columns.
+            var son = TestFiles.MakeGridData(TestFiles.MakeGrid(4, 6), (i, j) => 10 * i + j);
+            var father = Target();
+            var mapped = Target();
+
+            GridDataFactory.FillFatherGridDataBySonAverage(son, father);
+            GridDataFactory.FillFatherGridDataValuesAndMappingBySonAverage(son, mapped);
+
+            Assert.Equal(new[] { 6.0, 9, 26, 29 }, new[] { father.Values[0, 0], father.Values[0, 1], father.Values[1, 0], father.Values[1, 1] });
+            Assert.Equal(29, mapped.Values[1, 1], 9);
+        }
+
+        [Fact]
         public void AsciiGridIsReadBottomRowFirst()
         {
             using (var files = new TestFiles())
