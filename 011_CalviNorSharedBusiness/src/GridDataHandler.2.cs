@@ -155,9 +155,7 @@ namespace CalviNor.Shared.Business
                         {
                             for (int l = -1; l <= 1; l++)
                             {
-                                // Because of k != 0 && l != 0, only the four diagonal neighbours
-                                // count; the orthogonal ones are skipped.
-                                if (k != 0 && l != 0 && GridPointInGrid(DTM.Grid, new Domain.GridPoint(DTM.Grid, i + k, j + l)))
+                                if ((k != 0 || l != 0) && GridPointInGrid(DTM.Grid, new Domain.GridPoint(DTM.Grid, i + k, j + l)))
                                 {
                                     if (DTM.Mapping[i + k, j + l])
                                     {
@@ -184,7 +182,7 @@ namespace CalviNor.Shared.Business
                                 }
                             }
                         }
-                        // When no diagonal neighbour is mapped, cellCount is 0 and the result is
+                        // When no neighbour is mapped, cellCount is 0 and the result is
                         // NaN, or NaN from 0/0.
                         cellSlope.Values[i, j] = elevationDifference / cellCount;
 
@@ -469,9 +467,7 @@ namespace CalviNor.Shared.Business
             {
                 for (int jNeigh = -1; jNeigh <= 1; jNeigh++)
                 {
-                    // As in the slope calculation, only the diagonal mapped neighbours are
-                    // returned.
-                    if (iNeigh != 0 && jNeigh != 0 && GridPointInGrid(dtm.Grid, new Domain.GridPoint(dtm.Grid, i + iNeigh, j + jNeigh)))
+                    if ((iNeigh != 0 || jNeigh != 0) && GridPointInGrid(dtm.Grid, new Domain.GridPoint(dtm.Grid, i + iNeigh, j + jNeigh)))
                     {
                         if (dtm.Mapping[i + iNeigh, j + jNeigh])
                         {

@@ -76,8 +76,10 @@ namespace CalviNor.Shared.Business.Tests
             var depth = GridDataHandler.BuildSoilDepthFromSlope(slope, 1, 3, 0.5);
             var bottom = GridDataHandler.BuildBottomFromTopAndDepth(dtm, depth);
 
-            // Diagonal neighbours of (2,2) lie 1.1 m lower or 0.9 m higher over 14.14 m.
-            Assert.Equal(1.0 / Math.Sqrt(200), slope.Values[2, 2], 9);
+            // (2,2) against its 8 neighbours: 1 m over 10 m east and west, 0.1 m over 10 m north
+            // and south, 1.1 m or 0.9 m over 14.14 m on the diagonals.
+            Assert.Equal((0.22 + 4 / Math.Sqrt(200)) / 8, slope.Values[2, 2], 9);
+            Assert.Equal(7, GridDataHandler.GetSurroundingPoint(dtm, 1, 1).Count);
             Assert.Equal(Math.Round(3 - slope.Values[2, 2] / 0.5 * 2, 2), depth.Values[2, 2], 9);
             Assert.Equal(dtm.Values[2, 2] - depth.Values[2, 2], bottom.Values[2, 2], 9);
             Assert.Equal(GridDataHandler.RiverNodeElev, depth.Values[0, 0]);
