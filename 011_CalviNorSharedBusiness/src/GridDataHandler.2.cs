@@ -600,6 +600,7 @@ namespace CalviNor.Shared.Business
 
             foreach (NamedGeometry ng in rivers.NamedGeometries)
             {
+                intersectionPoints.Clear();
                 int i = 0;
                 IPoint start = new NetTopologySuite.Geometries.Point(ng.Geometry.Coordinates[0].X,
                     ng.Geometry.Coordinates[0].Y);
@@ -646,8 +647,6 @@ namespace CalviNor.Shared.Business
                         {
                             // The bed is kept at least sideSlope times the distance below the
                             // previous burn point, so it never rises downstream.
-                            // intersectionPoints is not cleared between rivers, so the first point
-                            // of a river continues from the last point of the previous one.
                             burnPoint = Math.Min(burnPoint,
                                 intersectionPoints.Last().Z - sideSlope *
                                                     GPSUtility.CalculateDistanceBetweenGPSCoordinates(intersectionPoints.Last(), p));

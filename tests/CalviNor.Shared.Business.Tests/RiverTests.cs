@@ -48,6 +48,26 @@ namespace CalviNor.Shared.Business.Tests
         }
 
         [Fact]
+        public void BurnInV2StartsEachRiverAfresh()
+        {
+            using (var files = new TestFiles())
+            {
+                // Cells of 0.0001 degree (about 11 m): a low row 1 and a high row 3 with cell (3,2) undefined.
+                var dtm = TestFiles.MakeGridData(TestFiles.MakeGrid(5, 5, 0.0001), (i, j) => i == 1 ? 10 : i == 3 && j == 2 ? -55 : 100);
+                dtm.SaveAs(files["dtm.dat"]);
+                LineString Row(int i) => new LineString(Enumerable.Range(0, 5).Select(j => new Coordinate((j + 0.5) * 0.0001, (i + 0.5) * 0.0001)).ToArray());
+                var rivers = new NamedGeometryCollection();
+                rivers.AddNamedGeometry(new NamedGeometry("low", Row(1)));
+                rivers.AddNamedGeometry(new NamedGeometry("high", Row(3)));
+                rivers.SaveAs(files["rivers.xml"]);
+
+                GridDataHandler.RiverBurnIn_v2(files["rivers.xml"], files["dtm.dat"], files["burnt.dat"], 6, 1, 0);
+
+                Assert.Equal(99, new GridData(files["burnt.dat"]).Values[3, 2], 6);
+            }
+        }
+
+        [Fact]
         public void BurnInReportsMissingEdgeValues()
         {
             using (var files = new TestFiles())
