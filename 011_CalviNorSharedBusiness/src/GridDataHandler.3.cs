@@ -184,8 +184,8 @@ namespace CalviNor.Shared.Business
                             double slopeEnd = 0;
                             bool errorOnEdges = false;
 
-                            // With any value other than 0, the code takes the first value of a
-                            // list sorted in ascending order.
+                            // With any value other than 0, the code takes the last (largest) value
+                            // of a list sorted in ascending order.
                             if (edgesMethod == 0) //mean
                             {
                                 list =
@@ -223,7 +223,7 @@ namespace CalviNor.Shared.Business
                                     .ToList();
 
                                 //get start of river elevation
-                                if (list.Count > 0) slopeStart = list.First();
+                                if (list.Count > 0) slopeStart = list.Last();
                                 else errorOnEdges = true;
 
                                 list = dtm.DefinedGridDataPoints.Where(
@@ -235,7 +235,7 @@ namespace CalviNor.Shared.Business
                                     .ToList();
 
                                 //get end of river elevation
-                                if (list.Count > 0) slopeEnd = list.First();
+                                if (list.Count > 0) slopeEnd = list.Last();
                                 else errorOnEdges = true;
                             }
 

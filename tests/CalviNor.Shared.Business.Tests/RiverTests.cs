@@ -48,6 +48,24 @@ namespace CalviNor.Shared.Business.Tests
         }
 
         [Fact]
+        public void BurnInMaxEdgeMethodTakesTheHighestEdgeCell()
+        {
+            using (var files = new TestFiles())
+            {
+                // Within 11 m of the start lie 100, 102, 102 and 99; of the end 96, 96, 96 and 97.
+                var dtm = TestFiles.MakeGridData(TestFiles.MakeGrid(5, 5), (i, j) => j == 0 && i != 2 ? 102 : 100 - j);
+                var river = new GeometryCollection(new Geometry[] { new LineString(new[] { new Coordinate(5, 25), new Coordinate(45, 25) }) });
+
+                string error = GridDataHandler.RiverBurnIn_v4(river, null, dtm, files["burnt.dat"], 11, 1, 2,
+                    GridDataFactory.GridInterpolationMethods.Triangulation, 0, -99, null, false, 0, NoProgress);
+
+                Assert.Equal("", error);
+                var burnt = new GridData(files["burnt.dat"]);
+                Assert.Equal(new[] { 100.0, 95 }, new[] { Math.Round(burnt.Values[2, 0], 6), Math.Round(burnt.Values[2, 4], 6) });
+            }
+        }
+
+        [Fact]
         public void BurnInV2StartsEachRiverAfresh()
         {
             using (var files = new TestFiles())
