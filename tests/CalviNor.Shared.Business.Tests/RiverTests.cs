@@ -65,6 +65,29 @@ namespace CalviNor.Shared.Business.Tests
             }
         }
 
+        // A diagonal river, an L bent either way and a hook back into a cell the diagonal step touched at a corner.
+        [Theory]
+        [InlineData(5, 5, 25, 25, 45, 45)]
+        [InlineData(5, 25, 25, 25, 25, 45)]
+        [InlineData(25, 45, 25, 25, 5, 25)]
+        [InlineData(5, 5, 15, 15, 12, 8)]
+        public void BurnInFollowsDiagonalAndBentRivers(double x0, double y0, double x1, double y1, double x2, double y2)
+        {
+            using (var files = new TestFiles())
+            {
+                var dtm = TestFiles.MakeGridData(TestFiles.MakeGrid(5, 5), (i, j) => 100);
+                var river = new GeometryCollection(new Geometry[] { new LineString(new[] { new Coordinate(x0, y0), new Coordinate(x1, y1), new Coordinate(x2, y2) }) });
+
+                string error = GridDataHandler.RiverBurnIn_v4(river, null, dtm, files["burnt.dat"], 5, 0, 2,
+                    GridDataFactory.GridInterpolationMethods.Triangulation, 0, -99, null, false, 0, NoProgress);
+
+                Assert.Equal("", error);
+                var burnt = new GridData(files["burnt.dat"]);
+                Assert.Equal(98, burnt.Values[(int)y1 / 10, (int)x1 / 10], 6);
+                Assert.Equal(98, burnt.Values[(int)y2 / 10, (int)x2 / 10], 6);
+            }
+        }
+
         [Fact]
         public void BurnInV2StartsEachRiverAfresh()
         {
