@@ -119,9 +119,10 @@ namespace CalviNor.Shared.Business
                             else
                             {
                                 // Offsets are taken along the perpendicular of slope -1/newM, so
-                                // each step is s units from the centre point.
+                                // each step is s units from the centre point; X moves with the
+                                // sign of newM so that the left bank always lies to the south.
                                 double newM = (newLinePrime.P1.Y - newLinePrime.P0.Y) / (newLinePrime.P1.X - newLinePrime.P0.X);
-                                po2.X = po.X + Math.Sqrt(s * s / (1 + 1 / (newM * newM)));
+                                po2.X = po.X + Math.Sign(newM) * Math.Sqrt(s * s / (1 + 1 / (newM * newM)));
                                 po2.Y = -1 / newM * (po2.X - po.X) + po.Y;
                             }
                             output.Add(po2);
@@ -148,7 +149,7 @@ namespace CalviNor.Shared.Business
                             else
                             {
                                 double newM = (newLinePrime.P1.Y - newLinePrime.P0.Y) / (newLinePrime.P1.X - newLinePrime.P0.X);
-                                po2.X = po.X - Math.Sqrt(s * s / (1 + 1 / (newM * newM)));
+                                po2.X = po.X - Math.Sign(newM) * Math.Sqrt(s * s / (1 + 1 / (newM * newM)));
                                 po2.Y = -1 / newM * (po2.X - po.X) + po.Y;
                             }
                             output.Add(po2);

@@ -129,12 +129,12 @@ namespace CalviNor.Shared.Business
 							else
 							{
 								// Offset along the perpendicular of slope -1/m. The X offset is
-								// sqrt(d² / (1 + 1/m²)), so the point lies at distance d from
-								// riverPoint. Example: with m = 1 and d = √2, X moves by 1 and Y
-								// by -1.
+								// sqrt(d² / (1 + 1/m²)) with the sign of m, so the point lies south
+								// of the line at distance d from riverPoint. Example: with m = 1 and
+								// d = √2, X moves by 1 and Y by -1.
 								double m = (usedLineSegment.P1.Y - usedLineSegment.P0.Y) /
 								           (usedLineSegment.P1.X - usedLineSegment.P0.X);
-								point.X = riverPoint.X + Math.Sqrt((actualDistance * actualDistance) / (1 + (1 / (m * m))));
+								point.X = riverPoint.X + Math.Sign(m) * Math.Sqrt((actualDistance * actualDistance) / (1 + (1 / (m * m))));
 								point.Y = (-1 / m) * (point.X - riverPoint.X) + riverPoint.Y;
 							}
 							allPoints.Add(point);
@@ -170,7 +170,7 @@ namespace CalviNor.Shared.Business
 							else
 							{
 								var oppositem = (usedLineSegment.P1.Y - usedLineSegment.P0.Y) / (usedLineSegment.P1.X - usedLineSegment.P0.X);
-								point.X = riverPoint.X - Math.Sqrt((d * d) / (1 + (1 / (oppositem * oppositem))));
+								point.X = riverPoint.X - Math.Sign(oppositem) * Math.Sqrt((d * d) / (1 + (1 / (oppositem * oppositem))));
 								point.Y = (-1 / oppositem) * (point.X - riverPoint.X) + riverPoint.Y;
 							}
 

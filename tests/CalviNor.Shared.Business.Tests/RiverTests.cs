@@ -142,6 +142,32 @@ namespace CalviNor.Shared.Business.Tests
         }
 
         [Fact]
+        public void LeftBankLiesSouthOfAFallingCenterLine()
+        {
+            using (var files = new TestFiles())
+            {
+                // Sections rise from 1 at their south end through 0 at the river to 9 at their north end.
+                File.WriteAllLines(files["sections.dat"], new[]
+                {
+                    "<BeginCrossSection>", "NAME   : up", "<<BeginSectionValues>>", "25 30 1", "25 50 0", "25 70 9", "<<EndSectionValues>>", "<EndCrossSection>",
+                    "<BeginCrossSection>", "NAME   : down", "<<BeginSectionValues>>", "75 20 1", "75 40 0", "75 60 9", "<<EndSectionValues>>", "<EndCrossSection>",
+                });
+                var line = new LineString(new[] { new Coordinate(0, 55), new Coordinate(100, 35) });
+
+                GridDataHandler.RiverCrossSectionInterpolator(line, files["sections.dat"], files["points.xyz"], 25, 10);
+                GridDataHandler.DrainageNetworkGenerator(line, TestFiles.MakeGridData(TestFiles.MakeGrid(10, 10), (i, j) => 20),
+                    files["sections.dat"], files["network.dnt"], files["newdtm.dat"], 25, 10);
+
+                var points = XYZPoints.CreateFromFile(files["points.xyz"]).Geometries.Cast<Point>().Where(p => p.Z > 0.1).ToList();
+                Assert.NotEmpty(points);
+                Assert.All(points, p => Assert.Equal(p.Z > 2, p.Y > 55 - 0.2 * p.X));
+                // The station at (50,45) ends 20 m off the line in cells (2,4) to the south and (6,5) to the north.
+                var newDtm = new GridData(files["newdtm.dat"]);
+                Assert.Equal(new[] { 1.0, 9 }, new[] { newDtm.Values[2, 4], newDtm.Values[6, 5] });
+            }
+        }
+
+        [Fact]
         public void DrainageNetworkIsGeneratedFromSections()
         {
             using (var files = new TestFiles())
