@@ -338,9 +338,9 @@ namespace CalviNor.Shared.Business
 				count++;
 			}
 			int count2 = 1;
-			// Reaches are written only for node pairs from 1→2 up to (n-2)→(n-1). LENGTH is taken
+			// Reaches are written for node pairs from 1→2 up to (n-1)→n. LENGTH is taken
 			// from the distance difference between the sections at indices i and i-1.
-			for (int i = 1; i < intersection.Count() - 1; i++)
+			for (int i = 1; i < intersection.Count(); i++)
 			{
 				sb.AppendLine("");
 				sb.AppendLine("<BeginReach>");

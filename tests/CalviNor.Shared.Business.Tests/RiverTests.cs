@@ -179,8 +179,9 @@ namespace CalviNor.Shared.Business.Tests
 
                 Assert.Equal("", error);
                 string network = File.ReadAllText(files["network.dnt"]);
-                // Stations at 25 and 50 m lie between the two sections; the one at 50 m blends them half and half.
+                // Stations at 25 and 50 m lie between the two sections, joined by one reach; the one at 50 m blends them half and half.
                 Assert.Equal(2, network.Split(new[] { "<BeginNode>" }, StringSplitOptions.None).Length - 1);
+                Assert.Equal(1, network.Split(new[] { "<BeginReach>" }, StringSplitOptions.None).Length - 1);
                 Assert.Contains("ELEVATION : 9.00 6.50 4.00 6.50 9.00 ", network);
                 string mapping = File.ReadAllText(files["network_1D2DMapping.txt"]);
                 Assert.Contains("GRID_I : 6\r\nGRID_J : 5".Replace("\r\n", Environment.NewLine), mapping);
