@@ -312,9 +312,8 @@ namespace CalviNor.Shared.Business
             IList<Coordinate> riverCenterLinePoints, int startIndex,
             IPoint crossSectionCenterPoint)
         {
-            // Stops one short of the end, so the final centre-line vertex is never matched.
             // Matching uses an absolute tolerance of SmallValue on X and Y separately.
-            for (int i = startIndex; i < riverCenterLinePoints.Count - 1; i++)
+            for (int i = startIndex; i < riverCenterLinePoints.Count; i++)
             {
                 Coordinate riverCenterPoints =
                     riverCenterLinePoints[i];

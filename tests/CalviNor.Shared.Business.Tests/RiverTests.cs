@@ -193,6 +193,32 @@ namespace CalviNor.Shared.Business.Tests
             }
         }
         [Fact]
+        public void RiverAreaFollowsTheBendBetweenSectionsAtTheLineEnds()
+        {
+            using (var files = new TestFiles())
+            {
+                // East along y = 45 to (65,45), then north to (65,95); 20 m wide sections at both ends.
+                CrossSection Section(double x0, double y0, double x, double y, double x1, double y1) => new CrossSection
+                {
+                    SectionValues = new[] { new Point(x0, y0, 10), new Point(x, y, 5), new Point(x1, y1, 10) },
+                    RiverIntersectionPoint = new Point(x, y),
+                    TopWidth = 20,
+                };
+                var river = new RiverInfo
+                {
+                    RiverCenterLinePoints = new[] { new Coordinate(5, 45), new Coordinate(65, 45), new Coordinate(65, 95) },
+                    CrossSectionPointsList = new[] { Section(5, 55, 5, 45, 5, 35), Section(55, 95, 65, 95, 75, 95) },
+                };
+
+                GridDataHandler.GenerateRiver2DMappingFileAndModifiedTerrain(new[] { river },
+                    TestFiles.MakeGridData(TestFiles.MakeGrid(10, 10), (i, j) => 20), files["map.txt"], files["newdtm.dat"]);
+
+                // The bend cell (4,6) lies in the river area.
+                Assert.Equal(GridDataHandler.RiverNodeElev, new GridData(files["newdtm.dat"]).Values[4, 6]);
+            }
+        }
+
+        [Fact]
         public void MarginCellsAreTiedToTheBanksOfTheNearestSegment()
         {
             using (var files = new TestFiles())
