@@ -277,9 +277,7 @@ namespace CalviNor.Shared.Business
                 {
                     for (int j = -1; j <= 1; j++)
                     {
-                        // Only the four side neighbours are checked, not the diagonals. A cell
-                        // next to several river cells is added once per neighbour, and every copy
-                        // later becomes its own margin point.
+                        // Only the four side neighbours are checked, not the diagonals.
                         if (Math.Abs(i) != Math.Abs(j) && riverCells.Any(x => x.I == nearMarginGridDataPoint.I + i && x.J == nearMarginGridDataPoint.J + j))
                         {
                             nearMarginGridPoints.Add(nearMarginGridDataPoint);
@@ -348,7 +346,7 @@ namespace CalviNor.Shared.Business
 
             #endregion
 
-            foreach (var marginGridDataPoint in nearMarginGridPoints)
+            foreach (var marginGridDataPoint in nearMarginGridPoints.Distinct())
             {
                 // First throws when no segment was built, for example with fewer than two nodes,
                 // whenever there is at least one candidate cell.
@@ -381,14 +379,12 @@ namespace CalviNor.Shared.Business
 
                     if (bankGridPointUpOnClosestMarginSegment != null && bankGridPointDownOnClosestMarginSegment != null)
                     {
-                        // Fraction is the distance from the up bank to the foot, over the
-                        // bank-to-bank length, rounded to three places. Distance is never
-                        // negative, so a foot beyond the down bank gives more than 1 and is
-                        // dropped, but a foot before the up bank still gives a positive value and
-                        // passes. Example: banks 10 apart, foot 4 from the up bank gives 0.4.
-                        // Identical up and down bank points give a zero divisor and a NaN
-                        // fraction, which fails both range tests.
-                        double fraction = Math.Round(bankGridPointUpOnClosestMarginSegment.Point.Coordinate.Distance(intersection) / bankGridPointUpOnClosestMarginSegment.Point.Coordinate.Distance(bankGridPointDownOnClosestMarginSegment.Point.Coordinate), 3);
+                        // Fraction is the signed position of the foot along the segment from the
+                        // up bank (0) to the down bank (1), rounded to three places, so a foot
+                        // before the up bank gives less than 0 and one beyond the down bank more
+                        // than 1, and both are dropped. Example: banks 10 apart, foot 4 from the
+                        // up bank gives 0.4.
+                        double fraction = Math.Round(closestMarginSegment.LineSegment.ProjectionFactor(intersection), 3);
                         if (fraction >= 0 && fraction <= 1)
                         {
                             marginGridPointId++;

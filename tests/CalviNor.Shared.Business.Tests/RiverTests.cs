@@ -230,7 +230,7 @@ namespace CalviNor.Shared.Business.Tests
                     StartBankIntersectionPoint = new Point(x, 35),
                     EndBankIntersectionPoint = new Point(x, 75),
                 };
-                var riverCells = dtm.GridDataPoints.Where(p => p.I >= 4 && p.I <= 6).ToList();
+                var riverCells = dtm.GridDataPoints.Where(p => p.I >= 4 && p.I <= 6 || p.I == 3 && p.J == 3).ToList();
                 var polygon = new Polygon(new LinearRing(new[] { new Coordinate(0, 40), new Coordinate(100, 40), new Coordinate(100, 70), new Coordinate(0, 70), new Coordinate(0, 40) }));
 
                 GridDataHandler.Generate1D2DMap_v2(new[] { Section(25), Section(75) }, dtm, riverCells, polygon, files["map.txt"]);
@@ -241,6 +241,10 @@ namespace CalviNor.Shared.Business.Tests
                 // Cell (3,4), centre (45,35), lies 20 m along the 50 m segment between start banks 1 and 3.
                 int at = Enumerable.Range(0, lines.Length).First(n => lines[n] == "GRID_I : 4" && lines[n + 1] == "GRID_J : 5" && lines[n - 2] == "<BeginMarginGridPoint>");
                 Assert.Equal(new[] { "BGP_INTERPOLATION_1_ID : 1", "BGP_INTERPOLATION_2_ID : 3", "INTERPOLATION_FRACTION : 0.4" }, lines.Skip(at + 2).Take(3));
+                // (3,4) also borders river cell (3,3) but is one margin point; (3,0) lies 20 m before the up bank.
+                var margins = Enumerable.Range(0, lines.Length).Where(n => lines[n] == "<BeginMarginGridPoint>").Select(n => lines[n + 2] + " " + lines[n + 3]).ToList();
+                Assert.Single(margins, "GRID_I : 4 GRID_J : 5");
+                Assert.DoesNotContain("GRID_I : 4 GRID_J : 1", margins);
                 Assert.True(File.Exists(files["map_Margin.xyz"]));
             }
         }
