@@ -195,7 +195,7 @@ namespace CalviNor.Shared.Business
       {
         for (int j = 0; j < drainageDirection.Grid.JUB; j++)
         {
-          if (drainageDirection.Mapping[i, j])
+          if (drainageDirection.Mapping[i, j] && drainageDirection.Values[i, j] != NODRAINAGE_)
           {
             var destinationPoint = TargetPoint(drainageDirection.Values[i, j], i, j);
             // The walk ends when the path leaves the grid or enters an unmapped cell.
@@ -211,7 +211,6 @@ namespace CalviNor.Shared.Business
               if (GridPointInGrid(drainageDirection.Grid, destinationPoint) &&
                   drainageDirection.Values[destinationPoint.I, destinationPoint.J] == NODRAINAGE_)
               {
-                flowAcc.Values[destinationPoint.I, destinationPoint.J]++;
                 break;
               }
             }

@@ -29,6 +29,16 @@ namespace CalviNor.Shared.Business.Tests
         }
 
         [Fact]
+        public void PitCountsOnlyTheCellsDrainingIntoIt()
+        {
+            var dtm = TestFiles.MakeGridData(TestFiles.MakeGrid(5, 5), (i, j) => i == 2 && j == 2 ? 90 : 100);
+
+            var accumulation = GridDataHandler.CalculateFlowAccumulation(GridDataHandler.CalculateDrainageDirection(dtm));
+
+            Assert.Equal(8, accumulation.Values[2, 2]);
+        }
+
+        [Fact]
         public void PitIsFoundAndLoweringDrainsIt()
         {
             var dtm = Valley();
