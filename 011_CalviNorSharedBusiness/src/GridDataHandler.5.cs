@@ -160,7 +160,7 @@ namespace CalviNor.Shared.Business
 
                     // Return all features from first table in layer
                     var featureDataSet = new FeatureDataSet();
-                    streetShape.ExecuteIntersectionQuery(dtm.Grid.Envelope, featureDataSet);
+                    streetShape.ExecuteIntersectionQuery(coordinateTransformation == null ? dtm.Grid.Envelope : DotSpatial.Projections.GeometryTransform.TransformBox(dtm.Grid.Envelope, coordinateTransformation.Target, coordinateTransformation.Source), featureDataSet);
 
                     // Add to list streetLines
                     foreach (FeatureDataRow row in featureDataSet.Tables[0].Rows)
@@ -594,12 +594,8 @@ namespace CalviNor.Shared.Business
                         sShape.ExecuteIntersectionQuery(DotSpatial.Projections.GeometryTransform.TransformBox(impermeableFraction.Grid.Envelope, coordinateTransformation.Target, coordinateTransformation.Source), featureDataSet);
                     }
 
-                    // Return all features from first table in layer
-                    var featureDataSet2 = new FeatureDataSet();
-                    sShape.ExecuteIntersectionQuery(dtm.Grid.Envelope, featureDataSet2);
-
                     // Create buffers and add to list streetPolygons
-                    foreach (FeatureDataRow row in featureDataSet2.Tables[0].Rows)
+                    foreach (FeatureDataRow row in featureDataSet.Tables[0].Rows)
                     {
                         ILineString street;
                         if (coordinateTransformation == null)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CalviNor.Shared.Domain;
+using DotSpatial.Projections;
 using NetTopologySuite.Features;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.IO.Esri;
@@ -97,6 +98,28 @@ namespace CalviNor.Shared.Business.ImportTests
                 Assert.Equal(1, f.Values[4, 3], 6);
                 Assert.Equal(12, h.Values[0, 0]);
                 Assert.Equal(0, h.Values[0, 1]);
+            }
+        }
+
+        [Fact]
+        public void StreetsInAnotherProjectionAreQueriedInTheirOwn()
+        {
+            using (var files = new ImportFiles())
+            {
+                // The DTM in UTM 29 from (500000,4300000); the street along row 2 written in WGS 84 with a .prj.
+                const string utm = "+proj=utm +zone=29 +datum=WGS84 +units=m +no_defs";
+                var dtm = new GridData(Grid.BuildConstantGrid(500000, 4300000, 0, 10, 10, 5, 5, 5, utm), 10.0);
+                Coordinate Wgs84(double x) => GeometryTransform.TransformCoordinate(new Coordinate(x, 4300025),
+                    ProjectionInfo.FromProj4String(utm), ProjectionInfo.FromProj4String("+proj=longlat +datum=WGS84 +no_defs"));
+                string streets = Shapefile(files, "streets", new LineString(new[] { Wgs84(500005), Wgs84(500045) }));
+                System.IO.File.WriteAllText(files["streets.prj"], "GEOGCS[\"GCS_WGS_1984\",DATUM[\"D_WGS_1984\",SPHEROID[\"WGS_1984\",6378137,298.257223563]],PRIMEM[\"Greenwich\",0],UNIT[\"Degree\",0.0174532925199433]]");
+
+                GridDataHandler.CreateStreetInletsFileFromLines(dtm, files["inlets.dat"], new[] { streets }, 10, 7, false, null, null);
+                GridDataHandler.CreateImpermeableFractionFromBuildingsAreaAndStreets(dtm, files["heights.dat"], files["fraction.dat"], new[] { streets }, 5, 12, new string[0]);
+
+                var inlets = new GridData(files["inlets.dat"]);
+                Assert.NotEqual(0, Enumerable.Range(0, 25).Sum(k => inlets.Values[k / 5, k % 5]));
+                Assert.Equal(1, new GridData(files["fraction.dat"]).Values[2, 2], 3);
             }
         }
 
