@@ -186,10 +186,9 @@ namespace CalviNor.Shared.Business
                             }
                         }
 
-                        // The percentage is the share of columns done within the current layer, so
-                        // it restarts at 0 for each layer. When a layer is exactly one cell wide
-                        // the divisor is zero.
-                        progress.Report(new Tuple<int, string>(Convert.ToInt32(((x - (xmin + offset)) / (xmax - offset - (xmin + offset))) * 100.0), "Processing data"));
+                        // The percentage is the share of the area's width done within the current
+                        // layer, so it restarts for each layer.
+                        progress.Report(new Tuple<int, string>(Convert.ToInt32(((x + offset - xmin) / (xmax - xmin)) * 100.0), "Processing data"));
 
                         // Cancellation is checked once per column. The file keeps the rows written
                         // so far and is still closed with the end marker.

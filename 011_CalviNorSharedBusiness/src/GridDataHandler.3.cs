@@ -258,13 +258,13 @@ namespace CalviNor.Shared.Business
                                 // zIncrement is the elevation drop per unit of line length. For
                                 // example, edges at 20 and 10 on a line of 500 give 0.02 per unit.
                                 zIncrement = (slopeEnd - slopeStart) /
-                                             GPSUtility.CalculateDistanceAlongGPSLine(alignedStreamLine);
+                                             (dtm.Grid.GeographicCoordinates ? GPSUtility.CalculateDistanceAlongGPSLine(alignedStreamLine) : alignedStreamLine.Length);
                             }
                             else
                             {
                                 zCurrent = slopeStart - burnInDepth;
                                 zIncrement = (slopeStart - slopeEnd) /
-                                             GPSUtility.CalculateDistanceAlongGPSLine(alignedStreamLine);
+                                             (dtm.Grid.GeographicCoordinates ? GPSUtility.CalculateDistanceAlongGPSLine(alignedStreamLine) : alignedStreamLine.Length);
                             }
 
                             IList<Coordinate> coordinatesWithZValues = new List<Coordinate>();
@@ -280,9 +280,9 @@ namespace CalviNor.Shared.Business
                                     zCurrent =
                                         coordinatesWithZValues.Last().Z -
                                         zIncrement *
-                                        GPSUtility.CalculateDistanceBetweenGPSCoordinates(
-                                            coordinatesWithZValues.Last(),
-                                            p.Coordinate);
+                                        GPSUtility.CalculateDistanceBetweenCoordinates(
+                                            new Point(coordinatesWithZValues.Last()),
+                                            p, dtm.Grid.GeographicCoordinates);
 
                                 coordinatesWithZValues.Add(new CoordinateZ(p.X, p.Y, zCurrent));
                             }

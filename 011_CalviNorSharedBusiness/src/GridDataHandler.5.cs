@@ -564,7 +564,7 @@ namespace CalviNor.Shared.Business
             {
                 using (var sShape = new ShapeFile(sShapefile))
                 {
-                    progress?.Report(new Tuple<int, string>(Convert.ToInt32((50 + (bsIndex / bsCount * 40))), $"Processing {sShapefile}..."));
+                    progress?.Report(new Tuple<int, string>(Convert.ToInt32((50 + (bsIndex / streetsShapeFiles.Count * 40))), $"Processing {sShapefile}..."));
 
                     sShape.Open();
 

@@ -81,6 +81,22 @@ namespace CalviNor.Shared.Business.ImportTests
         }
 
         [Fact]
+        public void RasterGroupAreaOneCellWideKeepsItsColumn()
+        {
+            using (var files = new ImportFiles())
+            using (var layer = new GdalRasterLayerCachingProxy("dem", AsciiRaster(files, "dem", 100, 200, 10, "1 2 3|4 5 6|7 8 9")))
+            {
+                var group = new LayerGroup("dems");
+                group.Layers.Add(layer);
+                string xyz = files["dem.xyz"];
+                string result = GlobalDataSetHandler.ExtractDataFromRasterGroup(group, xyz, 0, new Envelope(110, 120, 200, 230), NoProgress, CancellationToken.None);
+
+                Assert.Equal("", result);
+                Assert.Equal(new[] { "115 205 8", "115 215 5", "115 225 2" }, XyzLines(xyz));
+            }
+        }
+
+        [Fact]
         public void FillGridDataFromRasterTakesThePixelUnderEachMappedCell()
         {
             using (var files = new ImportFiles())

@@ -102,6 +102,20 @@ namespace CalviNor.Shared.Business.ImportTests
         }
 
         [Fact]
+        public void ImpermeableFractionOfStreetsAloneReportsProgress()
+        {
+            using (var files = new ImportFiles())
+            {
+                // A 2 m street along row 2 and no building shapefiles.
+                string streets = Shapefile(files, "streets", new LineString(new[] { new Coordinate(0, 25), new Coordinate(50, 25) }));
+                GridDataHandler.CreateImpermeableFractionFromBuildingsAreaAndStreets(Dtm(), files["heights.dat"], files["fraction.dat"], new[] { streets }, 1, 12, new string[0], new Progress<Tuple<int, string>>());
+
+                var f = new GridData(files["fraction.dat"]);
+                Assert.Equal(new[] { 0.2, 0.2, 0.2, 0.2, 0.2 }, Enumerable.Range(0, 5).Select(j => Math.Round(f.Values[2, j], 6)));
+            }
+        }
+
+        [Fact]
         public void StreetsInAnotherProjectionAreQueriedInTheirOwn()
         {
             using (var files = new ImportFiles())

@@ -89,6 +89,25 @@ namespace CalviNor.Shared.Business.Tests
         }
 
         [Fact]
+        public void BurnInMeasuresAMetricGridInThePlane()
+        {
+            using (var files = new TestFiles())
+            {
+                // 10 m cells from (0,80): the river runs east along row 0, then north up column 4 to the low cell (4,4).
+                var dtm = TestFiles.MakeGridData(Grid.BuildConstantGrid(0, 80, 0, 10, 10, 5, 5, 5, null), (i, j) => i == 4 && j == 4 ? 84 : 100);
+                var river = new GeometryCollection(new Geometry[] { new LineString(new[] { new Coordinate(5, 85), new Coordinate(45, 85), new Coordinate(45, 125) }) });
+
+                string error = GridDataHandler.RiverBurnIn_v4(river, null, dtm, files["burnt.dat"], 5, 0, 0,
+                    GridDataFactory.GridInterpolationMethods.Triangulation, 0, -99, null, false, 0, NoProgress);
+
+                Assert.Equal("", error);
+                var burnt = new GridData(files["burnt.dat"]);
+                var path = new[] { (0, 0), (0, 1), (0, 2), (0, 3), (0, 4), (1, 4), (2, 4), (3, 4), (4, 4) };
+                Assert.Equal(new[] { 100.0, 98, 96, 94, 92, 90, 88, 86, 84 }, path.Select(c => Math.Round(burnt.Values[c.Item1, c.Item2], 6)));
+            }
+        }
+
+        [Fact]
         public void BurnInV2StartsEachRiverAfresh()
         {
             using (var files = new TestFiles())
