@@ -248,6 +248,7 @@ namespace CalviNor.Shared.Business
 
                             Coordinate[] coords = alignedStreamLine.Coordinates;
                             double zCurrent, zIncrement;
+                            double lineLength = dtm.Grid.GeographicCoordinates ? GPSUtility.CalculateDistanceAlongGPSLine(alignedStreamLine) : alignedStreamLine.Length;
                             // Burning always runs from the higher edge to the lower one. When the
                             // start edge is lower, the coordinates are reversed so that z keeps
                             // decreasing along the walk.
@@ -257,14 +258,12 @@ namespace CalviNor.Shared.Business
                                 zCurrent = slopeEnd - burnInDepth;
                                 // zIncrement is the elevation drop per unit of line length. For
                                 // example, edges at 20 and 10 on a line of 500 give 0.02 per unit.
-                                zIncrement = (slopeEnd - slopeStart) /
-                                             (dtm.Grid.GeographicCoordinates ? GPSUtility.CalculateDistanceAlongGPSLine(alignedStreamLine) : alignedStreamLine.Length);
+                                zIncrement = (slopeEnd - slopeStart) / lineLength;
                             }
                             else
                             {
                                 zCurrent = slopeStart - burnInDepth;
-                                zIncrement = (slopeStart - slopeEnd) /
-                                             (dtm.Grid.GeographicCoordinates ? GPSUtility.CalculateDistanceAlongGPSLine(alignedStreamLine) : alignedStreamLine.Length);
+                                zIncrement = (slopeStart - slopeEnd) / lineLength;
                             }
 
                             IList<Coordinate> coordinatesWithZValues = new List<Coordinate>();
