@@ -588,15 +588,18 @@ namespace CalviNor.Models.Swmm.Utils
         {
             int varindex = -1;
             // The input file is parsed again on every call; when the pollutant name is not found
-            // IndexOf returns -1, so the result is 5 or 4.
+            // an exception is thrown.
             SwmmDataFileReader sReader = new SwmmDataFileReader(InputFile);
+            int pollutantIndex = sReader.Pollutants.IndexOf(var.Trim());
+            if (pollutantIndex == -1)
+                throw new Exception("Error mapping swmm output cannot find variable: " + var);
             if (category == StructureTypes.Node || category == StructureTypes.Subcatchment)
             {
-                return sReader.Pollutants.IndexOf(var.Trim()) + 6;
+                return pollutantIndex + 6;
             }
             else if (category == StructureTypes.Link)
             {
-                return sReader.Pollutants.IndexOf(var.Trim()) + 5;
+                return pollutantIndex + 5;
             }
 
             return varindex;

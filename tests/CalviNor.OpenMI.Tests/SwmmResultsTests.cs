@@ -33,6 +33,7 @@ namespace CalviNor.OpenMI.Tests
             Assert.Equal(0.01f, results.GetTimeSerieValue(0, "Inflow", SwmmBinaryResults.StructureTypes.Node, 11), 6);
             Assert.Equal(4, results.GetAllTimeSeries(2, SwmmBinaryResults.StructureTypes.Node).Count);
             Assert.Throws<Exception>(() => results.GetSpecificTimeSerie("X9", "Flow"));
+            Assert.Null(results.GetSpecificTimeSerie("C2", "flow"));
             results.CloseSWMResults();
             Directory.Delete(dir, true);
         }
