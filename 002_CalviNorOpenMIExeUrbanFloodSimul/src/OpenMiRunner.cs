@@ -234,6 +234,7 @@ namespace CalviNor.OpenMI.Exe.UrbanFloodSimulator
                 catch (System.Exception ex)
                 {
                     System.Console.WriteLine(ex.ToString());
+                    throw;
                 }
 
                 System.Console.WriteLine("Start Running");
@@ -257,6 +258,7 @@ namespace CalviNor.OpenMI.Exe.UrbanFloodSimulator
             } catch (System.Exception ex)
             {
                 System.Console.WriteLine(ex.ToString());
+                throw;
             }
         }
     }

@@ -12,7 +12,7 @@ namespace CalviNor.OpenMI.Exe.UrbanFloodSimulator
             // may need more than the default.
             Thread thread = new System.Threading.Thread(runnerMethod, 64000000);
             thread.Start();
-            // Waits for the run to end, including after logged failures.
+            // Waits for the run to end; a failure ends the process with an error.
             thread.Join();
             Console.WriteLine("Finished. Press Enter to close window");
 

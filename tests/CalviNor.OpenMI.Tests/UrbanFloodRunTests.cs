@@ -107,5 +107,15 @@ namespace CalviNor.OpenMI.Tests
             Assert.False(File.Exists(Path.Combine(dir, "swmm.swm")));
             Directory.Delete(dir, true);
         }
+
+        [Fact]
+        public void Run_StopsWhenSwmmCannotOpenItsInput()
+        {
+            string dir = WriteFolder("");
+            File.WriteAllText(Path.Combine(dir, "swmm.inp"), "[TITLE]\n");
+
+            InFolder(dir, () => Assert.Throws<Exception>(() => OpenMiRunner.RunUrbanFloodSimulator(dir)));
+            Directory.Delete(dir, true);
+        }
     }
 }
