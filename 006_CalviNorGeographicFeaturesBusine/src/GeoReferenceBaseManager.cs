@@ -167,15 +167,14 @@ namespace CalviNor.GeographicFeatures.Business
         #endregion
 
         /// <summary>
-        /// Queries read GeoReferenceBaseProvider directly, so a matching entry whose provider
-        /// failed to start throws NullReferenceException.
+        /// Queries skip an entry whose provider failed to start.
         /// </summary>
         public IList<GeoReferenceBase> GetByType(GeoReferenceBase.GeoReferenceBaseTypes Type)
         {
             IList<GeoReferenceBase> resultado = new List<GeoReferenceBase>();
             foreach (GeoReferenceBaseProviderInfo info in providers)
             {
-                if (info.Type == Type)
+                if (info.Type == Type && info.GeoReferenceBaseProvider != null)
                 {
                     foreach (GeoReferenceBase geoRef in info.GeoReferenceBaseProvider.GetAll())
                     {
@@ -190,7 +189,7 @@ namespace CalviNor.GeographicFeatures.Business
             IList<GeoReferenceBase> resultado = new List<GeoReferenceBase>();
             foreach (GeoReferenceBaseProviderInfo info in providers)
             {
-                if (info.Type == Type)
+                if (info.Type == Type && info.GeoReferenceBaseProvider != null)
                 {
                     foreach (GeoReferenceBase geoRef in info.GeoReferenceBaseProvider.GetAllInEnvelope(envelope))
                     {
@@ -208,6 +207,8 @@ namespace CalviNor.GeographicFeatures.Business
             IList<GeoReferenceBase> resultado = new List<GeoReferenceBase>();
             foreach (GeoReferenceBaseProviderInfo info in providers)
             {
+                if (info.GeoReferenceBaseProvider == null)
+                    continue;
                 foreach (GeoReferenceBase geoRef in info.GeoReferenceBaseProvider.GetAllInEnvelope(envelope))
                     {
                         resultado.Add(geoRef);
@@ -220,7 +221,7 @@ namespace CalviNor.GeographicFeatures.Business
             IList<GeoReferenceBase> resultado = new List<GeoReferenceBase>();
             foreach (GeoReferenceBaseProviderInfo info in providers)
             {
-                if (info.Type == Type)
+                if (info.Type == Type && info.GeoReferenceBaseProvider != null)
                 {
                     foreach (GeoReferenceBase geoRef in info.GeoReferenceBaseProvider.GetAll())
                     {
