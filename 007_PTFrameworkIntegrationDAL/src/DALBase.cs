@@ -286,10 +286,10 @@ namespace PT.FrameworkIntegration.DAL
             try
             {
                 IQuery query = sess.CreateQuery(queryString);
-                // SetFirstResult is zero-based; firstRow 10 with maxRows 100 skips 10 rows and
-                // returns at most 100.
+                // firstRow is one-based and SetFirstResult is zero-based; firstRow 10 with maxRows
+                // 100 skips 9 rows and returns at most 100.
                 if (firstRow != int.MinValue)
-                    query.SetFirstResult(firstRow);
+                    query.SetFirstResult(firstRow - 1);
                 if (maxRows != int.MinValue)
                     query.SetMaxResults(maxRows);
 

@@ -33,7 +33,7 @@ namespace CalviNor.DAL.Tests
                 Assert.Equal(3, dal.GetAll().Count);
                 Assert.Equal(new[] { "Depth", "Level" }, dal.GetByExample(new Parameter { Units = "m" }).Select(p => p.Name).OrderBy(n => n));
                 Assert.Equal(3, dal.GetByExample(new Parameter { Units = "m" }, new List<string> { "Units" }).Count);
-                Assert.Equal(new[] { "Level" }, dal.GetAllWithCustomQuery(" where Units = 'm' order by Name", 1, 5).Select(p => p.Name));
+                Assert.Equal(new[] { "Depth", "Level" }, dal.GetAllWithCustomQuery(" where Units = 'm' order by Name", 1, 5).Select(p => p.Name));
                 Assert.Null(dal.GetAllWithCustomQuery(" where Units = 'km'"));
                 Assert.Throws<DataException>(() => dal.GetAllWithCustomQuery(" where NoSuchProperty = 1"));
                 Assert.Equal(2, dal.GetAllQueryable().Count(p => p.Units == "m"));
