@@ -232,6 +232,11 @@ namespace CalviNor.GeographicFeatures.Domain
                 return false;
         }
 
+        public override int GetHashCode()
+        {
+            return this.ID.GetHashCode();
+        }
+
         public override string ToString()
         {
             return this.Name;
