@@ -41,5 +41,18 @@ namespace CalviNor.HydraulicStructures.Domain.IrrigationNetwork
             }
             return false;
         }
+
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 23 + (BlockName != null ? BlockName.GetHashCode() : 0);
+                hash = hash * 23 + (SubBlockName != null ? SubBlockName.GetHashCode() : 0);
+                hash = hash * 23 + (IrrigationMethod != null ? IrrigationMethod.GetHashCode() : 0);
+                hash = hash * 23 + (CultureName != null ? CultureName.GetHashCode() : 0);
+                return hash;
+            }
+        }
     }
 }
