@@ -170,7 +170,7 @@ namespace CalviNor.HydraulicStructures.Domain.IrrigationNetwork
             // Reuses the cached interval when V[lastIdx-1] < volume <= V[lastIdx]. Otherwise it
             // scans for the first row at or above the volume. For example, with volumes 0,100,300
             // and areas 10,20,40, volume 200 gives lastIdx 2 and area 20 + 100*20/200 = 30.
-            if (volume <= this.LevelVolumeRelations[lastIdx - 1].Volume || volume > this.LevelVolumeRelations[lastIdx].Volume)
+            if (lastIdx >= this.LevelVolumeRelations.Count || volume <= this.LevelVolumeRelations[lastIdx - 1].Volume || volume > this.LevelVolumeRelations[lastIdx].Volume)
             {
                 lastIdx = 1;
                 while (volume > this.LevelVolumeRelations[lastIdx].Volume)
@@ -200,7 +200,7 @@ namespace CalviNor.HydraulicStructures.Domain.IrrigationNetwork
             if (volume > this.LevelVolumeRelations[this.LevelVolumeRelations.Count - 1].Volume)
                 throw new NotSupportedException("Volume above maximum volume");
 
-            if (volume <= this.LevelVolumeRelations[lastIdx - 1].Volume || volume > this.LevelVolumeRelations[lastIdx].Volume)
+            if (lastIdx >= this.LevelVolumeRelations.Count || volume <= this.LevelVolumeRelations[lastIdx - 1].Volume || volume > this.LevelVolumeRelations[lastIdx].Volume)
             {
                 lastIdx = 1;
                 while (volume > this.LevelVolumeRelations[lastIdx].Volume)
@@ -232,7 +232,7 @@ namespace CalviNor.HydraulicStructures.Domain.IrrigationNetwork
             if (waterLevel > this.LevelVolumeRelations[this.LevelVolumeRelations.Count - 1].WaterLevel)
                 throw new NotSupportedException("Level above maximum level");
 
-            if (waterLevel <= this.LevelVolumeRelations[lastIdx - 1].WaterLevel || waterLevel > this.LevelVolumeRelations[lastIdx].WaterLevel)
+            if (lastIdx >= this.LevelVolumeRelations.Count || waterLevel <= this.LevelVolumeRelations[lastIdx - 1].WaterLevel || waterLevel > this.LevelVolumeRelations[lastIdx].WaterLevel)
             {
                 lastIdx = 1;
                 while (waterLevel > this.LevelVolumeRelations[lastIdx].WaterLevel)
