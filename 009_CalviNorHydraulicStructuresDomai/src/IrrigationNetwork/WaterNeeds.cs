@@ -69,15 +69,29 @@ namespace CalviNor.HydraulicStructures.Domain.IrrigationNetwork
                 return false;
             }
 
+            if (ReferenceEquals(this, obj))
+            {
+                return true;
+            }
+
             // Equality uses only ID, and any subclass instance passes the type test. Unsaved
-            // instances all have ID 0, so any two of them compare equal.
-            if (obj is WaterNeeds && ((WaterNeeds)obj).ID == this.ID)
+            // instances (ID 0) are equal only to themselves.
+            if (obj is WaterNeeds && this.ID != 0 && ((WaterNeeds)obj).ID == this.ID)
             {
                 return true;
             }
 
             return false;
 
+        }
+
+        /// <summary>
+        /// Override of the default GetHashCode Method, consistent with Equals
+        /// </summary>
+        /// <returns></returns>
+        public override int GetHashCode()
+        {
+            return this.ID != 0 ? this.ID.GetHashCode() : base.GetHashCode();
         }
         #endregion
 
