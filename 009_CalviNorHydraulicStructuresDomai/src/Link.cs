@@ -509,13 +509,14 @@ namespace CalviNor.HydraulicStructures.Domain
         }
 
         public Pump(string description, Pipe pipe, string parameters)
-            : this()
+            : this(description, pipe)
         {
             WorkParameters = parameters;
             Description = description;
         }
 
         public Pump(string id, Node start, Node end, string parameters)
+            : this()
         {
             ExternalId = id;
             StartNode = start;
