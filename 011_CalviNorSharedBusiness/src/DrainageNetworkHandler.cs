@@ -489,8 +489,9 @@ namespace CalviNor.Shared.Business
         NetworkNode Nearest = HDFFile.Network.GetNearestNode(Point);
         // Values are read at index reach ID minus one, so reach IDs are assumed to start at 1 and
         // follow the order of the stored values; an outlet as nearest node has no downstream reach
-        // and throws here.
-        TimeSeriesValue aValue = new TimeSeriesValue(aDataSet.DataSetInstant, aNetworkData.DataValues[Nearest.DownStreamReach.ID-1]);
+        // and uses the highest-order reach entering it.
+        NetworkReach NearestReach = Nearest.DownStreamReach ?? Nearest.UpStreamReaches.OrderByDescending(r => r.StrahlerOrder).First();
+        TimeSeriesValue aValue = new TimeSeriesValue(aDataSet.DataSetInstant, aNetworkData.DataValues[NearestReach.ID-1]);
         Ret.AddSeriesValue(aValue);
       }
 

@@ -153,6 +153,7 @@ namespace CalviNor.Shared.Business.Tests
                 var onReach1 = DrainageNetworkHandler.GetTimeSeriesFromHDFFile(file, p, file.Network.Reaches.First(r => r.ID == 1));
 
                 Assert.Equal(new[] { 7.0, 14.0 }, atNode2.Values.Select(x => x.Value));
+                Assert.Equal(new[] { 7.0, 14.0 }, DrainageNetworkHandler.GetTimeSeriesFromHDFFile(file, p, new Point(199, 0)).Values.Select(x => x.Value));
                 Assert.Equal(new[] { 1.5, 3.0 }, onReach1.Values.Select(x => x.Value));
                 Assert.Contains(p, file.VectorParameterInFile);
             }
