@@ -11,6 +11,7 @@ using CalviNor.Utils;
 using CalviNor.Utils.Triangulator;
 using System.Data;
 using System.Diagnostics;
+using System.Globalization;
 using DotSpatial.Projections;
 
 namespace CalviNor.Shared.Business
@@ -314,6 +315,7 @@ namespace CalviNor.Shared.Business
                 }
             }
 
+            List<GridDataPoint> writtenPoints = new List<GridDataPoint>();
             using (StreamWriter sw = File.CreateText(inputFile))
             {
                 if (transformation == null)
@@ -323,6 +325,7 @@ namespace CalviNor.Shared.Business
                         // Coordinates are rounded to 2 decimals and depths to 3 before they are
                         // handed to the external tool.
                         sw.WriteLine(roundedValue(point.CenterPoint.X, 2) + "  " + roundedValue(point.CenterPoint.Y, 2) + "  " + roundedValue(point.Value, 3));
+                        writtenPoints.Add(point);
                     }
                 }
                 else
@@ -336,6 +339,7 @@ namespace CalviNor.Shared.Business
                         if (xyz != null && !double.IsNaN(xyz.X) && !double.IsNaN(xyz.Y) && !double.IsNaN(xyz.Z))
                         {
                             sw.WriteLine(roundedValue(xyz.X, 2) + "  " + roundedValue(xyz.Y, 2) + "  " + roundedValue(point.Value, 3));
+                            writtenPoints.Add(point);
                         }
                     }
                 }
@@ -356,18 +360,24 @@ namespace CalviNor.Shared.Business
                 p.StartInfo.Arguments = @"-i " + "DenoiseIn.xyz" + " -n " + nValue + " -t " + tValue + " -o " + "DenoiseOut.xyz";
 
                 p.Start();
-                p.WaitForExit(60000);
+                Task<string> standardOutput = p.StandardOutput.ReadToEndAsync();
+                Task<string> standardError = p.StandardError.ReadToEndAsync();
+                if (!p.WaitForExit(60000))
+                {
+                    p.Kill();
+                    p.WaitForExit();
+                }
 
                 if (p.ExitCode == 0)
                 {
                     // The grid is reloaded from the original file, so only the cells written to
                     // DenoiseIn.xyz are replaced. Every other cell keeps its stored value.
                     GridData newGridData = new GridData(original.FileName);
-                    // The i-th output line is matched to the i-th point in pointsInPolygons. This
+                    // The i-th output line is matched to the i-th point in writtenPoints. This
                     // relies on the tool writing one line per input line, in the same order.
                     string[] pointRepostionValues = File.ReadAllLines(outputFile);
                     int i = 0;
-                    foreach (GridDataPoint point in pointsInPolygons)
+                    foreach (GridDataPoint point in writtenPoints)
                     {
                         // The third space-separated token is taken as the denoised z value.
                         string[] repositionedPoint = pointRepostionValues[i].Split(' ');
@@ -378,8 +388,8 @@ namespace CalviNor.Shared.Business
                 }
                 else
                 {
-                    p.StandardOutput.ReadToEnd();
-                    p.StandardError.ReadToEnd();
+                    standardOutput.Wait();
+                    throw new InvalidOperationException("MDenoise.exe exited with code " + p.ExitCode + ": " + standardError.Result);
                 }
             }
         }
@@ -388,7 +398,7 @@ namespace CalviNor.Shared.Business
         {
             // Rounding is done through decimal so that binary floating-point artefacts do not
             // appear in the written text.
-            return Math.Round(Convert.ToDecimal(value), nDecimal).ToString();
+            return Math.Round(Convert.ToDecimal(value), nDecimal).ToString(CultureInfo.InvariantCulture);
         }
 
         public static ProjectionInfo UtmFromLatLon(Coordinate coordinate)
@@ -475,6 +485,10 @@ namespace CalviNor.Shared.Business
             // The line is first clipped to the grid boundary, and every cell whose polygon it
             // touches becomes a candidate for the walk.
             ILineString lineString = inputLine.Intersection(grid.BoundaryPolygon) as ILineString;
+            if (lineString == null || lineString.IsEmpty)
+            {
+                return null;
+            }
             IList<GridPoint> mustBeChecked = new List<GridPoint>();
 
             for (int i = 0; i < grid.IUB; i++)
