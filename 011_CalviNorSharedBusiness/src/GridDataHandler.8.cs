@@ -74,7 +74,7 @@ namespace CalviNor.Shared.Business
                         completeRiverCenterLine, processedCellCount,
                         secondSectionCenterPoint);
 
-                    if (secondIndex > firstIndex + 1)
+                    if (firstIndex >= 0 && secondIndex > firstIndex + 1)
                     {
                         double distanceBetweenFirstAndSecondSection =
                             CalculateDistanceBetweenTwoPointsInLine(
