@@ -128,7 +128,7 @@ namespace CalviNor.Shared.Business
 
                         foreach (var dataset in @group)
                         {
-                            var gridData = hdfFile.GetGridData3D(dataset.FullDataSetPath, hdfFile.MappingElements[0]);
+                            var gridData = hdfFile.GetGridData3D(dataset.FullDataSetPath, hdfFile.MappingElements3D[0]);
                             gridData.Instant = dataset.DataSetInstant;
                             gridDataInstants.Add(gridData);
 

@@ -96,9 +96,9 @@ namespace CalviNor.Shared.Business
                 else if (dataSet.Rank == 3)
                 {
                     // loads the 3d grida data from the first file
-                    GridData3D gd1 = f1.GetGridData3D(dataSet.FullDataSetPath, f1.MappingElements.First());
+                    GridData3D gd1 = f1.GetGridData3D(dataSet.FullDataSetPath, f1.MappingElements3D.First());
                     // loads the 3d grida data from the second file
-                    GridData3D gd2 = f2.GetGridData3D(dataSet.FullDataSetPath, f1.MappingElements.First());
+                    GridData3D gd2 = f2.GetGridData3D(dataSet.FullDataSetPath, f1.MappingElements3D.First());
 
                     // creates base matrix 3d
                     GridData3D difference = GridDataFactory.CreateBaseMatrix3D(gd1, -99.0, 0.0);
