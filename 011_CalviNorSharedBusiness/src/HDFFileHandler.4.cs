@@ -75,9 +75,9 @@ namespace CalviNor.Shared.Business
                                                                         new Coordinate(sonEnvelope.MinX,sonEnvelope.MinY)
                                                                     };
                 var sonPolygon = new GeometryFactory().CreatePolygon(sonEnvCoordinatesForPoly.ToArray());
-                // Only father cells whose centre lies inside the son grid's bounding rectangle are
-                // searched. This shrinks the per-cell polygon scan in every loop below.
-                var allFatherGridDataPoints = fatherBathymetry.GridDataPoints.Where(x => sonPolygon.Contains(x.CenterPoint)).ToList();
+                // Only father cells whose centre lies inside, or whose polygon touches, the son grid's
+                // bounding rectangle are searched. This shrinks the per-cell polygon scan in every loop below.
+                var allFatherGridDataPoints = fatherBathymetry.GridDataPoints.Where(x => sonPolygon.Contains(x.CenterPoint) || (x.Polygon != null && sonPolygon.Intersects(x.Polygon))).ToList();
                 sonBathymetry.ResetDerivateProperties();
                 // 2D datasets are grouped by parameter. Each group's list keeps the file's dataset
                 // order, which becomes the instant order written out.
