@@ -176,9 +176,15 @@ namespace CalviNor.Shared.Business
                                     force2D = true;
                                 }
                                 //offset adjustment
-                                double offset = (double)reader.GetAttribute(name, "add_offset");
+                                object offsetObj = reader.GetAttribute(name, "add_offset");
+                                double offset = 0;
+                                if (offsetObj != null)
+                                    offset = (double)offsetObj;
                                 //scale adjustment
-                                double scale = (double)reader.GetAttribute(name, "scale_factor");
+                                object scaleObj = reader.GetAttribute(name, "scale_factor");
+                                double scale = 1;
+                                if (scaleObj != null)
+                                    scale = (double)scaleObj;
                                 //get units
                                 string unit = (string)reader.GetAttribute(name, "units");
                                 //get fillvalue
@@ -396,9 +402,8 @@ namespace CalviNor.Shared.Business
                         gridData3D = new GridData3D(grid, depthValuesCount);
                         gridData = new GridData(grid); // gridData save 2d mapping grid, e.g., for wind or velocities
                         gridData3D.FillValue = -9.9E15;
-                        // The fill value comes from the first variable but is applied to the 3D
-                        // variable chosen above.
-                        double fillValue = (double)reader.GetAttribute(reader.GetVariableNames()[0], "_FillValue");
+                        // The fill value comes from the 3D variable chosen above.
+                        double fillValue = (double)reader.GetAttribute(var3dName, "_FillValue");
 
                         for (int kl = 0; kl < depthValuesCount; kl++)
                         {
@@ -420,8 +425,8 @@ namespace CalviNor.Shared.Business
                                         gridData3D.Mapping[i, j, kSWAP] = true;
                                     }
 
-                                    //2d mapping is taken from the last layer read
-                                    if (kl == depthValuesCount - 1)
+                                    //2d mapping is taken from the surface layer (first layer read)
+                                    if (kl == 0)
                                     {
                                         gridData.Mapping[i, j] = gridData3D.Mapping[i, j, kSWAP];
                                     }
