@@ -299,8 +299,8 @@ namespace CalviNor.Shared.Business
                         integratedStreamFlow = floodplaneFlow;
                     }
 
-                    // The output parameter is looked up by the geometry's name.
-                    MOHIDTimeSeriesReader.WriteTimeSeries(ngc.NamedGeometries[i].Name, line.Centroid, ParameterManager.Instance.GetByName(ngc.NamedGeometries[i].Name), null, integratedStreamFlow.Values, outputFile);
+                    // The output parameter is the channel flow parameter.
+                    MOHIDTimeSeriesReader.WriteTimeSeries(ngc.NamedGeometries[i].Name, line.Centroid, ParameterManager.Instance.GetByName("channel flow"), null, integratedStreamFlow.Values, outputFile);
                 }
             }
 
