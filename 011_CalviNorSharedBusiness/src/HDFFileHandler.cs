@@ -269,6 +269,7 @@ namespace CalviNor.Shared.Business
             try
             {
                 using (HDFReader hr = new HDFReader(fileName))
+                lock (HDFReader.HdfLocker)
                 {
                     HDF5DotNet.H5GroupId grp_id_root = HDF5DotNet.H5G.open(hr.FileId, "/");
                     bool hasTimeGroup = false;
