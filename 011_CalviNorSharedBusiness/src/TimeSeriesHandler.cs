@@ -881,7 +881,7 @@ namespace CalviNor.Shared.Business
                 resultPattern = new Pattern()
                 {
                     TimeUnits = patternUnits,
-                    TimeStep = intervalMinutes,
+                    TimeStep = timeStep,
                     Oid = name,
                     BaseValue = avgValue,
                     BaseValueUnits = timeserie.Parameter.Units

@@ -123,6 +123,7 @@ namespace CalviNor.Shared.Business.Tests
 
             var pattern = TimeSeriesHandler.GetPatternFromTimeSeries(series, 60, "p", new[] { DayOfWeek.Wednesday, DayOfWeek.Thursday }, Pattern.PatternOperation.Maximum);
             Assert.Equal(24, pattern.DataValues.Count);
+            Assert.Equal(1, pattern.TimeStep);
             Assert.Equal(250.0 / 24, pattern.BaseValue, 9);
             Assert.Equal(2 * 24.0 / 25, pattern.DataValues[6].Factor, 9);
         }
