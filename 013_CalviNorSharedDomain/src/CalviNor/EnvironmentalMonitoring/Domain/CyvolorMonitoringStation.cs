@@ -87,5 +87,10 @@ namespace CalviNor.EnvironmentalMonitoring.Domain
             if ((obj is CyvolorMonitoringStation) && (((CyvolorMonitoringStation)obj).CyvolorID == this.CyvolorID)) return true;
             return false;
         }
+
+        public override int GetHashCode()
+        {
+            return this.CyvolorID.GetHashCode();
+        }
     }
 }
