@@ -46,9 +46,9 @@ namespace CalviNor.Shared.Domain
 
         public virtual GridData GetGridData(string dataSetName, string mappingName)
         {
-            // The "0" suffix makes this the same key as the sliced overload with slice 0, so both
-            // overloads share one entry for that data set.
-            string cacheKey = this.path + dataSetName + "0";
+            // The "0" slice part makes this the same key as the sliced overload with slice 0 and
+            // the same mapping name, so both overloads share one entry for that data set.
+            string cacheKey = this.path + "\0" + dataSetName + "\0" + "0" + "\0" + mappingName;
             // A cache hit returns the stored instance itself, so callers that change Values or
             // Mapping change it for every later reader.
             GridData gridData = _gridDataCache[cacheKey] as GridData;
@@ -114,11 +114,12 @@ namespace CalviNor.Shared.Domain
 
         public virtual GridData GetGridData(string dataSetName, string mappingName, int slice, bool[,] existingMapping = null)
         {
-            // The key joins path, data set name and slice text with no separator, so distinct
-            // pairs can give the same key, e.g. "a1" with slice 23 and "a12" with slice 3.
-            string cacheKey = this.path + dataSetName + slice.ToString();
+            // The key joins path, data set name, slice text and mapping name with a separator
+            // that cannot occur in HDF5 names.
+            string cacheKey = this.path + "\0" + dataSetName + "\0" + slice.ToString() + "\0" + mappingName;
 
-            GridData gridData = _gridDataCache[cacheKey] as GridData;
+            // A call with a passed mapping neither reads nor fills the cache.
+            GridData gridData = existingMapping == null ? _gridDataCache[cacheKey] as GridData : null;
             if (gridData == null)
             {
                 gridData = new GridData();
@@ -133,8 +134,8 @@ namespace CalviNor.Shared.Domain
                     else
                         gridData.Values = myReader.ReadDataSet2D_D(dataSetName, slice);
 
-                    // A passed mapping is stored as is and cached with the values, so the same
-                    // array ends up shared between both.
+                    // A passed mapping is stored as is, so the caller's array ends up shared with
+                    // the result.
                     if (existingMapping != null)
                         gridData.Mapping = existingMapping;
                     else
@@ -186,7 +187,8 @@ namespace CalviNor.Shared.Domain
                 policy.AbsoluteExpiration = DateTime.Now.AddHours(6);
                 policy.ChangeMonitors.Add(new System.Runtime.Caching.HostFileChangeMonitor(dependencies));
 
-                _gridDataCache.Set(cacheKey, gridData, policy);
+                if (existingMapping == null)
+                    _gridDataCache.Set(cacheKey, gridData, policy);
             }
             return gridData;
         }
