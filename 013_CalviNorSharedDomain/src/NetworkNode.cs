@@ -273,6 +273,9 @@ namespace CalviNor.Shared.Domain
             {
                 double _Double = 0;
 
+                DNet.GetData("BOTTOM_LEVEL", ref _Double);
+                double bottomLevel = _Double;
+
                 DNet.GetData("BOTTOM_WIDTH", ref _Double);
                 this.CrossSection.BottomWidth = _Double;
                 DNet.GetData("TOP_WIDTH", ref _Double);
@@ -281,15 +284,19 @@ namespace CalviNor.Shared.Domain
                 this.CrossSection.Height = _Double;
 
                 // A terrain level of exactly zero is read as "not given" and is rebuilt from
-                // bottom level plus section height, so a real zero terrain cannot survive a read.
+                // the stored bottom level plus section height.
                 if (this.terrainValue == 0)
                 {
-                    this.terrainValue = CrossSection.BottomLevel + CrossSection.Height;
+                    this.terrainValue = bottomLevel + CrossSection.Height;
+                    this.CrossSection.TerrainLevel = this.terrainValue;
                 }
             }
             else if (this.CrossSection.SectionType == CrossSection.CrossSectionTypes.TrapezoidalFlood)
             {
                 double _Double = 0;
+
+                DNet.GetData("BOTTOM_LEVEL", ref _Double);
+                double bottomLevel = _Double;
 
                 DNet.GetData("BOTTOM_WIDTH", ref _Double);
                 this.CrossSection.BottomWidth = _Double;
@@ -300,7 +307,8 @@ namespace CalviNor.Shared.Domain
 
                 if (this.terrainValue == 0)
                 {
-                    this.terrainValue = CrossSection.BottomLevel + CrossSection.Height;
+                    this.terrainValue = bottomLevel + CrossSection.Height;
+                    this.CrossSection.TerrainLevel = this.terrainValue;
                 }
 
                 // The middle width and height are read after the terrain fallback, so they take no
@@ -377,7 +385,7 @@ namespace CalviNor.Shared.Domain
             }
             
             DNet.WriteLine("TERRAIN_LEVEL", terrainValue);
-            // BOTTOM_LEVEL is written, but the reading constructor does not read it back.
+            // BOTTOM_LEVEL is written for every type, but the reading constructor reads it back only for trapezoidal sections.
             DNet.WriteLine("BOTTOM_LEVEL", CrossSection.BottomLevel);
 
             if (CrossSection.SectionType == CrossSection.CrossSectionTypes.Trapezoidal)

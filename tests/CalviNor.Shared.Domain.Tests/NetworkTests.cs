@@ -73,9 +73,11 @@ namespace CalviNor.Shared.Domain.Tests
         {
             using (var dir = new TestFolder())
             {
-                var network = new Network(dir.File("net.dnt", "<BeginNode>\nID : 1\nCOORDINATES : 0 0\nTERRAIN_LEVEL : 100\nCROSS_SECTION_TYPE : 1\nHEIGHT : 2\n<EndNode>\n"));
+                var network = new Network(dir.File("net.dnt", "<BeginNode>\nID : 1\nCOORDINATES : 0 0\nTERRAIN_LEVEL : 100\nCROSS_SECTION_TYPE : 1\nHEIGHT : 2\n<EndNode>\n" +
+                    "<BeginNode>\nID : 2\nCOORDINATES : 5 0\nCROSS_SECTION_TYPE : 1\nBOTTOM_LEVEL : 50\nHEIGHT : 2\n<EndNode>\n"));
 
                 Assert.Equal(98.0, network.GetNodeByID(1).MinLevel);
+                Assert.Equal(50.0, network.GetNodeByID(2).MinLevel);
             }
         }
 
