@@ -26,6 +26,7 @@ namespace CalviNor.Shared.Domain
             this.drainageNetwork = network;
             this.BaseStrahlerOrderOrder = 1;
             this.SubSystem = 0;
+            this.Active = true;
         }
 
         #region Identification
