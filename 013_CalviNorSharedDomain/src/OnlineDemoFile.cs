@@ -150,10 +150,9 @@ namespace CalviNor.Shared.Domain
                 try
                 {
                     using (WebClient client = new WebClient())
-                    using (MemoryStream mem = new MemoryStream(client.DownloadData(this.ImageURL)))
                     {
-                        // Image.FromStream is called while the stream is still open inside the
-                        // using block.
+                        // The stream is left open because the image reads from it for its whole lifetime.
+                        MemoryStream mem = new MemoryStream(client.DownloadData(this.ImageURL));
                         this.Image = Image.FromStream(mem);
                     }
                 }catch {}
