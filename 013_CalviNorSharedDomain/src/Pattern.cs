@@ -278,8 +278,8 @@ namespace CalviNor.Shared.Domain
                         // factor, and a line with fewer than two tokens throws.
                         string[] lineDatas = ed.GetFullLine(i).Split();//spaces
                         // Sequence is 0-based on read, while the default patterns use 1-based
-                        // values. NumRecords and the Pattern back-reference are not set here.
-                        p.DataValues.Add( new PatternData() { Sequence = seq,Factor=EnterData.ConvertToDouble(lineDatas[1]) } );
+                        // values. NumRecords is not set here.
+                        p.AddPatternData( new PatternData() { Sequence = seq,Factor=EnterData.ConvertToDouble(lineDatas[1]) } );
                         seq++;
                     }
                 }
