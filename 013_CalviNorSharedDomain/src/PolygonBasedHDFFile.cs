@@ -119,33 +119,45 @@ namespace CalviNor.Shared.Domain
             lock (HDFReader.HdfLocker)
             {
                 IList<DateTime> instants = new List<DateTime>();
+                H5FileId fId = null;
+                H5GroupId groupId = null;
+                H5DataSetId dataId = null;
                 try
                 {
-                    H5FileId fId = H5F.open(this.Path, H5F.OpenMode.ACC_RDONLY);
-                    H5GroupId groupId = H5G.open(fId, "/Time");
+                    fId = H5F.open(this.Path, H5F.OpenMode.ACC_RDONLY);
+                    groupId = H5G.open(fId, "/Time");
                     long numObjs = H5G.getNumObjects(groupId);
                     for (ulong i = 0; i < (ulong)numObjs; i++)
                     {
                         string name = H5L.getNameByIndex(
                             groupId, "/Time", H5IndexType.NAME, H5IterationOrder.INCREASING, i);
-                        H5DataSetId dataId = H5D.open(groupId, name);
+                        dataId = H5D.open(groupId, name);
                         // Each time dataset is read as six floats and converted by
                         // TimeFunctions.MohidToDotNetTime.
                         float[] dataRead = new float[6];
                         H5D.read(dataId, new H5DataTypeId(H5T.H5Type.NATIVE_FLOAT),
                             new H5Array<float>(dataRead));
                         H5D.close(dataId);
+                        dataId = null;
                         instants.Add(TimeFunctions.MohidToDotNetTime(dataRead));
                     }
                     H5G.close(groupId);
+                    groupId = null;
                     H5F.close(fId);
+                    fId = null;
                 }
                 catch (Exception ex)
                 {
                     // Any failure is rethrown as ApplicationException with the file path and the
                     // inner exception. If the failure happens partway, the handles that were
-                    // opened are not closed.
+                    // opened are closed in the finally block.
                     throw new ApplicationException("Time Group Invalid in file " + this.path + "'", ex); 
+                }
+                finally
+                {
+                    if (dataId != null) H5D.close(dataId);
+                    if (groupId != null) H5G.close(groupId);
+                    if (fId != null) H5F.close(fId);
                 }
                 return instants;
             }
