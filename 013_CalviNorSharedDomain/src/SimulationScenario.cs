@@ -91,7 +91,7 @@ namespace CalviNor.Shared.Domain
         public override bool Equals(object obj)
         {
             // Two unsaved scenarios with the same name compare equal, and two null names also
-            // match; GetHashCode is not overridden to match.
+            // match; GetHashCode is derived from Name to match.
             if (obj == null) { return false; }
 
             if (obj is SimulationScenario)
@@ -99,6 +99,15 @@ namespace CalviNor.Shared.Domain
                 if (((SimulationScenario)obj).Name == Name) { return true; }
             }
             return false;
+        }
+
+        /// <summary>
+        /// Hash code based on Name, consistent with Equals.
+        /// </summary>
+        /// <returns>Hash code.</returns>
+        public override int GetHashCode()
+        {
+            return Name == null ? 0 : Name.GetHashCode();
         }
     }
 }
