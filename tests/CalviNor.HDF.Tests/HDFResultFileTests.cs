@@ -9,7 +9,7 @@ namespace CalviNor.HDF.Tests
 {
     /// <summary>
     /// MOHID-layout HDF5 files (/Grid, /Results/param/param_0000n, /Time/Time_0000n) written with
-    /// HDFWriter and read back through the domain's HDF file classes (issue 3, job 3).
+    /// HDFWriter and read back through the domain's HDF file classes.
     /// </summary>
     public class HDFResultFileTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace CalviNor.HDF.Tests
 {
-    /// <summary>NetCDFReader on a small file that netCDF's own ncgen makes from CDL text (issue 8).</summary>
+    /// <summary>NetCDFReader on a small file that netCDF's own ncgen makes from CDL text.</summary>
     public class NetCDFReaderTests
     {
         const string Cdl = @"netcdf air {

@@ -10,7 +10,7 @@ using Xunit;
 namespace CalviNor.OpenMI.Tests
 {
     /// <summary>
-    /// Jobs 2 and 3: SWMM input files read into the domain, written from it, and edited in place.
+    /// SWMM input files read into the domain, written from it, and edited in place.
     /// </summary>
     public class SwmmInputFileTests
     {

@@ -11,7 +11,7 @@ using Xunit;
 namespace CalviNor.OpenMI.Tests
 {
     /// <summary>
-    /// Job 4: a SWMM project prepared for MOHID Land (reprojection, ponded areas, interaction grids)
+    /// A SWMM project prepared for MOHID Land (reprojection, ponded areas, interaction grids)
     /// and shown as GIS layers.
     /// </summary>
     public class SwmmPreparationTests

@@ -9,7 +9,7 @@ using Xunit;
 namespace CalviNor.OpenMI.Tests
 {
     /// <summary>
-    /// Jobs 5 and 6: SWMM binary output as time series, and its conversion to a drainage network HDF5.
+    /// SWMM binary output as time series, and its conversion to a drainage network HDF5.
     /// </summary>
     public class SwmmResultsTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 namespace CalviNor.OpenMI.Tests
 {
     /// <summary>
-    /// Job 1: the coupled MOHID Land + SWMM run of the urban flood simulator on a working folder.
+    /// The coupled MOHID Land + SWMM run of the urban flood simulator on a working folder.
     /// </summary>
     public class UrbanFloodRunTests
     {

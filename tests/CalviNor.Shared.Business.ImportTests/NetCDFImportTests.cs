@@ -7,7 +7,7 @@ using Xunit;
 
 namespace CalviNor.Shared.Business.ImportTests
 {
-    /// <summary>Each NetCDF importer of HDFFileHandler on a small file that ncgen writes (issue 8, job 1).</summary>
+    /// <summary>Each NetCDF importer of HDFFileHandler on a small file that ncgen writes.</summary>
     public class NetCDFImportTests
     {
         static readonly IProgress<Tuple<int, string>> NoProgress = new Progress<Tuple<int, string>>();

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace CalviNor.Shared.Business.ImportTests
 {
-    /// <summary>Global data sets to xyz (GlobalDataSetHandler) and grid values from rasters (GridDataFactory), issue 8 job 3.</summary>
+    /// <summary>Global data sets to xyz (GlobalDataSetHandler) and grid values from rasters (GridDataFactory).</summary>
     public class RasterDataSetTests
     {
         static readonly IProgress<Tuple<int, string>> NoProgress = new Progress<Tuple<int, string>>();

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace CalviNor.Shared.Business.ImportTests
 {
-    /// <summary>Urban drainage grids from shapefiles and the quad-tree builders of GridDataHandler (issue 8, job 2).</summary>
+    /// <summary>Urban drainage grids from shapefiles and the quad-tree builders of GridDataHandler.</summary>
     public class ShapefileGridTests
     {
         /// <summary>5 x 5 cells of 10 m from (0,0); the ground rises north (1 per row) and east (0.1 per column); cell (4,4) closed.</summary>
