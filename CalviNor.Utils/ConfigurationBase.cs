@@ -1,4 +1,3 @@
-// The program's own CalviNor.Utils.ConfigurationBase, missing from the first commit; written from its callers.
 // The folders come from the application settings (appSettings "ApplicationConfigurationFolder" and
 // "ApplicationTempFolder") and default to folders under the user's application data and the temp folder.
 using System;

@@ -1,4 +1,3 @@
-// The program's own CalviNor.Utils.CultureManager, missing from the first commit; written from its callers.
 using System;
 using System.Globalization;
 using System.Text;

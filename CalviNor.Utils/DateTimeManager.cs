@@ -1,4 +1,3 @@
-// The program's own CalviNor.Utils.DateTimeManager, missing from the first commit; written from its callers.
 using System;
 using System.Globalization;
 

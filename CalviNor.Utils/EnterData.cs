@@ -1,4 +1,3 @@
-// The program's own CalviNor.Utils.EnterData, missing from the first commit; written from its callers.
 // Reads and writes MOHID keyword files: "KEY : value" lines and blocks between begin/end marker lines.
 using System;
 using System.Collections.Generic;

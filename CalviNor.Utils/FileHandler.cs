@@ -1,4 +1,3 @@
-// The program's own CalviNor.Utils.FileHandler, missing from the first commit; written from its callers.
 using System.IO;
 
 namespace CalviNor.Utils

@@ -1,4 +1,3 @@
-// The program's own CalviNor.Utils.GPSUtility, missing from the first commit; written from its callers.
 // Distances in metres between geographic (longitude X, latitude Y in degrees) positions.
 using System;
 

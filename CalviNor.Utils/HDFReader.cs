@@ -1,4 +1,4 @@
-// Part of the program's own CalviNor.Utils (missing from the first commit): read-only access to an
+// Read-only access to an
 // HDF5 file (MOHID results: /Grid, /Results, /Time), over HDF5DotNet. Arrays come back in the shape
 // the file holds them ([i, j] and [i, j, k], as HDFWriter writes them); mappings are stored as integers
 // and read as bool (non-zero = true). Slices of 3D data sets are 1-based indices of the last dimension.

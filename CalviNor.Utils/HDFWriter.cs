@@ -1,4 +1,4 @@
-// Part of the program's own CalviNor.Utils (missing from the first commit): writes HDF5 files (MOHID
+// Writes HDF5 files (MOHID
 // layout: groups made by the caller, data sets written whole), over HDF5DotNet. Group paths may be given
 // with or without a leading "/". Arrays keep their shape; doubles are stored as 64-bit floats, float[]
 // (the MOHID times of TimeFunctions.FloatFromTime) as 32-bit floats, ints and bools (0/1) as integers.

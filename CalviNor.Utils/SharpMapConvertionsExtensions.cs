@@ -1,5 +1,4 @@
-// The program's own CalviNor.Utils.SharpMapConvertionsExtensions, missing from the first commit; written
-// from its callers. GeoJSON text through NetTopologySuite.IO.GeoJSON.
+// GeoJSON text through NetTopologySuite.IO.GeoJSON.
 using System.IO;
 using NetTopologySuite.IO;
 using Newtonsoft.Json;

@@ -1,4 +1,4 @@
-// Part of the program's own CalviNor.Utils (missing from the first commit): MOHID time arrays, the
+// MOHID time arrays, the
 // six values year, month, day, hour, minute, second that MOHID HDF5 files keep under /Time.
 using System;
 

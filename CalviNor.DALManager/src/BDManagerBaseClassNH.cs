@@ -1,4 +1,4 @@
-// The program's own DAL manager, missing from the first commit: BDManagerBaseClass loads it from
+// The program's own DAL manager: BDManagerBaseClass loads it from
 // CalviNor.DALManager.dll when CompanyType is ActionModulers. It builds one NHibernate session factory
 // for PostgreSQL (Npgsql) from the connection-string setting, mapping the domain assemblies found
 // beside it through the mapping attributes.

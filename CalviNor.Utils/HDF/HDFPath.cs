@@ -1,4 +1,4 @@
-// Part of the program's own CalviNor.Utils (missing from the first commit): the HDF5 path joining
+// The HDF5 path joining
 // shared by HDFReader and HDFWriter.
 namespace CalviNor.Utils.HDF
 {

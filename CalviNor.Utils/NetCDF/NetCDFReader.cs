@@ -1,4 +1,4 @@
-// Part of the program's own CalviNor.Utils (missing from the first commit): read-only access to a
+// Read-only access to a
 // netCDF file (classic or netCDF-4) through Debian's libnetcdf (P/Invoke). Values come as doubles,
 // raw as stored (no scale_factor/add_offset applied); numeric attributes as double, text ones as string.
 using System;
