@@ -91,9 +91,9 @@ namespace CalviNor.Shared.Business
                         double rightWeight = (accumulatedDistance + t - minor.DistanceFromRiverStart) / (major.DistanceFromRiverStart - minor.DistanceFromRiverStart);
 
                         IPoint po = new Point(new CoordinateZ(line.PointAlong(t / line.Length)));
-                        double valorMajor = minor.GetValueAtLocation(minor.RiverIntersectionPoint);
-                        double valorMinor = major.GetValueAtLocation(major.RiverIntersectionPoint);
-                        po.Z = valorMajor * leftWeight + valorMinor * rightWeight;
+                        double minorValue = minor.GetValueAtLocation(minor.RiverIntersectionPoint);
+                        double majorValue = major.GetValueAtLocation(major.RiverIntersectionPoint);
+                        po.Z = minorValue * leftWeight + majorValue * rightWeight;
                         output.Add(po);
 
                         double lenLeft = leftWeight * minor.LeftSectionLine.Length + rightWeight * major.LeftSectionLine.Length;

@@ -149,7 +149,7 @@ namespace CalviNor.Shared.Business
                 {
                     if (DTM.Mapping[i, j])
                     {
-                        double elevationDifference = 0;
+                        double slopeSum = 0;
                         double cellCount = 0;
                         for (int k = -1; k <= 1; k++)
                         {
@@ -175,7 +175,7 @@ namespace CalviNor.Shared.Business
                                                 .Distance(DTM.Grid.GetCenter(i, j));
                                         }
 
-                                        elevationDifference +=
+                                        slopeSum +=
                                             Math.Abs(DTM.Values[i + k, j + l] - DTM.Values[i, j]) / cellDistance;
                                         cellCount++;
                                     }
@@ -184,7 +184,7 @@ namespace CalviNor.Shared.Business
                         }
                         // When no neighbour is mapped, cellCount is 0 and the result is
                         // NaN, or NaN from 0/0.
-                        cellSlope.Values[i, j] = elevationDifference / cellCount;
+                        cellSlope.Values[i, j] = slopeSum / cellCount;
 
                     }
                     else

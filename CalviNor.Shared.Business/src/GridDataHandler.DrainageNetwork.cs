@@ -49,7 +49,7 @@ namespace CalviNor.Shared.Business
 				rt = "No Cross Sections Found in File.";
 				return rt;
 			}
-			IList<CrossSection> intersection = new List<CrossSection>();
+			IList<CrossSection> interpolatedSections = new List<CrossSection>();
 			IList<IPoint> allPoints = new List<IPoint>();
 			double accumulatedDistance = 0;
 			LineSegment previousSegment = null;
@@ -62,9 +62,9 @@ namespace CalviNor.Shared.Business
 				// longStep is turned into a whole number of equal steps per segment. Example: a 25
 				// m segment with longStep 10 gives 2 steps of 12.5 m. A segment shorter than
 				// longStep gives 0 steps and an infinite step, so only x = 0 is visited.
-				double deltaLong = Math.Floor(lineSegment.Length / longStep);
-				double deltaLongNew = lineSegment.Length / deltaLong;
-				for (double x = 0; x < lineSegment.Length; x += deltaLongNew)
+				double stepCount = Math.Floor(lineSegment.Length / longStep);
+				double stepLength = lineSegment.Length / stepCount;
+				for (double x = 0; x < lineSegment.Length; x += stepLength)
 				{
 					// Find section before x
 					LineSegment usedLineSegment;
@@ -93,16 +93,16 @@ namespace CalviNor.Shared.Business
 						// section grows as x nears it, and the two always sum to 1. Example:
 						// before at 100, after at 200, station at 130 gives 0.7 for before and 0.3
 						// for after.
-						var distanceToBeforeSection = (afterSection.DistanceFromRiverStart - accumulatedDistance - x) / (afterSection.DistanceFromRiverStart - beforeSection.DistanceFromRiverStart);
-						var distanceToAfterSection = (accumulatedDistance + x - beforeSection.DistanceFromRiverStart) / (afterSection.DistanceFromRiverStart - beforeSection.DistanceFromRiverStart);
+						var beforeWeight = (afterSection.DistanceFromRiverStart - accumulatedDistance - x) / (afterSection.DistanceFromRiverStart - beforeSection.DistanceFromRiverStart);
+						var afterWeight = (accumulatedDistance + x - beforeSection.DistanceFromRiverStart) / (afterSection.DistanceFromRiverStart - beforeSection.DistanceFromRiverStart);
 						IPoint riverPoint = new Point(new CoordinateZ(lineSegment.PointAlong(x / lineSegment.Length)));
 						double beforeSectionRiverValue = beforeSection.GetValueAtLocation(beforeSection.RiverIntersectionPoint);
 						double afterSectionRiverValue = afterSection.GetValueAtLocation(afterSection.RiverIntersectionPoint);
-						riverPoint.Z = (beforeSectionRiverValue * distanceToBeforeSection) + (afterSectionRiverValue * distanceToAfterSection);
+						riverPoint.Z = (beforeSectionRiverValue * beforeWeight) + (afterSectionRiverValue * afterWeight);
 						allPoints.Add(riverPoint);
 						
 						// Get distance of span associated at x location
-						double totalSpanDistance = (distanceToBeforeSection * beforeSection.LeftSectionLine.Length) + (distanceToAfterSection * afterSection.LeftSectionLine.Length);
+						double totalSpanDistance = (beforeWeight * beforeSection.LeftSectionLine.Length) + (afterWeight * afterSection.LeftSectionLine.Length);
 						// Span spacing is rounded so the bank length splits into equal whole
 						// steps, using the same rule as the longitudinal step.
 						double spanSpacing = totalSpanDistance / (Math.Floor(totalSpanDistance / spanStep));
@@ -141,12 +141,12 @@ namespace CalviNor.Shared.Business
 							secWithChannel.Add(point);
 							// The bank position fraction 1 - actualDistance/total runs from 0 at
 							// the outer point up toward 1 at the river.
-							point.Z = distanceToBeforeSection * beforeSection.GetValueOnLeftBank(1 - (actualDistance / totalSpanDistance)) + (distanceToAfterSection * afterSection.GetValueOnLeftBank(1 - (actualDistance / totalSpanDistance)));
+							point.Z = beforeWeight * beforeSection.GetValueOnLeftBank(1 - (actualDistance / totalSpanDistance)) + (afterWeight * afterSection.GetValueOnLeftBank(1 - (actualDistance / totalSpanDistance)));
 							actualDistance -= spanSpacing;
 						}
 
 						// Get right span values
-						totalSpanDistance = distanceToBeforeSection * beforeSection.RightSectionLine.Length + (distanceToAfterSection * afterSection.RightSectionLine.Length);
+						totalSpanDistance = beforeWeight * beforeSection.RightSectionLine.Length + (afterWeight * afterSection.RightSectionLine.Length);
 						spanSpacing = totalSpanDistance / (Math.Floor(totalSpanDistance / spanStep));
 						// The river point sits between the left and right spans, so the station
 						// order is left bank, channel, then right bank.
@@ -169,14 +169,14 @@ namespace CalviNor.Shared.Business
 							}
 							else
 							{
-								var oppositem = (usedLineSegment.P1.Y - usedLineSegment.P0.Y) / (usedLineSegment.P1.X - usedLineSegment.P0.X);
-								point.X = riverPoint.X - Math.Sign(oppositem) * Math.Sqrt((d * d) / (1 + (1 / (oppositem * oppositem))));
-								point.Y = (-1 / oppositem) * (point.X - riverPoint.X) + riverPoint.Y;
+								var m = (usedLineSegment.P1.Y - usedLineSegment.P0.Y) / (usedLineSegment.P1.X - usedLineSegment.P0.X);
+								point.X = riverPoint.X - Math.Sign(m) * Math.Sqrt((d * d) / (1 + (1 / (m * m))));
+								point.Y = (-1 / m) * (point.X - riverPoint.X) + riverPoint.Y;
 							}
 
 							allPoints.Add(point);
 							secWithChannel.Add(point);
-							point.Z = (distanceToBeforeSection * beforeSection.GetValueOnRight(d / totalSpanDistance)) + (distanceToAfterSection * afterSection.GetValueOnRight(d / totalSpanDistance));
+							point.Z = (beforeWeight * beforeSection.GetValueOnRight(d / totalSpanDistance)) + (afterWeight * afterSection.GetValueOnRight(d / totalSpanDistance));
 						}
 
 						var newcrosssection = new CrossSection
@@ -188,8 +188,8 @@ namespace CalviNor.Shared.Business
 						};
 						// Exact distance match drops the duplicate station produced where one
 						// segment's end coincides with the next segment's x = 0.
-						if (!intersection.Any(s => s.DistanceFromRiverStart.Equals(newcrosssection.DistanceFromRiverStart)))
-							intersection.Add(newcrosssection);
+						if (!interpolatedSections.Any(s => s.DistanceFromRiverStart.Equals(newcrosssection.DistanceFromRiverStart)))
+							interpolatedSections.Add(newcrosssection);
 					}
 				}
 				accumulatedDistance += lineSegment.Length;
@@ -201,13 +201,13 @@ namespace CalviNor.Shared.Business
 			// then the last points in reverse. This closes the outline around the channel. The
 			// first coordinate is repeated so the ring closes.
 			IList<Coordinate> allCoordinates = new List<Coordinate>();
-			foreach (CrossSection cs in intersection)
+			foreach (CrossSection cs in interpolatedSections)
 			{
 				allCoordinates.Add(cs.SectionValues.First().Coordinate);
 			}
-			for (int secIndex = intersection.Count - 1; secIndex >= 0; secIndex--)
+			for (int secIndex = interpolatedSections.Count - 1; secIndex >= 0; secIndex--)
 			{
-				var cs = intersection[secIndex];
+				var cs = interpolatedSections[secIndex];
 				allCoordinates.Add(cs.SectionValues.Last().Coordinate);
 			}
 			allCoordinates.Add(allCoordinates.First());
@@ -239,7 +239,7 @@ namespace CalviNor.Shared.Business
 			// Derived properties must be rebuilt after the mapping change, before
 			// MappedGridDataPoints is queried below.
 			newDtm.ResetDerivateProperties();
-			foreach (CrossSection cs in intersection)
+			foreach (CrossSection cs in interpolatedSections)
 			{
 				var gp = newDtm.Grid.GetGridPoint(cs.SectionValues.First().Coordinate);
 				if (gp != null)
@@ -288,7 +288,7 @@ namespace CalviNor.Shared.Business
 			newDtm.SaveAs(newDtmFile);
 			var sb = new StringBuilder();
 			int count = 1;
-			foreach (var crossSection in intersection)
+			foreach (var crossSection in interpolatedSections)
 			{
 				sb.AppendLine("");
 				sb.AppendLine("<BeginNode>");
@@ -340,14 +340,14 @@ namespace CalviNor.Shared.Business
 			int count2 = 1;
 			// Reaches are written for node pairs from 1→2 up to (n-1)→n. LENGTH is taken
 			// from the distance difference between the sections at indices i and i-1.
-			for (int i = 1; i < intersection.Count(); i++)
+			for (int i = 1; i < interpolatedSections.Count(); i++)
 			{
 				sb.AppendLine("");
 				sb.AppendLine("<BeginReach>");
 				sb.AppendLine("ID                  : " + count2);
 				sb.AppendLine("UPSTREAM_NODE       : " + i);
 				sb.AppendLine("DOWNSTREAM_NODE     : " + (i + 1));
-				sb.AppendLine("LENGTH              : " + (intersection[i].DistanceFromRiverStart - intersection[i - 1].DistanceFromRiverStart).ToString("N2"));
+				sb.AppendLine("LENGTH              : " + (interpolatedSections[i].DistanceFromRiverStart - interpolatedSections[i - 1].DistanceFromRiverStart).ToString("N2"));
 				sb.AppendLine("<EndReach>");
 				count2++;
 			}
@@ -358,7 +358,7 @@ namespace CalviNor.Shared.Business
 							  Path.GetFileNameWithoutExtension(draingeNetworkFile) + "_1D2DMapping.txt";
 			var sbMapping = new StringBuilder();
 			int lastMapId = 1;
-			Generate1D2DMap(intersection, newDtm, ref lastMapId, sbMapping);
+			Generate1D2DMap(interpolatedSections, newDtm, ref lastMapId, sbMapping);
 			File.WriteAllText(mapFilepath, sbMapping.ToString());
 			#endregion
 

@@ -416,31 +416,31 @@ namespace CalviNor.Shared.Business
                 {
                     int centerPointId = centerPointsDictionary[i];
                     CrossSection currentNormGridSection = interpolatedSections[i];
-                    GridPoint startBankPoint = null;
+                    GridPoint bankPoint = null;
 
                     if (currentNormGridSection.StartBankIntersectionPoint != null)
                     {
-                        startBankPoint =
+                        bankPoint =
                         dtm.Grid.GetGridPoint(
                             currentNormGridSection.StartBankIntersectionPoint);
 
                         // A bank is written only if its cell is still mapped (not burnt as river),
                         // so banks that stayed inside the channel are skipped.
-                        if (startBankPoint != null &&
-                            dtm.Mapping[startBankPoint.I, startBankPoint.J] == true)
+                        if (bankPoint != null &&
+                            dtm.Mapping[bankPoint.I, bankPoint.J] == true)
                         {
                             stringBuilder.AppendLine("<BeginBankGridPoint>");
                             stringBuilder.AppendLine("ID     : " + id.ToString());
                             stringBuilder.AppendLine(
-                                "GRID_I : " + (startBankPoint.I + 1).ToString());
+                                "GRID_I : " + (bankPoint.I + 1).ToString());
                             stringBuilder.AppendLine(
-                                "GRID_J : " + (startBankPoint.J + 1).ToString());
+                                "GRID_J : " + (bankPoint.J + 1).ToString());
                             stringBuilder.AppendLine(
                                 "NGP_ID : " + centerPointId.ToString());
                             stringBuilder.AppendLine("<EndBankGridPoint>");
 
                             rightBankGridPointIdsDictionary[i] = id;
-                            rightBankGridPointsDictionary[i] = startBankPoint;
+                            rightBankGridPointsDictionary[i] = bankPoint;
 
                             id++;
                         }
@@ -448,25 +448,25 @@ namespace CalviNor.Shared.Business
 
                     if (currentNormGridSection.EndBankIntersectionPoint != null)
                     {
-                        startBankPoint =
+                        bankPoint =
                         dtm.Grid.GetGridPoint(
                             currentNormGridSection.EndBankIntersectionPoint);
 
-                        if (startBankPoint != null &&
-                            dtm.Mapping[startBankPoint.I, startBankPoint.J] == true)
+                        if (bankPoint != null &&
+                            dtm.Mapping[bankPoint.I, bankPoint.J] == true)
                         {
                             stringBuilder.AppendLine("<BeginBankGridPoint>");
                             stringBuilder.AppendLine("ID     : " + id.ToString());
                             stringBuilder.AppendLine(
-                                "GRID_I : " + (startBankPoint.I + 1).ToString());
+                                "GRID_I : " + (bankPoint.I + 1).ToString());
                             stringBuilder.AppendLine(
-                                "GRID_J : " + (startBankPoint.J + 1).ToString());
+                                "GRID_J : " + (bankPoint.J + 1).ToString());
                             stringBuilder.AppendLine(
                                 "NGP_ID : " + centerPointId.ToString());
                             stringBuilder.AppendLine("<EndBankGridPoint>");
 
                             leftBankGridPointIdsDictionary[i] = id;
-                            leftBankGridPointsDictionary[i] = startBankPoint;
+                            leftBankGridPointsDictionary[i] = bankPoint;
 
                             id++;
                         }
@@ -650,17 +650,17 @@ namespace CalviNor.Shared.Business
             // getting near a downstream bank.
             do
             {
-                GridPoint isBankNode = FindNextMarginBankPoint(increaseI, increaseJ,
+                GridPoint nextBankPoint = FindNextMarginBankPoint(increaseI, increaseJ,
                         currentI, currentJ, dtm, marginNodeFound,
                         leftBgpDown, rightBgpDown, out downStreamBank);
 
-                if (isBankNode != null)
+                if (nextBankPoint != null)
                 {
-                    gridPoints.Add(isBankNode);
-                    marginNodeFound[isBankNode.I, isBankNode.J] = true;
+                    gridPoints.Add(nextBankPoint);
+                    marginNodeFound[nextBankPoint.I, nextBankPoint.J] = true;
 
-                    currentI = isBankNode.I;
-                    currentJ = isBankNode.J;
+                    currentI = nextBankPoint.I;
+                    currentJ = nextBankPoint.J;
                 }
                 else
                 {

@@ -180,8 +180,8 @@ namespace CalviNor.Shared.Business
                                 alignedStreamLine.Coordinates[alignedStreamLine.Coordinates.Count() - 1].Y);
 
                             IList<double> list = new List<double>();
-                            double slopeStart = 0;
-                            double slopeEnd = 0;
+                            double startElevation = 0;
+                            double endElevation = 0;
                             bool errorOnEdges = false;
 
                             // With any value other than 0, the code takes the last (largest) value
@@ -197,7 +197,7 @@ namespace CalviNor.Shared.Business
                                     .ToList();
 
                                 //get start of river elevation
-                                if (list.Count > 0) slopeStart = list.Average();
+                                if (list.Count > 0) startElevation = list.Average();
                                 else errorOnEdges = true;
 
                                 list =
@@ -209,7 +209,7 @@ namespace CalviNor.Shared.Business
                                     .ToList();
 
                                 //get end of river elevation
-                                if (list.Count > 0) slopeEnd = list.Average();
+                                if (list.Count > 0) endElevation = list.Average();
                                 else errorOnEdges = true;
                             }
                             else //max
@@ -223,7 +223,7 @@ namespace CalviNor.Shared.Business
                                     .ToList();
 
                                 //get start of river elevation
-                                if (list.Count > 0) slopeStart = list.Last();
+                                if (list.Count > 0) startElevation = list.Last();
                                 else errorOnEdges = true;
 
                                 list = dtm.DefinedGridDataPoints.Where(
@@ -235,7 +235,7 @@ namespace CalviNor.Shared.Business
                                     .ToList();
 
                                 //get end of river elevation
-                                if (list.Count > 0) slopeEnd = list.Last();
+                                if (list.Count > 0) endElevation = list.Last();
                                 else errorOnEdges = true;
                             }
 
@@ -252,18 +252,18 @@ namespace CalviNor.Shared.Business
                             // Burning always runs from the higher edge to the lower one. When the
                             // start edge is lower, the coordinates are reversed so that z keeps
                             // decreasing along the walk.
-                            if (slopeStart < slopeEnd)
+                            if (startElevation < endElevation)
                             {
                                 coords = coords.Reverse().ToArray();
-                                zCurrent = slopeEnd - burnInDepth;
+                                zCurrent = endElevation - burnInDepth;
                                 // zIncrement is the elevation drop per unit of line length. For
                                 // example, edges at 20 and 10 on a line of 500 give 0.02 per unit.
-                                zIncrement = (slopeEnd - slopeStart) / lineLength;
+                                zIncrement = (endElevation - startElevation) / lineLength;
                             }
                             else
                             {
-                                zCurrent = slopeStart - burnInDepth;
-                                zIncrement = (slopeStart - slopeEnd) / lineLength;
+                                zCurrent = startElevation - burnInDepth;
+                                zIncrement = (startElevation - endElevation) / lineLength;
                             }
 
                             IList<Coordinate> coordinatesWithZValues = new List<Coordinate>();

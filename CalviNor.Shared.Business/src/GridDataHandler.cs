@@ -312,16 +312,16 @@ namespace CalviNor.Shared.Business
         }
 
         //comb all which are combinable
-        var hadItNow = true;
+        var merged = true;
         // Merging changes the list, so the scan restarts after every merge. It ends once every
         // remaining depression has been marked Isolated.
-        while (hadItNow)
+        while (merged)
         {
-          hadItNow = false;
+          merged = false;
           foreach (var dep in depressions.Where(d => !d.Isolated).ToList())
           {
-              hadItNow = analyseSingleDepression(depressionID, depressions, dep);
-              if (hadItNow)
+              merged = analyseSingleDepression(depressionID, depressions, dep);
+              if (merged)
                 break;
           }
         }
@@ -475,14 +475,14 @@ namespace CalviNor.Shared.Business
         depressionID.SaveAs(@"d:\temp\depressionsID.dat");
 
         //comb all which are combinable
-        var hadItNow = true;
-        while (hadItNow)
+        var merged = true;
+        while (merged)
         {
-          hadItNow = false;
+          merged = false;
           foreach (var dep in depressions)
           {
-            hadItNow = analyseSingleDepression(depressionID, depressions, dep);
-            if (hadItNow)
+            merged = analyseSingleDepression(depressionID, depressions, dep);
+            if (merged)
               break;
           }
         }
@@ -703,10 +703,10 @@ namespace CalviNor.Shared.Business
                             p.J).Distance(dtm.Grid.GetCenter(dep.CenterPoint.I, dep.CenterPoint.J));
                     // This is the minimum height a cell at this distance must have to keep a rise
                     // of minSlope away from the centre. Cells already higher are not lowered.
-                    var slope = currentLength * minSlope + dep.CenterPoint.Value;
+                    var minHeight = currentLength * minSlope + dep.CenterPoint.Value;
 
-                    if (p.Value < slope)
-                        dtm.Values[p.I, p.J] = slope;
+                    if (p.Value < minHeight)
+                        dtm.Values[p.I, p.J] = minHeight;
                 }
             }
         }
