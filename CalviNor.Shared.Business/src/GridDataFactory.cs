@@ -730,8 +730,8 @@ namespace CalviNor.Shared.Business
             double sum;
             int count;
 
-            var sonX = 0;
-            var sonY = 0;
+            var sonIStart = 0;
+            var sonJStart = 0;
 
             for (int fatherI = 0; fatherI < fatherGrid.Grid.IUB; fatherI++)
             {
@@ -743,10 +743,10 @@ namespace CalviNor.Shared.Business
                         sum = 0;
                         count = 0;
                         // Each father cell averages a block of rowsAreaFraction by
-                        // columnsAreaFraction son cells, starting at sonX and sonY.
-                        for (int sonI = sonX; sonI < sonX + rowsAreaFraction; sonI++)
+                        // columnsAreaFraction son cells, starting at sonIStart and sonJStart.
+                        for (int sonI = sonIStart; sonI < sonIStart + rowsAreaFraction; sonI++)
                         {
-                            for (int sonJ = sonY; sonJ < sonY + columnsAreaFraction; sonJ++)
+                            for (int sonJ = sonJStart; sonJ < sonJStart + columnsAreaFraction; sonJ++)
                             {
                                 if (sonGrid.Mapping[sonI, sonJ])
                                 {
@@ -763,10 +763,10 @@ namespace CalviNor.Shared.Business
 
                     // The son offset advances even for unmapped father cells, so the blocks stay
                     // aligned with the father indices.
-                    sonY = sonY + (int)columnsAreaFraction;
+                    sonJStart = sonJStart + (int)columnsAreaFraction;
                 }
-                sonX = sonX + (int)rowsAreaFraction;
-                sonY = 0;
+                sonIStart = sonIStart + (int)rowsAreaFraction;
+                sonJStart = 0;
             }
         }
 
@@ -784,8 +784,8 @@ namespace CalviNor.Shared.Business
             double sum;
             int count;
 
-            var sonX = 0;
-            var sonY = 0;
+            var sonIStart = 0;
+            var sonJStart = 0;
             int num;
 
             for (int fatherI = 0; fatherI < fatherGrid.Grid.IUB; fatherI++)
@@ -799,9 +799,9 @@ namespace CalviNor.Shared.Business
                     fatherGrid.Mapping[fatherI, fatherJ] = false;
 
                     num = 0;
-                    for (int sonI = sonX; sonI < sonX + rowsAreaFraction; sonI++)
+                    for (int sonI = sonIStart; sonI < sonIStart + rowsAreaFraction; sonI++)
                     {
-                        for (int sonJ = sonY; sonJ < sonY + columnsAreaFraction; sonJ++)
+                        for (int sonJ = sonJStart; sonJ < sonJStart + columnsAreaFraction; sonJ++)
                         {
                             if (sonGrid.Mapping[sonI, sonJ])
                             {
@@ -820,10 +820,10 @@ namespace CalviNor.Shared.Business
                         fatherGrid.Values[fatherI, fatherJ] = sum / count;
                     }
 
-                    sonY = sonY + (int)columnsAreaFraction;
+                    sonJStart = sonJStart + (int)columnsAreaFraction;
                 }
-                sonX = sonX + (int)rowsAreaFraction;
-                sonY = 0;
+                sonIStart = sonIStart + (int)rowsAreaFraction;
+                sonJStart = 0;
             }
         }
 
@@ -1143,19 +1143,19 @@ namespace CalviNor.Shared.Business
                 ConnectionsX = new double[config.EndK - config.StartK + 2, config.EndI - config.StartI + 2];
                 ConnectionsY = new double[config.EndK - config.StartK + 2, config.EndI - config.StartI + 2];
 
-                var finalCxMin = double.MaxValue * config.InversionFactor;
-                var finalCxMax = double.MinValue * config.InversionFactor;
+                var coordYmin = double.MaxValue * config.InversionFactor;
+                var coordYmax = double.MinValue * config.InversionFactor;
                 for (int i = config.StartI - 1; i < config.EndI; i++)
                 {
 
-                    if (dataMatrix.Mapping[i, config.StartJ - 1, dataMatrix.KUB - 1] && verticalZ.Values[i, config.StartJ - 1, dataMatrix.KUB] * config.InversionFactor > finalCxMax * config.InversionFactor)
-                        finalCxMax = verticalZ.Values[i, config.StartJ - 1, dataMatrix.KUB];
+                    if (dataMatrix.Mapping[i, config.StartJ - 1, dataMatrix.KUB - 1] && verticalZ.Values[i, config.StartJ - 1, dataMatrix.KUB] * config.InversionFactor > coordYmax * config.InversionFactor)
+                        coordYmax = verticalZ.Values[i, config.StartJ - 1, dataMatrix.KUB];
 
 
                     for (int k = 0; k < dataMatrix.KUB; k++)
                     {
-                        if (dataMatrix.Mapping[i, config.StartJ - 1, k] && verticalZ.Values[i, config.StartJ - 1, k] * config.InversionFactor < finalCxMin * config.InversionFactor)
-                            finalCxMin = verticalZ.Values[i, config.StartJ - 1, k];
+                        if (dataMatrix.Mapping[i, config.StartJ - 1, k] && verticalZ.Values[i, config.StartJ - 1, k] * config.InversionFactor < coordYmin * config.InversionFactor)
+                            coordYmin = verticalZ.Values[i, config.StartJ - 1, k];
                     }
                 }
 
@@ -1185,14 +1185,14 @@ namespace CalviNor.Shared.Business
                             if (dataMatrix.Mapping[i, config.StartJ - 1, kMatrix])
                                 ConnectionsY[k - config.StartK + 1, i - config.StartI + 1] = verticalZ.Values[i, config.StartJ - 1, k] * config.InversionFactor;
                             else
-                                ConnectionsY[k - config.StartK + 1, i - config.StartI + 1] = (finalCxMin + (finalCxMax - finalCxMin) * k / dataMatrix.KUB) * config.InversionFactor;
+                                ConnectionsY[k - config.StartK + 1, i - config.StartI + 1] = (coordYmin + (coordYmax - coordYmin) * k / dataMatrix.KUB) * config.InversionFactor;
                         }
                         else if (i == config.EndI)
                         {
                             if (dataMatrix.Mapping[i - 1, config.StartJ - 1, kMatrix])
                                 ConnectionsY[k - config.StartK + 1, i - config.StartI + 1] = verticalZ.Values[i - 1, config.StartJ - 1, k] * config.InversionFactor;
                             else
-                                ConnectionsY[k - config.StartK + 1, i - config.StartI + 1] = (finalCxMin + (finalCxMax - finalCxMin) * k / dataMatrix.KUB) * config.InversionFactor;
+                                ConnectionsY[k - config.StartK + 1, i - config.StartI + 1] = (coordYmin + (coordYmax - coordYmin) * k / dataMatrix.KUB) * config.InversionFactor;
                         }
                         else if (dataMatrix.Mapping[i - 1, config.StartJ - 1, kMatrix] && dataMatrix.Mapping[i, config.StartJ - 1, kMatrix])
                             ConnectionsY[k - config.StartK + 1, i - config.StartI + 1] = (verticalZ.Values[i - 1, config.StartJ - 1, k] + verticalZ.Values[i, config.StartJ - 1, k]) / 2 * config.InversionFactor;
@@ -1201,7 +1201,7 @@ namespace CalviNor.Shared.Business
                         else if (dataMatrix.Mapping[i, config.StartJ - 1, kMatrix])
                             ConnectionsY[k - config.StartK + 1, i - config.StartI + 1] = verticalZ.Values[i, config.StartJ - 1, k] * config.InversionFactor;
                         else
-                            ConnectionsY[k - config.StartK + 1, i - config.StartI + 1] = (finalCxMin + (finalCxMax - finalCxMin) * k / dataMatrix.KUB) * config.InversionFactor;
+                            ConnectionsY[k - config.StartK + 1, i - config.StartI + 1] = (coordYmin + (coordYmax - coordYmin) * k / dataMatrix.KUB) * config.InversionFactor;
 
                     }
                 }
@@ -1244,7 +1244,7 @@ namespace CalviNor.Shared.Business
                             else if (kMax != int.MinValue)
                                 ConnectionsY[k - config.StartK + 1, i - config.StartI + 1] = ConnectionsY[kMax, iMax];
                             else
-                                ConnectionsY[k - config.StartK + 1, i - config.StartI + 1] = (finalCxMin + (finalCxMax - finalCxMin) * k / dataMatrix.KUB) * config.InversionFactor;
+                                ConnectionsY[k - config.StartK + 1, i - config.StartI + 1] = (coordYmin + (coordYmax - coordYmin) * k / dataMatrix.KUB) * config.InversionFactor;
                         }
                     }
             }
