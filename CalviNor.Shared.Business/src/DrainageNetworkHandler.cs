@@ -142,17 +142,17 @@ namespace CalviNor.Shared.Business
       if (maxNodeArea > maxSectionArea)
       {
         // Areas are stored in m2 and reported in km2, so 5,000,000 m2 appears as 5 km2.
-        Double minimum = maxSectionArea / 1000000;
-        Double maximum = maxNodeArea / 1000000;
-        result = "Cross section definition max drained area is " + minimum + " km2 but maximum area in nodes is " + maximum + " km2. Add sections with area higher than maximum node area.";
+        Double sectionAreaKm2 = maxSectionArea / 1000000;
+        Double nodeAreaKm2 = maxNodeArea / 1000000;
+        result = "Cross section definition max drained area is " + sectionAreaKm2 + " km2 but maximum area in nodes is " + nodeAreaKm2 + " km2. Add sections with area higher than maximum node area.";
         return result;
       }
 
       if (minNodeArea < minSectionArea)
       {
-        Double minimum = minSectionArea / 1000000;
-        Double maximum = minNodeArea / 1000000;
-        result = "Cross section definition min drained area is " + minimum + " km2 but minimum area in nodes is " + maximum + " km2. Add sections with area lower than minimum node area.";
+        Double sectionAreaKm2 = minSectionArea / 1000000;
+        Double nodeAreaKm2 = minNodeArea / 1000000;
+        result = "Cross section definition min drained area is " + sectionAreaKm2 + " km2 but minimum area in nodes is " + nodeAreaKm2 + " km2. Add sections with area lower than minimum node area.";
         return result;
       }
 
@@ -160,10 +160,10 @@ namespace CalviNor.Shared.Business
       {
         // Find matching matching cross sections for interpolation. A node whose area equals the
         // largest reference area is interpolated between the two largest reference sections.
-        DrainageAreaCrossSection rightSection = sections.Where(s => s.DrainageArea <= currNode.DrainedArea && s.DrainageArea < maxSectionArea).OrderBy(s => s.DrainageArea).Select(s => s).LastOrDefault();
-        DrainageAreaCrossSection leftSection = sections.Where(s => s.DrainageArea > currNode.DrainedArea || s.DrainageArea == maxSectionArea).OrderBy(s => s.DrainageArea).Select(s => s).FirstOrDefault();
+        DrainageAreaCrossSection lowerSection = sections.Where(s => s.DrainageArea <= currNode.DrainedArea && s.DrainageArea < maxSectionArea).OrderBy(s => s.DrainageArea).Select(s => s).LastOrDefault();
+        DrainageAreaCrossSection upperSection = sections.Where(s => s.DrainageArea > currNode.DrainedArea || s.DrainageArea == maxSectionArea).OrderBy(s => s.DrainageArea).Select(s => s).FirstOrDefault();
 
-        if (rightSection == null || leftSection == null)
+        if (lowerSection == null || upperSection == null)
         {
           result = "No Cross Section defined for Drainage Area " + currNode.DrainedArea;
           break;
@@ -171,16 +171,16 @@ namespace CalviNor.Shared.Business
 
         // Example: references at 10 and 30 km2 with widths 2 and 6 give a node at 20 km2 a width
         // of 4.
-        currNode.CrossSection.BottomWidth = InterpolateSection(rightSection.DrainageArea, leftSection.DrainageArea, rightSection.CrossSection.BottomWidth, leftSection.CrossSection.BottomWidth, currNode.DrainedArea);
-        currNode.CrossSection.TopWidth = InterpolateSection(rightSection.DrainageArea, leftSection.DrainageArea, rightSection.CrossSection.TopWidth, leftSection.CrossSection.TopWidth, currNode.DrainedArea);
-        currNode.CrossSection.Height = InterpolateSection(rightSection.DrainageArea, leftSection.DrainageArea, rightSection.CrossSection.Height, leftSection.CrossSection.Height, currNode.DrainedArea);
+        currNode.CrossSection.BottomWidth = InterpolateSection(lowerSection.DrainageArea, upperSection.DrainageArea, lowerSection.CrossSection.BottomWidth, upperSection.CrossSection.BottomWidth, currNode.DrainedArea);
+        currNode.CrossSection.TopWidth = InterpolateSection(lowerSection.DrainageArea, upperSection.DrainageArea, lowerSection.CrossSection.TopWidth, upperSection.CrossSection.TopWidth, currNode.DrainedArea);
+        currNode.CrossSection.Height = InterpolateSection(lowerSection.DrainageArea, upperSection.DrainageArea, lowerSection.CrossSection.Height, upperSection.CrossSection.Height, currNode.DrainedArea);
         // The type is not interpolated; it is taken from the lower reference section.
-        currNode.CrossSection.SectionType = rightSection.CrossSection.SectionType;
+        currNode.CrossSection.SectionType = lowerSection.CrossSection.SectionType;
 
-        if (rightSection.CrossSection.SectionType == CrossSection.CrossSectionTypes.TrapezoidalFlood)
+        if (lowerSection.CrossSection.SectionType == CrossSection.CrossSectionTypes.TrapezoidalFlood)
         {
-          currNode.CrossSection.MiddleHeight = InterpolateSection(rightSection.DrainageArea, leftSection.DrainageArea, rightSection.CrossSection.MiddleHeight, leftSection.CrossSection.MiddleHeight, currNode.DrainedArea);
-          currNode.CrossSection.MiddleWidth = InterpolateSection(rightSection.DrainageArea, leftSection.DrainageArea, rightSection.CrossSection.MiddleWidth, leftSection.CrossSection.MiddleWidth, currNode.DrainedArea);
+          currNode.CrossSection.MiddleHeight = InterpolateSection(lowerSection.DrainageArea, upperSection.DrainageArea, lowerSection.CrossSection.MiddleHeight, upperSection.CrossSection.MiddleHeight, currNode.DrainedArea);
+          currNode.CrossSection.MiddleWidth = InterpolateSection(lowerSection.DrainageArea, upperSection.DrainageArea, lowerSection.CrossSection.MiddleWidth, upperSection.CrossSection.MiddleWidth, currNode.DrainedArea);
         }
       }
 
