@@ -521,10 +521,10 @@ namespace CalviNor.Shared.Business
                 if (neighbors.Count > 0)
                 {
                     GridPoint previousPoint = currentGridPoint;
-                    currentGridPoint = neighbors.OrderBy(x => lineString.Distance(((GridPoint)x).CenterPoint)).ThenBy(x => x.CenterPoint.Distance(previousPoint.CenterPoint)).First();
+                    currentGridPoint = neighbors.OrderBy(x => lineString.Distance(x.CenterPoint)).ThenBy(x => x.CenterPoint.Distance(previousPoint.CenterPoint)).First();
                     finalGridPoints.Add(currentGridPoint);                    
 
-                    ILineString segment = NetTopologySuite.Geometries.GeometryFactory.Default.CreateLineString(new Coordinate[] { ((GridPoint)previousPoint).CenterPoint.Coordinate, currentGridPoint.CenterPoint.Coordinate });
+                    ILineString segment = NetTopologySuite.Geometries.GeometryFactory.Default.CreateLineString(new Coordinate[] { previousPoint.CenterPoint.Coordinate, currentGridPoint.CenterPoint.Coordinate });
                     // Neighbours crossed by the step just taken are dropped so the walk cannot
                     // turn back onto them.
                     foreach (var neighborToDelete in neighbors.Where(x => x.Polygon.Crosses(segment)))

@@ -363,7 +363,7 @@ namespace CalviNor.Shared.Business
             {
               if (depressionID[point.I + i, point.J + j] > 0 && depressionID[point.I + i, point.J + j] != dep.ID)
               {
-                var depOther = depressions.Single(d => d.ID == Convert.ToInt32(depressionID[point.I + i, point.J + j]));
+                var depOther = depressions.Single(d => d.ID == depressionID[point.I + i, point.J + j]);
                 DTMDepression depOuter = null;
                 DTMDepression depInner = null;
                 if (depOther.ExitPoint.Value < dep.ExitPoint.Value)
