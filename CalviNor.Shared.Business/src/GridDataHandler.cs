@@ -136,47 +136,47 @@ namespace CalviNor.Shared.Business
       // Any code outside 1 to 9 falls through and returns a default GridPoint instead of throwing.
       switch (direction)
       {
-        case 1:
+        case N_:
           nextCell.I = iCen + 1;
           nextCell.J = jCen;
           break;
 
-        case 2:
+        case NE_:
           nextCell.I = iCen + 1;
           nextCell.J = jCen + 1;
           break;
 
-        case 3:
+        case E_:
           nextCell.I = iCen;
           nextCell.J = jCen + 1;
           break;
 
-        case 4:
+        case SE_:
           nextCell.I = iCen - 1;
           nextCell.J = jCen + 1;
           break;
 
-        case 5:
+        case S_:
           nextCell.I = iCen - 1;
           nextCell.J = jCen;
           break;
 
-        case 6:
+        case SW_:
           nextCell.I = iCen - 1;
           nextCell.J = jCen - 1;
           break;
 
-        case 7:
+        case W_:
           nextCell.I = iCen;
           nextCell.J = jCen - 1;
           break;
 
-        case 8:
+        case NW_:
           nextCell.I = iCen + 1;
           nextCell.J = jCen - 1;
           break;
 
-        case 9:
+        case NODRAINAGE_:
           nextCell.I = iCen;
           nextCell.J = jCen;
           break;
