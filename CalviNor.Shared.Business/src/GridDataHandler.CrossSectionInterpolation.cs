@@ -87,16 +87,16 @@ namespace CalviNor.Shared.Business
                     {
                         // Linear weights summing to 1; halfway between sections at chainage 100
                         // and 200, chainage 150 gives 0.5 and 0.5.
-                        double leftWeight = (major.DistanceFromRiverStart - accumulatedDistance - t) / (major.DistanceFromRiverStart - minor.DistanceFromRiverStart);
-                        double rightWeight = (accumulatedDistance + t - minor.DistanceFromRiverStart) / (major.DistanceFromRiverStart - minor.DistanceFromRiverStart);
+                        double minorWeight = (major.DistanceFromRiverStart - accumulatedDistance - t) / (major.DistanceFromRiverStart - minor.DistanceFromRiverStart);
+                        double majorWeight = (accumulatedDistance + t - minor.DistanceFromRiverStart) / (major.DistanceFromRiverStart - minor.DistanceFromRiverStart);
 
                         IPoint po = new Point(new CoordinateZ(line.PointAlong(t / line.Length)));
                         double minorValue = minor.GetValueAtLocation(minor.RiverIntersectionPoint);
                         double majorValue = major.GetValueAtLocation(major.RiverIntersectionPoint);
-                        po.Z = minorValue * leftWeight + majorValue * rightWeight;
+                        po.Z = minorValue * minorWeight + majorValue * majorWeight;
                         output.Add(po);
 
-                        double lenLeft = leftWeight * minor.LeftSectionLine.Length + rightWeight * major.LeftSectionLine.Length;
+                        double lenLeft = minorWeight * minor.LeftSectionLine.Length + majorWeight * major.LeftSectionLine.Length;
                         // Bank width is split into equal steps close to spanStep; width 23 with
                         // spanStep 5 gives 4 steps of 5.75. The loop starts at one step so the
                         // centre point is not duplicated.
@@ -128,10 +128,10 @@ namespace CalviNor.Shared.Business
                             output.Add(po2);
                             // Left bank positions run from 1 at the centre towards 0 at the far
                             // end, while the right bank uses s / lenRight, increasing outward.
-                            po2.Z = leftWeight * minor.GetValueOnLeftBank(1 - s / lenLeft) + rightWeight * major.GetValueOnLeftBank(1 - s / lenLeft);
+                            po2.Z = minorWeight * minor.GetValueOnLeftBank(1 - s / lenLeft) + majorWeight * major.GetValueOnLeftBank(1 - s / lenLeft);
                         }
 
-                        double lenRight = leftWeight * minor.RightSectionLine.Length + rightWeight * major.RightSectionLine.Length;
+                        double lenRight = minorWeight * minor.RightSectionLine.Length + majorWeight * major.RightSectionLine.Length;
                         stepLen = lenRight / Math.Floor(lenRight / spanStep);
                         for (double s = stepLen; s <= lenRight + 1e-5; s += stepLen)
                         {
@@ -153,7 +153,7 @@ namespace CalviNor.Shared.Business
                                 po2.Y = -1 / newM * (po2.X - po.X) + po.Y;
                             }
                             output.Add(po2);
-                            po2.Z = leftWeight * minor.GetValueOnRight(s / lenRight) + rightWeight * major.GetValueOnRight(s / lenRight);
+                            po2.Z = minorWeight * minor.GetValueOnRight(s / lenRight) + majorWeight * major.GetValueOnRight(s / lenRight);
                         }
                     }
                 }

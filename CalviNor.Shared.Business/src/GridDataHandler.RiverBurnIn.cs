@@ -38,7 +38,7 @@ namespace CalviNor.Shared.Business
             {
                 // These are the cells whose polygon the line touches. They are captured before the
                 // walk so that touched cells the walk never entered can be lowered afterwards.
-                var startDataPoint = originalGridData.GridDataPoints.Where(gdp =>
+                var touchedDataPoints = originalGridData.GridDataPoints.Where(gdp =>
                     gdp.Polygon != null && namedGeometry.Geometry.Intersects(gdp.Polygon)).ToList();
                 // Densifying to half the minimum grid spacing gives consecutive vertices no more
                 // than half a cell apart, so the walk below cannot jump over a cell.
@@ -80,7 +80,7 @@ namespace CalviNor.Shared.Business
 
                 // Cells the line touches but the walk did not pass through take the lowest value
                 // of their neighbours. That value may already have been lowered by the walk above.
-                foreach (GridDataPoint intersectionPoint in startDataPoint)
+                foreach (GridDataPoint intersectionPoint in touchedDataPoints)
                 {
                     if (
                         !passedGridPoints.Any(x => x.I == intersectionPoint.I && x.J == intersectionPoint.J))
