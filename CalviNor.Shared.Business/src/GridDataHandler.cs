@@ -136,47 +136,47 @@ namespace CalviNor.Shared.Business
       // Any code outside 1 to 9 falls through and returns a default GridPoint instead of throwing.
       switch (direction)
       {
-        case 1:
+        case N_:
           nextCell.I = iCen + 1;
           nextCell.J = jCen;
           break;
 
-        case 2:
+        case NE_:
           nextCell.I = iCen + 1;
           nextCell.J = jCen + 1;
           break;
 
-        case 3:
+        case E_:
           nextCell.I = iCen;
           nextCell.J = jCen + 1;
           break;
 
-        case 4:
+        case SE_:
           nextCell.I = iCen - 1;
           nextCell.J = jCen + 1;
           break;
 
-        case 5:
+        case S_:
           nextCell.I = iCen - 1;
           nextCell.J = jCen;
           break;
 
-        case 6:
+        case SW_:
           nextCell.I = iCen - 1;
           nextCell.J = jCen - 1;
           break;
 
-        case 7:
+        case W_:
           nextCell.I = iCen;
           nextCell.J = jCen - 1;
           break;
 
-        case 8:
+        case NW_:
           nextCell.I = iCen + 1;
           nextCell.J = jCen - 1;
           break;
 
-        case 9:
+        case NODRAINAGE_:
           nextCell.I = iCen;
           nextCell.J = jCen;
           break;
@@ -312,16 +312,16 @@ namespace CalviNor.Shared.Business
         }
 
         //comb all which are combinable
-        var hadItNow = true;
+        var merged = true;
         // Merging changes the list, so the scan restarts after every merge. It ends once every
         // remaining depression has been marked Isolated.
-        while (hadItNow)
+        while (merged)
         {
-          hadItNow = false;
+          merged = false;
           foreach (var dep in depressions.Where(d => !d.Isolated).ToList())
           {
-              hadItNow = analyseSingleDepression(depressionID, depressions, dep);
-              if (hadItNow)
+              merged = analyseSingleDepression(depressionID, depressions, dep);
+              if (merged)
                 break;
           }
         }
@@ -363,7 +363,7 @@ namespace CalviNor.Shared.Business
             {
               if (depressionID[point.I + i, point.J + j] > 0 && depressionID[point.I + i, point.J + j] != dep.ID)
               {
-                var depOther = depressions.Single(d => d.ID == Convert.ToInt32(depressionID[point.I + i, point.J + j]));
+                var depOther = depressions.Single(d => d.ID == depressionID[point.I + i, point.J + j]);
                 DTMDepression depOuter = null;
                 DTMDepression depInner = null;
                 if (depOther.ExitPoint.Value < dep.ExitPoint.Value)
@@ -475,14 +475,14 @@ namespace CalviNor.Shared.Business
         depressionID.SaveAs(@"d:\temp\depressionsID.dat");
 
         //comb all which are combinable
-        var hadItNow = true;
-        while (hadItNow)
+        var merged = true;
+        while (merged)
         {
-          hadItNow = false;
+          merged = false;
           foreach (var dep in depressions)
           {
-            hadItNow = analyseSingleDepression(depressionID, depressions, dep);
-            if (hadItNow)
+            merged = analyseSingleDepression(depressionID, depressions, dep);
+            if (merged)
               break;
           }
         }
@@ -703,10 +703,10 @@ namespace CalviNor.Shared.Business
                             p.J).Distance(dtm.Grid.GetCenter(dep.CenterPoint.I, dep.CenterPoint.J));
                     // This is the minimum height a cell at this distance must have to keep a rise
                     // of minSlope away from the centre. Cells already higher are not lowered.
-                    var slope = currentLength * minSlope + dep.CenterPoint.Value;
+                    var minHeight = currentLength * minSlope + dep.CenterPoint.Value;
 
-                    if (p.Value < slope)
-                        dtm.Values[p.I, p.J] = slope;
+                    if (p.Value < minHeight)
+                        dtm.Values[p.I, p.J] = minHeight;
                 }
             }
         }
