@@ -159,7 +159,7 @@ namespace CalviNor.Models.Swmm.Utils
             // Skips the name-offset area relative to offSet0. With 2 subcatchments, 3 nodes and 1
             // link this is (4 + 13 + 11) * 4 = 112 bytes.
             long start = (NSubcatchs + 2) * recordSize + (3 * NNodes + 4) * recordSize + (5 * NLinks + 6) * recordSize;
-            start += (long)offSet0;
+            start += offSet0;
             fileStream.Seek(start, SeekOrigin.Begin);
             // Each variable list is a count followed by that many integer codes; the codes are
             // read only to move past them, so the order of these four blocks must stay as it is.
@@ -213,7 +213,7 @@ namespace CalviNor.Models.Swmm.Utils
         {
             // Position = start of results + whole rows before this period + 8 date bytes + this
             // subcatchment's values. Both the period and the catchment index count from zero.
-            long offsetFromStart = (long)offSet1 + period * offSet2 + 8 + recordSize * ((catchment * NSubcatchsVars + variable));
+            long offsetFromStart = offSet1 + period * offSet2 + 8 + recordSize * ((catchment * NSubcatchsVars + variable));
 
             fileStream.Seek(offsetFromStart, SeekOrigin.Begin);
             return reader.ReadSingle();
@@ -230,7 +230,7 @@ namespace CalviNor.Models.Swmm.Utils
         {
             // Link values come after all subcatchment and node values in the row, so both blocks
             // are skipped.
-            long offsetFromStart = (long)offSet1 + period * offSet2 + 8 + recordSize * (NSubcatchs * NSubcatchsVars + NNodes * NNodesVars + link * NLinksVars + variable);
+            long offsetFromStart = offSet1 + period * offSet2 + 8 + recordSize * (NSubcatchs * NSubcatchsVars + NNodes * NNodesVars + link * NLinksVars + variable);
 
             fileStream.Seek(offsetFromStart, SeekOrigin.Begin);
             return reader.ReadSingle();
@@ -239,7 +239,7 @@ namespace CalviNor.Models.Swmm.Utils
         public float GetNodeOutVal(int variable, long period, int node)
         {
             // Node values come straight after the subcatchment block in each row.
-            long offsetFromStart = (long)offSet1 + period * offSet2 + 8 + recordSize * ((NSubcatchs * NSubcatchsVars  + node * NNodesVars + variable));
+            long offsetFromStart = offSet1 + period * offSet2 + 8 + recordSize * ((NSubcatchs * NSubcatchsVars  + node * NNodesVars + variable));
 
             fileStream.Seek(offsetFromStart, SeekOrigin.Begin);
             return reader.ReadSingle();
