@@ -2270,10 +2270,7 @@ namespace CalviNor.Models.Swmm.Utils
             double pointAlong = aDistance - distance;
 
             LineSegment line1 = new LineSegment(startCoordinate, endCoordinate);
-            var midPoint = line1.PointAlong(pointAlong / line1.Length);
-
-
-            return midPoint;
+            return line1.PointAlong(pointAlong / line1.Length);
         }
     }
 }

@@ -1009,8 +1009,7 @@ namespace CalviNor.Models.Swmm.Utils
         public Envelope GetEnvelope()
         {
             // The envelope spans all node coordinates. With no nodes, Min and Max throw.
-            var env = new Envelope(_nodes.Min(x => x.Geometry.Coordinate.X), _nodes.Max(x => x.Geometry.Coordinate.X), _nodes.Min(x => x.Geometry.Coordinate.Y), _nodes.Max(x => x.Geometry.Coordinate.Y));
-            return env;
+            return new Envelope(_nodes.Min(x => x.Geometry.Coordinate.X), _nodes.Max(x => x.Geometry.Coordinate.X), _nodes.Min(x => x.Geometry.Coordinate.Y), _nodes.Max(x => x.Geometry.Coordinate.Y));
         }
 
         private void ReadLinkCoordinates()
