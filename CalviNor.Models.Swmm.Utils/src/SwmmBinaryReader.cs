@@ -110,15 +110,15 @@ namespace CalviNor.Models.Swmm.Utils
             offSet1 = reader.ReadInt32();
             NPeriods = reader.ReadInt32();
             reader.ReadInt32();
-            int crossChek = reader.ReadInt32();
+            int closingMagic = reader.ReadInt32();
 
             fileStream.Seek(0, SeekOrigin.Begin);
-            int magic1 = reader.ReadInt32();
+            int openingMagic = reader.ReadInt32();
             int version = reader.ReadInt32();
 
             // Both the opening and the closing magic number must match; a run that stopped early
             // leaves the closing one unwritten, so the tail records cannot be trusted either.
-            if (!(magicNumber == crossChek && magicNumber == magic1))
+            if (!(magicNumber == closingMagic && magicNumber == openingMagic))
                 return "Incomplete run";
 
             // Zero periods means the file holds no result rows, so every period-based read below

@@ -18,7 +18,7 @@ namespace CalviNor.Models.Swmm.Utils
         private string OutputFile { get; set; }
         private string InputFile { get; set; }
         private string PoluttantName { get; set; }
-        private Dictionary<StructureTypes, Dictionary<String, int>> stucturemap;
+        private Dictionary<StructureTypes, Dictionary<String, int>> structureMap;
         public IList<String> PollutantsNames { get; set; }
 
         public string RunStatus { get; private set; }
@@ -90,10 +90,10 @@ namespace CalviNor.Models.Swmm.Utils
         /// </summary>
         private void buildStructureMapping()
         {
-            stucturemap = new Dictionary<StructureTypes, Dictionary<String, int>>();
-            stucturemap.Add(StructureTypes.Link, new Dictionary<string, int>());
-            stucturemap.Add(StructureTypes.Node, new Dictionary<string, int>());
-            stucturemap.Add(StructureTypes.Subcatchment, new Dictionary<string, int>());
+            structureMap = new Dictionary<StructureTypes, Dictionary<String, int>>();
+            structureMap.Add(StructureTypes.Link, new Dictionary<string, int>());
+            structureMap.Add(StructureTypes.Node, new Dictionary<string, int>());
+            structureMap.Add(StructureTypes.Subcatchment, new Dictionary<string, int>());
 
             //to correctly map all the structures in the inp file to the basic
             SwmmDataFileReader sRef = new SwmmDataFileReader(InputFile);
@@ -102,28 +102,28 @@ namespace CalviNor.Models.Swmm.Utils
             // in the binary output.
             for (int i = 0; i < sRef.Catchments.Count; i++)
             {
-                stucturemap[StructureTypes.Subcatchment].Add(sRef.Catchments[i].Name, i);
+                structureMap[StructureTypes.Subcatchment].Add(sRef.Catchments[i].Name, i);
             }
             for (int i = 0; i < sRef.Nodes.Count; i++)
             {
-                stucturemap[StructureTypes.Node].Add(sRef.Nodes[i].Name, i);
+                structureMap[StructureTypes.Node].Add(sRef.Nodes[i].Name, i);
             }
             for (int i = 0; i < sRef.Pipes.Count; i++)
             {
-                stucturemap[StructureTypes.Link].Add(sRef.Pipes[i].Name, i);
+                structureMap[StructureTypes.Link].Add(sRef.Pipes[i].Name, i);
             }
             // Pumps are numbered after every pipe, and weirs after every pump, so links use one
             // index range: pipes, then pumps, then weirs. With 3 pipes and 2 pumps the first weir
             // gets index 5.
-            int offset = stucturemap[StructureTypes.Link].Count;
+            int offset = structureMap[StructureTypes.Link].Count;
             for (int i = 0; i < sRef.Pumps.Count; i++)
             {
-                stucturemap[StructureTypes.Link].Add(sRef.Pumps[i].Name, offset + i);
+                structureMap[StructureTypes.Link].Add(sRef.Pumps[i].Name, offset + i);
             }
-            offset = stucturemap[StructureTypes.Link].Count;
+            offset = structureMap[StructureTypes.Link].Count;
             for (int i = 0; i < sRef.Weirs.Count; i++)
             {
-                stucturemap[StructureTypes.Link].Add(sRef.Weirs[i].Name, offset + i);
+                structureMap[StructureTypes.Link].Add(sRef.Weirs[i].Name, offset + i);
             }
 
             // The list order of pollutants gives their position after the fixed variables of each
@@ -180,7 +180,7 @@ namespace CalviNor.Models.Swmm.Utils
         {
             // Categories are searched in dictionary order, so a name used by more than one element
             // type resolves to the first match found.
-            foreach (var keyval in stucturemap)
+            foreach (var keyval in structureMap)
             {
 
                 if (keyval.Value.Keys.Contains(elementName))
@@ -237,7 +237,7 @@ namespace CalviNor.Models.Swmm.Utils
             int varindex = -1;
             varindex = determineVariableType(category, variable);
             if (varindex == -1)
-                varindex = determinaVariablePollutantType(category, variable);
+                varindex = determineVariablePollutantType(category, variable);
 
 
             switch (category)
@@ -428,7 +428,7 @@ namespace CalviNor.Models.Swmm.Utils
                 TimeSeriesValue valinflow = new TimeSeriesValue();
                 TimeSeriesValue valflooding = new TimeSeriesValue();
                 TimeSeriesValue valdepth = new TimeSeriesValue();
-                TimeSeriesValue vallethead = new TimeSeriesValue();
+                TimeSeriesValue valhead = new TimeSeriesValue();
 
                 valinflow.Instant = dtFilling;
                 valinflow.Value = reader.GetNodeOutVal((int)NodeVariables.Inflow, ts, elementIndex);
@@ -436,13 +436,13 @@ namespace CalviNor.Models.Swmm.Utils
                 valflooding.Value = reader.GetNodeOutVal((int)NodeVariables.Flooding, ts, elementIndex);
                 valdepth.Instant = dtFilling;
                 valdepth.Value = reader.GetNodeOutVal((int)NodeVariables.Depth, ts, elementIndex);
-                vallethead.Instant = dtFilling;
-                vallethead.Value = reader.GetNodeOutVal((int)NodeVariables.Head, ts, elementIndex);
+                valhead.Instant = dtFilling;
+                valhead.Value = reader.GetNodeOutVal((int)NodeVariables.Head, ts, elementIndex);
 
                 inflow.AddSeriesValue(valinflow);
                 flooding.AddSeriesValue(valflooding);
                 depth.AddSeriesValue(valdepth);
-                head.AddSeriesValue(vallethead);
+                head.AddSeriesValue(valhead);
 
                 dtFilling = dtFilling + reader.ReportStep;
             }
@@ -454,7 +454,7 @@ namespace CalviNor.Models.Swmm.Utils
             if (reader.NPolluts > 0)
             {
                 // Node pollutant values start at position 6, after the six fixed node variables.
-                int linkpolluts = 6;
+                int nodepolluts = 6;
                 for (int p = 0; p < reader.NPolluts; p++)
                 {
                     determinePollutantName(p);
@@ -465,12 +465,12 @@ namespace CalviNor.Models.Swmm.Utils
                     {
                         TimeSeriesValue valpollut = new TimeSeriesValue();
                         valpollut.Instant = dtFilling;
-                        valpollut.Value = reader.GetNodeOutVal(linkpolluts, ts, elementIndex);
+                        valpollut.Value = reader.GetNodeOutVal(nodepolluts, ts, elementIndex);
                         pollutant.AddSeriesValue(valpollut);
                         dtFilling = dtFilling + reader.ReportStep;
                     }
                     outResults.Add(pollutant);
-                    linkpolluts++;
+                    nodepolluts++;
                 }
             }
 
@@ -495,7 +495,7 @@ namespace CalviNor.Models.Swmm.Utils
             // must match the element index.
             varindex = determineVariableType(category, variable);
             if (varindex == -1)
-                varindex = determinaVariablePollutantType(category, variable);
+                varindex = determineVariablePollutantType(category, variable);
 
             var dtfilling = reader.ReportStartDate;
             switch (category)
@@ -584,7 +584,7 @@ namespace CalviNor.Models.Swmm.Utils
             return varindex;
         }
 
-        private int determinaVariablePollutantType(StructureTypes category, string var)
+        private int determineVariablePollutantType(StructureTypes category, string var)
         {
             int varindex = -1;
             // The input file is parsed again on every call; when the pollutant name is not found
