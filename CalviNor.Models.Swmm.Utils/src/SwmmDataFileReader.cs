@@ -300,10 +300,10 @@ namespace CalviNor.Models.Swmm.Utils
                         }
                         if (lines[i].StartsWith("MIN_SURFAREA"))
                         {
-                            var endTimearr = splitValues(lines[i]);
+                            var minSurfAreaarr = splitValues(lines[i]);
                             // The numeric option is parsed with en-US rules so that '.' is always
                             // the decimal separator, whatever the thread culture is.
-                            MinSurfArea = Convert.ToDouble(endTimearr[1], _swmmCulture);
+                            MinSurfArea = Convert.ToDouble(minSurfAreaarr[1], _swmmCulture);
                         }
                     }
                 }
@@ -542,17 +542,17 @@ namespace CalviNor.Models.Swmm.Utils
             {
                 var verticesBlock = GetSwimBlock(_fileText, "VERTICES");
                 clearComentLines(ref verticesBlock);
-                var nodesValues = splitValues(verticesBlock);
-                for (int i = 1; i < nodesValues.Length; i += 3)
+                var verticesValues = splitValues(verticesBlock);
+                for (int i = 1; i < verticesValues.Length; i += 3)
                 {
-                    var coordinate = parseLine(nodesValues, new[] { i + 1, i + 2 });
+                    var coordinate = parseLine(verticesValues, new[] { i + 1, i + 2 });
                     if (coordinate.Length == 2)
                     {
-                        _vertices.Add(new NamedGeometry(nodesValues[i], new NetTopologySuite.Geometries.Point(coordinate[0], coordinate[1])));
+                        _vertices.Add(new NamedGeometry(verticesValues[i], new NetTopologySuite.Geometries.Point(coordinate[0], coordinate[1])));
                     }
                     else
                     {
-                        throw new Exception("Error in SWMM file invalid coordinate at: " + nodesValues[i].ToString() + " " + nodesValues[i + 1] + " " + nodesValues[i + 2]);
+                        throw new Exception("Error in SWMM file invalid coordinate at: " + verticesValues[i].ToString() + " " + verticesValues[i + 1] + " " + verticesValues[i + 2]);
                     }
                 }
             }
@@ -928,9 +928,9 @@ namespace CalviNor.Models.Swmm.Utils
         public string GetCrossSectionType(string pipeIdSearch)
         {
             string csType = "";
-            var conduitsBlock = GetSwimBlock(_fileText, "XSECTIONS");
-            clearComentLines(ref conduitsBlock);
-            var lines = splitLines(conduitsBlock);
+            var crossSectionsBlock = GetSwimBlock(_fileText, "XSECTIONS");
+            clearComentLines(ref crossSectionsBlock);
+            var lines = splitLines(crossSectionsBlock);
             for (int i = 1; i < lines.Length; i++)
             {
                 var lineValues = splitValues(lines[i].Trim());
@@ -1041,9 +1041,9 @@ namespace CalviNor.Models.Swmm.Utils
 
         private void ReadPollutantsNames()
         {
-            var veloBlock = GetSwimBlock(_fileText, "POLLUTANTS");
-            clearComentLines(ref veloBlock);
-            var lines = splitLines(veloBlock);
+            var pollutantsBlock = GetSwimBlock(_fileText, "POLLUTANTS");
+            clearComentLines(ref pollutantsBlock);
+            var lines = splitLines(pollutantsBlock);
             for (int i = 1; i < lines.Length; i++)
             {
                 var lineValues = splitValues(lines[i].Trim());
