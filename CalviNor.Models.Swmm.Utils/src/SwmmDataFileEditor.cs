@@ -1184,18 +1184,18 @@ namespace CalviNor.Models.Swmm.Utils
         public void MakeReachesInactive(string originalDN, string inactivatedDN, int[] nodesToStartInactive)
         {
             File.Copy(originalDN, inactivatedDN, true);
-            Network x = new Network(inactivatedDN);
+            Network network = new Network(inactivatedDN);
             
             //turn off all reaches
-            for (int i = 0; i < x.Reaches.Count; i++)
+            for (int i = 0; i < network.Reaches.Count; i++)
             {
-                x.Reaches[i].Active = false;
+                network.Reaches[i].Active = false;
             }
             
             //make active all downstream until we reanimate (i.e. a previous deactivated reach, activate again)
-            for (int i = 0; i < x.Nodes.Count; i++)
+            for (int i = 0; i < network.Nodes.Count; i++)
             {
-                var nodeToTest = x.Nodes[i];
+                var nodeToTest = network.Nodes[i];
                 IList<NetworkReach> reachesToActivate = new List<NetworkReach>();
                 while (nodeToTest.DownStreamReach != null)
                 {
@@ -1223,7 +1223,7 @@ namespace CalviNor.Models.Swmm.Utils
                     nodeToTest = nodeToTest.DownStreamReach.DownStreamNode;
                 }
             }
-            x.Save();
+            network.Save();
         }
 
         #region INP Auxiliary functions
@@ -1495,8 +1495,8 @@ namespace CalviNor.Models.Swmm.Utils
                         p[3] = "\"" + junc.PatternName + "\"";
                     }
 
-                    string patterm = string.Join(" ", p);
-                    fileText = fileText.Replace(parts[i], patterm);
+                    string newLine = string.Join(" ", p);
+                    fileText = fileText.Replace(parts[i], newLine);
                 }
 
                 File.WriteAllText(swmmFile, fileText);
@@ -1547,8 +1547,8 @@ namespace CalviNor.Models.Swmm.Utils
                             .ToList();
                 if (currentPattern.Count > 0)
                 {
-                    var joinedCurrentPatterm = string.Join(Environment.NewLine, currentPattern);
-                    fileText = fileText.Replace(joinedCurrentPatterm, newPattern);
+                    var joinedCurrentPattern = string.Join(Environment.NewLine, currentPattern);
+                    fileText = fileText.Replace(joinedCurrentPattern, newPattern);
                     File.WriteAllText(swmmFile, fileText);
                 }
                 else
@@ -1818,9 +1818,9 @@ namespace CalviNor.Models.Swmm.Utils
 
             File.WriteAllLines(swmmFile, inputListLines);
         }
-        public void SetPumps(string epanetFile, IList<Pump> pumps)
+        public void SetPumps(string swmmFile, IList<Pump> pumps)
         {
-            string fileText = File.ReadAllText(epanetFile);
+            string fileText = File.ReadAllText(swmmFile);
             int startLine = 0;
             int endLine = 0;
             GetSwmmBlockLines(fileText, "PUMPS", ref startLine, ref endLine);
@@ -1839,10 +1839,10 @@ namespace CalviNor.Models.Swmm.Utils
                 currentIndex++;
             }
 
-            File.WriteAllLines(epanetFile, inputListLines);
+            File.WriteAllLines(swmmFile, inputListLines);
 
 
-            fileText = File.ReadAllText(epanetFile);
+            fileText = File.ReadAllText(swmmFile);
             int startLineVertices = 0;
             int endLineVertices = 0;
             GetSwmmBlockLines(fileText, "VERTICES", ref startLineVertices, ref endLineVertices);
@@ -1862,7 +1862,7 @@ namespace CalviNor.Models.Swmm.Utils
                 }
             }
 
-            File.WriteAllLines(epanetFile, inputListLines);
+            File.WriteAllLines(swmmFile, inputListLines);
         }
 
         public void SetStorageUnits(string swmmFile, IList<StorageUnit> storages)
@@ -1894,16 +1894,16 @@ namespace CalviNor.Models.Swmm.Utils
 
 
             fileText = File.ReadAllText(swmmFile);
-            int startLineVertices = 0;
-            int endLineVertices = 0;
-            GetSwmmBlockLines(fileText, "COORDINATES", ref startLineVertices, ref endLineVertices);
+            int startLineCoordinates = 0;
+            int endLineCoordinates = 0;
+            GetSwmmBlockLines(fileText, "COORDINATES", ref startLineCoordinates, ref endLineCoordinates);
 
-            int currentVertixIndex = endLineVertices - 1;
+            int currentCoordinateIndex = endLineCoordinates - 1;
             foreach (StorageUnit storageUnit in storages)
             {
                 IPoint p = storageUnit.Geometry as IPoint;
-                inputListLines.Insert(currentVertixIndex + 1, storageUnit.ExternalId + "   " + p.X.ToString().Replace(",", ".") + "    " + p.Y.ToString().Replace(",", "."));
-                currentVertixIndex++;
+                inputListLines.Insert(currentCoordinateIndex + 1, storageUnit.ExternalId + "   " + p.X.ToString().Replace(",", ".") + "    " + p.Y.ToString().Replace(",", "."));
+                currentCoordinateIndex++;
             }
 
             File.WriteAllLines(swmmFile, inputListLines);
@@ -1934,16 +1934,16 @@ namespace CalviNor.Models.Swmm.Utils
 
 
             fileText = File.ReadAllText(swmmFile);
-            int startLineVertices = 0;
-            int endLineVertices = 0;
-            GetSwmmBlockLines(fileText, "COORDINATES", ref startLineVertices, ref endLineVertices);
+            int startLineCoordinates = 0;
+            int endLineCoordinates = 0;
+            GetSwmmBlockLines(fileText, "COORDINATES", ref startLineCoordinates, ref endLineCoordinates);
 
-            int currentVertixIndex = endLineVertices - 1;
+            int currentCoordinateIndex = endLineCoordinates - 1;
             foreach (OutFall outfall in outfalls)
             {
                 IPoint p = outfall.Geometry as IPoint;
-                inputListLines.Insert(currentVertixIndex + 1, outfall.ExternalId + "   " + p.X.ToString().Replace(",", ".") + "    " + p.Y.ToString().Replace(",", "."));
-                currentVertixIndex++;
+                inputListLines.Insert(currentCoordinateIndex + 1, outfall.ExternalId + "   " + p.X.ToString().Replace(",", ".") + "    " + p.Y.ToString().Replace(",", "."));
+                currentCoordinateIndex++;
             }
 
             File.WriteAllLines(swmmFile, inputListLines);
@@ -2086,21 +2086,21 @@ namespace CalviNor.Models.Swmm.Utils
                 VectorLayer weirLayer = new VectorLayer(weirDescription + " - " + fileName, new BusinessObjectProvider<Weir>(new System.ComponentModel.BindingList<Weir>(reader.Weirs)));
                 listOfLayers.Add(new PresistableLayer(PresistableLayer.LayerTypes.Simple, weirLayer, style));
 
-                SimpleVectorLayerStyle stylePump = new SimpleVectorLayerStyle(weirDescription + " Style", SimpleVectorLayerStyle.GeometryTypes.Polyline, Resources.Weir);
-                stylePump.SymbolOffSetX = 0;
-                stylePump.SymbolOffSetY = 0;
+                SimpleVectorLayerStyle styleWeir = new SimpleVectorLayerStyle(weirDescription + " Style", SimpleVectorLayerStyle.GeometryTypes.Polyline, Resources.Weir);
+                styleWeir.SymbolOffSetX = 0;
+                styleWeir.SymbolOffSetY = 0;
 
-                IList<Node> pumpExitNodes = new List<Node>();
+                IList<Node> weirPoints = new List<Node>();
                 foreach (Weir weir in reader.Weirs)
                 {
                     Coordinate midPoint = MidPoint(weir.Geometry as ILineString);
-                    pumpExitNodes.Add(new Node() {Name = weir.Name, Geometry = new NetTopologySuite.Geometries.Point(midPoint)});
+                    weirPoints.Add(new Node() {Name = weir.Name, Geometry = new NetTopologySuite.Geometries.Point(midPoint)});
                 }
 
 
                 VectorLayer weirPointLayer = new VectorLayer(weirDescription + "(Point) - " + fileName,
-                    new BusinessObjectProvider<Node>(new System.ComponentModel.BindingList<Node>(pumpExitNodes)));
-                listOfLayers.Add(new PresistableLayer(PresistableLayer.LayerTypes.Simple, weirPointLayer, stylePump));
+                    new BusinessObjectProvider<Node>(new System.ComponentModel.BindingList<Node>(weirPoints)));
+                listOfLayers.Add(new PresistableLayer(PresistableLayer.LayerTypes.Simple, weirPointLayer, styleWeir));
 
             }
 
@@ -2110,21 +2110,21 @@ namespace CalviNor.Models.Swmm.Utils
                 VectorLayer outletLayer = new VectorLayer(outletDescription + " - " + fileName, new BusinessObjectProvider<Outlet>(new System.ComponentModel.BindingList<Outlet>(reader.Outlets)));
                 listOfLayers.Add(new PresistableLayer(PresistableLayer.LayerTypes.Simple, outletLayer, style));
 
-                SimpleVectorLayerStyle stylePump = new SimpleVectorLayerStyle(outletDescription + " Style", SimpleVectorLayerStyle.GeometryTypes.Polyline, Resources.Outlet);
-                stylePump.SymbolOffSetX = 0;
-                stylePump.SymbolOffSetY = 0;
+                SimpleVectorLayerStyle styleOutlet = new SimpleVectorLayerStyle(outletDescription + " Style", SimpleVectorLayerStyle.GeometryTypes.Polyline, Resources.Outlet);
+                styleOutlet.SymbolOffSetX = 0;
+                styleOutlet.SymbolOffSetY = 0;
 
-                IList<Node> pumpExitNodes = new List<Node>();
+                IList<Node> outletPoints = new List<Node>();
                 foreach (Outlet outlet in reader.Outlets)
                 {
                     Coordinate midPoint = MidPoint(outlet.Geometry as ILineString);
-                    pumpExitNodes.Add(new Node() { Name = outlet.Name, Geometry = new NetTopologySuite.Geometries.Point(midPoint) });
+                    outletPoints.Add(new Node() { Name = outlet.Name, Geometry = new NetTopologySuite.Geometries.Point(midPoint) });
                 }
 
 
                 VectorLayer outletPointLayer = new VectorLayer(outletDescription + "(Point) - " + fileName,
-                    new BusinessObjectProvider<Node>(new System.ComponentModel.BindingList<Node>(pumpExitNodes)));
-                listOfLayers.Add(new PresistableLayer(PresistableLayer.LayerTypes.Simple, outletPointLayer, stylePump));
+                    new BusinessObjectProvider<Node>(new System.ComponentModel.BindingList<Node>(outletPoints)));
+                listOfLayers.Add(new PresistableLayer(PresistableLayer.LayerTypes.Simple, outletPointLayer, styleOutlet));
 
             }
 
