@@ -31,7 +31,7 @@ namespace CalviNor.OpenMI.Exe.UrbanFloodSimulator
             string timeDataFile = "";
             string inModelConfig = "";
             string junctionFilter = "";
-            string OutputTimese = "";
+            string timeSeriesLocation = "";
 
             // nomfich.dat in the working folder names every other input file, so it must exist
             // before anything else is read.
@@ -57,7 +57,7 @@ namespace CalviNor.OpenMI.Exe.UrbanFloodSimulator
             if (settings.GetData("MODEL_CONFIGURATION", ref inModelConfig))
                 createSD = false;
             settings.GetData("JUNCTIONS_GUTTER_REGEX", ref junctionFilter);
-            settings.GetData("TIME_SERIE_LOCATION", ref OutputTimese);
+            settings.GetData("TIME_SERIE_LOCATION", ref timeSeriesLocation);
             string dataFileName;
 
             if (!createSD)
@@ -94,9 +94,9 @@ namespace CalviNor.OpenMI.Exe.UrbanFloodSimulator
             // check after initialization depends on this.
             SwmmDataFileEditor.SetDates(dataFileName, startTime, endTime);
 
-            if (!string.IsNullOrEmpty((OutputTimese)) && !Path.IsPathRooted(OutputTimese))
+            if (!string.IsNullOrEmpty((timeSeriesLocation)) && !Path.IsPathRooted(timeSeriesLocation))
             {
-                OutputTimese = Path.Combine(workingDir, OutputTimese);
+                timeSeriesLocation = Path.Combine(workingDir, timeSeriesLocation);
             }
 
             bool stormwaterModelLink = false;
@@ -133,7 +133,7 @@ namespace CalviNor.OpenMI.Exe.UrbanFloodSimulator
             // the two Replace calls below rely on, e.g. "out.hdf" gives "out.rpt" and "out.swm".
             swmmOutFile += "5";
 
-            string hdfFileName = swmmOutFile.Replace(".hdf5", ".rpt");
+            string reportFileName = swmmOutFile.Replace(".hdf5", ".rpt");
             string swmOutFile = swmmOutFile.Replace(".hdf5", ".swm");
 
             try
@@ -149,7 +149,7 @@ namespace CalviNor.OpenMI.Exe.UrbanFloodSimulator
                 swmm.Initialize(new IArgument[]{
                     new Argument("WorkingDir", workingDir, true, "Description"),
                     new Argument("InputFile", dataFileName, true, "Description"),
-                    new Argument("ReportFile", Path.Combine(workingDir, hdfFileName), false, "Description"),
+                    new Argument("ReportFile", Path.Combine(workingDir, reportFileName), false, "Description"),
                     new Argument("OutputFile", Path.Combine(workingDir, swmOutFile), false, "Description"),
                     new Argument("JunctionsFilterRegEx", junctionFilter, false, "Description")
                 });
@@ -173,16 +173,16 @@ namespace CalviNor.OpenMI.Exe.UrbanFloodSimulator
                 // added only when their option is set.
                 ILink flowLink = LinkFactory.CreateLink(mohid, "WaterColumn", "Model Grid", swmm, "WaterColumn", "Junctions", new string[] { "ElementMapper600" });
                 ILink runOffLink = LinkFactory.CreateLink(mohid, "Inlet Flow", "Model Grid", swmm, "Inletflow", "Junctions", new string[] { "ElementMapper600" });
-                ILink swmmLink = LinkFactory.CreateLink(swmm, "Sewer Inflow", "Junctions", mohid, "Discharges", "Model Grid", new string[] { "ElementMapper301" });
-                ILink stormDateLink = LinkFactory.CreateLink(swmm, "XSection Level", "SurfaceJunctions", mohid, "XSection Level", "Model Grid River", new string[] { "ElementMapper100" });
-                ILink mohidRiverDateLink = LinkFactory.CreateLink(mohid, "XSection Outflow", "Model Grid River", swmm, "XSection Inflow", "SurfaceJunctions", new string[] { "ElementMapper100" });
+                ILink sewerInflowLink = LinkFactory.CreateLink(swmm, "Sewer Inflow", "Junctions", mohid, "Discharges", "Model Grid", new string[] { "ElementMapper301" });
+                ILink riverLevelLink = LinkFactory.CreateLink(swmm, "XSection Level", "SurfaceJunctions", mohid, "XSection Level", "Model Grid River", new string[] { "ElementMapper100" });
+                ILink riverOutflowLink = LinkFactory.CreateLink(mohid, "XSection Outflow", "Model Grid River", swmm, "XSection Inflow", "SurfaceJunctions", new string[] { "ElementMapper100" });
 
-                ILink swmmLinkout1;
-                ILink mohidLinkout1;
+                ILink outletFlowLink;
+                ILink outletLevelLink;
 
                 // Gives the trigger something to request, so the run is driven by MOHID's water
                 // column with no element mapping.
-                ILink pompage = LinkFactory.CreateLink(mohid, "WaterColumn", "Model Grid", wrapperTrigger, "Flow", "DummyElementSet", new string[] { } );
+                ILink triggerLink = LinkFactory.CreateLink(mohid, "WaterColumn", "Model Grid", wrapperTrigger, "Flow", "DummyElementSet", new string[] { } );
 
                 try
                 {
@@ -196,29 +196,29 @@ namespace CalviNor.OpenMI.Exe.UrbanFloodSimulator
                     mohid.AddLink(runOffLink);
                     swmm.AddLink(runOffLink);
 
-                    mohid.AddLink(swmmLink);
-                    swmm.AddLink(swmmLink);
+                    mohid.AddLink(sewerInflowLink);
+                    swmm.AddLink(sewerInflowLink);
 
-                    mohid.AddLink(pompage);
-                    wrapperTrigger.AddLink(pompage);
+                    mohid.AddLink(triggerLink);
+                    wrapperTrigger.AddLink(triggerLink);
 
                     if (mohidSwmmRiverLink)
                     {
-                        mohid.AddLink(stormDateLink);
-                        swmm.AddLink(stormDateLink);
-                        mohid.AddLink(mohidRiverDateLink);
-                        swmm.AddLink(mohidRiverDateLink);
+                        mohid.AddLink(riverLevelLink);
+                        swmm.AddLink(riverLevelLink);
+                        mohid.AddLink(riverOutflowLink);
+                        swmm.AddLink(riverOutflowLink);
                     }
 
                     if (stormwaterModelLink)
                     {
-                        swmmLinkout1 = LinkFactory.CreateLink(swmm, "Outflow", "Outlets", mohid, "Storm Water In Flow", "Storm Water Outlets", new string[] { "ElementMapper100" });
-                        mohid.AddLink(swmmLinkout1);
-                        swmm.AddLink(swmmLinkout1);
+                        outletFlowLink = LinkFactory.CreateLink(swmm, "Outflow", "Outlets", mohid, "Storm Water In Flow", "Storm Water Outlets", new string[] { "ElementMapper100" });
+                        mohid.AddLink(outletFlowLink);
+                        swmm.AddLink(outletFlowLink);
 
-                        mohidLinkout1 = LinkFactory.CreateLink(mohid, "NodeLevel", "Storm Water Outlets", swmm, "OutletLevel", "Outlets", new string[] { "ElementMapper100" });
-                        mohid.AddLink(mohidLinkout1);
-                        swmm.AddLink(mohidLinkout1);
+                        outletLevelLink = LinkFactory.CreateLink(mohid, "NodeLevel", "Storm Water Outlets", swmm, "OutletLevel", "Outlets", new string[] { "ElementMapper100" });
+                        mohid.AddLink(outletLevelLink);
+                        swmm.AddLink(outletLevelLink);
                     }
 
                     System.Console.WriteLine("Preparing MOHID");
@@ -253,7 +253,7 @@ namespace CalviNor.OpenMI.Exe.UrbanFloodSimulator
 
                 // Converts SWMM's binary output into the HDF5 drainage-network results and
                 // optional time series.
-                SwmmToHDFConverter.ConvertSwmmToDrainageNetwork(dataFileName, Path.Combine(workingDir, swmOutFile), swmmOutFile, mohidSrtFile, OutputTimese);
+                SwmmToHDFConverter.ConvertSwmmToDrainageNetwork(dataFileName, Path.Combine(workingDir, swmOutFile), swmmOutFile, mohidSrtFile, timeSeriesLocation);
 
             } catch (System.Exception ex)
             {
