@@ -220,10 +220,10 @@ namespace CalviNor.HydraulicStructures.Domain.IrrigationNetwork
             newReach.Channel = this;
             length = _maxFlowRate = double.NaN;
         }
-        public virtual void RemoveChannelReach(ChannelReach newReach) 
+        public virtual void RemoveChannelReach(ChannelReach reach) 
         {
             // Reaches taken out of the bag are deleted as orphans on flush.
-            Reaches.Remove(newReach);
+            Reaches.Remove(reach);
             length = _maxFlowRate = double.NaN;
         }
 

@@ -55,7 +55,7 @@ namespace CalviNor.HydraulicStructures.Domain.IrrigationNetwork
         /// </summary>
         public virtual void OpenGate(double timeStep)
         {
-            double maxKoeficient = MaximumFlow;
+            double maxFlow = MaximumFlow;
             //If whe have a valley damed reservoir the graduall opning reservoir will be modeled next
             if (this.To is ValleyDamedReservoir && this.OpenGradually)
             {
@@ -68,14 +68,14 @@ namespace CalviNor.HydraulicStructures.Domain.IrrigationNetwork
                 cLevel = cLevel > 1 ? 1 : cLevel;
                 cLevel = cLevel < 0 ? 0 : cLevel;
 
-                maxKoeficient = MaximumFlow * (1 - cLevel);
+                maxFlow = MaximumFlow * (1 - cLevel);
 
             }
             // If CurrentFlowOld is already above a lowered cap, the flow drops to the cap in one
             // step.
-            if (CurrentFlowOld + MaxdQdT * timeStep > maxKoeficient)
+            if (CurrentFlowOld + MaxdQdT * timeStep > maxFlow)
             {
-                CurrentFlowNew = maxKoeficient;
+                CurrentFlowNew = maxFlow;
                 GateStatus = GateStatusTypes.Opened;
             }
             else

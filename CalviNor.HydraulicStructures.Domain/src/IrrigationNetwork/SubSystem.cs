@@ -186,19 +186,19 @@ namespace CalviNor.HydraulicStructures.Domain.IrrigationNetwork
         /// <summary>
         /// Sets the back-reference that the inverse bag needs for the link to persist.
         /// </summary>
-        public virtual void AddWaterStructures(WaterStructure waterStructures)
+        public virtual void AddWaterStructures(WaterStructure waterStructure)
         {
-            WaterStructures.Add(waterStructures);
-            waterStructures.SubSystem = this;
+            WaterStructures.Add(waterStructure);
+            waterStructure.SubSystem = this;
         }
 
         /// <summary>
         /// Removes the given structure from WaterStructures without clearing its SubSystem. The
         /// orphan cascade deletes it on flush.
         /// </summary>
-        public virtual void RemoveSubSystem(WaterStructure subSystems)
+        public virtual void RemoveSubSystem(WaterStructure waterStructure)
         {
-            WaterStructures.Remove(subSystems);
+            WaterStructures.Remove(waterStructure);
         }
 
         /// <summary>

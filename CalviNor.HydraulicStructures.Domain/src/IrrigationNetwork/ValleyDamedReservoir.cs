@@ -264,9 +264,9 @@ namespace CalviNor.HydraulicStructures.Domain.IrrigationNetwork
             if (waterLevel > this.FullStorgeLevel)
                 return 100;
 
-            var vol = this.GetVolumeFromLevel(this.MinimumExplorationLevel);
-            var fVol = this.GetVolumeFromLevel(this.FullStorgeLevel);
-            return (this.GetVolumeFromLevel(waterLevel) - vol) / (fVol - vol) * 100;
+            var minVolume = this.GetVolumeFromLevel(this.MinimumExplorationLevel);
+            var fullVolume = this.GetVolumeFromLevel(this.FullStorgeLevel);
+            return (this.GetVolumeFromLevel(waterLevel) - minVolume) / (fullVolume - minVolume) * 100;
         }
 
         /// <summary>
@@ -279,10 +279,10 @@ namespace CalviNor.HydraulicStructures.Domain.IrrigationNetwork
             if (percentage < 0 || percentage > 100)
                 throw new NotSupportedException("Invalid percentage");
 
-            var vol = GetVolumeFromLevel(this.MinimumExplorationLevel);
-            var fVol = GetVolumeFromLevel(this.FullStorgeLevel);
+            var minVolume = GetVolumeFromLevel(this.MinimumExplorationLevel);
+            var fullVolume = GetVolumeFromLevel(this.FullStorgeLevel);
 
-            double wantedVol = vol + (fVol - vol) * percentage / 100;
+            double wantedVol = minVolume + (fullVolume - minVolume) * percentage / 100;
             return this.GetLevelFromVolume(wantedVol);
         }
 
