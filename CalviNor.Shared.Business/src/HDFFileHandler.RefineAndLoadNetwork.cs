@@ -518,15 +518,15 @@ namespace CalviNor.Shared.Business
                         {
                             // When loading from groups, the list is narrowed to Data_1D datasets
                             // only if any exist; otherwise all datasets are kept.
-                            if (loadedFile.HDFDataSets.Cast<HDFDataSet>().Count(ds => ds.FullDataSetPath.Contains("Data_1D")) > 0)
+                            if (loadedFile.HDFDataSets.Count(ds => ds.FullDataSetPath.Contains("Data_1D")) > 0)
                             {
-                                loadedFile.HDFDataSets = loadedFile.HDFDataSets.Cast<HDFDataSet>().Where(ds => ds.FullDataSetPath.Contains("Data_1D")).ToList();
+                                loadedFile.HDFDataSets = loadedFile.HDFDataSets.Where(ds => ds.FullDataSetPath.Contains("Data_1D")).ToList();
                             }
                         }
                         else
                         {
                             // With group loading off, Data_1D datasets are always removed.
-                            loadedFile.HDFDataSets = loadedFile.HDFDataSets.Cast<HDFDataSet>().Where(ds => !ds.FullDataSetPath.Contains("Data_1D")).ToList();
+                            loadedFile.HDFDataSets = loadedFile.HDFDataSets.Where(ds => !ds.FullDataSetPath.Contains("Data_1D")).ToList();
                         }
                         var filesInstants = loadedFile.GetInstantsInFileInstant();
                         foreach (var ds in loadedFile.HDFDataSets)
