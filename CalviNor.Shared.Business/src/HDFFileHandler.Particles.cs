@@ -226,8 +226,7 @@ namespace CalviNor.Shared.Business
 
                                     if (particlesInLayer.Any())
                                     {
-                                        double maxProperty = particlesInLayer.Select(particle => particle.ParticleProperty).Max();
-                                        propertyResult.Values[i, j, k] = maxProperty;
+                                        propertyResult.Values[i, j, k] = particlesInLayer.Select(particle => particle.ParticleProperty).Max();
                                     }
                                 }
                             }

@@ -187,12 +187,10 @@ namespace CalviNor.Shared.Business
 
                         var bathymetriesByLayer3D = new List<GridData3D>(new[] { bathymetryGridData3D });
 
-                        var grid = grid3D;
-
                         // The number of instants is passed as the fixed K dimension of the file.
                         int? fixedKGridDim = instants.Count();
 
-                        writer = StartGridBasedHDFFile(outputFile, grid, bathymetryGridData, bathymetriesByLayer3D, fixedKGridDim);
+                        writer = StartGridBasedHDFFile(outputFile, grid3D, bathymetryGridData, bathymetriesByLayer3D, fixedKGridDim);
                     }
                     else
                     {

@@ -51,8 +51,7 @@ namespace CalviNor.Shared.Business
 			using (ISessionScope sessionScope = BDManagerBaseClass.Instance.NewISessionScope())
 			{
 				ISharedDAL dalSession = new SharedDAL(sessionScope);
-				object obj = ParameterManager.locker;
-				lock (obj)
+				lock (ParameterManager.locker)
 				{
 					ParameterManager.parametersInDb = dalSession.Parameter.GetAll();
 				}
@@ -70,8 +69,7 @@ namespace CalviNor.Shared.Business
 			{
 				result = new Parameter(parameterName, parameterName);
 				scope.Save(result);
-				object obj = ParameterManager.locker;
-				lock (obj)
+				lock (ParameterManager.locker)
 				{
 					ParameterManager.parametersInDb.Add(result);
 				}
@@ -89,8 +87,7 @@ namespace CalviNor.Shared.Business
 			{
 				result = new Parameter(parameter.Name, parameter.Name, parameter.Units);
 				scope.Save(result);
-				object obj = ParameterManager.locker;
-				lock (obj)
+				lock (ParameterManager.locker)
 				{
 					ParameterManager.parametersInDb.Add(result);
 				}
@@ -108,8 +105,7 @@ namespace CalviNor.Shared.Business
 				throw new InvalidOperationException("This should not happen!");
 			}
 			scope.Save(parameter);
-			object obj = ParameterManager.locker;
-			lock (obj)
+			lock (ParameterManager.locker)
 			{
 				ParameterManager.parametersInDb.Add(parameter);
 			}
@@ -261,8 +257,7 @@ namespace CalviNor.Shared.Business
 			using (ISessionScope sessionScope = BDManagerBaseClass.Instance.NewISessionScope())
 			{
 				ISharedDAL dalSession = new SharedDAL(sessionScope);
-				object obj = ParameterManager.locker;
-				lock (obj)
+				lock (ParameterManager.locker)
 				{
 					ParameterManager.parametersInDb = dalSession.Parameter.GetAll();
 				}
