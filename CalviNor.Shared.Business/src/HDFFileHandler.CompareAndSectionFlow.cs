@@ -265,7 +265,7 @@ namespace CalviNor.Shared.Business
                         IPoint gaugeLocation = line.Centroid;
 
                         drainageNetworkFlow = DrainageNetworkHandler.GetTimeSeriesFromHDFFile(drainageNetworkHDF,
-                                    ParameterManager.Instance.GetByName("channel flow"), gaugeLocation);
+                                    ParameterManager.Instance.GetByName(ParameterManager.ChannelFlow), gaugeLocation);
                     }
 
                     TimeSeries integratedStreamFlow = new TimeSeries();
@@ -300,7 +300,7 @@ namespace CalviNor.Shared.Business
                     }
 
                     // The output parameter is the channel flow parameter.
-                    MOHIDTimeSeriesReader.WriteTimeSeries(ngc.NamedGeometries[i].Name, line.Centroid, ParameterManager.Instance.GetByName("channel flow"), null, integratedStreamFlow.Values, outputFile);
+                    MOHIDTimeSeriesReader.WriteTimeSeries(ngc.NamedGeometries[i].Name, line.Centroid, ParameterManager.Instance.GetByName(ParameterManager.ChannelFlow), null, integratedStreamFlow.Values, outputFile);
                 }
             }
 

@@ -467,7 +467,7 @@ namespace CalviNor.Shared.Business
                         {
                             // Parameters are treated as vectors by name suffix. Names ending in
                             // "inflow" are excluded even though they end in "flow".
-                            if (parameter.Name.EndsWith("channel flow") || parameter.Name.EndsWith("velocity") ||
+                            if (parameter.Name.EndsWith(ParameterManager.ChannelFlow) || parameter.Name.EndsWith("velocity") ||
                                 (parameter.Name.EndsWith("flow") && !parameter.Name.EndsWith("inflow")))
                             {
                                 loadedFile.VectorParameterInFile.Add(parameter);
