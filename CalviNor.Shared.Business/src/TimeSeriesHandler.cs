@@ -142,10 +142,10 @@ namespace CalviNor.Shared.Business
             MonitoringStation stationToProcess = TimeSeriesHandler.GetStationFromASCIIFile(timeSeriesFiles[0]);
 
             IList<TimeSeries> seriesToProcess = stationToProcess.TimeSeries;
-            IList<string> param = new List<string>();
+            IList<string> parameterNames = new List<string>();
             foreach (var ts in stationToProcess.TimeSeries)
             {
-                param.Add(ts.ParameterName);
+                parameterNames.Add(ts.ParameterName);
             }
 
             for (int i = 1; i < timeSeriesFiles.Count(); i++)
@@ -174,7 +174,7 @@ namespace CalviNor.Shared.Business
                 ts.Values = ts.Values.OrderBy(x => x.Instant).ToList();
             }
 
-            MOHIDTimeSeriesReader.WriteTimeSeries(stationToProcess.Name, stationToProcess.Location as IPoint, null, param, stationToProcess.TimeSeries, outputFile);
+            MOHIDTimeSeriesReader.WriteTimeSeries(stationToProcess.Name, stationToProcess.Location as IPoint, null, parameterNames, stationToProcess.TimeSeries, outputFile);
         }
 
         public static void BestTimeSeriesToDataBase(ISessionScope sc, MonitoringStation station, TimeSeries newSeries, TimeSpan SpinUpPeriod)
@@ -365,7 +365,7 @@ namespace CalviNor.Shared.Business
         /// <param name="fileName"></param>
         private static void WriteSWMMTimeSeries(TimeSeries timeSeries, string fileName)
         {
-            EnterData headerDataFile = new EnterData(fileName, FileAccess.Write, true);
+            EnterData swmmFile = new EnterData(fileName, FileAccess.Write, true);
 
             for (int i = 0; i < timeSeries.Values.Count; ++i)
             {
@@ -378,10 +378,10 @@ namespace CalviNor.Shared.Business
                                      instant.Minute + " " +
                                      EnterData.ConvertToString(timeSeries.Values[i].Value);
 
-                headerDataFile.WriteLine(lineToWrite);
+                swmmFile.WriteLine(lineToWrite);
             }
 
-            headerDataFile.Save(true);
+            swmmFile.Save(true);
         }
 
         /// <summary>
@@ -435,14 +435,14 @@ namespace CalviNor.Shared.Business
             // Value. Example: T1 at 00:00 = 0, T2 at 01:00 = 10, Value 5 gives 3600 / 10 * 5 =
             // 1800 s, so 00:30.
             TimeSpan timeDiff = (T2.Instant - T1.Instant).Duration();
-            double list1Value = T2.Value - T1.Value;
-            double list2Value = Value - T1.Value;
+            double valueSpan = T2.Value - T1.Value;
+            double valueOffset = Value - T1.Value;
 
             // A flat segment never reaches a different value, or reaches it everywhere, so null is
             // returned instead of dividing by zero.
-            if (list1Value != 0.0)
+            if (valueSpan != 0.0)
             {
-                double dt = (timeDiff.TotalSeconds / list1Value) * list2Value;
+                double dt = (timeDiff.TotalSeconds / valueSpan) * valueOffset;
                 return new TimeSeriesValue(T1.Instant.AddSeconds(dt), Value);
             }
             else
@@ -613,9 +613,9 @@ namespace CalviNor.Shared.Business
                         HourAcc = g.Sum(x => x.Value),
                     };
 
-            foreach (var avgValue in q.ToList())
+            foreach (var accValue in q.ToList())
             {
-                output.AddSeriesValue(new TimeSeriesValue(avgValue.Instant, avgValue.HourAcc));
+                output.AddSeriesValue(new TimeSeriesValue(accValue.Instant, accValue.HourAcc));
             }
 
             return output;
@@ -663,9 +663,9 @@ namespace CalviNor.Shared.Business
                         DayAcc = g.Sum(x => x.Value),
                     };
 
-            foreach (var avgValue in q.ToList())
+            foreach (var accValue in q.ToList())
             {
-                output.AddSeriesValue(new TimeSeriesValue(avgValue.Instant, avgValue.DayAcc));
+                output.AddSeriesValue(new TimeSeriesValue(accValue.Instant, accValue.DayAcc));
             }
 
             return output;
@@ -712,9 +712,9 @@ namespace CalviNor.Shared.Business
                         MonthAcc = g.Sum(x => x.Value),
                     };
 
-            foreach (var avgValue in q.ToList())
+            foreach (var accValue in q.ToList())
             {
-                output.AddSeriesValue(new TimeSeriesValue(avgValue.Instant, avgValue.MonthAcc));
+                output.AddSeriesValue(new TimeSeriesValue(accValue.Instant, accValue.MonthAcc));
             }
 
             return output;
@@ -836,24 +836,24 @@ namespace CalviNor.Shared.Business
 
                         case Pattern.PatternOperation.LowerQuartile:
                             {
-                                var squareData = subSerie.Select(x => x.Value);
-                                subSerieOperation = MathNet.Numerics.Statistics.Statistics.LowerQuartile(squareData);
+                                var values = subSerie.Select(x => x.Value);
+                                subSerieOperation = MathNet.Numerics.Statistics.Statistics.LowerQuartile(values);
                             }
 
                             break;
 
                         case Pattern.PatternOperation.UpperQuartile:
                             {
-                                var squareData = subSerie.Select(x => x.Value);
-                                subSerieOperation = MathNet.Numerics.Statistics.Statistics.UpperQuartile(squareData);
+                                var values = subSerie.Select(x => x.Value);
+                                subSerieOperation = MathNet.Numerics.Statistics.Statistics.UpperQuartile(values);
                             }
 
                             break;
 
                         case Pattern.PatternOperation.Median:
                             {
-                                var squareData = subSerie.Select(x => x.Value);
-                                subSerieOperation = MathNet.Numerics.Statistics.Statistics.Median(squareData);
+                                var values = subSerie.Select(x => x.Value);
+                                subSerieOperation = MathNet.Numerics.Statistics.Statistics.Median(values);
                             }
 
                             break;

@@ -49,9 +49,9 @@ namespace CalviNor.Shared.Business.Views
                 ParameterUnits = movingTimeSeries.Parameter.Units;
 
                 var mtsv = sharedDAL.MovingTimeSeriesValue.GetByMovingTimeSeries(movingTimeSeries);
-                foreach (var ts in mtsv)
+                foreach (var seriesValue in mtsv)
                 {
-                    MovingTimeSeriesValues.Add(new MovingTimeSeriesValuesView(ts));
+                    MovingTimeSeriesValues.Add(new MovingTimeSeriesValuesView(seriesValue));
                 }
             }
         }

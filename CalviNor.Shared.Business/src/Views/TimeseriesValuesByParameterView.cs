@@ -43,9 +43,9 @@ namespace CalviNor.Shared.Business.Views
                 var tsV = sharedDAL.TimeSeriesValue.GetByParameterStartEndDate(parameter, StartInstant,
                     FinalInstant).OrderBy(t => t.TimeSeries.Name).ThenBy(t => t.Instant).ToList();
 
-                foreach (var ts in tsV)
+                foreach (var seriesValue in tsV)
                 {
-                    MsTsv.Add(new TimeSeriesValueView(ts, ShowDetectionLimit));
+                    MsTsv.Add(new TimeSeriesValueView(seriesValue, ShowDetectionLimit));
                 }
             }
         }

@@ -44,9 +44,9 @@ namespace CalviNor.Shared.Business.Views
                 // Uses StartInstant and FinalInstant, which must already be set by the base call
                 // above.
                 var tsv = sharedDAL.TimeSeriesValue.GetByMonitoringStationStartDateAndEndDate(monitoringStation, StartInstant, FinalInstant);
-                foreach (var ts in tsv)
+                foreach (var seriesValue in tsv)
                 {
-                    SeriesValues.Add(new TimeSeriesValueView(ts, ShowDetectionLimit));
+                    SeriesValues.Add(new TimeSeriesValueView(seriesValue, ShowDetectionLimit));
                 }
             }
         }

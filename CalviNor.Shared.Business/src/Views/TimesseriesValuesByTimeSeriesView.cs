@@ -48,9 +48,9 @@ namespace CalviNor.Shared.Business.Views
                 SeriesName = timeSeries.NameWithoutParameter;
                 // Filtering on the span relies on the base call having stored the instants.
                 var tsv = sharedDAL.TimeSeriesValue.GetByStartDateAndEndDate(timeSeries, StartInstant, FinalInstant);
-                foreach (var ts in tsv)
+                foreach (var seriesValue in tsv)
                 {
-                    SeriesValues.Add(new TimeSeriesValueView(ts, ShowDetectionLimits));
+                    SeriesValues.Add(new TimeSeriesValueView(seriesValue, ShowDetectionLimits));
                 }
             
             }
