@@ -191,33 +191,33 @@ namespace CalviNor.Shared.Business
                 // The channel column for geometry i is chosen by channelSeriesColumns[i].
                 TimeSeries channelSeries = channelSeriesFileReader.GetTimeSeries()[channelSeriesColumns[i]];
 
-                double averageFlow = 0.0;
-                double averageL = 0.0;
+                double flowSum = 0.0;
+                double meanFlow = 0.0;
 
                 int j = 0;
-                // averageL ends as the mean of the section flow over all instants. The sum is kept
-                // in averageFlow and divided by the count on each pass.
+                // meanFlow ends as the mean of the section flow over all instants. The sum is kept
+                // in flowSum and divided by the count on each pass.
                 foreach (var value in flow.Values)
                 {
                     j++;
-                    averageFlow += value.Value;
-                    averageL = averageFlow / j;
+                    flowSum += value.Value;
+                    meanFlow = flowSum / j;
                 }
 
                 // The section flow is added to the channel value when its mean is positive and
                 // subtracted otherwise. A zero mean, including an empty flow series, subtracts.
-                double addOrRemove = (averageL > 0 ? 1.0 : -1.0);
+                double addOrRemove = (meanFlow > 0 ? 1.0 : -1.0);
 
                 TimeSeries integratedFlow = new TimeSeries(channelSeries.MonitoringStation);
                 foreach (var value in flow.Values)
                 {
                     // Only instants of the section flow at which the channel series can be
                     // interpolated are written; the others are dropped.
-                    TimeSeriesValue newL = TimeSeriesHandler.InterpolateInTime(value.Instant, channelSeries);
+                    TimeSeriesValue channelValue = TimeSeriesHandler.InterpolateInTime(value.Instant, channelSeries);
                    
-                    if (newL != null)
+                    if (channelValue != null)
                     {
-                        double newValue = newL.Value + value.Value*addOrRemove;
+                        double newValue = channelValue.Value + value.Value*addOrRemove;
                         integratedFlow.AddSeriesValue(new TimeSeriesValue(value.Instant, newValue));
                     }
                 }
@@ -281,10 +281,10 @@ namespace CalviNor.Shared.Business
 
                             foreach (var value in floodplaneFlow.Values)
                             {
-                                TimeSeriesValue newL = TimeSeriesHandler.InterpolateInTime(value.Instant, drainageNetworkFlow);
-                                if (newL != null)
+                                TimeSeriesValue networkValue = TimeSeriesHandler.InterpolateInTime(value.Instant, drainageNetworkFlow);
+                                if (networkValue != null)
                                 {
-                                    double newValue = newL.Value + value.Value;
+                                    double newValue = networkValue.Value + value.Value;
                                     integratedStreamFlow.AddSeriesValue(new TimeSeriesValue(value.Instant, newValue));
                                 }
                             }

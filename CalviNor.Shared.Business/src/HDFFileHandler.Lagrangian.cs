@@ -184,21 +184,21 @@ namespace CalviNor.Shared.Business
 
                     verticalZmatrix3D.Add(verticalZ);
 
-                    var path = refinedFile.MappingElements3D.First();
-                    var cellOpenMatrix = "/Grid/" + path;
+                    var mappingElement = refinedFile.MappingElements3D.First();
+                    var cellOpenMatrixPath = "/Grid/" + mappingElement;
 
                     // A mapping whose name contains "Open" changes over time and is read per
                     // instant, e.g. "/Grid/OpenPoints/OpenPoints_00003" for index 2; any other
                     // mapping is a single static dataset.
-                    if (path.Contains("Open"))
+                    if (mappingElement.Contains("Open"))
                     {
-                        cellOpenMatrix = cellOpenMatrix + "/" + path + "_" + (instantIndex + 1).ToString("00000");
+                        cellOpenMatrixPath = cellOpenMatrixPath + "/" + mappingElement + "_" + (instantIndex + 1).ToString("00000");
                     }
 
                     bool[,,] cellOpenMatrix3D;
                     using (var hdfReader = new HDFReader(refinedWaterPropertiesHdf))
                     {
-                        cellOpenMatrix3D = hdfReader.ReadDataSet3D_B(cellOpenMatrix);
+                        cellOpenMatrix3D = hdfReader.ReadDataSet3D_B(cellOpenMatrixPath);
 
                     }
                     cellOpenMatrix3Ds.Add(cellOpenMatrix3D);
@@ -237,17 +237,17 @@ namespace CalviNor.Shared.Business
                         Parallel.For(0, particlesPropertyComputed.Count, iParticle =>
                         {
                             //First create the object that will have all other properties
-                            var obj = new LagrangianParticle();
+                            var particle = new LagrangianParticle();
 
-                            lagrangianParticles.Add(obj);
+                            lagrangianParticles.Add(particle);
 
-                            obj.ParticlePosition = particlesPosition[iParticle];
-                            obj.ParticleVolume = particlesVolume[iParticle];
-                            obj.ParticleProperty = particlesPropertyComputed[iParticle];
+                            particle.ParticlePosition = particlesPosition[iParticle];
+                            particle.ParticleVolume = particlesVolume[iParticle];
+                            particle.ParticleProperty = particlesPropertyComputed[iParticle];
                         });
 
                         GridData3D integratedValuePerDataset = null;
-                        GridData3D tracerPositionPerDataset = null;
+                        GridData3D maxTracerPerDataset = null;
                         //For now oil based properties are maximum while HNS based are average
                         if (particleDs.DataSetName.Contains("amount_"))
                         {
@@ -271,7 +271,7 @@ namespace CalviNor.Shared.Business
 
                         if (computeMaxTracer)
                         {
-                            tracerPositionPerDataset = computePropertyMaxTracer(volumes, verticalZ, lagrangianParticles);
+                            maxTracerPerDataset = computePropertyMaxTracer(volumes, verticalZ, lagrangianParticles);
                         }
 
                         // Progress counts processed datasets against the number of dictionary
@@ -301,7 +301,7 @@ namespace CalviNor.Shared.Business
                             //Fill in dictionary the value for the parameter specified in the loop
                             computedMaximumTracerIntegratedValuesPerDatasetParameter
                                 .Where(dicElement => dicElement.Key == particleDs.Parameter)
-                                .Select(dicElement => dicElement.Value).First().Add(tracerPositionPerDataset);
+                                .Select(dicElement => dicElement.Value).First().Add(maxTracerPerDataset);
                         }
                     }
                 }

@@ -289,7 +289,7 @@ namespace CalviNor.Shared.Business
                     hdfDataSetsToProcess = hdfDataSetsToProcess.Where(hd => parameters.Contains(hd.Parameter.DisplayName)).ToList();
                 }
 
-                double pPos = 0;
+                double completedOperations = 0;
 
                 double totalOperations;
 
@@ -385,8 +385,8 @@ namespace CalviNor.Shared.Business
 
                         gridDataDestination.Instant = dataset.DataSetInstant;
                         gridDataInstants.Add(gridDataDestination);
-                        pPos++;
-                        progress.Report(new Tuple<int, string>(Convert.ToInt32((pPos / totalOperations) * 100), "Interpolating: \n" + dataset.FullDataSetPath));
+                        completedOperations++;
+                        progress.Report(new Tuple<int, string>(Convert.ToInt32((completedOperations / totalOperations) * 100), "Interpolating: \n" + dataset.FullDataSetPath));
                     }
                 }
 
@@ -500,8 +500,8 @@ namespace CalviNor.Shared.Business
                             });
                         }
                         // Progress advances once per 3D dataset, not once per layer.
-                        pPos++;
-                        progress.Report(new Tuple<int, string>(Convert.ToInt32((pPos / totalOperations) * 100), "Interpolating: \n" + dataset.FullDataSetPath));
+                        completedOperations++;
+                        progress.Report(new Tuple<int, string>(Convert.ToInt32((completedOperations / totalOperations) * 100), "Interpolating: \n" + dataset.FullDataSetPath));
 
 
                         gridData3DDestino.Instant = dataset.DataSetInstant;
@@ -575,16 +575,16 @@ namespace CalviNor.Shared.Business
                                                 currentSigmaLayer = k - 1;
                                             }
                                             IList<Coordinate> valuesToInterpolate = new List<Coordinate>();
-                                            for (int z = 0; z < gridData3D.Grid.IUB; z++)
+                                            for (int i = 0; i < gridData3D.Grid.IUB; i++)
                                             {
                                                 for (int j = 0; j < gridData3D.Grid.JUB; j++)
                                                 {
-                                                    var center = gridData3D.Grid.GetCenter(z, j);
+                                                    var center = gridData3D.Grid.GetCenter(i, j);
                                                     /*Only interpolate points for the expanded enevelope area*/
-                                                    if (gridData3D.Mapping[z, j, currentSigmaLayer] && expandedEnvelope.Contains(center))
+                                                    if (gridData3D.Mapping[i, j, currentSigmaLayer] && expandedEnvelope.Contains(center))
                                                     {
                                                         valuesToInterpolate.Add(new NetTopologySuite.Geometries.CoordinateZ(center.X, center.Y,
-                                                            gridData3D.Values[z, j, k]));
+                                                            gridData3D.Values[i, j, k]));
                                                     }
 
 
@@ -631,8 +631,8 @@ namespace CalviNor.Shared.Business
                                         });
 
                                     }
-                                    pPos++;
-                                    progress.Report(new Tuple<int, string>(Convert.ToInt32((pPos / totalOperations) * 100), "Interpolating: \n" + path));
+                                    completedOperations++;
+                                    progress.Report(new Tuple<int, string>(Convert.ToInt32((completedOperations / totalOperations) * 100), "Interpolating: \n" + path));
                                     // One interpolated vertical layout is added per kept
                                     // instant, in instant order.
                                     verticalZ.Add(gridData3DDestino);

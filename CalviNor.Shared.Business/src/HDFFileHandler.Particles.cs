@@ -136,7 +136,7 @@ namespace CalviNor.Shared.Business
 
             // Grid data is cached per dataset path so that a dataset shared by several parameters
             // is read only once during this call.
-            Dictionary<string, GridData> _gridDataList = new Dictionary<string, GridData>();
+            Dictionary<string, GridData> gridDataByPath = new Dictionary<string, GridData>();
 
             if (parameterList == null)
             {
@@ -154,15 +154,15 @@ namespace CalviNor.Shared.Business
                 {
                     GridData gridData;
 
-                    if (_gridDataList.ContainsKey(dataSet.FullDataSetPath))
+                    if (gridDataByPath.ContainsKey(dataSet.FullDataSetPath))
                     {
-                        gridData = _gridDataList[dataSet.FullDataSetPath];
+                        gridData = gridDataByPath[dataSet.FullDataSetPath];
                     }
                     else
                     {
                         // Always uses the first mapping element of the file.
                         gridData = hdfFile.GetGridData(dataSet.FullDataSetPath, hdfFile.MappingElements[0], slice, null);
-                        _gridDataList.Add(dataSet.FullDataSetPath, gridData);
+                        gridDataByPath.Add(dataSet.FullDataSetPath, gridData);
                     }
 
                     double value = gridData.GetInterpolatedValue(point, gridPoint);
@@ -313,7 +313,7 @@ namespace CalviNor.Shared.Business
 
                             double volume = volumes.Values[i, j, k];
 
-                            double avgParticles = 0;
+                            double weightedPropertySum = 0;
                             double sumVolume = 0;
 
                             if (particlesInGridPoint.Any())
@@ -322,7 +322,7 @@ namespace CalviNor.Shared.Business
 
                                 if (particlesInLayer.Any())
                                 {
-                                    avgParticles = particlesInLayer.Select(particle => particle.ParticleProperty * particle.ParticleVolume).Sum();
+                                    weightedPropertySum = particlesInLayer.Select(particle => particle.ParticleProperty * particle.ParticleVolume).Sum();
                                     sumVolume = particlesInLayer.Select(particle => particle.ParticleVolume).Sum();
                                 }
                             }
@@ -334,13 +334,13 @@ namespace CalviNor.Shared.Business
                             {
                                 // A cell with no particles and a positive volume gets its ambient
                                 // value unchanged.
-                                propertyResult.Values[i, j, k] = ((volume - sumVolume) * gridProperty.Values[i, j, k] + avgParticles) / volume;
+                                propertyResult.Values[i, j, k] = ((volume - sumVolume) * gridProperty.Values[i, j, k] + weightedPropertySum) / volume;
                             }
                             else
                             {
                                 // When both sumVolume and the cell volume are zero, this divides 0
                                 // by 0 and yields NaN.
-                                propertyResult.Values[i, j, k] = avgParticles / sumVolume;
+                                propertyResult.Values[i, j, k] = weightedPropertySum / sumVolume;
                             }
                         }
                     }

@@ -101,7 +101,7 @@ namespace CalviNor.Shared.Business
 
             var dataType = H5T.getClass(typeID);
 
-            var dims = H5S.getSimpleExtentNDims(spaceID);
+            var rank = H5S.getSimpleExtentNDims(spaceID);
 
             var maxDims = new long[7];
 
@@ -111,7 +111,7 @@ namespace CalviNor.Shared.Business
 
             var newGroup = H5G.open(writer.FileId, rootName);
 
-            var newSpaceID = H5S.create_simple(dims, maxDims);
+            var newSpaceID = H5S.create_simple(rank, maxDims);
 
             var createPropID =
                 H5P.create(H5P.PropertyListClass.DATASET_CREATE);
@@ -142,7 +142,7 @@ namespace CalviNor.Shared.Business
 
             // The buffer shape must match the rank for H5Array to map it. Only ranks 1 to 3 are
             // handled, and any other rank leaves the created dataset with no data written.
-            switch (dims)
+            switch (rank)
             {
                 case 1:
                     if (dataType == H5T.H5TClass.FLOAT)
@@ -373,8 +373,8 @@ namespace CalviNor.Shared.Business
 
             try
             {
-                var nfiles = fileParameterMapping.Count;
-                var filecount = 0.0;
+                var totalSteps = fileParameterMapping.Count;
+                var completedSteps = 0.0;
                 foreach (var file in fileParameterMapping)
                 {
                     using (var reader = new CalviNor.Utils.NetCDF.NetCDFReader(file.Key))
@@ -424,8 +424,8 @@ namespace CalviNor.Shared.Business
                             // The units are expected as "<unit> since Y-M-D ...", with the date as
                             // the third token.
                             var attributeValues = attribute.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                            var tempUnits = attributeValues[2].Split(new char[] { '-' }, StringSplitOptions.RemoveEmptyEntries);
-                            var nStart = new DateTime(Convert.ToInt32(tempUnits[0]), Convert.ToInt32(tempUnits[1]), Convert.ToInt32(tempUnits[2]));
+                            var startDateParts = attributeValues[2].Split(new char[] { '-' }, StringSplitOptions.RemoveEmptyEntries);
+                            var nStart = new DateTime(Convert.ToInt32(startDateParts[0]), Convert.ToInt32(startDateParts[1]), Convert.ToInt32(startDateParts[2]));
                             var dReference = new DateTime(100, 2, 26);
                             double offset = 0;
                             // For start dates before 26 Feb of year 100, the offsets below all
@@ -485,33 +485,33 @@ namespace CalviNor.Shared.Business
                         reader.SelectArrayIterator(names[0]);
                         // Unpacks the stored values as raw * scale_factor + add_offset. A missing
                         // attribute defaults to 0 for the offset and 1 for the scale.
-                        var offsetName = reader.GetAttribute(names[0], "add_offset");
+                        var offsetAttribute = reader.GetAttribute(names[0], "add_offset");
                         double offsetValue = 0.0;
-                        if (offsetName != null)
-                            offsetValue = (double)offsetName;
-                        var scaleFactorName = reader.GetAttribute(names[0], "scale_factor");
+                        if (offsetAttribute != null)
+                            offsetValue = (double)offsetAttribute;
+                        var scaleFactorAttribute = reader.GetAttribute(names[0], "scale_factor");
                         double scaleValue = 1.0;
-                        if (scaleFactorName != null)
-                            scaleValue = (double)scaleFactorName;
+                        if (scaleFactorAttribute != null)
+                            scaleValue = (double)scaleFactorAttribute;
 
                         // Temperature in Kelvin Units
-                        string myValueX = (string)reader.GetAttribute(names[0], "units");
+                        string units = (string)reader.GetAttribute(names[0], "units");
 
                         // "degK" values are shifted to Celsius, so 300 K becomes 26.85.
-                        var convertK = myValueX == "degK" ? -273.15 : 0;
+                        var convertK = units == "degK" ? -273.15 : 0;
                         // "Kg/m^2/s" values are multiplied by 21600 seconds, which is six hours.
                         // For example, 1e-4 becomes 2.16.
-                        var convertW = myValueX == "Kg/m^2/s" ? 6 * 3600 : 1;
+                        var convertW = units == "Kg/m^2/s" ? 6 * 3600 : 1;
                         // When the parameter is "precipitation", negative values are clamped to 0.
-                        var uniformSigne = (file.Value == "precipitation");
+                        var clampNegatives = (file.Value == "precipitation");
                         int myRow = 0;
                         int count = 1;
                         // The progress total is recomputed as files times instants, so the
                         // reported percent runs over all files.
-                        nfiles = fileParameterMapping.Count() * timeStamps.Count;
+                        totalSteps = fileParameterMapping.Count() * timeStamps.Count;
                         foreach (var dateTime in timeStamps)
                         {
-                            progress.Report(new Tuple<int, string>(Convert.ToInt32(filecount / (nfiles) * 100.0), dateTime.ToString("yy-MM-dd")));
+                            progress.Report(new Tuple<int, string>(Convert.ToInt32(completedSteps / (totalSteps) * 100.0), dateTime.ToString("yy-MM-dd")));
                             var newGridData = new CalviNor.Shared.Domain.GridData(grid);
                             newGridData.Instant = dateTime;
                             // Cancelling returns straight away. Instants already added stay in the
@@ -533,7 +533,7 @@ namespace CalviNor.Shared.Business
                                     // Kelvin shift, then the flux scaling.
                                     newGridData.Values[i, column] = (reader.GetNextValue() * scaleValue + offsetValue + convertK) * convertW;
 
-                                    if (uniformSigne)
+                                    if (clampNegatives)
                                         newGridData.Values[i, column] = Math.Max(newGridData.Values[i, column], 0.0);
 
 
@@ -543,7 +543,7 @@ namespace CalviNor.Shared.Business
                             // indexed 1..N in time order.
                             AddGridDataToGridBaseHDFFile(writer, newGridData, ParameterManager.Instance.GetByName(file.Value), count);
                             count++;
-                            filecount++;
+                            completedSteps++;
                         }
                     }
                 }
@@ -577,8 +577,8 @@ namespace CalviNor.Shared.Business
 
             try
             {
-                double nfiles = fileNames.Count;
-                double filecount = 0.0;
+                double totalSteps = fileNames.Count;
+                double completedSteps = 0.0;
                 foreach (var fileName in fileNames)
                 {
                     using (var reader = new CalviNor.Utils.NetCDF.NetCDFReader(fileName))
@@ -617,8 +617,8 @@ namespace CalviNor.Shared.Business
 
                             var attribute = reader.GetAttribute("time", "units") as string;
                             var attributeValues = attribute.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                            var tempUnits = attributeValues[2].Split(new char[] { '-' }, StringSplitOptions.RemoveEmptyEntries);
-                            var nStart = new DateTime(Convert.ToInt32(tempUnits[0]), Convert.ToInt32(tempUnits[1]), Convert.ToInt32(tempUnits[2]));
+                            var startDateParts = attributeValues[2].Split(new char[] { '-' }, StringSplitOptions.RemoveEmptyEntries);
+                            var nStart = new DateTime(Convert.ToInt32(startDateParts[0]), Convert.ToInt32(startDateParts[1]), Convert.ToInt32(startDateParts[2]));
                             var dReference = new DateTime(100, 2, 26);
                             double offset = 0;
                             if (nStart < dReference)
@@ -672,32 +672,32 @@ namespace CalviNor.Shared.Business
                                 propertyName = "wind velocity X";
                             else if (variableName == "v10")
                                 propertyName = "wind velocity Y";
-                            var offsetName = reader.GetAttribute(variableName, "add_offset");
+                            var offsetAttribute = reader.GetAttribute(variableName, "add_offset");
                             double offsetValue = 0.0;
-                            if (offsetName != null)
-                                offsetValue = (double)offsetName;
-                            var scaleFactorName = reader.GetAttribute(variableName, "scale_factor");
+                            if (offsetAttribute != null)
+                                offsetValue = (double)offsetAttribute;
+                            var scaleFactorAttribute = reader.GetAttribute(variableName, "scale_factor");
                             double scaleValue = 1.0;
-                            if (scaleFactorName != null)
-                                scaleValue = (double)scaleFactorName;
+                            if (scaleFactorAttribute != null)
+                                scaleValue = (double)scaleFactorAttribute;
 
                             // Temperature in Kelvin Units
-                            string myValueX = (string)reader.GetAttribute(variableName, "units");
+                            string units = (string)reader.GetAttribute(variableName, "units");
 
-                            var convertK = myValueX == "degK" ? -273.15 : 0;
-                            var convertW = myValueX == "Kg/m^2/s" ? 6 * 3600 : 1;
+                            var convertK = units == "degK" ? -273.15 : 0;
+                            var convertW = units == "Kg/m^2/s" ? 6 * 3600 : 1;
                             // Clamping applies only to a variable literally named "precipitation".
-                            var uniformSigne = (variableName == "precipitation");
+                            var clampNegatives = (variableName == "precipitation");
                             int myRow = 0;
                             // count restarts per variable, so each parameter gets its own 1..N
                             // index.
                             int count = 1;
                             // The progress total counts files times instants, not variables, so
                             // with several variables per file the percent can pass 100.
-                            nfiles = fileNames.Count() * timeStamps.Count;
+                            totalSteps = fileNames.Count() * timeStamps.Count;
                             foreach (var dateTime in timeStamps)
                             {
-                                progress.Report(new Tuple<int, string>(Convert.ToInt32(filecount / (nfiles) * 100.0), dateTime.ToString("yy-MM-dd")));
+                                progress.Report(new Tuple<int, string>(Convert.ToInt32(completedSteps / (totalSteps) * 100.0), dateTime.ToString("yy-MM-dd")));
 
                                 var newGridData = new CalviNor.Shared.Domain.GridData(grid);
                                 newGridData.Instant = dateTime;
@@ -716,7 +716,7 @@ namespace CalviNor.Shared.Business
 
                                         newGridData.Values[i, column] = (reader.GetNextValue() * scaleValue + offsetValue + convertK) * convertW;
 
-                                        if (uniformSigne)
+                                        if (clampNegatives)
                                             newGridData.Values[i, column] = Math.Max(newGridData.Values[i, column], 0.0);
 
 
@@ -724,7 +724,7 @@ namespace CalviNor.Shared.Business
                                     }
                                 AddGridDataToGridBaseHDFFile(writer, newGridData, ParameterManager.Instance.GetByName(propertyName), count);
                                 count++;
-                                filecount++;
+                                completedSteps++;
                             }
                         }
                     }

@@ -158,7 +158,7 @@ namespace CalviNor.Shared.Business
                                                 // Son face index. It advances by refinedLayers per
                                                 // father layer, so after the last layer it equals
                                                 // the son layer count.
-                                                int refineIndexLet = 0;
+                                                int refineIndex = 0;
                                                 for (int k = 0; k < hdfFile.NumberOfLayers; k++)
                                                 {
                                                     var refinedLayers = 0;
@@ -179,7 +179,7 @@ namespace CalviNor.Shared.Business
                                                     // then writes the lower faces one slot ahead, so
                                                     // each write of the next layer's top overwrites the
                                                     // same value.
-                                                    sonGridData3D.Values[i, j, refineIndexLet] = fatherHabs;
+                                                    sonGridData3D.Values[i, j, refineIndex] = fatherHabs;
                                                     if (fatherGridData3D.Mapping[fatherGridDataPoint.I, fatherGridDataPoint.J, k])
                                                     {
                                                         // The face at k+1 is read for every mapped layer, so
@@ -192,11 +192,11 @@ namespace CalviNor.Shared.Business
                                                         for (int refInd = 0; refInd < refinedLayers; refInd++)
                                                         {
                                                             fatherHabs = fatherHabs - refinedDepth;
-                                                            // Writes at refineIndexLet + 1, one slot past the
+                                                            // Writes at refineIndex + 1, one slot past the
                                                             // layer being filled, because each son layer is
                                                             // closed by its lower face.
-                                                            sonGridData3D.Values[i, j, refineIndexLet + 1] = fatherHabs;
-                                                            refineIndexLet++;
+                                                            sonGridData3D.Values[i, j, refineIndex + 1] = fatherHabs;
+                                                            refineIndex++;
                                                         }
                                                     }
                                                     else
@@ -206,9 +206,9 @@ namespace CalviNor.Shared.Business
                                                         // aligned with the size computed above.
                                                         for (int refInd = 0; refInd < refinedLayers; refInd++)
                                                         {
-                                                            sonGridData3D.Mapping[i, j, refineIndexLet] = false;
-                                                            sonGridData3D.Values[i, j, refineIndexLet + 1] = fillvaluereal;
-                                                            refineIndexLet++;
+                                                            sonGridData3D.Mapping[i, j, refineIndex] = false;
+                                                            sonGridData3D.Values[i, j, refineIndex + 1] = fillvaluereal;
+                                                            refineIndex++;
                                                         }
                                                     }
                                                 }
@@ -310,7 +310,7 @@ namespace CalviNor.Shared.Business
                                         .FirstOrDefault();
                                     if (fatherGridDataPoint != null)
                                     {
-                                        int refineIndexGend = 0;
+                                        int refineIndex = 0;
                                         for (int k = 0; k < hdfFile.NumberOfLayers; k++)
                                         {
                                                 var refinedLayers = 0;
@@ -329,17 +329,17 @@ namespace CalviNor.Shared.Business
                                                 {
                                                     for (int refInd = 0; refInd < refinedLayers; refInd++)
                                                     {
-                                                        sonGridData3D.Values[i, j, refineIndexGend] = fatherGridData3D.Values[fatherGridDataPoint.I, fatherGridDataPoint.J, k];
-                                                        refineIndexGend++;
+                                                        sonGridData3D.Values[i, j, refineIndex] = fatherGridData3D.Values[fatherGridDataPoint.I, fatherGridDataPoint.J, k];
+                                                        refineIndex++;
                                                     }
                                                 }
                                                 else
                                                 {
                                                     for (int refInd = 0; refInd < refinedLayers; refInd++)
                                                     {
-                                                        sonGridData3D.Mapping[i, j, refineIndexGend] = false;
-                                                        sonGridData3D.Values[i, j, refineIndexGend] = -99;
-                                                        refineIndexGend++;
+                                                        sonGridData3D.Mapping[i, j, refineIndex] = false;
+                                                        sonGridData3D.Values[i, j, refineIndex] = -99;
+                                                        refineIndex++;
                                                     }
                                                 }
                                         }

@@ -95,7 +95,7 @@ namespace CalviNor.Shared.Business
                     if (!is2D)
                     {
                         GridData3D bathymetryGridData3D = null;
-                        var buildBathymetry3D = string.Empty;
+                        var bathymetry3DVariable = string.Empty;
                         // The first variable with more than three dimensions (time, depth, lat,
                         // lon) is used as the source of the 3D land/sea mask. If there is none,
                         // the name stays empty and selecting it will fail.
@@ -103,14 +103,14 @@ namespace CalviNor.Shared.Business
                         {
                             if (netCdfReader.GetVariableShape(variable).Length > 3)
                             {
-                                buildBathymetry3D = variable;
+                                bathymetry3DVariable = variable;
                                 break;
                             }
                         }
 
-                        netCdfReader.SelectArrayIterator(buildBathymetry3D);
+                        netCdfReader.SelectArrayIterator(bathymetry3DVariable);
                         var grid3D = new GridData3D(landGrid, layersCount) { FillValue = -9.9e+15 };
-                        bathymetryFillValue = (double)netCdfReader.GetAttribute(buildBathymetry3D, "_FillValue");
+                        bathymetryFillValue = (double)netCdfReader.GetAttribute(bathymetry3DVariable, "_FillValue");
                         for (var k = 0; k < layersCount; k++)
                         {
                             for (var i = 0; i < grid3D.Grid.IUB; i++)
@@ -434,23 +434,23 @@ namespace CalviNor.Shared.Business
             // throws. Values are fractional offsets, so 1.5 hours adds 90 minutes.
             if (timeAttSplitted[0].ToLower() == "hours")
             {
-                foreach (var ts in timeVars)
+                foreach (var timeValue in timeVars)
                 {
-                    instants.Add(date.AddHours(ts));
+                    instants.Add(date.AddHours(timeValue));
                 }
             }
             else if (timeAttSplitted[0].ToLower() == "days" || timeAttSplitted[0].ToLower() == "day")
             {
-                foreach (var ts in timeVars)
+                foreach (var timeValue in timeVars)
                 {
-                    instants.Add(date.AddDays(ts));
+                    instants.Add(date.AddDays(timeValue));
                 }
             }
             else if (timeAttSplitted[0].ToLower().Contains("second"))
             {
-                foreach (var ts in timeVars)
+                foreach (var timeValue in timeVars)
                 {
-                    instants.Add(date.AddSeconds(ts));
+                    instants.Add(date.AddSeconds(timeValue));
                 }
             }
             else
@@ -698,18 +698,18 @@ namespace CalviNor.Shared.Business
 
             using (var netCdfReader = new NetCDFReader(inputFile))
             {
-                var lonVar = netCdfReader.GetVariableShape("lon");
+                var lonShape = netCdfReader.GetVariableShape("lon");
                 var longitudes = netCdfReader.GetVariableVector("lon");
                 var latitudes = netCdfReader.GetVariableVector("lat");
 
                 // The coordinates are two-dimensional, and both are reshaped in row-major file
                 // order with no row flip.
-                double[,] lons = new double[lonVar[0], lonVar[1]];
-                double[,] lats = new double[lonVar[0], lonVar[1]];
+                double[,] lons = new double[lonShape[0], lonShape[1]];
+                double[,] lats = new double[lonShape[0], lonShape[1]];
                 int k = 0;
-                for (var i = 0; i < lonVar[0]; i++)
+                for (var i = 0; i < lonShape[0]; i++)
                 {
-                    for (int j = 0; j < lonVar[1]; j++)
+                    for (int j = 0; j < lonShape[1]; j++)
                     {
                         lons[i, j] = longitudes[k];
                         lats[i, j] = latitudes[k];

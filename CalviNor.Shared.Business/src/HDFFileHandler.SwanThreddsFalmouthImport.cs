@@ -438,18 +438,18 @@ namespace CalviNor.Shared.Business
                     Convert.ToInt32(splitTimeString[1]),
                     Convert.ToInt32(splitTimeString[2]));
 
-                foreach (double index in timeInterval)
+                foreach (double timeOffset in timeInterval)
                 {
-                    times.Add(startTime.AddSeconds(index));
+                    times.Add(startTime.AddSeconds(timeOffset));
                 }
 
                 foreach (string param in variablesToProcess.Keys)
                 {
                     reader.SelectArrayIterator(param);
 
-                    double soumingToZero = 0.0;
+                    double kelvinOffset = 0.0;
                     // Temperature variables are shifted by -273.15 to convert Kelvin to Celsius.
-                    if (param == "temp" || param == "sst") soumingToZero = -273.15;
+                    if (param == "temp" || param == "sst") kelvinOffset = -273.15;
                     dimCount = 0;
                     int actualIndex = 1;
                     foreach (var instant in times)
@@ -461,7 +461,7 @@ namespace CalviNor.Shared.Business
                         {
                             for (int j = 0; j < actualGridData.Grid.JUB; j++)
                             {
-                                actualGridData.Values[i, j] = reader.GetNextValue() + soumingToZero;
+                                actualGridData.Values[i, j] = reader.GetNextValue() + kelvinOffset;
                                 // Anything below -99 after the shift becomes -99 and is unmapped.
                                 // Other cells keep the default mapping of a new grid data.
                                 if (actualGridData.Values[i, j] < -99)
@@ -616,17 +616,17 @@ namespace CalviNor.Shared.Business
                     Convert.ToInt32(splitTimeString[1]),
                     Convert.ToInt32(splitTimeString[2]));
 
-                foreach (double index in timeInterval)
+                foreach (double timeOffset in timeInterval)
                 {
-                    times.Add(startTime.AddHours(index));
+                    times.Add(startTime.AddHours(timeOffset));
                 }
 
                 foreach (string param in variablesToProcess.Keys)
                 {
                     reader.SelectArrayIterator(param);
 
-                    double soumingToZero = 0.0;
-                    if (param == "temp" || param == "sst") soumingToZero = -273.15;
+                    double kelvinOffset = 0.0;
+                    if (param == "temp" || param == "sst") kelvinOffset = -273.15;
 
                     dimCount = 0;
                     int actualIndex = 1;
@@ -640,7 +640,7 @@ namespace CalviNor.Shared.Business
                         {
                             for (int j = 0; j < actualGridData.Grid.JUB; j++)
                             {
-                                var actualValue = reader.GetNextValue() + soumingToZero;
+                                var actualValue = reader.GetNextValue() + kelvinOffset;
                                 // NaN values are stored as -99. The mapping keeps the default of a
                                 // new grid data.
                                 actualGridData.Values[i, j] = double.IsNaN(actualValue) ? -99.0 : actualValue;

@@ -109,9 +109,9 @@ namespace CalviNor.Shared.Business
                     }
                     else
                     {
-                        string[] paramName = param.Name.Split('/');
+                        string[] nameParts = param.Name.Split('/');
                         string parent = "/Results";
-                        foreach (var p in paramName)
+                        foreach (var p in nameParts)
                         {
                             if (!writer.Groups.Contains(parent + "/" + p))
                             {
@@ -147,9 +147,9 @@ namespace CalviNor.Shared.Business
                     }
                     else
                     {
-                        string[] paramName = param.Name.Split('/');
+                        string[] nameParts = param.Name.Split('/');
                         string parent = "/Results";
-                        foreach (var p in paramName)
+                        foreach (var p in nameParts)
                         {
                             if (!writer.Groups.Contains(parent + "/" + p))
                             {
@@ -180,18 +180,18 @@ namespace CalviNor.Shared.Business
                         // Max-tracer results go into their own group, named after the parameter
                         // plus "_MaxTracer", so they do not mix with the ordinary 3D series of
                         // that parameter.
-                        string add = "_MaxTracer";
+                        string maxTracerSuffix = "_MaxTracer";
                         if (!param.Name.Contains("/"))
                         {
-                            writer.CreateGroup("/Results", param.Name + add);
+                            writer.CreateGroup("/Results", param.Name + maxTracerSuffix);
                         }
                         else
                         {
                             // The suffix is added before splitting, so only the last segment is
                             // changed; for example, "A/B" becomes /Results/A/B_MaxTracer.
-                            string[] paramName = (param.Name + add).Split('/');
+                            string[] nameParts = (param.Name + maxTracerSuffix).Split('/');
                             string parent = "/Results";
-                            foreach (var p in paramName)
+                            foreach (var p in nameParts)
                             {
                                 if (!writer.Groups.Contains(parent + "/" + p))
                                 {
@@ -201,18 +201,18 @@ namespace CalviNor.Shared.Business
                             }
                         }
 
-                        string name = param.Name + add;
+                        string name = param.Name + maxTracerSuffix;
                         if (param.Name.Contains("/"))
                         {
                             // The substring start is taken from the name without the suffix; the
                             // suffix comes at the end, so the slash position is the same and the
                             // result is B_MaxTracer.
-                            name = (param.Name + add).Substring(param.Name.LastIndexOf('/') + 1);
+                            name = (param.Name + maxTracerSuffix).Substring(param.Name.LastIndexOf('/') + 1);
                         }
                         int gridId = 1;
                         foreach (var gridData in gridDatas)
                         {
-                            writer.WriteDataSet("/Results/" + param.Name + add, name + "_" + gridId.ToString("00000"), gridData.Values);
+                            writer.WriteDataSet("/Results/" + param.Name + maxTracerSuffix, name + "_" + gridId.ToString("00000"), gridData.Values);
                             ++gridId;
                         }
                     }
@@ -320,9 +320,9 @@ namespace CalviNor.Shared.Business
                         }
                         else
                         {
-                            string[] paramName = param.Name.Split('/');
+                            string[] nameParts = param.Name.Split('/');
                             string parent = "/Results/Group_1/Data_1D";
-                            foreach (var p in paramName)
+                            foreach (var p in nameParts)
                             {
                                 if (!writer.Groups.Contains(parent + "/" + p))
                                 {
@@ -532,9 +532,9 @@ namespace CalviNor.Shared.Business
                 }
                 else
                 {
-                    string[] paramName = parameter.Name.Split('/');
+                    string[] nameParts = parameter.Name.Split('/');
                     string parent = "/Results";
-                    foreach (var p in paramName)
+                    foreach (var p in nameParts)
                     {
                         if (!writer.Groups.Contains(parent + "/" + p))
                         {
@@ -577,9 +577,9 @@ namespace CalviNor.Shared.Business
                 }
                 else
                 {
-                    string[] paramName = parameter.Name.Split('/');
+                    string[] nameParts = parameter.Name.Split('/');
                     string parent = "/Results";
-                    foreach (var p in paramName)
+                    foreach (var p in nameParts)
                     {
                         if (!writer.Groups.Contains(parent + "/" + p))
                         {
@@ -625,9 +625,9 @@ namespace CalviNor.Shared.Business
                 }
                 else
                 {
-                    string[] paramName = parameter.Name.Split('/');
+                    string[] nameParts = parameter.Name.Split('/');
                     string parent = "/Results/Group_1/Data_1D";
-                    foreach (var p in paramName)
+                    foreach (var p in nameParts)
                     {
                         if (!writer.Groups.Contains(parent + "/" + p))
                         {

@@ -27,11 +27,11 @@ namespace CalviNor.Shared.Business
                     if (HDF5DotNet.H5G.getObjectInfo(hr.FileId, "/", false) != null)
                     {
                         HDF5DotNet.H5GroupId GroupIDRoot = HDF5DotNet.H5G.open(hr.FileId, "/");
-                        long IndexSubObjects = HDF5DotNet.H5G.getNumObjects(GroupIDRoot);
+                        long subObjectCount = HDF5DotNet.H5G.getNumObjects(GroupIDRoot);
 
                         // The object count is a long and is cast to ulong to match the index type
                         // of getNameByIndex.
-                        for (ulong i = 0; i < (ulong)IndexSubObjects; i++)
+                        for (ulong i = 0; i < (ulong)subObjectCount; i++)
                         {
                             string StrName = HDF5DotNet.H5L.getNameByIndex(GroupIDRoot, "/", HDF5DotNet.H5IndexType.Name, HDF5DotNet.H5IterationOrder.Increasing, i);
 
@@ -64,9 +64,9 @@ namespace CalviNor.Shared.Business
                 {
                     HDF5DotNet.H5GroupId GroupIDRoot = HDF5DotNet.H5G.open(hr.FileId, "/");
 
-                    long IndexSubObjects = HDF5DotNet.H5G.getNumObjects(GroupIDRoot);
+                    long subObjectCount = HDF5DotNet.H5G.getNumObjects(GroupIDRoot);
 
-                    for (ulong i = 0; i < (ulong)IndexSubObjects; i++)
+                    for (ulong i = 0; i < (ulong)subObjectCount; i++)
                     {
                         string StrName = HDF5DotNet.H5L.getNameByIndex(GroupIDRoot, "/", HDF5DotNet.H5IndexType.Name, HDF5DotNet.H5IterationOrder.Increasing, i);
 
@@ -346,9 +346,9 @@ namespace CalviNor.Shared.Business
                 if (HDF5DotNet.H5G.getObjectInfo(HR.FileId, RootGroupName, false) != null)
                 {
                     HDF5DotNet.H5GroupId GroupIDRoot = HDF5DotNet.H5G.open(HR.FileId, RootGroupName);
-                    long IndexSubObjects = HDF5DotNet.H5G.getNumObjects(GroupIDRoot);
+                    long subObjectCount = HDF5DotNet.H5G.getNumObjects(GroupIDRoot);
 
-                    for (ulong IndexSObj = 0; IndexSObj < (ulong)IndexSubObjects; IndexSObj++)
+                    for (ulong IndexSObj = 0; IndexSObj < (ulong)subObjectCount; IndexSObj++)
                     {
                         string StrName = HDF5DotNet.H5L.getNameByIndex(GroupIDRoot, RootGroupName, HDF5DotNet.H5IndexType.Name, HDF5DotNet.H5IterationOrder.Increasing, IndexSObj);
                         HDF5DotNet.H5GroupId GroupID = HDF5DotNet.H5G.open(GroupIDRoot, RootGroupName + "/" + StrName);
@@ -564,26 +564,26 @@ namespace CalviNor.Shared.Business
         
         public static void WriteGridBasedHDFFile(string fileName, Parameter parameter, IList<GridData> gridDatas, GridData bathymetry = null)
         {
-            using (var X = new HDFWriter(fileName))
+            using (var writer = new HDFWriter(fileName))
             {
-                X.CreateGroup("/", "Grid");
-                X.CreateGroup("/", "Results");
-                X.CreateGroup("/", "Time");
-                X.CreateGroup("/Results", parameter.Name);
+                writer.CreateGroup("/", "Grid");
+                writer.CreateGroup("/", "Results");
+                writer.CreateGroup("/", "Time");
+                writer.CreateGroup("/Results", parameter.Name);
 
                 // The grid and mapping come from the first item, so gridDatas must hold at least
                 // one element. All items are written as if they share that grid.
-                X.WriteDataSet("Grid", "ConnectionX", gridDatas[0].Grid.ConnectionX);
-                X.WriteDataSet("Grid", "ConnectionY", gridDatas[0].Grid.ConnectionY);
+                writer.WriteDataSet("Grid", "ConnectionX", gridDatas[0].Grid.ConnectionX);
+                writer.WriteDataSet("Grid", "ConnectionY", gridDatas[0].Grid.ConnectionY);
                 // The same connection arrays are written as both ConnectionX/Y and
                 // Longitude/Latitude, so the file opens with either value of loadLatLon.
-                X.WriteDataSet("Grid", "Longitude", gridDatas[0].Grid.ConnectionX);
-                X.WriteDataSet("Grid", "Latitude", gridDatas[0].Grid.ConnectionY);
-                X.WriteDataSet("Grid", "WaterPoints2D", gridDatas[0].Mapping);
+                writer.WriteDataSet("Grid", "Longitude", gridDatas[0].Grid.ConnectionX);
+                writer.WriteDataSet("Grid", "Latitude", gridDatas[0].Grid.ConnectionY);
+                writer.WriteDataSet("Grid", "WaterPoints2D", gridDatas[0].Mapping);
                 
                 if (bathymetry != null)
                 {
-                    X.WriteDataSet("Grid", "Bathymetry", bathymetry.Values);
+                    writer.WriteDataSet("Grid", "Bathymetry", bathymetry.Values);
                 }
 
                 // Numbering starts at 1 and is padded to five digits, so the third item is written
@@ -592,15 +592,15 @@ namespace CalviNor.Shared.Business
                 int datasetCount = 1;
                 foreach (GridData gridData in gridDatas)
                 {
-                    X.WriteDataSet("Results/" + parameter.Name, parameter.Name + "_" + datasetCount.ToString("00000"), gridData.Values);
+                    writer.WriteDataSet("Results/" + parameter.Name, parameter.Name + "_" + datasetCount.ToString("00000"), gridData.Values);
                     // Casting the nullable Instant throws when an item has no instant. That can
                     // leave the file with fewer Time entries than expected.
-                    X.WriteDataSet("Time", "Time_" + datasetCount.ToString("00000"), TimeFunctions.FloatFromTime((DateTime)gridData.Instant));
+                    writer.WriteDataSet("Time", "Time_" + datasetCount.ToString("00000"), TimeFunctions.FloatFromTime((DateTime)gridData.Instant));
                     
                     datasetCount ++;
                 }
                 
-                X.Close();
+                writer.Close();
             }
         }
     }
