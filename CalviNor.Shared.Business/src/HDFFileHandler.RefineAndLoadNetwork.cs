@@ -158,7 +158,7 @@ namespace CalviNor.Shared.Business
                                                 // Son face index. It advances by refinedLayers per
                                                 // father layer, so after the last layer it equals
                                                 // the son layer count.
-                                                int refineIndexLet = 0;
+                                                int refineIndex = 0;
                                                 for (int k = 0; k < hdfFile.NumberOfLayers; k++)
                                                 {
                                                     var refinedLayers = 0;
@@ -179,7 +179,7 @@ namespace CalviNor.Shared.Business
                                                     // then writes the lower faces one slot ahead, so
                                                     // each write of the next layer's top overwrites the
                                                     // same value.
-                                                    sonGridData3D.Values[i, j, refineIndexLet] = fatherHabs;
+                                                    sonGridData3D.Values[i, j, refineIndex] = fatherHabs;
                                                     if (fatherGridData3D.Mapping[fatherGridDataPoint.I, fatherGridDataPoint.J, k])
                                                     {
                                                         // The face at k+1 is read for every mapped layer, so
@@ -192,11 +192,11 @@ namespace CalviNor.Shared.Business
                                                         for (int refInd = 0; refInd < refinedLayers; refInd++)
                                                         {
                                                             fatherHabs = fatherHabs - refinedDepth;
-                                                            // Writes at refineIndexLet + 1, one slot past the
+                                                            // Writes at refineIndex + 1, one slot past the
                                                             // layer being filled, because each son layer is
                                                             // closed by its lower face.
-                                                            sonGridData3D.Values[i, j, refineIndexLet + 1] = fatherHabs;
-                                                            refineIndexLet++;
+                                                            sonGridData3D.Values[i, j, refineIndex + 1] = fatherHabs;
+                                                            refineIndex++;
                                                         }
                                                     }
                                                     else
@@ -206,9 +206,9 @@ namespace CalviNor.Shared.Business
                                                         // aligned with the size computed above.
                                                         for (int refInd = 0; refInd < refinedLayers; refInd++)
                                                         {
-                                                            sonGridData3D.Mapping[i, j, refineIndexLet] = false;
-                                                            sonGridData3D.Values[i, j, refineIndexLet + 1] = fillvaluereal;
-                                                            refineIndexLet++;
+                                                            sonGridData3D.Mapping[i, j, refineIndex] = false;
+                                                            sonGridData3D.Values[i, j, refineIndex + 1] = fillvaluereal;
+                                                            refineIndex++;
                                                         }
                                                     }
                                                 }
@@ -310,7 +310,7 @@ namespace CalviNor.Shared.Business
                                         .FirstOrDefault();
                                     if (fatherGridDataPoint != null)
                                     {
-                                        int refineIndexGend = 0;
+                                        int refineIndex = 0;
                                         for (int k = 0; k < hdfFile.NumberOfLayers; k++)
                                         {
                                                 var refinedLayers = 0;
@@ -329,17 +329,17 @@ namespace CalviNor.Shared.Business
                                                 {
                                                     for (int refInd = 0; refInd < refinedLayers; refInd++)
                                                     {
-                                                        sonGridData3D.Values[i, j, refineIndexGend] = fatherGridData3D.Values[fatherGridDataPoint.I, fatherGridDataPoint.J, k];
-                                                        refineIndexGend++;
+                                                        sonGridData3D.Values[i, j, refineIndex] = fatherGridData3D.Values[fatherGridDataPoint.I, fatherGridDataPoint.J, k];
+                                                        refineIndex++;
                                                     }
                                                 }
                                                 else
                                                 {
                                                     for (int refInd = 0; refInd < refinedLayers; refInd++)
                                                     {
-                                                        sonGridData3D.Mapping[i, j, refineIndexGend] = false;
-                                                        sonGridData3D.Values[i, j, refineIndexGend] = -99;
-                                                        refineIndexGend++;
+                                                        sonGridData3D.Mapping[i, j, refineIndex] = false;
+                                                        sonGridData3D.Values[i, j, refineIndex] = -99;
+                                                        refineIndex++;
                                                     }
                                                 }
                                         }
@@ -467,7 +467,7 @@ namespace CalviNor.Shared.Business
                         {
                             // Parameters are treated as vectors by name suffix. Names ending in
                             // "inflow" are excluded even though they end in "flow".
-                            if (parameter.Name.EndsWith("channel flow") || parameter.Name.EndsWith("velocity") ||
+                            if (parameter.Name.EndsWith(ParameterManager.ChannelFlow) || parameter.Name.EndsWith("velocity") ||
                                 (parameter.Name.EndsWith("flow") && !parameter.Name.EndsWith("inflow")))
                             {
                                 loadedFile.VectorParameterInFile.Add(parameter);
@@ -518,15 +518,15 @@ namespace CalviNor.Shared.Business
                         {
                             // When loading from groups, the list is narrowed to Data_1D datasets
                             // only if any exist; otherwise all datasets are kept.
-                            if (loadedFile.HDFDataSets.Cast<HDFDataSet>().Count(ds => ds.FullDataSetPath.Contains("Data_1D")) > 0)
+                            if (loadedFile.HDFDataSets.Count(ds => ds.FullDataSetPath.Contains("Data_1D")) > 0)
                             {
-                                loadedFile.HDFDataSets = loadedFile.HDFDataSets.Cast<HDFDataSet>().Where(ds => ds.FullDataSetPath.Contains("Data_1D")).ToList();
+                                loadedFile.HDFDataSets = loadedFile.HDFDataSets.Where(ds => ds.FullDataSetPath.Contains("Data_1D")).ToList();
                             }
                         }
                         else
                         {
                             // With group loading off, Data_1D datasets are always removed.
-                            loadedFile.HDFDataSets = loadedFile.HDFDataSets.Cast<HDFDataSet>().Where(ds => !ds.FullDataSetPath.Contains("Data_1D")).ToList();
+                            loadedFile.HDFDataSets = loadedFile.HDFDataSets.Where(ds => !ds.FullDataSetPath.Contains("Data_1D")).ToList();
                         }
                         var filesInstants = loadedFile.GetInstantsInFileInstant();
                         foreach (var ds in loadedFile.HDFDataSets)
