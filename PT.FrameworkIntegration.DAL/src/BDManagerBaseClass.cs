@@ -59,15 +59,15 @@ namespace PT.FrameworkIntegration.DAL
                     case CompanyTypes.ActionModulers:
 
                         Assembly dll = Assembly.LoadFrom(Path.Combine(directory, "CalviNor.DALManager.dll"));
-                        object ar = dll.GetType("CalviNor.BDManager.BDManagerBaseClassNH");
+                        object managerType = dll.GetType("CalviNor.BDManager.BDManagerBaseClassNH");
                         // The true argument allows a non-public constructor; the loaded type must
                         // implement IBDManagerBaseClass or the cast throws.
-                        _instance = (IBDManagerBaseClass)Activator.CreateInstance((Type)ar, true);
+                        _instance = (IBDManagerBaseClass)Activator.CreateInstance((Type)managerType, true);
                         break;
                     case CompanyTypes.Caldetia:
                         dll = Assembly.LoadFrom(Path.Combine(directory, "DALManager.DLL"));
-                        ar = dll.GetType("PT.Caldetia.XTraN.BDManager.BDManagerBaseClass2");
-                        _instance = (IBDManagerBaseClass)Activator.CreateInstance((Type)ar, true);
+                        managerType = dll.GetType("PT.Caldetia.XTraN.BDManager.BDManagerBaseClass2");
+                        _instance = (IBDManagerBaseClass)Activator.CreateInstance((Type)managerType, true);
                         break;
                     default:
                         // An unset CompanyType is 0, which matches no case, so it throws here.

@@ -76,26 +76,26 @@ namespace PT.FrameworkIntegration.DAL
         /// <returns></returns>
         public ObjectType GetByID(object ID)
         {
-            object objachange;
+            object entity;
             // The stateful session wins when both are set; the stateless one is used only when
             // Session is null.
             if (Scope.Session != null)
-                objachange = Scope.Session.Get(typeof(ObjectType), ID);
+                entity = Scope.Session.Get(typeof(ObjectType), ID);
             else
-                objachange = Scope.StatelessSession.Get<ObjectType>(ID);
+                entity = Scope.StatelessSession.Get<ObjectType>(ID);
 
-            var auditable = objachange as IAuditable;
+            var auditable = entity as IAuditable;
 
             // Soft-deleted rows are hidden after loading, so the row is still fetched and, with a
             // stateful session, stays in the session cache.
             if (auditable != null && auditable.DeletedTimestamp != null)
             {
-                objachange = null;
+                entity = null;
             }
 
             // When nothing is found or the row is soft-deleted, this is null, so ObjectType must
             // be a reference type or the cast throws.
-            return (ObjectType)objachange;
+            return (ObjectType)entity;
         }
 
 
