@@ -64,10 +64,9 @@ namespace CalviNor.Shared.DAL
         public int DeleteByID(long id)
         {
             string query = "delete MonitoringStation where ID = :id";
-            int count = Scope.Session.CreateQuery(query)
+            return Scope.Session.CreateQuery(query)
                 .SetInt64("id", id)
                 .ExecuteUpdate();
-            return count;
         }
     }
 }

@@ -23,9 +23,7 @@ namespace CalviNor.Shared.DAL
         public IList<MovingTimeSeries> GetByParameter(Parameter Parameter)
         {
             string query = "from MovingTimeSeries TS where TS.Parameter = :Parameter";
-            IList<MovingTimeSeries> list = Scope.Session.CreateQuery(query).SetEntity("Parameter", Parameter).List<MovingTimeSeries>();
-
-            return list;
+            return Scope.Session.CreateQuery(query).SetEntity("Parameter", Parameter).List<MovingTimeSeries>();
         }
 
         public IList<MovingTimeSeries> GetByMonitoringStation(MonitoringStation monitoringStation)
@@ -72,10 +70,9 @@ namespace CalviNor.Shared.DAL
         public int DeleteByMonitoringStation(MonitoringStation monitoringStation)
         {
             string query = "delete MovingTimeSeries where MonitoringStation = :MonitoringStation";
-            int count = Scope.Session.CreateQuery(query)
+            return Scope.Session.CreateQuery(query)
                 .SetEntity("MonitoringStation", monitoringStation)
                 .ExecuteUpdate();
-            return count;
         }
 
         /// <summary>
@@ -84,10 +81,9 @@ namespace CalviNor.Shared.DAL
         public int DeleteByID(long id)
         {
             string query = "delete MovingTimeSeries where ID = :id";
-            int count = Scope.Session.CreateQuery(query)
+            return Scope.Session.CreateQuery(query)
                 .SetInt64("id", id)
                 .ExecuteUpdate();
-            return count;
         }
 
         /// <summary>
@@ -96,10 +92,9 @@ namespace CalviNor.Shared.DAL
         public int DeleteBeforeInstant(DateTime instant)
         {
             string query = "delete MovingTimeSeries where Date < :instant";
-            int count = Scope.Session.CreateQuery(query)
+            return Scope.Session.CreateQuery(query)
                 .SetDateTime("instant", instant)
                 .ExecuteUpdate();
-            return count;
         }
 
         /// <summary>
@@ -109,8 +104,7 @@ namespace CalviNor.Shared.DAL
         public IList<Parameter> GetParameters()
         {
             string query = "select distinct mts.Parameter from MovingTimeSeries mts";
-            IList<Parameter> list = Scope.Session.CreateQuery(query).List<Parameter>();
-            return list;
+            return Scope.Session.CreateQuery(query).List<Parameter>();
         }
     }
 }

@@ -23,11 +23,9 @@ namespace CalviNor.Shared.DAL
         public IList<MovingTimeSeriesValue> GetByStartDateAndEndDate(MovingTimeSeries MovingTimeSeries, DateTime StartDate, DateTime EndDate)
         {
             string query = "from MovingTimeSeriesValue TSV where TSV.MovingTimeSeries = :MovingTimeSeries and TSV.DateTime >= :StartDate and TSV.DateTime <= :EndDate order by TSV.DateTime";
-            IList<MovingTimeSeriesValue> list = Scope.Session.CreateQuery(query)                .SetEntity("MovingTimeSeries", MovingTimeSeries)
+            return Scope.Session.CreateQuery(query)                .SetEntity("MovingTimeSeries", MovingTimeSeries)
                 .SetDateTime("StartDate", StartDate)
                 .SetDateTime("EndDate", EndDate).List<MovingTimeSeriesValue>();
-
-            return list;
         }
 
         /// <summary>
@@ -86,10 +84,9 @@ namespace CalviNor.Shared.DAL
         public int DeleteByMovingTimeSeries(MovingTimeSeries timeSeries)
         {
             string query = "delete MovingTimeSeriesValue where MovingTimeSeries = :MovingTimeSeries";
-            int count = Scope.Session.CreateQuery(query)
+            return Scope.Session.CreateQuery(query)
                 .SetEntity("MovingTimeSeries", timeSeries)
                 .ExecuteUpdate();
-            return count;
         }
 
         /// <summary>
@@ -99,10 +96,9 @@ namespace CalviNor.Shared.DAL
         public int DeleteByMonitoringStation(MonitoringStation monitoringStation)
         {
             string query = "delete MovingTimeSeriesValue where MovingTimeSeries.id in (select MTS.id from MovingTimeSeries MTS where MTS.MonitoringStation = :MonitoringStation)";
-            int count = Scope.Session.CreateQuery(query)
+            return Scope.Session.CreateQuery(query)
                 .SetEntity("MonitoringStation", monitoringStation)
                 .ExecuteUpdate();
-            return count;
         }
 
         /// <summary>
@@ -111,10 +107,9 @@ namespace CalviNor.Shared.DAL
         public int DeleteBeforeInstant(DateTime instant)
         {
             string query = "delete MovingTimeSeriesValue where DateTime < :instant";
-            int count = Scope.Session.CreateQuery(query)
+            return Scope.Session.CreateQuery(query)
                 .SetDateTime("instant", instant)
                 .ExecuteUpdate();
-            return count;
         }
     }
 }
