@@ -1003,8 +1003,8 @@ namespace CalviNor.Shared.Domain
                 {
                     for (int j = 0; j <= this.jub; j++)
                     {
-                        connectionX[i, j] = originX + this.dx * (double)j;
-                        connectionY[i, j] = originY + this.dy * (double)i;
+                        connectionX[i, j] = originX + this.dx * j;
+                        connectionY[i, j] = originY + this.dy * i;
                     }
                 });
             }
@@ -1023,8 +1023,8 @@ namespace CalviNor.Shared.Domain
                 {
                     for (int j = 0; j <= this.jub; j++)
                     {
-                        connectionX[i, j] = originX + (a11 * this.dx * (double)j + a12 * this.dy * (double)i);
-                        connectionY[i, j] = originY + (a21 * this.dx * (double)j + a22 * this.dy * (double)i);
+                        connectionX[i, j] = originX + (a11 * this.dx * j + a12 * this.dy * i);
+                        connectionY[i, j] = originY + (a21 * this.dx * j + a22 * this.dy * i);
                     }
                 });
             }

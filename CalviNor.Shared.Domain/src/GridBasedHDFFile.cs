@@ -202,7 +202,7 @@ namespace CalviNor.Shared.Domain
             double p1 = 0;
             using (CalviNor.Utils.HDFReader myReader = new CalviNor.Utils.HDFReader(this.path))
             {
-                p1 = (double)(myReader.ReadSubDataSet2D_D(dataSetName, centerI, centerJ, 0)[0, 0]);
+                p1 = myReader.ReadSubDataSet2D_D(dataSetName, centerI, centerJ, 0)[0, 0];
             }
 
             return p1;

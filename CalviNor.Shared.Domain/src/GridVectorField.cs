@@ -110,7 +110,7 @@ namespace CalviNor.Shared.Domain
                 {
                     if (this.Mapping[i, j])
                     {
-                        modulus[i, j] = Math.Sqrt((double)(this.X[i, j] * this.X[i, j] + this.Y[i, j] * this.Y[i, j]));
+                        modulus[i, j] = Math.Sqrt(this.X[i, j] * this.X[i, j] + this.Y[i, j] * this.Y[i, j]);
                     }
                     else
                     {
@@ -133,7 +133,7 @@ namespace CalviNor.Shared.Domain
                         double value = this.GetModulus(i, j);
                         if (value > 1E-15)
                         {
-                            double angle = Math.Asin((double)this.Y[i, j] / value) * 180.0 / 3.1415926535897931;
+                            double angle = Math.Asin(this.Y[i, j] / value) * 180.0 / 3.1415926535897931;
                             if (this.X[i, j] < 0f)
                             {
                                 angle = 180.0 - angle;
@@ -158,7 +158,7 @@ namespace CalviNor.Shared.Domain
         {
             if (this.Mapping[i, j])
             {
-                return Math.Sqrt((double)(this.X[i, j] * this.X[i, j] + this.Y[i, j] * this.Y[i, j]));
+                return Math.Sqrt(this.X[i, j] * this.X[i, j] + this.Y[i, j] * this.Y[i, j]);
             }
             return 0.0;
         }
@@ -178,7 +178,7 @@ namespace CalviNor.Shared.Domain
                     // return fixed angles instead.
                     if (Math.Abs(Math.Abs((double)this.Y[i, j]) - value) > 1E-07)
                     {
-                        double angle = Math.Asin((double)this.Y[i, j] / value) * 180.0 / 3.1415926535897931;
+                        double angle = Math.Asin(this.Y[i, j] / value) * 180.0 / 3.1415926535897931;
                         if (this.X[i, j] < 0f)
                         {
                             angle = 180.0 - angle;

@@ -236,11 +236,11 @@ namespace CalviNor.Shared.Domain
 
             int gridIInt = 0;
             DNet.GetData("GRID_I", ref gridIInt);
-            this.gridI = (int)gridIInt;
+            this.gridI = gridIInt;
 
             int gridJInt = 0;
             DNet.GetData("GRID_J", ref gridJInt);
-            this.gridJ = (int)gridJInt;
+            this.gridJ = gridJInt;
 
             double _TerrainValue = default(double);
             DNet.GetData("TERRAIN_LEVEL", ref _TerrainValue);

@@ -140,7 +140,7 @@ namespace CalviNor.Shared.Domain
                                 userData += words[kk] + " ";
                             IPoint p = new Point(X, Y, Z);
                             if (!String.IsNullOrEmpty(userData))
-                                ((IGeometry) p).UserData = userData.TrimEnd();
+                                p.UserData = userData.TrimEnd();
                             points[i] = p;
                             i++;
                         }
@@ -188,10 +188,10 @@ namespace CalviNor.Shared.Domain
             {
                 string xyz = p.X.ToString(CultureInfo.InvariantCulture) + " " + p.Y.ToString(CultureInfo.InvariantCulture) + " " + p.Z.ToString(CultureInfo.InvariantCulture);
                 // Extra text is appended after Z so CreateFromFile can restore it as UserData.
-                if (((IGeometry) p).UserData == null)
+                if (p.UserData == null)
                     data.WriteLine(xyz);
                 else
-                    data.WriteLine(xyz + " " + ((IGeometry) p).UserData);
+                    data.WriteLine(xyz + " " + p.UserData);
             }
             data.WriteLine("<end_xyz>");
             data.Save(true);
