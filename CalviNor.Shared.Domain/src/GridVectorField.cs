@@ -133,7 +133,7 @@ namespace CalviNor.Shared.Domain
                         double value = this.GetModulus(i, j);
                         if (value > 1E-15)
                         {
-                            double angle = Math.Asin(this.Y[i, j] / value) * 180.0 / 3.1415926535897931;
+                            double angle = Math.Asin(this.Y[i, j] / value) * 180.0 / Math.PI;
                             if (this.X[i, j] < 0f)
                             {
                                 angle = 180.0 - angle;
@@ -178,7 +178,7 @@ namespace CalviNor.Shared.Domain
                     // return fixed angles instead.
                     if (Math.Abs(Math.Abs((double)this.Y[i, j]) - value) > 1E-07)
                     {
-                        double angle = Math.Asin(this.Y[i, j] / value) * 180.0 / 3.1415926535897931;
+                        double angle = Math.Asin(this.Y[i, j] / value) * 180.0 / Math.PI;
                         if (this.X[i, j] < 0f)
                         {
                             angle = 180.0 - angle;
