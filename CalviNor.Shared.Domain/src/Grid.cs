@@ -138,49 +138,49 @@ namespace CalviNor.Shared.Domain
                         }
                     }
 
-                    for (int i = 0; i <= this.jub; i++)
+                    for (int j = 0; j <= this.jub; j++)
                     {
-                        if (connectionX[0, i] < minX)
+                        if (connectionX[0, j] < minX)
                         {
-                            minX = connectionX[0, i];
+                            minX = connectionX[0, j];
                         }
 
-                        if (connectionX[0, i] > maxX)
+                        if (connectionX[0, j] > maxX)
                         {
-                            maxX = connectionX[0, i];
+                            maxX = connectionX[0, j];
                         }
 
-                        if (connectionY[0, i] < minY)
+                        if (connectionY[0, j] < minY)
                         {
-                            minY = connectionY[0, i];
+                            minY = connectionY[0, j];
                         }
 
-                        if (connectionY[0, i] > maxY)
+                        if (connectionY[0, j] > maxY)
                         {
-                            maxY = connectionY[0, i];
+                            maxY = connectionY[0, j];
                         }
                     }
 
-                    for (int i = 0; i <= this.jub; i++)
+                    for (int j = 0; j <= this.jub; j++)
                     {
-                        if (connectionX[iub, i] < minX)
+                        if (connectionX[iub, j] < minX)
                         {
-                            minX = connectionX[iub, i];
+                            minX = connectionX[iub, j];
                         }
 
-                        if (connectionX[iub, i] > maxX)
+                        if (connectionX[iub, j] > maxX)
                         {
-                            maxX = connectionX[iub, i];
+                            maxX = connectionX[iub, j];
                         }
 
-                        if (connectionY[iub, i] < minY)
+                        if (connectionY[iub, j] < minY)
                         {
-                            minY = connectionY[iub, i];
+                            minY = connectionY[iub, j];
                         }
 
-                        if (connectionY[iub, i] > maxY)
+                        if (connectionY[iub, j] > maxY)
                         {
-                            maxY = connectionY[iub, i];
+                            maxY = connectionY[iub, j];
                         }
                     }
 
@@ -528,10 +528,10 @@ namespace CalviNor.Shared.Domain
 
                     IList<Coordinate> coords = new List<Coordinate>();
 
-                    for (int i = 0; i <= this.jub; i++)
+                    for (int j = 0; j <= this.jub; j++)
                     {
-                        if (!double.IsNaN(connectionX[0, i]))
-                            coords.Add(new Coordinate(connectionX[0, i], connectionY[0, i]));
+                        if (!double.IsNaN(connectionX[0, j]))
+                            coords.Add(new Coordinate(connectionX[0, j], connectionY[0, j]));
                     }
 
                     for (int i = 1; i <= this.iub; i++)
@@ -540,10 +540,10 @@ namespace CalviNor.Shared.Domain
                             coords.Add(new Coordinate(connectionX[i, jub], connectionY[i, jub]));
                     }
 
-                    for (int i = jub - 1; i >= 0; i--)
+                    for (int j = jub - 1; j >= 0; j--)
                     {
-                        if (!double.IsNaN(connectionX[iub, i]))
-                            coords.Add(new Coordinate(connectionX[iub, i], connectionY[iub, i]));
+                        if (!double.IsNaN(connectionX[iub, j]))
+                            coords.Add(new Coordinate(connectionX[iub, j], connectionY[iub, j]));
                     }
 
                     for (int i = iub - 1; i >= 0; i--)
@@ -1120,7 +1120,7 @@ namespace CalviNor.Shared.Domain
 
             // The block holds one "x y" pair per line. Rows run over i and each row lists j from 0
             // to jub, so (iub+1)*(jub+1) lines are read in that order.
-            int i = RL.StartLine;
+            int line = RL.StartLine;
             char[] separators = { ' ' };
             for (int Ii = 0; Ii <= this.iub; Ii++)
             {
@@ -1128,11 +1128,11 @@ namespace CalviNor.Shared.Domain
                 {
                     // Several spaces in a row count as one separator because empty entries are
                     // removed.
-                    string[] val = GF.GetFullLine(i).Split(separators, StringSplitOptions.RemoveEmptyEntries);
+                    string[] val = GF.GetFullLine(line).Split(separators, StringSplitOptions.RemoveEmptyEntries);
 
                     connectionX[Ii, Ji] = EnterData.ConvertToDouble(val[0]);
                     connectionY[Ii, Ji] = EnterData.ConvertToDouble(val[1]);
-                    i++;
+                    line++;
                 }
             }
 
@@ -1363,12 +1363,12 @@ namespace CalviNor.Shared.Domain
                     // every cell is scanned.
                     if (I == auxI && J == auxJ)
                     {
-                        IPolygon ll = GetPolygon(auxI, auxJ);
+                        IPolygon polygon = GetPolygon(auxI, auxJ);
                         // The tolerance scales with cell size, at 1e-5 of the square root of the
                         // area. Example: for a 100 x 100 cell the area is 10000, the root is 100
                         // and the tolerance is 0.001. This accepts points on an edge that fall
                         // just outside through rounding.
-                        if (ll != null && ll.Distance(new NetTopologySuite.Geometries.Point(p)) < Math.Sqrt(ll.Area) * 0.00001)
+                        if (polygon != null && polygon.Distance(new NetTopologySuite.Geometries.Point(p)) < Math.Sqrt(polygon.Area) * 0.00001)
                             return new GridPoint(this, auxI, auxJ);
                         else
                         {
@@ -1878,11 +1878,11 @@ namespace CalviNor.Shared.Domain
 
             // Same linear extrapolation for the last connection row. It runs after the column
             // pass, so the corner point uses the extrapolated column.
-            for (int i = 0; i <= g.jub; i++) //points along i axis IUB
+            for (int j = 0; j <= g.jub; j++) //points along i axis IUB
             {
-                int j = g.iub;
-                g.ConnectionX[j, i] = g.ConnectionX[j - 1, i] + (g.ConnectionX[j - 1, i] - g.ConnectionX[j - 2, i]);
-                g.ConnectionY[j, i] = g.ConnectionY[j - 1, i] + (g.ConnectionY[j - 1, i] - g.ConnectionY[j - 2, i]);
+                int i = g.iub;
+                g.ConnectionX[i, j] = g.ConnectionX[i - 1, j] + (g.ConnectionX[i - 1, j] - g.ConnectionX[i - 2, j]);
+                g.ConnectionY[i, j] = g.ConnectionY[i - 1, j] + (g.ConnectionY[i - 1, j] - g.ConnectionY[i - 2, j]);
             }
 
             //the grid will always be generic (without rotation)

@@ -87,19 +87,19 @@ namespace CalviNor.Shared.Domain
                 {
                     this.minValue = double.MaxValue;
                     this.maxValue = double.MinValue;
-                    for (int n = 0; n < this.Grid.IUB; n++)
+                    for (int i = 0; i < this.Grid.IUB; i++)
                     {
-                        for (int i = 0; i < this.Grid.JUB; i++)
+                        for (int j = 0; j < this.Grid.JUB; j++)
                         {
-                            for (int j = 0; j < this.KUB; j++)
+                            for (int k = 0; k < this.KUB; k++)
                             {
                                 // Only cells whose Mapping is true take part. If no cell is
                                 // mapped, the minimum stays double.MaxValue and the maximum stays
                                 // double.MinValue.
-                                if ((this.Mapping[n, i, j]))
+                                if ((this.Mapping[i, j, k]))
                                 {
-                                    this.minValue = Math.Min(this.minValue, this.Values[n, i, j]);
-                                    this.maxValue = Math.Max(this.maxValue, this.Values[n, i, j]);
+                                    this.minValue = Math.Min(this.minValue, this.Values[i, j, k]);
+                                    this.maxValue = Math.Max(this.maxValue, this.Values[i, j, k]);
                                 }
                             }
                         }
@@ -122,16 +122,16 @@ namespace CalviNor.Shared.Domain
                 {
                     this.minValue = double.MaxValue;
                     this.maxValue = double.MinValue;
-                    for (int n=0; n < this.Grid.IUB; n++)
+                    for (int i=0; i < this.Grid.IUB; i++)
                     {
-                        for (int i = 0; i < this.Grid.JUB; i++)
+                        for (int j = 0; j < this.Grid.JUB; j++)
                         {
-                            for (int j = 0; j < this.KUB; j++)
+                            for (int k = 0; k < this.KUB; k++)
                             {
-                                if ((this.Mapping[n, i, j]))
+                                if ((this.Mapping[i, j, k]))
                                 {
-                                    this.minValue = Math.Min(this.minValue, this.Values[n, i, j]);
-                                    this.maxValue = Math.Max(this.maxValue, this.Values[n, i, j]);
+                                    this.minValue = Math.Min(this.minValue, this.Values[i, j, k]);
+                                    this.maxValue = Math.Max(this.maxValue, this.Values[i, j, k]);
                                 }
                             }
                         }
