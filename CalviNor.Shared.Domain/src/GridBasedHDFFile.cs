@@ -199,13 +199,13 @@ namespace CalviNor.Shared.Domain
         /// </summary>
         public virtual double GetGridDataValue(string dataSetName, int centerI, int centerJ)
         {
-            double p1 = 0;
+            double value = 0;
             using (CalviNor.Utils.HDFReader myReader = new CalviNor.Utils.HDFReader(this.path))
             {
-                p1 = myReader.ReadSubDataSet2D_D(dataSetName, centerI, centerJ, 0)[0, 0];
+                value = myReader.ReadSubDataSet2D_D(dataSetName, centerI, centerJ, 0)[0, 0];
             }
 
-            return p1;
+            return value;
         }
 
 

@@ -41,11 +41,11 @@ namespace CalviNor.Shared.Domain
             {
                 // The setter undoes SerializeToString: base64 decode, gunzip, then parse as a grid
                 // file.
-                Byte[] store = Convert.FromBase64String(value);
+                Byte[] compressed = Convert.FromBase64String(value);
 
-                Byte[] cont2 = Decompress(store);
+                Byte[] decompressed = Decompress(compressed);
 
-                MemoryStream stream = new MemoryStream(cont2);
+                MemoryStream stream = new MemoryStream(decompressed);
                 using (StreamReader sr = new StreamReader(stream))
                 {
                     ReadFromStream(sr);

@@ -109,14 +109,14 @@ namespace CalviNor.Shared.Domain
 
         public MonitoringStation GetMonitoringStation()
         {
-            var stt = new MonitoringStation();
-            stt.Location = new Point(CoordX, CoordY, CoordZ);
-            stt.Name = monitoringStationName;
+            var station = new MonitoringStation();
+            station.Location = new Point(CoordX, CoordY, CoordZ);
+            station.Name = monitoringStationName;
             foreach (TimeSeries ts in GetTimeSeries())
             {
-                stt.AddTimeSeries(ts);
+                station.AddTimeSeries(ts);
             }
-            return stt;
+            return station;
         }
 
         public IList<TimeSeries> GetTimeSeries()
@@ -295,11 +295,11 @@ namespace CalviNor.Shared.Domain
                 if (currentInstant >= StartTime && currentInstant <= EndTime)
                 {
 
-                    var enumeratari = toReturn.GetEnumerator();
-                    ((IEnumerator<TimeSeries>)enumeratari).Reset();
+                    var enumerator = toReturn.GetEnumerator();
+                    ((IEnumerator<TimeSeries>)enumerator).Reset();
 
                     int dataColumn = Cols;
-                    while (enumeratari.MoveNext())
+                    while (enumerator.MoveNext())
                     {
                         // Each row needs at least as many cells as there are header columns,
                         // otherwise the index throws.
@@ -307,7 +307,7 @@ namespace CalviNor.Shared.Domain
 
                         if (!hasNulls || currentValue != NullValue)
                         {
-                            enumeratari.Current.AddSeriesValue(new TimeSeriesValue(currentInstant, currentValue));
+                            enumerator.Current.AddSeriesValue(new TimeSeriesValue(currentInstant, currentValue));
                         }
 
                         dataColumn++;

@@ -455,7 +455,7 @@ namespace CalviNor.Shared.Domain
                 ngc.Proj4String = proj4;
             }
 
-            int lineN = 0;
+            int polygonN = 0;
             while (ed.ExtractBlock("<beginpolygon>", "<endpolygon>"))
             {
                 EnterDataBlock limits = ed.GetReadingLimits();
@@ -489,9 +489,9 @@ namespace CalviNor.Shared.Domain
                 // NetTopologySuite's LinearRing needs a closed ring of at least four points, so a
                 // block with fewer than three distinct vertices throws.
                 IPolygon poly = new Polygon(new LinearRing(c.ToArray()));
-                lineN++;
+                polygonN++;
 
-                NamedGeometry ng = new NamedGeometry("Polygon " + lineN, poly);
+                NamedGeometry ng = new NamedGeometry("Polygon " + polygonN, poly);
 
                 ngc.AddNamedGeometry(ng);
             }

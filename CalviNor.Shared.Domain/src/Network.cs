@@ -452,7 +452,7 @@ namespace CalviNor.Shared.Domain
         /// <returns>The nearest Node. Returns null if the network has no nodes.</returns>
         public NetworkNode GetNearestNode(IPoint Point2)
         {
-            NetworkNode nn = null;
+            NetworkNode nearestNode = null;
 
             double mindist = double.MaxValue;
             foreach (NetworkNode n in nodes)
@@ -464,11 +464,11 @@ namespace CalviNor.Shared.Domain
                 if (dist < mindist)
                 {
                     mindist = dist;
-                    nn = n;
+                    nearestNode = n;
                 }
             }
 
-            return nn;
+            return nearestNode;
         }
 
         /// <summary>
@@ -478,7 +478,7 @@ namespace CalviNor.Shared.Domain
         /// <returns>The nearest Reach. Returns null if the network has no reaches.</returns>
         public NetworkReach GetNearestReach(IPoint Point2)
         {
-            NetworkReach nn = null;
+            NetworkReach nearestReach = null;
 
             double mindist = double.MaxValue;
             foreach (NetworkReach r in reaches)
@@ -487,11 +487,11 @@ namespace CalviNor.Shared.Domain
                 if (dist < mindist)
                 {
                     mindist = dist;
-                    nn = r;
+                    nearestReach = r;
                 }
             }
 
-            return nn;  
+            return nearestReach;  
         }
 
         /// <summary>

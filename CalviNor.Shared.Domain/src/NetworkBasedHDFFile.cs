@@ -79,15 +79,15 @@ namespace CalviNor.Shared.Domain
         /// </summary>
         public virtual NodeVectorField GetVectorField(string DSName)
         {
-            NodeVectorField myNetworkData = new NodeVectorField(Network);
+            NodeVectorField vectorField = new NodeVectorField(Network);
             using (HDFReader hdff = new HDFReader(path))
             {
-                myNetworkData.Modulus = hdff.ReadDataSet1D_D(DSName);
+                vectorField.Modulus = hdff.ReadDataSet1D_D(DSName);
                 // Rotation is derived from the Modulus just read, so it must follow that
                 // assignment.
-                myNetworkData.CalculateRotation();
+                vectorField.CalculateRotation();
             }
-            return myNetworkData;
+            return vectorField;
         }
 
         /// <summary>

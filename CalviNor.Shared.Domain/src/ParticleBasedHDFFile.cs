@@ -86,24 +86,24 @@ namespace CalviNor.Shared.Domain
                 try
                 {
                     var file = H5F.open(Path, H5F.OpenMode.ACC_RDONLY);
-                    var space = H5G.open(file, "/Time");
+                    var timeGroup = H5G.open(file, "/Time");
 
-                    long numberOfObjects = H5G.getNumObjects(space);
+                    long numberOfObjects = H5G.getNumObjects(timeGroup);
 
                     for (ulong i = 0; i < (ulong) numberOfObjects; i++)
                     {
-                        string name = H5L.getNameByIndex(space, "/Time", H5IndexType.NAME, H5IterationOrder.INCREASING, i);
-                        var dataset = H5D.open(space, name);
+                        string name = H5L.getNameByIndex(timeGroup, "/Time", H5IndexType.NAME, H5IterationOrder.INCREASING, i);
+                        var dataset = H5D.open(timeGroup, name);
                         // Each time entry holds six floats, which are converted by
                         // MohidToDotNetTime.
-                        var timeSeries = new float[6];
-                        H5D.read(dataset, new H5DataTypeId(H5T.H5Type.NATIVE_FLOAT), new H5Array<float>(timeSeries));
+                        var timeValues = new float[6];
+                        H5D.read(dataset, new H5DataTypeId(H5T.H5Type.NATIVE_FLOAT), new H5Array<float>(timeValues));
                         H5D.close(dataset);
 
-                        DatesInFile.Add(CalviNor.Utils.TimeFunctions.MohidToDotNetTime(timeSeries));
+                        DatesInFile.Add(CalviNor.Utils.TimeFunctions.MohidToDotNetTime(timeValues));
                     }
 
-                    H5G.close(space);
+                    H5G.close(timeGroup);
                     H5F.close(file);
                 }
                 catch(Exception ex)

@@ -141,14 +141,14 @@ namespace CalviNor.Shared.Domain
         /// <returns>The created pattern</returns>
         public static Pattern DefaultHouryPattern()
         {
-            Pattern dailyPattern = new Pattern() { TimeUnits = PatternTimeUnits.Hours, Oid = "Default Hourly Pattern"};
+            Pattern hourlyPattern = new Pattern() { TimeUnits = PatternTimeUnits.Hours, Oid = "Default Hourly Pattern"};
             // Sequence values are 1-based here, running from 1 to 24, and each has a neutral
             // factor of 1.
             for (int j = 0; j < 24; j++)
             {
-                dailyPattern.AddPatternData(new PatternData() { Sequence = j + 1, Factor = 1 });
+                hourlyPattern.AddPatternData(new PatternData() { Sequence = j + 1, Factor = 1 });
             }
-            return dailyPattern;
+            return hourlyPattern;
         }
 
         /// <summary>
@@ -171,12 +171,12 @@ namespace CalviNor.Shared.Domain
         /// <returns>The created pattern</returns>
         public static Pattern DefaultMontlyPattern()
         {
-            Pattern dailyPattern = new Pattern() { TimeUnits = PatternTimeUnits.Months, Oid="Default Monthly Pattern" };
+            Pattern monthlyPattern = new Pattern() { TimeUnits = PatternTimeUnits.Months, Oid="Default Monthly Pattern" };
             for (int j = 0; j < 12; j++)
             {
-                dailyPattern.AddPatternData(new PatternData() { Sequence = j + 1, Factor = 1 });
+                monthlyPattern.AddPatternData(new PatternData() { Sequence = j + 1, Factor = 1 });
             }
-            return dailyPattern;
+            return monthlyPattern;
         }
 
         /// <summary>

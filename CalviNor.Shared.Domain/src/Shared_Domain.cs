@@ -763,10 +763,10 @@ namespace CalviNor.Shared.Domain
         {
             // The factor is divided out on store so that reading back through GetMonthValue
             // returns the same number. With factor 1000, setting 5 stores 0.005.
-            TimeSeriesValue value2 = this.BaseTimeSeries.Values.SingleOrDefault(x => x.Instant.Month == month);
-            if (value2 != null)
+            TimeSeriesValue monthValue = this.BaseTimeSeries.Values.SingleOrDefault(x => x.Instant.Month == month);
+            if (monthValue != null)
             {
-                value2.Value = value / factor;
+                monthValue.Value = value / factor;
                 return;
             }
             // The year 1900 is only a placeholder here, since only the month is read.
