@@ -406,9 +406,7 @@ namespace CalviNor.Shared.Domain
             {
                 gs.Write(src, 0, src.Length);
             }
-            var store = gzipStream.ToArray();
-            var s = Convert.ToBase64String(store);
-            return s;
+            return Convert.ToBase64String(gzipStream.ToArray());
         }
 
         public void Save()

@@ -335,8 +335,6 @@ namespace CalviNor.Shared.Domain
         /// <returns>The collection, or null if the file could not be read</returns>
         private static NamedGeometryCollection loadFromXml(string fileName)
         {
-            string val = fileName;
-
             // Create an instance of the XmlSerializer class;
             // specify the type of object to be deserialized.
             XmlSerializer xs = new XmlSerializer(typeof(NamedGeometryCollection));
@@ -347,7 +345,7 @@ namespace CalviNor.Shared.Domain
             {
                 // XML read errors are logged here and give null; they never reach the
                 // InvalidDataException in Load.
-                sr = File.OpenText(val);
+                sr = File.OpenText(fileName);
 
                 // Use the Deserialize method to restore the object's state with data from the XML document.
                 NamedGeometryCollection ngc = (NamedGeometryCollection)xs.Deserialize(sr);
