@@ -335,8 +335,6 @@ namespace CalviNor.Shared.Domain
         /// <returns>The collection, or null if the file could not be read</returns>
         private static NamedGeometryCollection loadFromXml(string fileName)
         {
-            string val = fileName;
-
             // Create an instance of the XmlSerializer class;
             // specify the type of object to be deserialized.
             XmlSerializer xs = new XmlSerializer(typeof(NamedGeometryCollection));
@@ -347,7 +345,7 @@ namespace CalviNor.Shared.Domain
             {
                 // XML read errors are logged here and give null; they never reach the
                 // InvalidDataException in Load.
-                sr = File.OpenText(val);
+                sr = File.OpenText(fileName);
 
                 // Use the Deserialize method to restore the object's state with data from the XML document.
                 NamedGeometryCollection ngc = (NamedGeometryCollection)xs.Deserialize(sr);
@@ -455,7 +453,7 @@ namespace CalviNor.Shared.Domain
                 ngc.Proj4String = proj4;
             }
 
-            int lineN = 0;
+            int polygonN = 0;
             while (ed.ExtractBlock("<beginpolygon>", "<endpolygon>"))
             {
                 EnterDataBlock limits = ed.GetReadingLimits();
@@ -489,9 +487,9 @@ namespace CalviNor.Shared.Domain
                 // NetTopologySuite's LinearRing needs a closed ring of at least four points, so a
                 // block with fewer than three distinct vertices throws.
                 IPolygon poly = new Polygon(new LinearRing(c.ToArray()));
-                lineN++;
+                polygonN++;
 
-                NamedGeometry ng = new NamedGeometry("Polygon " + lineN, poly);
+                NamedGeometry ng = new NamedGeometry("Polygon " + polygonN, poly);
 
                 ngc.AddNamedGeometry(ng);
             }
