@@ -1,4 +1,4 @@
-// The program's own interface, missing from the first commit: the contract of the patterns DAL,
+// The program's own interface: the contract of the patterns DAL,
 // which adds nothing to the DALBase operations.
 using PT.FrameworkIntegration.DAL;
 using CalviNor.Shared.Domain;

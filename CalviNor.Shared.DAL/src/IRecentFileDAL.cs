@@ -1,4 +1,4 @@
-// The program's own interface, missing from the first commit: the contract of the recent files DAL,
+// The program's own interface: the contract of the recent files DAL,
 // which adds nothing to the DALBase operations.
 using PT.FrameworkIntegration.DAL;
 using CalviNor.Shared.Domain;

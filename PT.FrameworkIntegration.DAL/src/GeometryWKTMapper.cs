@@ -1,4 +1,4 @@
-// The program's own NHibernate user type, missing from the first commit (009 maps
+// The program's own NHibernate user type (009 maps
 // WaterBaseElement.Geometry with it): stores a geometry as its WKT text in one text column.
 using System;
 using System.Data;

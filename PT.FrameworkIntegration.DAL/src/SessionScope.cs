@@ -1,4 +1,4 @@
-// The program's own ISessionScope, missing from the first commit: one NHibernate session (stateful
+// The program's own ISessionScope: one NHibernate session (stateful
 // or stateless) with an optional transaction. A scope without a transaction flushes on Dispose,
 // since its callers save and never commit; an uncommitted transaction is rolled back on Dispose.
 using System;
