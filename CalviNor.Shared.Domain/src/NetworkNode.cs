@@ -269,12 +269,12 @@ namespace CalviNor.Shared.Domain
             DNet.GetData("SING_COEF", ref _SingCoef);
             this.singCoef = _SingCoef;
 
+            double bottomLevel = 0;
+            DNet.GetData("BOTTOM_LEVEL", ref bottomLevel);
+
             if (this.CrossSection.SectionType == CrossSection.CrossSectionTypes.Trapezoidal)
             {
                 double _Double = 0;
-
-                DNet.GetData("BOTTOM_LEVEL", ref _Double);
-                double bottomLevel = _Double;
 
                 DNet.GetData("BOTTOM_WIDTH", ref _Double);
                 this.CrossSection.BottomWidth = _Double;
@@ -294,9 +294,6 @@ namespace CalviNor.Shared.Domain
             else if (this.CrossSection.SectionType == CrossSection.CrossSectionTypes.TrapezoidalFlood)
             {
                 double _Double = 0;
-
-                DNet.GetData("BOTTOM_LEVEL", ref _Double);
-                double bottomLevel = _Double;
 
                 DNet.GetData("BOTTOM_WIDTH", ref _Double);
                 this.CrossSection.BottomWidth = _Double;
