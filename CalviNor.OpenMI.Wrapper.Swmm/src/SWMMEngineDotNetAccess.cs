@@ -101,14 +101,14 @@ namespace CalviNor.OpenMI.Wrapper.Swmm
 
         public string GetModelID()
         {
-            // The 25-space string gives the buffer its starting capacity for the engine to write
-            // into.
-            StringBuilder sb = new StringBuilder("                         ");
+            // The buffer's capacity holds the longest title line (1024 characters) the engine
+            // writes into it.
+            StringBuilder sb = new StringBuilder(1024);
             if (SWMMEngineDLLAccess.swmm_model_title(sb) != 0)
             {
                 CreateAndThrowException();
             }
-            // Trim removes any padding left from the preallocated buffer.
+            // Trim removes any padding the engine leaves around the title.
             return sb.ToString().Trim();
         }
 

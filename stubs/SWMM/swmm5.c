@@ -48,7 +48,7 @@ static Link *links; static int nLinks;
 static Subcatch *subs; static int nSubs;
 static char (*polluts)[MAXNAME]; static int nPolluts;
 static int nOutfalls;
-static char title[MAXNAME];
+static char title[1024];
 static int flowUnits = 0;
 static double startDT, endDT, reportStartDT;   /* days since 12/30/1899 */
 static double routeStep = 20, reportStep = 900;  /* seconds */
@@ -167,7 +167,7 @@ static int readInput(const char *path)
         char *p = line; while (isspace((unsigned char)*p)) p++;
         if (*p == '[') { sscanf(p, "[%63[^]]", section); for (char *c = section; *c; c++) *c = toupper(*c); continue; }
         if (strcmp(section, "TITLE") == 0) {
-            if (!title[0] && *p && *p != ';') { strncpy(title, p, MAXNAME - 1); title[strcspn(title, "\r\n")] = 0; }
+            if (!title[0] && *p && *p != ';') { strncpy(title, p, sizeof title - 1); title[strcspn(title, "\r\n")] = 0; }
             continue;
         }
         int n = tokenize(line, tok);

@@ -25,6 +25,8 @@ namespace CalviNor.OpenMI.Tests
             Assert.Equal(30, engine.GetTimeStep());
             Assert.Equal(3, engine.GetNumberOfNodes());
             Assert.Equal(1, engine.GetNumberOfOutfalls());
+            // The title line is longer than 25 characters.
+            Assert.Equal("JUNCTIONS_GUTTER_REGEX : ^J", engine.GetModelID());
             Assert.Equal("J2", engine.GetNodeNameByID(1).Trim());
             Assert.Equal(1, engine.GetNodeTypeByID(2));
             Assert.Equal(15, engine.GetNodeXCoordinate(1));
