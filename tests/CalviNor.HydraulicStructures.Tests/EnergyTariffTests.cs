@@ -32,6 +32,11 @@ namespace CalviNor.HydraulicStructures.Tests
             Assert.Equal("Dia útil-Ponta-Horario Inverno", schedule.Text);
             Assert.Equal(DayOfWeekTypes.Sabado, EnergyTariffSchedule.GetDayOfWeekTypeValue("Sabado"));
             Assert.Equal("Sábado", EnergyTariffSchedule.GetDayOfWeekTypeDescription(DayOfWeekTypes.Sabado));
+            // The accented description the getter shows is taken back.
+            schedule.DayOfWeekDescription = "Sábado";
+            Assert.Equal(DayOfWeekTypes.Sabado, schedule.DayOfWeek);
+            schedule.DayOfWeekDescription = "Dia útil";
+            Assert.Equal(DayOfWeekTypes.DiaUtil, schedule.DayOfWeek);
         }
 
         [Fact]

@@ -107,17 +107,19 @@ namespace CalviNor.HydraulicStructures.Domain.IrrigationNetwork
         }
 
         /// <summary>
-        /// Accepts only "Util", "Sabado" and "Domingo", exactly as written. Other text throws
-        /// NotImplementedException.
+        /// Accepts "Util", "Sabado" and "Domingo", and the accented descriptions "Dia útil" and
+        /// "Sábado", exactly as written. Other text throws NotImplementedException.
         /// </summary>
         public static DayOfWeekTypes GetDayOfWeekTypeValue(string name)
         {
             switch (name)
             {
                 case "Util":
+                case "Dia útil":
                     return DayOfWeekTypes.DiaUtil;
 
                 case "Sabado":
+                case "Sábado":
                     return DayOfWeekTypes.Sabado;
 
                 case "Domingo":
@@ -210,7 +212,7 @@ namespace CalviNor.HydraulicStructures.Domain.IrrigationNetwork
         public virtual string DayOfWeekDescription
         {
             get { return GetDayOfWeekTypeDescription(DayOfWeek); }
-            // Goes through GetDayOfWeekTypeValue, so only its three spellings are accepted.
+            // Goes through GetDayOfWeekTypeValue, so only its spellings are accepted.
             set { DayOfWeek = GetDayOfWeekTypeValue(value); }
         }
 
