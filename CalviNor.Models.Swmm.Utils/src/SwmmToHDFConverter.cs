@@ -26,6 +26,7 @@ namespace CalviNor.Models.Swmm.Utils
 													      string timeSeriesDir, string swmmTimeSeriesLocation)
 		{
 			string errorMsg = "";
+			SwmmBinaryResults bsr = null;
 
 			// Conversions are serialized on one static lock, because this method sets the
 			// process-wide GeometryServiceProvider and works on shared result readers.
@@ -85,7 +86,7 @@ namespace CalviNor.Models.Swmm.Utils
 						pump.ElementId = pCount++;
 					}
 
-					SwmmBinaryResults bsr = new SwmmBinaryResults(swmmBinaryFile, swmmInputFile);
+					bsr = new SwmmBinaryResults(swmmBinaryFile, swmmInputFile);
 
 					Dictionary<Pipe, IList<TimeSeries>> pipeSeries = new Dictionary<Pipe, IList<TimeSeries>>();
 					foreach (Pipe p in sdfr.Pipes)
@@ -445,8 +446,8 @@ namespace CalviNor.Models.Swmm.Utils
 								counter++;
 							}
 
-							// Everything is written only after all timesteps succeed, and the
-							// result reader is closed on this path only.
+							// Everything is written only after all timesteps succeed; then the
+							// result reader is closed.
 							hdf.Close();
 							hdf.Dispose();
 
@@ -543,6 +544,7 @@ namespace CalviNor.Models.Swmm.Utils
 				{
 					// On failure the message and exception text are returned instead of thrown.
 					// Callers treat an empty string as success.
+					if (bsr != null) bsr.CloseSWMResults();
 					return "Conversion failed." + e.ToString();
 				}
 

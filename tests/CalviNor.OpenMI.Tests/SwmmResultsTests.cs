@@ -100,5 +100,21 @@ namespace CalviNor.OpenMI.Tests
             Assert.True(File.Exists(Path.Combine(dir, "Pipe_P1_ID3.srm")));
             Directory.Delete(dir, true);
         }
+
+        [Fact]
+        public void Converter_ReleasesTheResultsFileWhenItFails()
+        {
+            string dir = SwmmInput.NewFolder();
+            string inp = Path.Combine(dir, "swmm.inp");
+            File.WriteAllText(inp, SwmmInput.Network);
+            string output = SwmmInput.Run(dir, inp, 0.01);
+
+            // The network file's folder does not exist, so writing it fails after the results are opened.
+            string error = SwmmToHDFConverter.ConvertSwmmToDrainageNetwork(inp, output, Path.Combine(dir, "missing", "network.hdf5"), null, null);
+
+            Assert.StartsWith("Conversion failed.", error);
+            using (new FileStream(output, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+            Directory.Delete(dir, true);
+        }
     }
 }
