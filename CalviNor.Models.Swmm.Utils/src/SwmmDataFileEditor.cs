@@ -673,7 +673,7 @@ namespace CalviNor.Models.Swmm.Utils
                     foreach (Orifice orifice in reader.Orifices)
                     {
 
-                        sb.AppendLine(String.Format("{0,-17}", orifice.Name) + (orifice.Name.Length >= 17 ? " " : "") + String.Format("{0,-17}", orifice.StartNode.Name) + (orifice.StartNode.Name.Length >= 17 ? " " : "") + String.Format("{0,-17}", orifice.EndNode.Name) + (orifice.EndNode.Name.Length >= 17 ? " " : "") + String.Format("{0,-13}", orifice.OrificeType) + String.Format("{0,-11:F3}", orifice.Offset * metricConversionFactor) + String.Format("{0,-11:F5}", orifice.DischargeCoefficient * flowConversionFactor) + String.Format("{0,-9}", orifice.Gated ? "YES" : "NO") + String.Format("{0,-9}", orifice.CloseTime));
+                        sb.AppendLine(String.Format("{0,-17}", orifice.Name) + (orifice.Name.Length >= 17 ? " " : "") + String.Format("{0,-17}", orifice.StartNode.Name) + (orifice.StartNode.Name.Length >= 17 ? " " : "") + String.Format("{0,-17}", orifice.EndNode.Name) + (orifice.EndNode.Name.Length >= 17 ? " " : "") + String.Format("{0,-13}", orifice.OrificeType) + String.Format("{0,-11:F3}", orifice.Offset * metricConversionFactor) + String.Format("{0,-11:F5}", orifice.DischargeCoefficient) + String.Format("{0,-9}", orifice.Gated ? "YES" : "NO") + String.Format("{0,-9}", orifice.CloseTime));
                     }
                     sb.AppendLine("");
                 }
@@ -743,7 +743,7 @@ namespace CalviNor.Models.Swmm.Utils
                             g4 = crossSection.Geometry4 * metricConversionFactor;
                         }
 
-                        sb.AppendLine(String.Format("{0,-17}", crossSection.Link.Name) + (crossSection.Link.Name.Length >= 17 ? " " : "") + String.Format("{0,-13}", crossSection.Type) + (crossSection.Type.Length >= 13 ? " " : "") + String.Format("{0,-17:F4}", g1) + String.Format("{0,-11:F4}", g2) + String.Format("{0,-11:F4}", g3) + String.Format("{0,-11:F4}", g4) + String.Format("{0,-11}", crossSection.Barrels) + String.Format("{0,-17}", crossSection.CulvertCode));
+                        sb.AppendLine(String.Format("{0,-17}", crossSection.Link.Name) + (crossSection.Link.Name.Length >= 17 ? " " : "") + String.Format("{0,-13}", crossSection.Type) + (crossSection.Type.Length >= 13 ? " " : "") + String.Format("{0,-17:F4}", crossSection.Type.Trim() == "IRREGULAR" ? ((Pipe)crossSection.Link).TransectName : (object)g1) + String.Format("{0,-11:F4}", g2) + String.Format("{0,-11:F4}", g3) + String.Format("{0,-11:F4}", g4) + String.Format("{0,-11}", crossSection.Barrels) + String.Format("{0,-17}", crossSection.CulvertCode));
                     }
                 }
                 sb.AppendLine("");

@@ -429,7 +429,15 @@ namespace CalviNor.Models.Swmm.Utils
                         throw new Exception("CUSTOM section are currently not supported.");
                     }
                     cs.Type = values[1].Trim();
-                    cs.Geometry1 = double.Parse(values[2], _swmmCulture);
+                    // An irregular section names its transect in the third column.
+                    if (cs.Type == "IRREGULAR")
+                    {
+                        pipe.TransectName = values[2];
+                    }
+                    else
+                    {
+                        cs.Geometry1 = double.Parse(values[2], _swmmCulture);
+                    }
                     cs.Geometry2 = double.Parse(values[3], _swmmCulture);
                     cs.Geometry3 = double.Parse(values[4], _swmmCulture);
                     cs.Geometry4 = double.Parse(values[5], _swmmCulture);
@@ -782,7 +790,7 @@ namespace CalviNor.Models.Swmm.Utils
                         Elevation = double.Parse(lineValues[1], _swmmCulture),
                         DivertedLink = lineValues[2],
                         DividerType = Divider.ParseDividerType(lineValues[3]),
-                        Parameters = lineValues[4] + ' ' + lineValues[5] + ' ' + lineValues[6] + ' ' + lineValues[7] + ' ' + lineValues[8]
+                        Parameters = string.Join(" ", lineValues.Skip(4))
                     };
                     _divider.Add(divider);
                 }
