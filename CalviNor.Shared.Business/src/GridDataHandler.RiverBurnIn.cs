@@ -45,9 +45,10 @@ namespace CalviNor.Shared.Business
                 ILineString lineString = Densifier.Densify(namedGeometry.Geometry, originalBaseline / 2) as ILineString;
 
                 //get grid dataPoint and value from start coordinate in line
-                GridPoint currentGp = originalGridData.Grid.GetGridPoint(lineString.StartPoint.Coordinate);
-                // The walk starts from the cell under the first line vertex. If that vertex lies
-                // outside the grid, GetGridPoint yields null here.
+                GridPoint currentGp = lineString.Coordinates.Select(c => originalGridData.Grid.GetGridPoint(c)).FirstOrDefault(gp => gp != null);
+                // The walk starts from the cell under the first line vertex that lies inside the
+                // grid. A line with no vertex inside the grid has nothing to lower.
+                if (currentGp == null) continue;
                 GridDataPoint currentGdp = originalGridData.GetGridDataPoint(currentGp);
                 double currentValue = currentGdp.Value;
 

@@ -128,6 +128,25 @@ namespace CalviNor.Shared.Business.Tests
         }
 
         [Fact]
+        public void BurnInV3StartsWhereALineFromOutsideEntersTheGrid()
+        {
+            using (var files = new TestFiles())
+            {
+                TestFiles.MakeGridData(TestFiles.MakeGrid(5, 5, 0.0001), (i, j) => 100).SaveAs(files["dtm.dat"]);
+                var rivers = new NamedGeometryCollection();
+                rivers.AddNamedGeometry(new NamedGeometry("west", new LineString(new[] { new Coordinate(-0.0003, 0.00025), new Coordinate(0.00045, 0.00025) })));
+                rivers.SaveAs(files["rivers.xml"]);
+
+                GridDataHandler.RiverBurnIn_v3(files["rivers.xml"], files["dtm.dat"], files["burnt.dat"], 0.01);
+
+                // The walk starts at (2,0) and drops about 0.11 per 11 m cell eastwards.
+                var burnt = new GridData(files["burnt.dat"]);
+                Assert.Equal(100, burnt.Values[2, 0], 6);
+                Assert.InRange(burnt.Values[2, 4], 99.5, 99.6);
+            }
+        }
+
+        [Fact]
         public void BurnInReportsMissingEdgeValues()
         {
             using (var files = new TestFiles())
