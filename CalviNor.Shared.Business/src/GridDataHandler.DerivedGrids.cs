@@ -613,15 +613,15 @@ namespace CalviNor.Shared.Business
                 //Check for river direction if not reversed
                 var avgElevStart =
                     baseGridData.DefinedGridDataPoints.Where(
-                        gdp => GPSUtility.CalculateDistanceBetweenGPSCoordinates(start, gdp.CenterPoint) < bufferDistance).Select(gdp => gdp.Value).Average();
+                        gdp => GPSUtility.CalculateDistanceBetweenGPSCoordinates(start, gdp.CenterPoint) < bufferDistance).Select(gdp => gdp.Value).DefaultIfEmpty(double.NaN).Average();
 
                 var avgElevEnd =
                     baseGridData.DefinedGridDataPoints.Where(
-                        gdp => GPSUtility.CalculateDistanceBetweenGPSCoordinates(end, gdp.CenterPoint) < bufferDistance).Select(gdp => gdp.Value).Average();
+                        gdp => GPSUtility.CalculateDistanceBetweenGPSCoordinates(end, gdp.CenterPoint) < bufferDistance).Select(gdp => gdp.Value).DefaultIfEmpty(double.NaN).Average();
 
                 // When the start is lower than the end, the line is walked in reverse so that
-                // burning proceeds downhill. If no cells are within bufferDistance of an end,
-                // Average throws.
+                // burning proceeds downhill. If no cells are within bufferDistance of an end, its
+                // average is NaN and the line keeps its given direction.
                 if (avgElevStart < avgElevEnd)
                 {
                     coords = coords.Reverse().ToArray();

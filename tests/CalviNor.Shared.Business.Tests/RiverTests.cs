@@ -107,15 +107,18 @@ namespace CalviNor.Shared.Business.Tests
             }
         }
 
-        [Fact]
-        public void BurnInV2StartsEachRiverAfresh()
+        // Rivers of 5 vertices end in the last column; of 9, four cells east of the grid.
+        [Theory]
+        [InlineData(5)]
+        [InlineData(9)]
+        public void BurnInV2StartsEachRiverAfresh(int vertices)
         {
             using (var files = new TestFiles())
             {
                 // Cells of 0.0001 degree (about 11 m): a low row 1 and a high row 3 with cell (3,2) undefined.
                 var dtm = TestFiles.MakeGridData(TestFiles.MakeGrid(5, 5, 0.0001), (i, j) => i == 1 ? 10 : i == 3 && j == 2 ? -55 : 100);
                 dtm.SaveAs(files["dtm.dat"]);
-                LineString Row(int i) => new LineString(Enumerable.Range(0, 5).Select(j => new Coordinate((j + 0.5) * 0.0001, (i + 0.5) * 0.0001)).ToArray());
+                LineString Row(int i) => new LineString(Enumerable.Range(0, vertices).Select(j => new Coordinate((j + 0.5) * 0.0001, (i + 0.5) * 0.0001)).ToArray());
                 var rivers = new NamedGeometryCollection();
                 rivers.AddNamedGeometry(new NamedGeometry("low", Row(1)));
                 rivers.AddNamedGeometry(new NamedGeometry("high", Row(3)));
