@@ -82,11 +82,12 @@ namespace CalviNor.Shared.Business
 					}
 					// The station at accumulatedDistance + x is bracketed by the last surveyed
 					// section at or upstream of it and the first one strictly downstream. Stations
-					// before the first section or past the last one get no interpolated section.
-					var beforeSection = crossSections.Where(s => s.DistanceFromRiverStart - accumulatedDistance - x <= 0).OrderBy(s => s.DistanceFromRiverStart).LastOrDefault();
+					// before the first section or past the last one get no interpolated section, and
+					// sections that do not cross the centerline are left out.
+					var beforeSection = crossSections.Where(s => s.RiverIntersectionPoint != null && s.DistanceFromRiverStart - accumulatedDistance - x <= 0).OrderBy(s => s.DistanceFromRiverStart).LastOrDefault();
 
 					// Find section after x
-					var afterSection = crossSections.Where(s => s.DistanceFromRiverStart - accumulatedDistance - x > 0).OrderBy(s => s.DistanceFromRiverStart).FirstOrDefault();
+					var afterSection = crossSections.Where(s => s.RiverIntersectionPoint != null && s.DistanceFromRiverStart - accumulatedDistance - x > 0).OrderBy(s => s.DistanceFromRiverStart).FirstOrDefault();
 					if (beforeSection != null && afterSection != null)
 					{
 						// Linear weights between the bracketing sections: the weight of each

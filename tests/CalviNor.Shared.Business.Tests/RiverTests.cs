@@ -215,7 +215,9 @@ namespace CalviNor.Shared.Business.Tests
             {
                 var dtm = TestFiles.MakeGridData(TestFiles.MakeGrid(10, 10), (i, j) => 20);
 
-                string error = GridDataHandler.DrainageNetworkGenerator(CenterLine(), dtm, WriteSections(files),
+                // A third section, north of the line, does not cross it and is left out.
+                File.AppendAllLines(WriteSections(files), new[] { "<BeginCrossSection>", "NAME   : off", "<<BeginSectionValues>>", "50 60 9", "50 80 9", "<<EndSectionValues>>", "<EndCrossSection>" });
+                string error = GridDataHandler.DrainageNetworkGenerator(CenterLine(), dtm, files["sections.dat"],
                     files["network.dnt"], files["newdtm.dat"], 25, 10);
 
                 Assert.Equal("", error);
