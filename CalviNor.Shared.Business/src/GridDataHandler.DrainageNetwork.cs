@@ -348,7 +348,7 @@ namespace CalviNor.Shared.Business
 				sb.AppendLine("ID                  : " + count2);
 				sb.AppendLine("UPSTREAM_NODE       : " + i);
 				sb.AppendLine("DOWNSTREAM_NODE     : " + (i + 1));
-				sb.AppendLine("LENGTH              : " + (interpolatedSections[i].DistanceFromRiverStart - interpolatedSections[i - 1].DistanceFromRiverStart).ToString("N2"));
+				sb.AppendLine("LENGTH              : " + (interpolatedSections[i].DistanceFromRiverStart - interpolatedSections[i - 1].DistanceFromRiverStart).ToString("F2", CultureInfo.InvariantCulture));
 				sb.AppendLine("<EndReach>");
 				count2++;
 			}

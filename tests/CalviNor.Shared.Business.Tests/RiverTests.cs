@@ -236,6 +236,26 @@ namespace CalviNor.Shared.Business.Tests
             }
         }
         [Fact]
+        public void LongReachLengthsAreWrittenWithoutGroupSeparators()
+        {
+            using (var files = new TestFiles())
+            {
+                // Sections 2950 m apart and a step of 1000 m give stations at 1000 and 2000 m.
+                File.WriteAllLines(files["sections.dat"], new[]
+                {
+                    "<BeginCrossSection>", "NAME   : up", "<<BeginSectionValues>>", "25 35 10", "25 55 5", "25 75 10", "<<EndSectionValues>>", "<EndCrossSection>",
+                    "<BeginCrossSection>", "NAME   : down", "<<BeginSectionValues>>", "2975 35 8", "2975 55 3", "2975 75 8", "<<EndSectionValues>>", "<EndCrossSection>",
+                });
+                var line = new LineString(new[] { new Coordinate(0, 55), new Coordinate(3000, 55) });
+
+                GridDataHandler.DrainageNetworkGenerator(line, TestFiles.MakeGridData(TestFiles.MakeGrid(10, 10), (i, j) => 20),
+                    files["sections.dat"], files["network.dnt"], files["newdtm.dat"], 1000, 10);
+
+                Assert.Contains("LENGTH              : 1000.00" + Environment.NewLine, File.ReadAllText(files["network.dnt"]));
+            }
+        }
+
+        [Fact]
         public void RiverAreaFollowsTheBendBetweenSectionsAtTheLineEnds()
         {
             using (var files = new TestFiles())
