@@ -26,11 +26,13 @@ namespace CalviNor.Shared.Business
                 sectionsSur = CrossSection.ReadSectionSurvey(sectionFile);
 
                 // Sections that do not cross the centerline keep a null RiverIntersectionPoint and
-                // are excluded from every later interpolation.
+                // are excluded from every later interpolation. A section that crosses it more than
+                // once, as on a meander, takes the crossing where its bed is lowest.
                 foreach (var section in sectionsSur)
                     if (section.SectionLine.Intersects(centerLine))
                     {
-                        section.RiverIntersectionPoint = section.SectionLine.Intersection(centerLine) as IPoint;
+                        section.RiverIntersectionPoint = section.SectionLine.Intersection(centerLine).Coordinates
+                            .Select(c => (IPoint)new Point(c)).OrderBy(section.GetValueAtLocation).First();
                         var mapR = new LengthLocationMap(centerLine);
                         var indexedLine = new LengthIndexedLine(centerLine);
                         // DistanceFromRiverStart is measured along the centerline from its first

@@ -27,9 +27,12 @@ namespace CalviNor.Shared.Business
 				crossSections = CrossSection.ReadSectionSurvey(sectionFile);
 				foreach (var section in crossSections)
 				{
+					// A section that crosses the centerline more than once takes the crossing
+					// where its bed is lowest.
 					if (section.SectionLine.Intersects(centerLine))
 					{
-						section.RiverIntersectionPoint = section.SectionLine.Intersection(centerLine) as IPoint;
+						section.RiverIntersectionPoint = section.SectionLine.Intersection(centerLine).Coordinates
+							.Select(c => (IPoint)new Point(c)).OrderBy(section.GetValueAtLocation).First();
 						var locMap = new LengthLocationMap(centerLine);
 						var indexedLine = new LengthIndexedLine(centerLine);
 						var loc = locMap.GetLocation(indexedLine.Project(section.RiverIntersectionPoint.Coordinate));

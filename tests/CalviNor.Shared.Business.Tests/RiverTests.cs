@@ -183,6 +183,24 @@ namespace CalviNor.Shared.Business.Tests
         }
 
         [Fact]
+        public void SectionsCrossingAMeanderTwiceTakeTheirBedCrossing()
+        {
+            using (var files = new TestFiles())
+            {
+                // East along y = 55 and back west along y = 70, so both sections cross the line twice.
+                var line = new LineString(new[] { new Coordinate(0, 55), new Coordinate(100, 55), new Coordinate(100, 70), new Coordinate(0, 70) });
+
+                Assert.Equal("", GridDataHandler.RiverCrossSectionInterpolator(line, WriteSections(files), files["points.xyz"], 25, 10));
+                Assert.Equal("", GridDataHandler.DrainageNetworkGenerator(line, TestFiles.MakeGridData(TestFiles.MakeGrid(10, 10), (i, j) => 20),
+                    files["sections.dat"], files["network.dnt"], files["newdtm.dat"], 25, 10));
+
+                var points = XYZPoints.CreateFromFile(files["points.xyz"]).Geometries.Cast<Point>();
+                Assert.Equal(4, points.Single(p => Math.Abs(p.X - 50) < 1e-6 && Math.Abs(p.Y - 55) < 1e-6).Z, 6);
+                Assert.Contains("ELEVATION : 9.00 6.50 4.00 6.50 9.00 ", File.ReadAllText(files["network.dnt"]));
+            }
+        }
+
+        [Fact]
         public void LeftBankLiesSouthOfAFallingCenterLine()
         {
             using (var files = new TestFiles())
