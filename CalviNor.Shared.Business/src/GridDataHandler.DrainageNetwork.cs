@@ -27,9 +27,12 @@ namespace CalviNor.Shared.Business
 				crossSections = CrossSection.ReadSectionSurvey(sectionFile);
 				foreach (var section in crossSections)
 				{
+					// A section that crosses the centerline more than once takes the crossing
+					// where its bed is lowest.
 					if (section.SectionLine.Intersects(centerLine))
 					{
-						section.RiverIntersectionPoint = section.SectionLine.Intersection(centerLine) as IPoint;
+						section.RiverIntersectionPoint = section.SectionLine.Intersection(centerLine).Coordinates
+							.Select(c => (IPoint)new Point(c)).OrderBy(section.GetValueAtLocation).First();
 						var locMap = new LengthLocationMap(centerLine);
 						var indexedLine = new LengthIndexedLine(centerLine);
 						var loc = locMap.GetLocation(indexedLine.Project(section.RiverIntersectionPoint.Coordinate));
@@ -82,11 +85,12 @@ namespace CalviNor.Shared.Business
 					}
 					// The station at accumulatedDistance + x is bracketed by the last surveyed
 					// section at or upstream of it and the first one strictly downstream. Stations
-					// before the first section or past the last one get no interpolated section.
-					var beforeSection = crossSections.Where(s => s.DistanceFromRiverStart - accumulatedDistance - x <= 0).OrderBy(s => s.DistanceFromRiverStart).LastOrDefault();
+					// before the first section or past the last one get no interpolated section, and
+					// sections that do not cross the centerline are left out.
+					var beforeSection = crossSections.Where(s => s.RiverIntersectionPoint != null && s.DistanceFromRiverStart - accumulatedDistance - x <= 0).OrderBy(s => s.DistanceFromRiverStart).LastOrDefault();
 
 					// Find section after x
-					var afterSection = crossSections.Where(s => s.DistanceFromRiverStart - accumulatedDistance - x > 0).OrderBy(s => s.DistanceFromRiverStart).FirstOrDefault();
+					var afterSection = crossSections.Where(s => s.RiverIntersectionPoint != null && s.DistanceFromRiverStart - accumulatedDistance - x > 0).OrderBy(s => s.DistanceFromRiverStart).FirstOrDefault();
 					if (beforeSection != null && afterSection != null)
 					{
 						// Linear weights between the bracketing sections: the weight of each
@@ -347,7 +351,7 @@ namespace CalviNor.Shared.Business
 				sb.AppendLine("ID                  : " + count2);
 				sb.AppendLine("UPSTREAM_NODE       : " + i);
 				sb.AppendLine("DOWNSTREAM_NODE     : " + (i + 1));
-				sb.AppendLine("LENGTH              : " + (interpolatedSections[i].DistanceFromRiverStart - interpolatedSections[i - 1].DistanceFromRiverStart).ToString("N2"));
+				sb.AppendLine("LENGTH              : " + (interpolatedSections[i].DistanceFromRiverStart - interpolatedSections[i - 1].DistanceFromRiverStart).ToString("F2", CultureInfo.InvariantCulture));
 				sb.AppendLine("<EndReach>");
 				count2++;
 			}

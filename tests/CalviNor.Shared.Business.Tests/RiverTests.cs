@@ -107,15 +107,18 @@ namespace CalviNor.Shared.Business.Tests
             }
         }
 
-        [Fact]
-        public void BurnInV2StartsEachRiverAfresh()
+        // Rivers of 5 vertices end in the last column; of 9, four cells east of the grid.
+        [Theory]
+        [InlineData(5)]
+        [InlineData(9)]
+        public void BurnInV2StartsEachRiverAfresh(int vertices)
         {
             using (var files = new TestFiles())
             {
                 // Cells of 0.0001 degree (about 11 m): a low row 1 and a high row 3 with cell (3,2) undefined.
                 var dtm = TestFiles.MakeGridData(TestFiles.MakeGrid(5, 5, 0.0001), (i, j) => i == 1 ? 10 : i == 3 && j == 2 ? -55 : 100);
                 dtm.SaveAs(files["dtm.dat"]);
-                LineString Row(int i) => new LineString(Enumerable.Range(0, 5).Select(j => new Coordinate((j + 0.5) * 0.0001, (i + 0.5) * 0.0001)).ToArray());
+                LineString Row(int i) => new LineString(Enumerable.Range(0, vertices).Select(j => new Coordinate((j + 0.5) * 0.0001, (i + 0.5) * 0.0001)).ToArray());
                 var rivers = new NamedGeometryCollection();
                 rivers.AddNamedGeometry(new NamedGeometry("low", Row(1)));
                 rivers.AddNamedGeometry(new NamedGeometry("high", Row(3)));
@@ -124,6 +127,25 @@ namespace CalviNor.Shared.Business.Tests
                 GridDataHandler.RiverBurnIn_v2(files["rivers.xml"], files["dtm.dat"], files["burnt.dat"], 6, 1, 0);
 
                 Assert.Equal(99, new GridData(files["burnt.dat"]).Values[3, 2], 6);
+            }
+        }
+
+        [Fact]
+        public void BurnInV3StartsWhereALineFromOutsideEntersTheGrid()
+        {
+            using (var files = new TestFiles())
+            {
+                TestFiles.MakeGridData(TestFiles.MakeGrid(5, 5, 0.0001), (i, j) => 100).SaveAs(files["dtm.dat"]);
+                var rivers = new NamedGeometryCollection();
+                rivers.AddNamedGeometry(new NamedGeometry("west", new LineString(new[] { new Coordinate(-0.0003, 0.00025), new Coordinate(0.00045, 0.00025) })));
+                rivers.SaveAs(files["rivers.xml"]);
+
+                GridDataHandler.RiverBurnIn_v3(files["rivers.xml"], files["dtm.dat"], files["burnt.dat"], 0.01);
+
+                // The walk starts at (2,0) and drops about 0.11 per 11 m cell eastwards.
+                var burnt = new GridData(files["burnt.dat"]);
+                Assert.Equal(100, burnt.Values[2, 0], 6);
+                Assert.InRange(burnt.Values[2, 4], 99.5, 99.6);
             }
         }
 
@@ -161,6 +183,24 @@ namespace CalviNor.Shared.Business.Tests
         }
 
         [Fact]
+        public void SectionsCrossingAMeanderTwiceTakeTheirBedCrossing()
+        {
+            using (var files = new TestFiles())
+            {
+                // East along y = 55 and back west along y = 70, so both sections cross the line twice.
+                var line = new LineString(new[] { new Coordinate(0, 55), new Coordinate(100, 55), new Coordinate(100, 70), new Coordinate(0, 70) });
+
+                Assert.Equal("", GridDataHandler.RiverCrossSectionInterpolator(line, WriteSections(files), files["points.xyz"], 25, 10));
+                Assert.Equal("", GridDataHandler.DrainageNetworkGenerator(line, TestFiles.MakeGridData(TestFiles.MakeGrid(10, 10), (i, j) => 20),
+                    files["sections.dat"], files["network.dnt"], files["newdtm.dat"], 25, 10));
+
+                var points = XYZPoints.CreateFromFile(files["points.xyz"]).Geometries.Cast<Point>();
+                Assert.Equal(4, points.Single(p => Math.Abs(p.X - 50) < 1e-6 && Math.Abs(p.Y - 55) < 1e-6).Z, 6);
+                Assert.Contains("ELEVATION : 9.00 6.50 4.00 6.50 9.00 ", File.ReadAllText(files["network.dnt"]));
+            }
+        }
+
+        [Fact]
         public void LeftBankLiesSouthOfAFallingCenterLine()
         {
             using (var files = new TestFiles())
@@ -193,7 +233,9 @@ namespace CalviNor.Shared.Business.Tests
             {
                 var dtm = TestFiles.MakeGridData(TestFiles.MakeGrid(10, 10), (i, j) => 20);
 
-                string error = GridDataHandler.DrainageNetworkGenerator(CenterLine(), dtm, WriteSections(files),
+                // A third section, north of the line, does not cross it and is left out.
+                File.AppendAllLines(WriteSections(files), new[] { "<BeginCrossSection>", "NAME   : off", "<<BeginSectionValues>>", "50 60 9", "50 80 9", "<<EndSectionValues>>", "<EndCrossSection>" });
+                string error = GridDataHandler.DrainageNetworkGenerator(CenterLine(), dtm, files["sections.dat"],
                     files["network.dnt"], files["newdtm.dat"], 25, 10);
 
                 Assert.Equal("", error);
@@ -211,6 +253,26 @@ namespace CalviNor.Shared.Business.Tests
                 Assert.Equal(20, newDtm.Values[5, 5], 6);
             }
         }
+        [Fact]
+        public void LongReachLengthsAreWrittenWithoutGroupSeparators()
+        {
+            using (var files = new TestFiles())
+            {
+                // Sections 2950 m apart and a step of 1000 m give stations at 1000 and 2000 m.
+                File.WriteAllLines(files["sections.dat"], new[]
+                {
+                    "<BeginCrossSection>", "NAME   : up", "<<BeginSectionValues>>", "25 35 10", "25 55 5", "25 75 10", "<<EndSectionValues>>", "<EndCrossSection>",
+                    "<BeginCrossSection>", "NAME   : down", "<<BeginSectionValues>>", "2975 35 8", "2975 55 3", "2975 75 8", "<<EndSectionValues>>", "<EndCrossSection>",
+                });
+                var line = new LineString(new[] { new Coordinate(0, 55), new Coordinate(3000, 55) });
+
+                GridDataHandler.DrainageNetworkGenerator(line, TestFiles.MakeGridData(TestFiles.MakeGrid(10, 10), (i, j) => 20),
+                    files["sections.dat"], files["network.dnt"], files["newdtm.dat"], 1000, 10);
+
+                Assert.Contains("LENGTH              : 1000.00" + Environment.NewLine, File.ReadAllText(files["network.dnt"]));
+            }
+        }
+
         [Fact]
         public void RiverAreaFollowsTheBendBetweenSectionsAtTheLineEnds()
         {
