@@ -687,7 +687,8 @@ namespace CalviNor.Shared.Business
 
             foreach (var p in dep.GetDepressionPoints())
             {
-                if (!p.Equals(dep.CenterPoint))
+                // Cells of the carved path keep their carved height.
+                if (!p.Equals(dep.CenterPoint) && !points.Contains(p))
                 {
                     double currentLength;
                     if (dtm.Grid.GeographicCoordinates)

@@ -38,11 +38,14 @@ namespace CalviNor.Shared.Business.Tests
             Assert.Equal(8, accumulation.Values[2, 2]);
         }
 
-        [Fact]
-        public void PitIsFoundAndLoweringDrainsIt()
+        [Theory]
+        [InlineData(97)]
+        [InlineData(95.05)] // the path cell lies below the rise that minSlope asks of other cells
+        public void PitIsFoundAndLoweringDrainsIt(double pathCell)
         {
             var dtm = Valley();
             dtm.Values[2, 2] = 95;
+            dtm.Values[2, 3] = pathCell;
             var direction = GridDataHandler.CalculateDrainageDirection(dtm);
             Assert.Equal(GridDataHandler.NODRAINAGE_, direction.Values[2, 2]);
 
