@@ -165,33 +165,38 @@ namespace CalviNor.Shared.Business
                     // Add to list streetLines
                     foreach (FeatureDataRow row in featureDataSet.Tables[0].Rows)
                     {
-                        ILineString streetLine;
+                        IGeometry street;
 
                         if (coordinateTransformation == null)
                         {
-                            streetLine = row.Geometry as ILineString;
+                            street = row.Geometry;
                         }
                         else
                         {
-                            streetLine = DotSpatial.Projections.GeometryTransform.TransformGeometry(row.Geometry, coordinateTransformation.Source, coordinateTransformation.Target, coordinateTransformation.SourceFactory) as ILineString;
+                            street = DotSpatial.Projections.GeometryTransform.TransformGeometry(row.Geometry, coordinateTransformation.Source, coordinateTransformation.Target, coordinateTransformation.SourceFactory);
                         }
 
-                        if (dtm.Grid.GeographicCoordinates)
+                        // A multi-part street is taken part by part.
+                        for (int part = 0; part < street.NumGeometries; part++)
                         {
-                            // In geographic grids metres are turned into degrees by dividing by
-                            // 100000, taking roughly 100 km per degree. For spacing 20 m, the
-                            // densify step is 0.0002° and the simplify tolerance is 0.00002°, a
-                            // tenth of the spacing.
-                            streetLine = new LineString(DouglasPeuckerLineSimplifier.Simplify(streetLine.Coordinates, spacingInMeters / 10 / 100000));
-                            streetLines.Add(Densifier.Densify(streetLine, spacingInMeters / 100000) as ILineString);
-                        }
-                        else
-                        {
-                            streetLine = new LineString(DouglasPeuckerLineSimplifier.Simplify(streetLine.Coordinates, spacingInMeters / 10));
-                            // Projected grid units are taken to be metres. The line is first
-                            // simplified with a tolerance of a tenth of the spacing, then
-                            // densified so there is a vertex at least every spacingInMeters.
-                            streetLines.Add(Densifier.Densify(streetLine, spacingInMeters) as ILineString);
+                            var streetLine = (ILineString)street.GetGeometryN(part);
+                            if (dtm.Grid.GeographicCoordinates)
+                            {
+                                // In geographic grids metres are turned into degrees by dividing by
+                                // 100000, taking roughly 100 km per degree. For spacing 20 m, the
+                                // densify step is 0.0002° and the simplify tolerance is 0.00002°, a
+                                // tenth of the spacing.
+                                streetLine = new LineString(DouglasPeuckerLineSimplifier.Simplify(streetLine.Coordinates, spacingInMeters / 10 / 100000));
+                                streetLines.Add(Densifier.Densify(streetLine, spacingInMeters / 100000) as ILineString);
+                            }
+                            else
+                            {
+                                streetLine = new LineString(DouglasPeuckerLineSimplifier.Simplify(streetLine.Coordinates, spacingInMeters / 10));
+                                // Projected grid units are taken to be metres. The line is first
+                                // simplified with a tolerance of a tenth of the spacing, then
+                                // densified so there is a vertex at least every spacingInMeters.
+                                streetLines.Add(Densifier.Densify(streetLine, spacingInMeters) as ILineString);
+                            }
                         }
                     }
 
@@ -597,27 +602,29 @@ namespace CalviNor.Shared.Business
                     // Create buffers and add to list streetPolygons
                     foreach (FeatureDataRow row in featureDataSet.Tables[0].Rows)
                     {
-                        ILineString street;
+                        // A multi-part street is buffered whole; parts that lie apart give a
+                        // multipolygon.
+                        IGeometry street;
                         if (coordinateTransformation == null)
                         {
-                            street = row.Geometry as ILineString;
+                            street = row.Geometry;
                         }
                         else
                         {
-                            street = DotSpatial.Projections.GeometryTransform.TransformGeometry(row.Geometry, coordinateTransformation.Source, coordinateTransformation.Target, coordinateTransformation.SourceFactory) as ILineString;
+                            street = DotSpatial.Projections.GeometryTransform.TransformGeometry(row.Geometry, coordinateTransformation.Source, coordinateTransformation.Target, coordinateTransformation.SourceFactory);
                         }
 
-                        IPolygon streetPolygon;
+                        IGeometry streetPolygon;
                         if (impermeableFraction.Grid.GeographicCoordinates)
                         {
                             // The buffer is applied on each side of the line, so the paved width
                             // is twice streetBuffer. In degrees it uses the same 100000 divisor,
                             // so 5 m becomes 0.00005°.
-                            streetPolygon = street.Buffer(streetBuffer / 100000) as IPolygon;
+                            streetPolygon = street.Buffer(streetBuffer / 100000);
                         }
                         else
                         {
-                            streetPolygon = street.Buffer(streetBuffer) as IPolygon;
+                            streetPolygon = street.Buffer(streetBuffer);
                         }
 
                         streetPolygons.Add(streetPolygon);

@@ -138,6 +138,29 @@ namespace CalviNor.Shared.Business.ImportTests
         }
 
         [Fact]
+        public void MultiPartStreetsAreTakenPartByPart()
+        {
+            using (var files = new ImportFiles())
+            {
+                // One record of two parts, along rows 0 and 4.
+                string streets = Shapefile(files, "streets", new MultiLineString(new[]
+                {
+                    new LineString(new[] { new Coordinate(0, 5), new Coordinate(50, 5) }),
+                    new LineString(new[] { new Coordinate(0, 45), new Coordinate(50, 45) }),
+                }));
+                GridDataHandler.CreateStreetInletsFileFromLines(Dtm(), files["inlets.dat"], new[] { streets }, 10, 7, false, null, null);
+                GridDataHandler.CreateImpermeableFractionFromBuildingsAreaAndStreets(Dtm(), files["heights.dat"], files["fraction.dat"], new[] { streets }, 1, 12, new string[0]);
+
+                var inlets = new GridData(files["inlets.dat"]);
+                Assert.NotEqual(0, inlets.Values[0, 0]);
+                Assert.NotEqual(0, inlets.Values[3, 0]);
+                var f = new GridData(files["fraction.dat"]);
+                Assert.Equal(0.2, f.Values[0, 2], 6);
+                Assert.Equal(0.2, f.Values[4, 2], 6);
+            }
+        }
+
+        [Fact]
         public void QuadTreeIdsIndexTheListTheTreeWasBuiltFrom()
         {
             var dtm = Dtm();
