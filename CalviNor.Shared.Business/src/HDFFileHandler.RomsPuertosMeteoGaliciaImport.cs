@@ -36,16 +36,15 @@ namespace CalviNor.Shared.Business
                     var latitudes = netCdfReader.GetVariableVector("latitude");
                     var depths = netCdfReader.GetVariableVector("depth");
 
-                    // Sorting before the wrap below means values above 180 are shifted after
-                    // sorting. A 0..360 axis such as 170, 190 therefore becomes 170, -170 and is
-                    // no longer ascending.
                     longitudes = longitudes.OrderBy(x => x).ToList();
 
+                    // Only an axis lying wholly past 180 is wrapped. An axis across 180, such as
+                    // 170, 190, is kept as it is: wrapped, it would no longer be ascending.
+                    var wholeAxisPast180 = longitudes[0] > 180;
                     for (var i = 0; i < longitudes.Count; i++)
                     {
-                        // Maps 0..360 longitudes onto -180..180; for example 190 becomes -170. A
-                        // value of exactly 180 is kept.
-                        if (longitudes[i] > 180)
+                        // Maps 0..360 longitudes onto -180..180; for example 190 becomes -170.
+                        if (wholeAxisPast180)
                         {
                             longitudes[i] = longitudes[i] - 360;
                         }

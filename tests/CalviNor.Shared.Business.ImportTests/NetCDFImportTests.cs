@@ -177,8 +177,10 @@ data:
             }
         }
 
-        [Fact]
-        public void RomsWritesChosenVariablesOnBathymetryMask()
+        [Theory]
+        [InlineData("-9, -8", -9.5)]
+        [InlineData("179.5, 180.5", 179)] // a 0..360 axis across 180
+        public void RomsWritesChosenVariablesOnBathymetryMask(string longitudes, double westEdge)
         {
             using (var files = new ImportFiles())
             {
@@ -191,8 +193,8 @@ variables:
   float v(time, latitude, longitude) ; v:_FillValue = -999.f ;
   float temp(time, latitude, longitude) ; temp:_FillValue = -999.f ;
 data:
-  longitude = -9, -8 ; latitude = 38, 39 ; time = 1.5 ;
-  h = _, 10, 20, 30 ; u = _, 0.3, 0.6, 1.2 ; v = _, 0.4, 0.8, 0.5 ; temp = _, 1, 2, 3 ;");
+  longitude = $lon ; latitude = 38, 39 ; time = 1.5 ;
+  h = _, 10, 20, 30 ; u = _, 0.3, 0.6, 1.2 ; v = _, 0.4, 0.8, 0.5 ; temp = _, 1, 2, 3 ;".Replace("$lon", longitudes));
                 var variables = new Dictionary<string, Parameter>
                 {
                     { "u", ParameterManager.Instance.GetByName("velocity U") },
@@ -203,6 +205,8 @@ data:
 
                 Assert.Equal("", error);
                 Assert.Equal(new[] { new DateTime(2018, 6, 2, 12, 0, 0) }, ImportFiles.Instants(hdf));
+                var x = ImportFiles.Read2D(hdf, "/Grid/ConnectionX");
+                Assert.Equal(new[] { westEdge, westEdge + 1, westEdge + 2 }, new[] { x[0, 0], x[0, 1], x[0, 2] });
                 var bathymetry = ImportFiles.Read2D(hdf, "/Grid/Bathymetry");
                 Assert.Equal(-99, bathymetry[0, 0]);
                 Assert.Equal(30, bathymetry[1, 1], 6);
