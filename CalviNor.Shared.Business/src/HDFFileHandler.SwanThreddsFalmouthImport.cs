@@ -585,7 +585,7 @@ namespace CalviNor.Shared.Business
 
 
                 Grid defaultGrid = Grid.BuildVariableGridFromConnections(longitudesConections, latitudesConections, 4);
-                defaultGrid.FileName = @"D:\Dados\TestFiles\Temp\TestGrid.grd";
+                defaultGrid.FileName = Path.Combine(ConfigurationBase.ApplicationTempFolder, "TestGrid.grd");
                 defaultGrid.Save();
 
 
