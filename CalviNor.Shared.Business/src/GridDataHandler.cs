@@ -472,7 +472,7 @@ namespace CalviNor.Shared.Business
           }
         }
 
-        depressionID.SaveAs(@"d:\temp\depressionsID.dat");
+        depressionID.SaveAs(System.IO.Path.Combine(CalviNor.Utils.ConfigurationBase.ApplicationTempFolder, "depressionsID.dat"));
 
         //comb all which are combinable
         var merged = true;
