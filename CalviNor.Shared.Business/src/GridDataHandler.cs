@@ -472,7 +472,7 @@ namespace CalviNor.Shared.Business
           }
         }
 
-        depressionID.SaveAs(@"d:\temp\depressionsID.dat");
+        depressionID.SaveAs(System.IO.Path.Combine(CalviNor.Utils.ConfigurationBase.ApplicationTempFolder, "depressionsID.dat"));
 
         //comb all which are combinable
         var merged = true;
@@ -687,7 +687,8 @@ namespace CalviNor.Shared.Business
 
             foreach (var p in dep.GetDepressionPoints())
             {
-                if (!p.Equals(dep.CenterPoint))
+                // Cells of the carved path keep their carved height.
+                if (!p.Equals(dep.CenterPoint) && !points.Contains(p))
                 {
                     double currentLength;
                     if (dtm.Grid.GeographicCoordinates)
