@@ -190,7 +190,7 @@ namespace CalviNor.Shared.Domain
 
             //The location is out of the section line, a point is defined in the pilar exactly over 
             // the last defined section point
-            if(loc.SegmentIndex == SectionValues.Count)
+            if(loc.SegmentIndex == SectionValues.Count - 1)
                 return SectionValues.Last().Z;
 
             // Example: SegmentFraction 0.25 with Z values 10 and 14 gives 0.25*14 + 0.75*10 = 11.

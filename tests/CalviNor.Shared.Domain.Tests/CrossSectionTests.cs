@@ -79,6 +79,7 @@ namespace CalviNor.Shared.Domain.Tests
             };
 
             Assert.Equal(15.0, section.GetValueAtLocation(new Point(5, 3)), 9);
+            Assert.Equal(30.0, section.GetValueAtLocation(new Point(20, 3)), 9);
             Assert.Equal(15.0, section.GetValueAtDistance(5), 9);
             Assert.Equal(27.5, section.GetValueAtDistance(17.5), 9);
             Assert.True(double.IsNaN(section.GetValueAtDistance(21)));
