@@ -1916,8 +1916,8 @@ namespace CalviNor.Shared.Domain
                 {
                     if (k + unestStepX - 1 < originalGrid.JUB && p + unestStepY - 1 < originalGrid.IUB)
                     {
-                        centerX[i, j] = (originalGrid.ConnectionX[p, k] + originalGrid.ConnectionX[p, k + unestStepX - 1] + originalGrid.ConnectionX[p + unestStepY - 1, k + unestStepX - 1] + originalGrid.ConnectionX[p + unestStepY - 1, k]) / 4;
-                        centerY[i, j] = (originalGrid.ConnectionY[p, k] + originalGrid.ConnectionY[p, k + unestStepX - 1] + originalGrid.ConnectionY[p + unestStepY - 1, k + unestStepX - 1] + originalGrid.ConnectionY[p + unestStepY - 1, k]) / 4;
+                        centerX[i, j] = (originalGrid.ConnectionX[p, k] + originalGrid.ConnectionX[p, k + unestStepX] + originalGrid.ConnectionX[p + unestStepY, k + unestStepX] + originalGrid.ConnectionX[p + unestStepY, k]) / 4;
+                        centerY[i, j] = (originalGrid.ConnectionY[p, k] + originalGrid.ConnectionY[p, k + unestStepX] + originalGrid.ConnectionY[p + unestStepY, k + unestStepX] + originalGrid.ConnectionY[p + unestStepY, k]) / 4;
                     }
                     j++;
                 }
