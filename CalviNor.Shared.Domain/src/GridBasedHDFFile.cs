@@ -357,8 +357,9 @@ namespace CalviNor.Shared.Domain
             GridData gridX = GetInterpolatedGridDataForInstant(parameterNameX, instant);
             GridData gridY = GetInterpolatedGridDataForInstant(parameterNameY, instant);
 
-            // Either parameter with no bracketing data sets yields null, and gridX.Grid then
-            // throws NullReferenceException.
+            // Either parameter with no bracketing data sets gives no field, as for a single grid.
+            if (gridX == null || gridY == null)
+                return null;
             return new GridVectorField(gridX.Grid, gridX, gridY);
         }
     }

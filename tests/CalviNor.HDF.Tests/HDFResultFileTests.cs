@@ -58,6 +58,12 @@ namespace CalviNor.HDF.Tests
             Assert.Equal(values, data.Values);
             Assert.Equal(mapping, data.Mapping);
             Assert.Equal(6, hdf.GetGridDataValue("/Results/water level/water level_00001", 1, 2));
+
+            // One data set at T1: a vector at T1 reads it for both components, none is found at T2.
+            hdf.MappingElements.Add("WaterPoints2D");
+            hdf.AddHDFDataSet(new HDFDataSet(new Parameter("water level"), "water level_00001", "/Results/water level", 1, 2, T1));
+            Assert.Equal(6f, hdf.GetInterpolatedGridVectorFieldForInstant("water level", "water level", T1).Y[1, 2]);
+            Assert.Null(hdf.GetInterpolatedGridVectorFieldForInstant("water level", "water level", T2));
         }
 
         [Fact]
