@@ -63,9 +63,9 @@ namespace CalviNor.Shared.Domain
                     case CrossSectionTypes.TrapezoidalFlood:
                         return TerrainLevel - Height;
                     case CrossSectionTypes.Generic:
-                        // For Generic sections the largest Y is taken as the deepest point and
-                        // measured down from TerrainLevel; with no points the terrain level is
-                        // returned.
+                        // Generic profiles are measured up from their bed, so the largest Y is the
+                        // section's depth, measured down from TerrainLevel; with no points the
+                        // terrain level is returned.
                         IPoint bottomPoint = SectionValues.OrderByDescending(p => p.Y).FirstOrDefault();
                         return bottomPoint == null ? TerrainLevel : TerrainLevel - bottomPoint.Y;
                     default:
