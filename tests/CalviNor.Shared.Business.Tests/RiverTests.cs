@@ -253,6 +253,7 @@ namespace CalviNor.Shared.Business.Tests
                 Assert.Equal(20, newDtm.Values[5, 5], 6);
             }
         }
+
         [Fact]
         public void LongReachLengthsAreWrittenWithoutGroupSeparators()
         {

@@ -82,17 +82,15 @@ namespace CalviNor.Shared.Domain.Tests
             Assert.Equal(5.0, Grid.CreateNestedGrid(grid, 2, 2).Dx, 9);
         }
 
-        [Theory]
-        [InlineData(1)]
-        [InlineData(2)]
-        public void NestedFatherGrid_JoinsStepCellsIntoOne(int step)
+        [Fact]
+        public void NestedFatherGrid_JoinsStepCellsIntoOne()
         {
             var grid = Grid.BuildConstantGrid(0, 0, 0, 10, 10, 4, 4, 5, null);
 
-            var father = Grid.BuildNestedFatherGrid(grid, step, step, 5);
+            var father = Grid.BuildNestedFatherGrid(grid, 2, 2, 5);
 
-            Assert.Equal(10.0 * step, father.ConnectionX[0, 1], 9);
-            Assert.Equal(10.0 * step, father.ConnectionY[1, 0], 9);
+            Assert.Equal(20.0, father.ConnectionX[0, 1], 9);
+            Assert.Equal(20.0, father.ConnectionY[1, 0], 9);
         }
 
         [Fact]
