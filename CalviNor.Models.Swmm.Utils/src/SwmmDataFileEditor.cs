@@ -689,7 +689,7 @@ namespace CalviNor.Models.Swmm.Utils
                         string qTableQCoef = "";
                         string qExpon = "";
 
-                        if (outlet.OutletType == Outlet.OutletTypes.FunctionalDepth || outlet.OutletType == Outlet.OutletTypes.TabularDepth)
+                        if (outlet.OutletType == Outlet.OutletTypes.FunctionalDepth || outlet.OutletType == Outlet.OutletTypes.FunctionalHead)
                         {
                             qTableQCoef = Math.Round(Convert.ToDouble(outlet.QTableQCoef) * metricConversionFactor, 3).ToString(CultureInfo.InvariantCulture);
                             qExpon = outlet.QExpon.ToString();
@@ -1491,6 +1491,8 @@ namespace CalviNor.Models.Swmm.Utils
                     }
                     if (!String.IsNullOrEmpty(junc.PatternName))
                     {
+                        // A line without a pattern column gets one.
+                        if (p.Length < 4) Array.Resize(ref p, 4);
                         p[2] = junc.BaseDWF.ToString("F6");
                         p[3] = "\"" + junc.PatternName + "\"";
                     }
@@ -1783,7 +1785,7 @@ namespace CalviNor.Models.Swmm.Utils
 
             foreach (Pipe pipe in pipes)
             {
-                string type = pipe.SectionType == Pipe.SectionTypes.Circular ? "CIRCULAR" : "RECT_CLOSED";
+                string type = pipe.SectionType == Pipe.SectionTypes.Circular ? "CIRCULAR" : pipe.SectionType == Pipe.SectionTypes.RectangularOpen ? "RECT_OPEN" : pipe.SectionType == Pipe.SectionTypes.Irregular ? "IRREGULAR" : "RECT_CLOSED";
                 if (pipe.FlowType == Pipe.FlowTypes.Pressurized)
                 {
                     type = "FORCE_MAIN";
@@ -1811,8 +1813,13 @@ namespace CalviNor.Models.Swmm.Utils
                             g3 = 1 / pipe.Rugosity;
                         }
                         break;
+                    case Pipe.SectionTypes.RectangularOpen:
+                        g2 = pipe.Width;
+                        g1 = pipe.Height;
+                        break;
                 }
-                inputListLines.Insert(currentIndex + 1, pipe.ExternalId + "   " + type + "   " + g1 + "   " + g2 + "   " + g3 + "  " + g4 + "  1");
+                // An irregular section names its transect in place of the first geometry.
+                inputListLines.Insert(currentIndex + 1, pipe.ExternalId + "   " + type + "   " + (pipe.SectionType == Pipe.SectionTypes.Irregular ? pipe.TransectName : (object)g1) + "   " + g2 + "   " + g3 + "  " + g4 + "  1");
                 currentIndex++;
             }
 

@@ -220,8 +220,8 @@ namespace CalviNor.Shared.Business
                     {
                         GridData actualGridData = new GridData(defaultGrid);
                         actualGridData.Instant = instant;
-                        // On cancel, the method returns without closing the writer.
-                        if (cancellationToken.IsCancellationRequested) return;
+                        // On cancel, the writer is closed before the method returns.
+                        if (cancellationToken.IsCancellationRequested) { CloseWriter(writer); return; }
 
                         if (originCorner.ToLower() == "lowerleft")
                         {
@@ -634,7 +634,7 @@ namespace CalviNor.Shared.Business
                     {
                         GridData actualGridData = new GridData(defaultGrid);
                         actualGridData.Instant = instant;
-                        if (cancellationToken.IsCancellationRequested) return;
+                        if (cancellationToken.IsCancellationRequested) { CloseWriter(writer); return; }
 
                         for (int i = 0; i < actualGridData.Grid.IUB; i++)
                         {

@@ -256,7 +256,10 @@ namespace CalviNor.Shared.Domain
                         return areaTrapezoidal + areaFloodPlain;
                     case CrossSectionTypes.Generic:
                         // For Generic sections the reference level is the smaller Y of the two end
-                        // points; area is taken between that level and the profile.
+                        // points; area is taken between that level and the profile. A profile with
+                        // no points yet has no area.
+                        if (SectionValues.Count == 0)
+                            return 0.0;
                         double refHeight = System.Math.Min(SectionValues[0].Y, sectionValues[SectionValues.Count - 1].Y);
                         double totalArea = 0;
 

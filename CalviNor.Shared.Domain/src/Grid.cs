@@ -482,7 +482,7 @@ namespace CalviNor.Shared.Domain
                 if (geometry == null)
                 {
                     // The array has one slot per cell. A cell without a polygon leaves a null slot
-                    // in it.
+                    // in it, and the null slots are left out of the multipolygon.
                     IPolygon[] plyArr = new IPolygon[IUB * JUB];
                     int index = 0;
                     for (int i = 0; i < IUB; i++)
@@ -498,7 +498,7 @@ namespace CalviNor.Shared.Domain
                         }
                     }
 
-                    geometry = new NetTopologySuite.Geometries.MultiPolygon(plyArr);
+                    geometry = new NetTopologySuite.Geometries.MultiPolygon(plyArr.Where(p => p != null).ToArray());
                 }
 
                 return geometry;
@@ -1160,13 +1160,13 @@ namespace CalviNor.Shared.Domain
 
         public void SetConnectionFromNaNToValues()
         {
-            //set connection values
-            Parallel.For(0, iub, i =>
+            //set connection values: NaN corners go back to the -9.9e15 that grid files hold
+            Parallel.For(0, this.IUB + 1, i =>
             {
-                for (int j = 0; j <= jub; j++)
+                for (int j = 0; j <= this.JUB; j++)
                 {
-                    connectionX[i, j] = connectionX[i, j] > -9.9e14 ? connectionX[i, j] : Double.NaN;
-                    connectionY[i, j] = connectionY[i, j] > -9.9e14 ? connectionY[i, j] : Double.NaN;
+                    connectionX[i, j] = Double.IsNaN(connectionX[i, j]) ? -9.9e15 : connectionX[i, j];
+                    connectionY[i, j] = Double.IsNaN(connectionY[i, j]) ? -9.9e15 : connectionY[i, j];
                 }
             });
         }

@@ -87,7 +87,7 @@ namespace CalviNor.Shared.Domain
         /// after values change.
         /// </summary>
         private double minValue = double.NaN;
-        private readonly object minMaxLock = new object();
+        private object minMaxLock = new object();
 
         public double Mininum
         {
@@ -169,6 +169,18 @@ namespace CalviNor.Shared.Domain
 
         public GridData()
         {
+        }
+
+        /// <summary>
+        /// The data contract builds the instance without running the field initialisers, so the
+        /// extremes and their lock are set here before GridDataASCII is read.
+        /// </summary>
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext context)
+        {
+            minValue = double.NaN;
+            maxValue = double.NaN;
+            minMaxLock = new object();
         }
 
         public GridData(string GridDataFile)
@@ -394,13 +406,14 @@ namespace CalviNor.Shared.Domain
         public string SerializeToString()
         {
 
-            // The temp file is not deleted; fileName is set back after SaveAs, so a later Save
-            // still writes to the loaded file.
+            // The temp file is deleted once read; fileName is set back after SaveAs, so a later
+            // Save still writes to the loaded file.
             string tempFileName = Path.GetTempFileName();
             string keptFileName = fileName;
             SaveAs(tempFileName);
             fileName = keptFileName;
             var src = File.ReadAllBytes(tempFileName);
+            File.Delete(tempFileName);
             MemoryStream gzipStream = new MemoryStream(src.Length);
             using (System.IO.Compression.GZipStream gs = new System.IO.Compression.GZipStream(gzipStream, System.IO.Compression.CompressionMode.Compress))
             {

@@ -358,8 +358,8 @@ namespace CalviNor.Shared.Domain
 
             catch (Exception ex)
             {
-                // Returning null here means IsGeometryFile still reports true for an unreadable
-                // XML file.
+                // Returning null here makes IsGeometryFile report false for an unreadable XML
+                // file.
                 LogManager.GetLogger(typeof(NamedGeometryCollection)).Error("Unable to read xml file", ex);
 
                 // Close the file
@@ -622,11 +622,9 @@ namespace CalviNor.Shared.Domain
         {
             try
             {
-                // Reading the file in full is the only check; a null result for an unknown
-                // extension still counts as true.
-                NamedGeometryCollection.Load(fileName);
-
-                return true;
+                // Reading the file in full is the only check; a null result (an unknown
+                // extension or an unreadable XML file) counts as false.
+                return NamedGeometryCollection.Load(fileName) != null;
             }
 
             catch (Exception)

@@ -115,6 +115,10 @@ P1      S1    O1  *       ON         1.5       0.5
 C1      CIRCULAR  0.5  0  0  0  1
 C2      CIRCULAR  0.5  0  0  0  1
 
+[DWF]
+;;Node  Parameter  BaseDWF
+J1      FLOW       0.001
+
 [PATTERNS]
 ;;Name  Type  Multipliers
 Pat1    HOURLY    1 1 1 1 1 1
@@ -151,6 +155,11 @@ O1      -9.0065   38.7005
             foreach (StorageUnit storage in reader.StorageUnits) { storage.ExternalId = storage.Name; storage.MaxDepth = 4; }
             foreach (OutFall outfall in reader.OutFalls) outfall.ExternalId = outfall.Name;
             foreach (Pipe pipe in reader.Pipes) { pipe.ExternalId = pipe.Name; pipe.Rugosity = 0.02; pipe.SectionType = Pipe.SectionTypes.Circular; pipe.Diameter = 400; }
+            reader.Pipes[0].SectionType = Pipe.SectionTypes.Irregular;
+            reader.Pipes[0].TransectName = "T1";
+            reader.Pipes[1].SectionType = Pipe.SectionTypes.RectangularOpen;
+            reader.Pipes[1].Height = 1.5;
+            reader.Pipes[1].Width = 2;
             foreach (Pump pump in reader.Pumps) pump.ExternalId = pump.Name;
             reader.Junctions[0].Elevation = 12;
             editor.SetJunctions(inp, reader.Junctions, new GridData(dtmFile));
@@ -158,6 +167,10 @@ O1      -9.0065   38.7005
             editor.SetOutfalls(inp, reader.OutFalls);
             editor.SetPipes(inp, reader.Pipes);
             editor.SetPumps(inp, reader.Pumps);
+            // A dry-weather line without a pattern column takes the junction's pattern.
+            reader.Junctions[0].PatternName = "Pat1";
+            reader.Junctions[0].BaseDWF = 0.002;
+            Assert.Equal(string.Empty, editor.SetNodesConsumption(inp, reader.Junctions));
 
             DateTime start = DateTime.MinValue, end = DateTime.MinValue;
             SwmmDataFileEditor.GetDates(inp, ref start, ref end);
@@ -175,6 +188,11 @@ O1      -9.0065   38.7005
             Assert.Equal(5, back.OutFalls[0].InvertLevel);
             Assert.Equal(new[] { "J1", "J2", "S1", "O1" }, back.Nodes.Select(n => n.Name).OrderBy(n => n[0] == 'J' ? 0 : n[0] == 'S' ? 1 : 2));
             Assert.Equal(0.02, back.Pipes[0].Rugosity);
+            Assert.Contains("J1 FLOW 0.002000 \"Pat1\"", File.ReadAllText(inp));
+            Assert.Equal("T1", back.Pipes[0].TransectName);
+            Assert.Equal(new[] { "IRREGULAR", "RECT_OPEN" }, back.CrossSections.Select(c => c.Type));
+            Assert.Equal(1.5, back.CrossSections[1].Geometry1);
+            Assert.Equal(2, back.CrossSections[1].Geometry2);
             Assert.Equal(86.8, back.Pipes[0].Length, 0);
             Directory.Delete(dir, true);
         }

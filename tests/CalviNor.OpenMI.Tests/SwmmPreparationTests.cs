@@ -79,10 +79,11 @@ namespace CalviNor.OpenMI.Tests
             string dir = SwmmInput.NewFolder();
             string inp = Path.Combine(dir, "gpm.inp");
             // 15850.32 GPM is 1 m3/s; lengths in feet. An orifice's discharge coefficient has no units;
-            // an irregular conduit names its transect; an overflow divider has eight columns.
+            // an irregular conduit names its transect; an overflow divider has eight columns; a tabular
+            // outlet names its curve.
             File.WriteAllText(inp, SwmmInput.Network.Replace("FLOW_UNITS           CMS", "FLOW_UNITS           GPM")
                 .Replace("C1      J1    J2  100     0.013      0         0          0         0", "C1      J1    J2  100     0.013      0         0          0         15850.32")
-                .Replace("[XSECTIONS]", "[DIVIDERS]\nD1      9     C2  OVERFLOW  0  0  0  0\n\n[ORIFICES]\nR1      J2    O1  SIDE  0  0.65  NO  0\n\n[XSECTIONS]")
+                .Replace("[XSECTIONS]", "[DIVIDERS]\nD1      9     C2  OVERFLOW  0  0  0  0\n\n[ORIFICES]\nR1      J2    O1  SIDE  0  0.65  NO  0\n\n[OUTLETS]\nU1      J1    O1  0  TABULAR/DEPTH  Rating  NO\n\n[XSECTIONS]")
                 .Replace("C2      CIRCULAR  0.5  0  0  0  1", "C2      IRREGULAR  T1  0  0  0  1\n\n[TRANSECTS]\nNC 0.03 0.03 0.03\nX1 T1 2 0 10 0 0 0 0 0 0\nGR 1 0 1 10")
                 .Replace("O1      25     5", "O1      25     5\nD1      20     5"));
             Assert.Equal("0 0 0 0", new SwmmDataFileReader(inp).Dividers[0].Parameters);
@@ -96,6 +97,7 @@ namespace CalviNor.OpenMI.Tests
             Assert.Equal(1.0, reader.Pipes[0].MaxFlow, 4);
             Assert.Equal(0.65, reader.Orifices[0].DischargeCoefficient);
             Assert.Equal("T1", reader.Pipes[1].TransectName);
+            Assert.Equal("Rating", reader.Outlets[0].CurveName);
             Directory.Delete(dir, true);
         }
     }

@@ -347,6 +347,8 @@ data:
   hs = 1, 2, 3, 4, 5, 2e36 ;");
                 var variables = new Dictionary<string, Parameter> { { "hs", ParameterManager.Instance.GetByName("significant wave height") } };
                 string hdf = files["swan.hdf5"];
+                // A cancelled run closes its file, so the run can be made again over it.
+                HDFFileHandler.ConvertMeteoGalizaToHDF5SWAN("UpperLeft", nc, hdf, variables, NoProgress, new CancellationToken(true));
                 HDFFileHandler.ConvertMeteoGalizaToHDF5SWAN("UpperLeft", nc, hdf, variables, NoProgress, CancellationToken.None);
 
                 Assert.Equal(new[] { new DateTime(2022, 1, 1, 3, 0, 0) }, ImportFiles.Instants(hdf));
@@ -407,6 +409,7 @@ data:
                 string nc = files.NetCDF("falmouth", cdl.ToString());
                 var variables = new Dictionary<string, Parameter> { { "temp", ParameterManager.Instance.GetByName("temperature") } };
                 string hdf = files["falmouth.hdf5"];
+                HDFFileHandler.ConvertFalmouthDataToHDF5(nc, hdf, variables, NoProgress, new CancellationToken(true));
                 HDFFileHandler.ConvertFalmouthDataToHDF5(nc, hdf, variables, NoProgress, CancellationToken.None);
 
                 Assert.Equal(new[] { new DateTime(2014, 6, 1, 5, 0, 0) }, ImportFiles.Instants(hdf));

@@ -33,6 +33,7 @@ namespace CalviNor.Shared.Domain.Tests
             }
             Assert.Equal(5.0, section.BottomLevel);
             Assert.Equal(8.0, section.VerticalArea);
+            Assert.Equal(0.0, new CrossSection { SectionType = CrossSection.CrossSectionTypes.Generic }.VerticalArea);
 
             var flood = new CrossSection
             {

@@ -71,6 +71,14 @@ namespace CalviNor.Shared.Domain.Tests
                 Assert.Equal(Grid.GridTypes.Generic, read.GridType);
                 Assert.NotNull(read.GetPolygon(0, 0));
                 Assert.Null(read.GetPolygon(0, 1));
+#pragma warning disable 618
+                Assert.Equal(1, read.Geometry.NumGeometries);
+#pragma warning restore 618
+
+                read.SetConnectionFromNaNToValues();
+                Assert.Equal(-9.9e15, read.ConnectionX[1, 2]);
+                Assert.Equal(-9.9e15, read.ConnectionY[1, 2]);
+                Assert.Equal(1.0, read.ConnectionX[1, 1]);
             }
         }
 
@@ -188,6 +196,17 @@ namespace CalviNor.Shared.Domain.Tests
                 var clone = new GridData { GridDataASCII = read.GridDataASCII };
                 Assert.Equal(read.Values, clone.Values);
                 Assert.Equal(read.Grid.ConnectionX, clone.Grid.ConnectionX);
+
+                // The data contract builds its copy without the constructor; the extremes are still computed.
+                var serializer = new System.Runtime.Serialization.DataContractSerializer(typeof(GridData));
+                var stream = new System.IO.MemoryStream();
+                var tempFiles = System.IO.Directory.GetFiles(System.IO.Path.GetTempPath(), "tmp*.tmp");
+                serializer.WriteObject(stream, read);
+                Assert.Empty(System.IO.Directory.GetFiles(System.IO.Path.GetTempPath(), "tmp*.tmp").Except(tempFiles));
+                stream.Position = 0;
+                var contractCopy = (GridData)serializer.ReadObject(stream);
+                Assert.Equal(11.0, contractCopy.Maximum);
+                Assert.Equal(0.0, contractCopy.Mininum);
             }
         }
 

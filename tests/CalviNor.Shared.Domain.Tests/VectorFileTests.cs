@@ -62,6 +62,8 @@ namespace CalviNor.Shared.Domain.Tests
                 Assert.True(xml.NamedGeometries[2].Geometry.EqualsExact(source.NamedGeometries[2].Geometry));
 
                 Assert.Null(NamedGeometryCollection.Load(dir.File("g.txt", "x")));
+                Assert.True(NamedGeometryCollection.IsGeometryFile(dir.File("g.xy")));
+                Assert.False(NamedGeometryCollection.IsGeometryFile(dir.File("g.txt")));
                 Assert.Throws<InvalidDataException>(() => NamedGeometryCollection.Load(dir.File("bad.xy", "<beginpolygon>\n0 0\n1 1\n<endpolygon>\n")));
             }
         }
